@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using NORBEMEX.Models.CCM;
-using NORBEMEX.Models.CCM.CCMEvents;
-using NORBEMEX.Resources;
-using NORBEMEX.Services;
-using NORBEMEX.Services.CCM;
-using NORBEMEX.ViewModels.CCM;
-using NORBEMEX.ViewModels.CCM.Drawer;
+using GEOS.Models.CCM;
+using GEOS.Models.CCM.CCMEvents;
+using GEOS.Resources;
+using GEOS.Services;
+using GEOS.Services.CCM;
+using GEOS.ViewModels.CCM;
+using GEOS.ViewModels.CCM.Drawer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
@@ -19,14 +19,14 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Crashes;
-using NORBEMEX.Models;
+using GEOS.Models;
 using Xamarin.Forms.PlatformConfiguration;
 using DevExpress.XamarinForms.DataGrid;
-using NORBEMEX.Views.CCM.Inspections;
+using GEOS.Views.CCM.Inspections;
 using Newtonsoft.Json.Converters;
 using Plugin.FirebasePushNotification;
 
-namespace NORBEMEX.Views.CCM.Drawer_Views
+namespace GEOS.Views.CCM.Drawer_Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_ConnectorLinks : ContentView

@@ -1,11 +1,11 @@
-using NORBEMEX.Models.PCM;
+using GEOS.Models.PCM;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.PCM.PCM_Drawer_Views
+namespace GEOS.Views.PCM.PCM_Drawer_Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Article_SpecialPrices : ContentView

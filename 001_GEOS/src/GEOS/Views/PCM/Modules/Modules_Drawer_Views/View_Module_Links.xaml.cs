@@ -1,6 +1,6 @@
 using Acr.UserDialogs;
-using NORBEMEX.Models.PCM;
-using NORBEMEX.Resources;
+using GEOS.Models.PCM;
+using GEOS.Resources;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -8,7 +8,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.PCM.Modules.Modules_Drawer_Views
+namespace GEOS.Views.PCM.Modules.Modules_Drawer_Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Module_Links : ContentView
