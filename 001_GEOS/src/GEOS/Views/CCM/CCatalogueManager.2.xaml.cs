@@ -60,7 +60,7 @@ namespace GEOS.Views.CCM
             familyCombo.SetBinding(ComboBoxEdit.SelectedItemProperty, new Binding("FamilySelected"));
             familyCombo.SetValue(ItemsEditBase.DisplayMemberProperty, "Namel18N");
             familyCombo.SetBinding(EditBase.LabelTextProperty, Translate("Family"));
-            familyCombo.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(LoadFamilyItemTemplate));
+            familyCombo.SetValue(ItemsEditBase.ItemTemplateProperty, CreateCenteredDropDownItemTemplate());
             filtersLayout.Children.Add(familyCombo);
 
             var subFamilyCombo = new ComboBoxEdit();
@@ -69,7 +69,7 @@ namespace GEOS.Views.CCM
             subFamilyCombo.SetBinding(VisualElement.IsEnabledProperty, new Binding("SubFamaliesEnable"));
             subFamilyCombo.SetValue(ItemsEditBase.DisplayMemberProperty, "Namel18N");
             subFamilyCombo.SetBinding(EditBase.LabelTextProperty, Translate("SubFamily"));
-            subFamilyCombo.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(LoadSubFamilyItemTemplate));
+            subFamilyCombo.SetValue(ItemsEditBase.ItemTemplateProperty, CreateCenteredDropDownItemTemplate());
             filtersLayout.Children.Add(subFamilyCombo);
 
             var colorCombo = new ComboBoxEdit();
@@ -87,7 +87,7 @@ namespace GEOS.Views.CCM
             genderCombo.SetValue(ItemsEditBase.DisplayMemberProperty, "Namel18N");
             genderCombo.SetBinding(EditBase.LabelTextProperty, Translate("Gender"));
             genderCombo.SetValue(ComboBoxEdit.ApplyItemTemplateToSelectedItemProperty, true);
-            genderCombo.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(LoadGenderItemTemplate));
+            genderCombo.SetValue(ItemsEditBase.ItemTemplateProperty, CreateIconDropDownItemTemplate());
             filtersLayout.Children.Add(genderCombo);
 
             var cavitiesEdit = new NumericEdit();
@@ -142,7 +142,7 @@ namespace GEOS.Views.CCM
             manufacturerCombo.SetBinding(EditBase.LabelTextProperty, Translate("Manufacturers"));
             manufacturerCombo.SetValue(ComboBoxEdit.IsFilterEnabledProperty, true);
             manufacturerCombo.SetValue(ComboBoxEdit.FilterModeProperty, DevExpress.XamarinForms.Editors.FilterMode.Contains);
-            manufacturerCombo.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(LoadManufacturerItemTemplate));
+            manufacturerCombo.SetValue(ItemsEditBase.ItemTemplateProperty, CreateCenteredDropDownItemTemplate());
             filtersLayout.Children.Add(manufacturerCombo);
 
             var applyFilterButton = new Button { Margin = new Thickness(0, 20, 0, 10) };
@@ -203,7 +203,7 @@ namespace GEOS.Views.CCM
                     : Device.RuntimePlatform == Device.Android ? new Thickness(10, 0, 10, 0) : default(Thickness)
             };
             filtersFlex.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("FiltersList"));
-            BindableLayout.SetItemTemplate(filtersFlex, new DataTemplate(LoadFilterItemTemplate));
+            BindableLayout.SetItemTemplate(filtersFlex, CreateFilterBalloonTemplate());
             filtersBallonLayout.Children.Add(filtersFlex);
             mainGrid.Children.Add(filtersBallonLayout);
 
@@ -263,7 +263,7 @@ namespace GEOS.Views.CCM
             connectorsView.SetBinding(DXCollectionView.IsLoadMoreEnabledProperty, new Binding("IsLoadMoreEnabled"));
             connectorsView.SetBinding(DXCollectionView.IsRefreshingProperty, new Binding("IsRefreshing", BindingMode.TwoWay));
             connectorsView.SetBinding(DXCollectionView.LoadMoreCommandProperty, new Binding("LoadMoreCommand"));
-            connectorsView.SetValue(DXCollectionView.ItemTemplateProperty, new DataTemplate(LoadConnectorItemTemplate));
+            connectorsView.SetValue(DXCollectionView.ItemTemplateProperty, new DataTemplate(LoadConnectorTemplate));
             connectorsLayout.Children.Add(connectorsView);
 
             var countLabel = new Label

@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using GEOS.Models;
+using GEOS.Models.CCM;
 
 namespace GEOS.Views.CCM
 {
@@ -71,6 +72,61 @@ namespace GEOS.Views.CCM
 
 				return grid;
 			});
+		}
+
+		/// <summary>
+		/// Colour row: a round swatch of HtmlColor, or the HtmlColor picture for a transparent or
+		/// multicolour value, beside the colour name.
+		/// </summary>
+		private View LoadColorItemTemplate()
+		{
+			var grid = new Grid
+			{
+				Padding = new Thickness(5, 2, 2, 2)
+			};
+			grid.RowDefinitions.Add(new RowDefinition { Height = 30 });
+			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 30 });
+			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+			var swatchGrid = new Grid
+			{
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Center
+			};
+			swatchGrid.RowDefinitions.Add(new RowDefinition { Height = 26 });
+			swatchGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = 26 });
+			swatchGrid.SetBinding(VisualElement.IsVisibleProperty, nameof(ColorClass.HaveColor));
+			var swatch = new Frame
+			{
+				CornerRadius = 13,
+				HasShadow = true
+			};
+			swatch.SetBinding(VisualElement.BackgroundColorProperty, nameof(ColorClass.HtmlColor));
+			swatchGrid.Children.Add(swatch);
+			grid.Children.Add(swatchGrid);
+
+			var image = new Image
+			{
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Center,
+				HeightRequest = 30,
+				WidthRequest = 30
+			};
+			image.SetBinding(VisualElement.IsVisibleProperty, nameof(ColorClass.IsTransparentOrMulticolor));
+			image.SetBinding(Image.SourceProperty, nameof(ColorClass.HtmlColor));
+			grid.Children.Add(image);
+
+			var label = new Label
+			{
+				VerticalTextAlignment = TextAlignment.Center,
+				HorizontalTextAlignment = TextAlignment.Start,
+				FontSize = GetDropDownItemFontSize()
+			};
+			label.SetBinding(Label.TextProperty, nameof(ColorClass.Name));
+			Grid.SetColumn(label, 1);
+			grid.Children.Add(label);
+
+			return grid;
 		}
 
 		/// <summary>

@@ -18,7 +18,6 @@ using Xamarin.CommunityToolkit.Extensions;
 
 namespace GEOS.Views.CCM
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CCatalogueManager : ContentPage
 	{
 		private View LoadConnectorTemplate()

@@ -35,9 +35,5 @@ namespace GEOS.Views.CCM
             // Toggles, so the one filter button both opens and closes the drawer.
             drawer.IsDrawerOpened = !drawer.IsDrawerOpened;
         }
-        void Close_Drawer(object sender, EventArgs e)
-        {
-            drawer.IsDrawerOpened = false;
-        }
     }
 }

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.PCM
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ArticlesCataloguePage : ContentPage
     {
         /// <summary>

@@ -14,6 +14,8 @@ namespace GEOS.Views.PCM
 {
     public partial class ArticlesCataloguePage : ContentPage
     {
+        private DrawerView drawer;
+
         /// <summary>
         /// Builds the page in code: a left drawer of category filters around a four-row grid of
         /// impersonation banner, category chip, reference search and article list.

@@ -14,9 +14,23 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.PCM.Modules.Modules_Drawer_Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Module_Properties : ContentView
     {
+        private static Color BlueCompany;
+
+        private CarouselView Carousel;
+        private IndicatorView IndicatorView;
+        private Label Name;
+        private ComboBoxEdit seller;
+        private ComboBoxEdit isPriceAvailable;
+        private TextEdit isUnavailablePrice;
+        private TextEdit Category;
+        private Label Description;
+        private CollectionView Tabs_CollectionView;
+        private DataGridView gridView_ways;
+        private DataGridView gridView_detections;
+        private DataGridView gridView_options;
+
         /// <summary>
         /// Builds the whole panel in code: one scroll view around a vertical stack holding
         /// carousel, dots, name, seller and price, category, description, tabs and the three grids.
@@ -268,6 +282,68 @@ namespace GEOS.Views.PCM.Modules.Modules_Drawer_Views
             // Throws KeyNotFoundException if the key is missing from the application resources,
             // and the casts at each call fail on a wrong type.
             return Application.Current.Resources[key];
+        }
+
+        // Each loader builds one row from the template helpers of this view; parentValues is the
+        // parent chain handed over by InitializeComponent.
+        private sealed class CarouselItemTemplate
+        {
+            internal object[] parentValues;
+            internal View_Module_Properties root;
+            internal object LoadDataTemplate()
+            {
+                return root.CreateCarouselImageTemplate().CreateContent();
+            }
+        }
+
+        private sealed class SellerItemTemplate
+        {
+            internal object[] parentValues;
+            internal View_Module_Properties root;
+            internal object LoadDataTemplate()
+            {
+                return CreateEnumeratedItemTemplate().CreateContent();
+            }
+        }
+
+        private sealed class SalePriceItemTemplate
+        {
+            internal object[] parentValues;
+            internal View_Module_Properties root;
+            internal object LoadDataTemplate()
+            {
+                return CreateEnumeratedItemTemplate().CreateContent();
+            }
+        }
+
+        private sealed class TabItemTemplate
+        {
+            internal object[] parentValues;
+            internal View_Module_Properties root;
+            internal object LoadDataTemplate()
+            {
+                return root.CreateTabTemplate().CreateContent();
+            }
+        }
+
+        private sealed class DetectionGroupCaptionTemplate
+        {
+            internal object[] parentValues;
+            internal View_Module_Properties root;
+            internal object LoadDataTemplate()
+            {
+                return root.CreateValueTemplate().CreateContent();
+            }
+        }
+
+        private sealed class OptionGroupCaptionTemplate
+        {
+            internal object[] parentValues;
+            internal View_Module_Properties root;
+            internal object LoadDataTemplate()
+            {
+                return root.CreateValueTemplate().CreateContent();
+            }
         }
     }
 }

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.PCM.Modules.Modules_Drawer_Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Module_Properties : ContentView
     {
         /// <summary>
