@@ -1,4 +1,3 @@
-using GEOS.Models.PCM.PriceListByCustomer;
 using System.Collections.Generic;
 using Xamarin.Forms;
 

@@ -9,7 +9,6 @@ using System.Linq;
 using Xamarin.CommunityToolkit.Effects;
 using GEOS.Models;
 using Xamarin.Forms.Internals;
-using GEOS.Models.CCM.CCMDataBase;
 using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CCM

@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
-using GEOS.Utility;
-using GEOS.Utils;
 using GEOS.ViewModels;
 using GEOS.ViewModels.CCM;
 using Acr.UserDialogs;

@@ -1,6 +1,5 @@
 using GEOS.Models.PCM;
 using GEOS.Services;
-using GEOS.Services.Constants;
 using GEOS.ViewModels.PCM.Articles;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;

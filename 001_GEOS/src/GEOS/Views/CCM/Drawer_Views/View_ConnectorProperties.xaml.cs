@@ -5,7 +5,6 @@ using GEOS.Models.CCM;
 using GEOS.Services;
 using GEOS.ViewModels;
 using GEOS.ViewModels.CCM;
-using GEOS.Views.CRM.Documents_Views;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Linq;

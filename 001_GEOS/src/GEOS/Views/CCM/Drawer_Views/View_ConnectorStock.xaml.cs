@@ -1,6 +1,5 @@
 using DevExpress.XamarinForms.DataGrid;
 using GEOS.Models.CCM;
-using GEOS.Views.CCM.Dialog_Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using DevExpress.XamarinForms.DataGrid;
 using GEOS.Models.PCM;
 using GEOS.Resources;
 using GEOS.Services;
-using GEOS.Views.PCM.PCM_Takeover_Pages;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using GEOS.Models.PCM;
 using GEOS.Resources;
-using GEOS.Services.HelperClasses;
 
 namespace GEOS.Views.PCM.PCM_Drawer_Views
 {

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using GEOS.Models.DARC;
 using GEOS.Models.PCM;
 using GEOS.Resources;
 using GEOS.Services;

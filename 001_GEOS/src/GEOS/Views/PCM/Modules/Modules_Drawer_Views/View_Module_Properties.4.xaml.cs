@@ -1,5 +1,4 @@
 using GEOS.Models;
-using GEOS.Services.Methods;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
