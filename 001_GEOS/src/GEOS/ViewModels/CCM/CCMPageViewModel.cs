@@ -41,7 +41,7 @@ namespace GEOS.ViewModels.CCM
         private async void PerformGoCatalogue()
         {
             // Check busyflag to prevent overload
-            if (this.GetBusyStatus() == false)
+            if (this.GetBusyStatus() == 0)
             {
                 return;
             }

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 using GEOS.ViewModels;
 using GEOS.ViewModels.CCM;

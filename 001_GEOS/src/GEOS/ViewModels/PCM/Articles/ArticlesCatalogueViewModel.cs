@@ -311,7 +311,7 @@ namespace GEOS.ViewModels.PCM.Articles
         /// </summary>
         async void PerformArticleClicked(Article article)
         {
-            if (this.GetBusyStatus())
+            if (this.GetBusyStatus() != 0)
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
 
@@ -332,7 +332,7 @@ namespace GEOS.ViewModels.PCM.Articles
         async void PerformSearchButton()
         {
 
-            if (this.GetBusyStatus())
+            if (this.GetBusyStatus() != 0)
             {
                 if (string.IsNullOrEmpty(Reference))
                 {
@@ -379,7 +379,7 @@ namespace GEOS.ViewModels.PCM.Articles
         /// </summary>
         async void PerformScannerButtonClick()
         {
-            if (this.GetBusyStatus())
+            if (this.GetBusyStatus() != 0)
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
 

@@ -161,7 +161,7 @@ namespace GEOS.ViewModels.PCM.Articles
             if (Xamarin.Forms.Shell.Current.Navigation.NavigationStack.Count > 2)
             {
                 int Rest_Page = Xamarin.Forms.Shell.Current.Navigation.NavigationStack.Count - 2;
-                Type typeViewModel = typeof(PCMDrawerManager);
+                System.Type typeViewModel = typeof(PCMDrawerManager);
                 if (Xamarin.Forms.Shell.Current.Navigation.NavigationStack[Rest_Page].GetType() == typeViewModel)
                 {
                     Page page = Xamarin.Forms.Shell.Current.Navigation.NavigationStack[Rest_Page];

@@ -87,12 +87,12 @@ namespace GEOS.ViewModels.PCM.Components
         #region Commands
 
         /// <summary>
-        /// Clicks go through only when GetBusyStatus returns true, which keeps a double tap from
+        /// Clicks go through only when GetBusyStatus returns 1, which keeps a double tap from
         /// navigating twice.
         /// </summary>
         private async void PerformComponentClicked(DetectionClass component)
         {
-            if (GetBusyStatus().Equals(false))
+            if (GetBusyStatus().Equals(0))
             {
                 return;
             }

@@ -168,7 +168,7 @@ namespace GEOS.ViewModels.PCM.Structures
         async void PerformStructureClicked(ModuleClass structure)
         {
             #region also lock the button
-            if (GetBusyStatus())
+            if (GetBusyStatus() != 0)
             #endregion
             {
                 #region Loading

@@ -61,7 +61,7 @@ namespace GEOS.Views.PCM.PCM_Drawer_Views
 
                 // Compose toast for the notification to the user
                 Color color = Color.FromHex("#4f9fd8");
-                ToastConfig toastConfig = new ToastConfig($"'{text}' {Resources.AppResources.Copied}")
+                ToastConfig toastConfig = new ToastConfig($"'{text}' {GEOS.Resources.AppResources.Copied}")
                 {
                     BackgroundColor = (System.Drawing.Color)color,
                     MessageTextColor = (System.Drawing.Color)Color.White,

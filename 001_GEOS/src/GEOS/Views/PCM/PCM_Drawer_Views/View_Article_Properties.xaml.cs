@@ -162,7 +162,7 @@ namespace GEOS.Views.PCM.PCM_Drawer_Views
 
         /// <summary>
         /// Fetches prices for the tapped replacement and navigates to it. When GetBusyStatus
-        /// returns false the method returns before any loading indicator or request.
+        /// returns 0 the method returns before any loading indicator or request.
         /// </summary>
         async Task LoadArticleClicked(string reference)
         {
@@ -173,7 +173,7 @@ namespace GEOS.Views.PCM.PCM_Drawer_Views
 
             var busy = BaseViewModel.GetBusyStatus();
 
-            if (busy == false)
+            if (busy == 0)
             {
                 return;
             }

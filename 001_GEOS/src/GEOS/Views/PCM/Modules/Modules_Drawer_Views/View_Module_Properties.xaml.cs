@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static GEOS.Resources.AppResources;
 using FFImageLoading.Forms;
+using Color = Xamarin.Forms.Color;
 
 namespace GEOS.Views.PCM.Modules.Modules_Drawer_Views
 {
