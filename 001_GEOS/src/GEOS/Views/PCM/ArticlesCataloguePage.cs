@@ -37,36 +37,7 @@ namespace GEOS.Views.PCM
             // CollectionView for Categories.
             var cvCategories = new CollectionView
             {
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    var gridCategory = new Grid();
-
-                    var frameCategory = new Frame
-                    {
-                        BackgroundColor = (Color)Application.Current.Resources["Primary"],
-                        Margin = new Thickness(0, 5, 0, 5),
-                        CornerRadius = 5,
-                        Padding = new Thickness(5),
-                        Content = new Label
-                        {
-                            FontAttributes = FontAttributes.Bold,
-                            TextColor = Color.White
-                        }
-                    };
-
-
-                    frameCategory.Content.SetBinding(Label.TextProperty, "ValueToDisplay");
-                    gridCategory.Children.Add(frameCategory);
-
-                    var tgrCategory = new TapGestureRecognizer
-                    {
-                        NumberOfTapsRequired = 1
-                    };
-
-                    tgrCategory.SetBinding(TapGestureRecognizer.CommandProperty, "SelectedCommand");
-                    gridCategory.GestureRecognizers.Add(tgrCategory);
-                    return gridCategory;
-                })
+                ItemTemplate = CreateCategoryTemplate()
             };
             cvCategories.SetBinding(ItemsView.ItemsSourceProperty, "CategoriesToDisplay");
 
@@ -205,70 +176,7 @@ namespace GEOS.Views.PCM
             #region Articles
             var cvArticles = new CollectionView
             {
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    var gridCategory = new Grid();
-
-                    var lblStock = new Label { LineHeight = 0, FontSize = 20, TextColor = Color.Black };
-                    lblStock.SetBinding(Label.TextProperty, "DisplayTextStock");
-                    var lblReference = new Label { FontSize = 14, Margin = new Thickness(0, -7.5, 0, 0) };
-                    lblReference.SetBinding(Label.TextProperty, "ArticleSupport.Reference");
-                    var lblDetail = new Label();
-                    lblDetail.SetBinding(Label.TextProperty, "ArticleSupport.DisplayText");
-
-                    var frameCategory = new StackLayout
-                    {
-                        HeightRequest = 60,
-                        Spacing = 0,
-                        Children =
-                        {
-                            lblStock,
-                            lblReference,
-                            lblDetail
-                        }
-                    };
-
-                    gridCategory.Children.Add(frameCategory);
-
-
-                    var bvOddEven = new BoxView();
-
-                    bvOddEven.SetBinding(BoxView.HeightRequestProperty, new Binding
-                    {
-                        Source = gridCategory,
-                        Path = "Height"
-                    });
-
-                    bvOddEven.SetBinding(BoxView.WidthRequestProperty, new Binding
-                    {
-                        Source = gridCategory,
-                        Path = "Width"
-                    });
-
-                    var triggerOdd = new DataTrigger(typeof(BoxView))
-                    {
-                        Binding = new Binding("Parity"),
-                        Value = true
-                    };
-                    triggerOdd.Setters.Add(new Setter
-                    {
-                        Property = BoxView.BackgroundColorProperty,
-                        Value = (Color)Application.Current.Resources["Odd"]
-                    });
-                    bvOddEven.Triggers.Add(triggerOdd);
-
-                    gridCategory.Children.Add(bvOddEven);
-                    gridCategory.LowerChild(bvOddEven);
-
-                    var tgrCategory = new TapGestureRecognizer
-                    {
-                        NumberOfTapsRequired = 1
-                    };
-
-                    tgrCategory.SetBinding(TapGestureRecognizer.CommandProperty, "SelectedCommand");
-                    gridCategory.GestureRecognizers.Add(tgrCategory);
-                    return gridCategory;
-                })
+                ItemTemplate = LoadDataTemplate()
             };
             cvArticles.SetBinding(ItemsView.ItemsSourceProperty, "ArticlesToDisplay");
             cvArticles.SetBinding(VisualElement.IsVisibleProperty, "ArticlesVisible");
