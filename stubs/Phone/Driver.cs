@@ -1,0 +1,377 @@
+// Stand-in for the Android phone: the user's hands. Each command acts on the screen the way a
+// touch or a key would, then lets the app run until it is idle.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+
+namespace Phone
+{
+    public partial class Driver
+    {
+        public Screen Screen { get; } = new Screen();
+
+        public UiLoop Loop => PhonePlatform.Loop;
+
+        public Driver()
+        {
+            Loop.IsWaitingForUser = () => Screen.Dialogs.Waiting;
+        }
+
+        // Runs one command line; returns false for `quit`.
+        public bool Run(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+                return true;
+            var space = line.IndexOf(' ');
+            var verb = space < 0 ? line : line.Substring(0, space);
+            var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "show":
+                    break;
+                case "tap":
+                    Tap(rest);
+                    break;
+                case "type":
+                    var (name, text) = Split(rest);
+                    Type(name, text);
+                    break;
+                case "pick":
+                    Pick(rest);
+                    break;
+                case "select":
+                    var (field, item) = Split(rest);
+                    Select(field, item);
+                    break;
+                case "flyout":
+                    Console.Write(Screen.RenderFlyout());
+                    break;
+                case "go":
+                    Shell.Current.GoToAsync(rest);
+                    break;
+                case "back":
+                    Back();
+                    break;
+                case "answer":
+                    if (!Screen.Dialogs.Answer(rest))
+                        Say("nothing to answer");
+                    break;
+                case "wait":
+                    Loop.RunFor(int.TryParse(rest, out var ms) ? ms : 500);
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    if (!Device(verb, rest))
+                        Say("unknown command: " + verb);
+                    break;
+            }
+            Settle();
+            return true;
+        }
+
+        public void Settle()
+        {
+            for (var i = 0; i < 3; i++)
+            {
+                Loop.RunUntilIdle();
+                Screen.Refresh();
+            }
+            Loop.RunUntilIdle();
+        }
+
+        static (string, string) Split(string rest)
+        {
+            var space = rest.IndexOf(' ');
+            return space < 0 ? (rest, "") : (rest.Substring(0, space), rest.Substring(space + 1));
+        }
+
+        public static void Say(string text) => Console.WriteLine("[phone] " + text);
+
+        // Every visible element under the topmost popup or page, list item views included.
+        public IEnumerable<Element> Visible(Element root = null)
+        {
+            root ??= Screen.Top;
+            if (root == null || !Screen.Visible(root))
+                yield break;
+            Screen.LearnNames(root);
+            yield return root;
+            foreach (var item in Screen.Items(root))
+            {
+                var view = Screen.ItemView(root, item);
+                if (view != null)
+                    foreach (var e in Visible(view))
+                        yield return e;
+            }
+            foreach (var child in Screen.Children(root))
+                foreach (var e in Visible(child))
+                    yield return e;
+        }
+
+        Element Find(string key, Func<Element, bool> filter = null)
+        {
+            var all = Visible().Where(e => filter == null || filter(e)).ToList();
+            return all.FirstOrDefault(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase))
+                ?? all.FirstOrDefault(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
+                ?? all.FirstOrDefault(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+
+        string Text(Element e)
+        {
+            switch (e)
+            {
+                case Button b: return b.Text;
+                case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
+                case Entry en: return en.Placeholder;
+                case Editor ed: return ed.Placeholder;
+                case SearchBar sb: return sb.Placeholder;
+                case Picker p: return p.Title;
+            }
+            return CustomText(e);
+        }
+
+        public void Tap(string key)
+        {
+            var page = Screen.CurrentPage;
+            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase));
+            if (toolbar != null)
+            {
+                ((IMenuItemController)toolbar).Activate();
+                return;
+            }
+            var e = Find(key, Tappable);
+            if (e != null)
+            {
+                TapElement(e);
+                return;
+            }
+            if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && TapFlyout(shell, key))
+                return;
+            Say("nothing to tap: " + key);
+        }
+
+        bool Tappable(Element e)
+        {
+            if (e is Button || e is ImageButton || e is Switch || e is CheckBox || e is RadioButton || CustomTappable(e))
+                return true;
+            return e is Label || e is Image ? TapTarget(e) != null : e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        }
+
+        // The element whose tap gesture takes a tap on e (e itself or its nearest ancestor).
+        static View TapTarget(Element e)
+        {
+            for (var p = e; p != null && !(p is Page); p = p.Parent)
+                if (p is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    return v;
+            return null;
+        }
+
+        public void TapElement(Element e)
+        {
+            if (TapCustom(e))
+                return;
+            switch (e)
+            {
+                case Button b:
+                    var bc = (IButtonController)b;
+                    bc.SendPressed();
+                    bc.SendReleased();
+                    bc.SendClicked();
+                    return;
+                case ImageButton ib:
+                    var ic = (IButtonController)ib;
+                    ic.SendPressed();
+                    ic.SendReleased();
+                    ic.SendClicked();
+                    return;
+                case Switch sw:
+                    sw.IsToggled = !sw.IsToggled;
+                    return;
+                case CheckBox cb:
+                    cb.IsChecked = !cb.IsChecked;
+                    return;
+                case RadioButton rb:
+                    rb.IsChecked = true;
+                    return;
+            }
+            var target = TapTarget(e);
+            if (target == null)
+            {
+                Say("not tappable: " + (Screen.Name(e) ?? Text(e)));
+                return;
+            }
+            foreach (var g in target.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                g.SendTapped(target);
+        }
+
+        bool TapFlyout(Shell shell, string key)
+        {
+            foreach (var item in shell.Items)
+            {
+                if (!string.Equals(item.Title, key, StringComparison.OrdinalIgnoreCase) || !item.FlyoutItemIsVisible)
+                    continue;
+                // A <MenuItem> in the flyout stands in Shell.Items as an internal MenuShellItem.
+                if (item.GetType().GetProperty("MenuItem")?.GetValue(item) is MenuItem menu)
+                    ((IMenuItemController)menu).Activate();
+                else
+                    shell.CurrentItem = item;
+                shell.FlyoutIsPresented = false;
+                return true;
+            }
+            var footer = Screen.FlyoutViews(shell).SelectMany(v => Visible(v)).FirstOrDefault(e => Tappable(e)
+                && (string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase) || string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase)));
+            if (footer == null)
+                return false;
+            TapElement(footer);
+            return true;
+        }
+
+        public void Type(string key, string text)
+        {
+            var e = Find(key, x => x is InputView || x is SearchBar || CustomTypable(x));
+            switch (e)
+            {
+                case null:
+                    Say("no field: " + key);
+                    return;
+                case Entry en:
+                    ((IElementController)en).SetValueFromRenderer(Entry.TextProperty, text);
+                    en.SendCompleted();
+                    return;
+                case Editor ed:
+                    ((IElementController)ed).SetValueFromRenderer(Editor.TextProperty, text);
+                    ed.SendCompleted();
+                    return;
+                case SearchBar sb:
+                    ((IElementController)sb).SetValueFromRenderer(SearchBar.TextProperty, text);
+                    ((ISearchBarController)sb).OnSearchButtonPressed();
+                    return;
+            }
+            TypeCustom(e, text);
+        }
+
+        public void Pick(string key)
+        {
+            foreach (var list in Visible().Where(e => Screen.Items(e).Any()).Reverse().ToList())
+            {
+                foreach (var item in Screen.Items(list))
+                {
+                    var view = Screen.ItemView(list, item);
+                    var text = string.Join(" | ", Screen.Texts(view, item));
+                    if (text.IndexOf(key, StringComparison.OrdinalIgnoreCase) < 0)
+                        continue;
+                    PickItem(list, item, view);
+                    return;
+                }
+            }
+            Say("no item: " + key);
+        }
+
+        void PickItem(Element list, object item, View view)
+        {
+            if (PickCustom(list, item, view))
+                return;
+            switch (list)
+            {
+                case ListView lv:
+                    lv.SelectedItem = item;
+                    var cell = view?.Parent as Cell;
+                    lv.NotifyRowTapped(0, IndexOf(lv.ItemsSource, item), cell);
+                    return;
+                case SelectableItemsView sv:
+                    if (sv.SelectionMode == SelectionMode.Multiple)
+                    {
+                        if (sv.SelectedItems.Contains(item))
+                            sv.SelectedItems.Remove(item);
+                        else
+                            sv.SelectedItems.Add(item);
+                    }
+                    else
+                    {
+                        sv.SelectedItem = item;
+                    }
+                    break;
+            }
+            if (view != null && TapTarget(view) is View target && target == view)
+                TapElement(view);
+        }
+
+        static int IndexOf(IEnumerable source, object item)
+        {
+            var i = 0;
+            foreach (var x in source)
+            {
+                if (Equals(x, item))
+                    return i;
+                i++;
+            }
+            return -1;
+        }
+
+        public void Select(string key, string itemText)
+        {
+            var e = Find(key, x => x is Picker || CustomSelectable(x));
+            if (e is Picker p)
+            {
+                var index = p.Items.ToList().FindIndex(i => string.Equals(i, itemText, StringComparison.OrdinalIgnoreCase));
+                if (index < 0)
+                    index = p.Items.ToList().FindIndex(i => i.IndexOf(itemText, StringComparison.OrdinalIgnoreCase) >= 0);
+                if (index < 0)
+                    Say("no choice: " + itemText);
+                else
+                    p.SelectedIndex = index;
+                return;
+            }
+            if (e == null || !SelectCustom(e, itemText))
+                Say("nothing to select: " + key);
+        }
+
+        public void Back()
+        {
+            var popup = Screen.Popups().LastOrDefault();
+            if (popup != null)
+            {
+                BackOnPopup(popup);
+                return;
+            }
+            var main = Screen.App.MainPage;
+            var modal = main.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                    main.Navigation.PopModalAsync();
+                return;
+            }
+            if (!main.SendBackButtonPressed())
+                Say("back at the first page: the app goes to the background");
+        }
+
+        partial void BackOnPopupCustom(Page popup);
+
+        void BackOnPopup(Page popup) => BackOnPopupCustom(popup);
+
+        // Hooks for the parts of the phone that know the stand-in controls and devices.
+        partial void CustomTextImpl(Element e, ref string text);
+        partial void CustomTappableImpl(Element e, ref bool yes);
+        partial void TapCustomImpl(Element e, ref bool done);
+        partial void CustomTypableImpl(Element e, ref bool yes);
+        partial void TypeCustomImpl(Element e, string text);
+        partial void PickCustomImpl(Element list, object item, View view, ref bool done);
+        partial void CustomSelectableImpl(Element e, ref bool yes);
+        partial void SelectCustomImpl(Element e, string itemText, ref bool done);
+        partial void DeviceImpl(string verb, string rest, ref bool done);
+
+        string CustomText(Element e) { string t = null; CustomTextImpl(e, ref t); return t; }
+        bool CustomTappable(Element e) { var y = false; CustomTappableImpl(e, ref y); return y; }
+        bool TapCustom(Element e) { var d = false; TapCustomImpl(e, ref d); return d; }
+        bool CustomTypable(Element e) { var y = false; CustomTypableImpl(e, ref y); return y; }
+        void TypeCustom(Element e, string text) => TypeCustomImpl(e, text);
+        bool PickCustom(Element list, object item, View view) { var d = false; PickCustomImpl(list, item, view, ref d); return d; }
+        bool CustomSelectable(Element e) { var y = false; CustomSelectableImpl(e, ref y); return y; }
+        bool SelectCustom(Element e, string itemText) { var d = false; SelectCustomImpl(e, itemText, ref d); return d; }
+        bool Device(string verb, string rest) { var d = false; DeviceImpl(verb, rest, ref d); return d; }
+    }
+}

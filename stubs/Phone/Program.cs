@@ -1,0 +1,42 @@
+// Stand-in for the Android phone: the program's start on this machine. Starts the app as the
+// Android head would, then reads the user's commands from stdin, one a line, and prints the
+// screen after each.
+using System;
+using Xamarin.Forms;
+
+namespace Phone
+{
+    public static class Program
+    {
+        public static int Main(string[] args) => Run(() => new Application());
+
+        public static int Run(Func<Application> createApp)
+        {
+            var driver = Start(createApp);
+            Console.Write(driver.Screen.Render());
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                Console.WriteLine("> " + line);
+                if (!driver.Run(line))
+                    break;
+                Console.Write(driver.Screen.Render());
+            }
+            return 0;
+        }
+
+        // Starts the app on the phone: platform, app, Start, first screen.
+        public static Driver Start(Func<Application> createApp)
+        {
+            PhonePlatform.Init();
+            var driver = new Driver();
+            Application app = null;
+            PhonePlatform.Loop.Send(_ => app = createApp(), null);
+            Screen.AppAssembly = app.GetType().Assembly;
+            Application.Current = app;
+            app.SendStart();
+            driver.Settle();
+            return driver;
+        }
+    }
+}
