@@ -20,7 +20,7 @@ namespace Phone
 
         // The phone's folders: GEOS_PHONE_HOME, else a folder in the temp directory.
         public static string Home =>
-            Environment.GetEnvironmentVariable("GEOS_PHONE_HOME") ?? Path.Combine(Path.GetTempPath(), "geos-phone");
+            Xamarin.Essentials.PhoneFolders.Root;
 
         public static void Init()
         {

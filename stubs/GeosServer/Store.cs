@@ -1,0 +1,49 @@
+// Stand-in for the ERP backend: its data, in memory, as the seed file gives it at start.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace GeosServer
+{
+    public class Store
+    {
+        readonly JsonObject data;
+
+        public Store(string seedPath)
+        {
+            data = JsonNode.Parse(File.ReadAllText(seedPath)).AsObject();
+        }
+
+        public object Lock { get; } = new object();
+
+        // A collection of the seed (users, employees, companies ...).
+        public JsonArray this[string name] => (data[name] ??= new JsonArray()).AsArray();
+
+        public IEnumerable<JsonObject> All(string name) => this[name].Select(n => n.AsObject());
+
+        // The next free Id of a collection.
+        public int NextId(string name, string idField = "Id") =>
+            All(name).Select(o => (int?)o[idField]?.GetValue<int>() ?? 0).DefaultIfEmpty(0).Max() + 1;
+
+        public static JsonNode Copy(JsonNode node) => node?.DeepClone();
+
+        // A reply in the backend's common layout: success, company, terms, error, then the data.
+        public static IResult Ok(string key = null, JsonNode value = null)
+        {
+            var reply = new JsonObject { ["success"] = true, ["company"] = "GEOS", ["terms"] = "" };
+            if (key != null)
+                reply[key] = value;
+            return Results.Text(reply.ToJsonString(), "application/json");
+        }
+
+        public static IResult Fail(int code, string info) =>
+            Results.Text(new JsonObject
+            {
+                ["success"] = false,
+                ["company"] = "GEOS",
+                ["terms"] = "",
+                ["error"] = new JsonObject { ["code"] = code, ["info"] = info }
+            }.ToJsonString(), "application/json");
+
+        public static JsonArray Array(IEnumerable<JsonNode> items) => new JsonArray(items.Select(Copy).ToArray());
+    }
+}
