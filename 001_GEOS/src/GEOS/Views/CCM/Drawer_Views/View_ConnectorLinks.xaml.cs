@@ -66,7 +66,7 @@ namespace GEOS.Views.CCM.Drawer_Views
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
 
-                ConnectorsInfo CI = await api.GetSearchOfConnectors(reference, null, null, null, null, null, false, null, 0);
+                ConnectorsInfo CI = await api.GetSearchOfConnectors(reference, null, null, null, null, null, null, null, 0);
                 connectorInfo = CI;
 
                 // Translations are fetched once and cached on this view; later taps reuse them.
