@@ -1,14 +1,14 @@
-using NORBEMEX.ViewModels.Common;
-using NORBEMEX.Models;
+using GEOS.ViewModels.Common;
+using GEOS.Models;
 using System;
 using System.Collections.Generic;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.ViewModels;
+using GEOS.ViewModels;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpOpenWith : PopupPage

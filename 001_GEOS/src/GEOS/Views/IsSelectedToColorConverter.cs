@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
     partial class IsSelectedToColorConverter : IValueConverter
     {

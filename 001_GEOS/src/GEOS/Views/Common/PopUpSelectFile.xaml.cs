@@ -1,11 +1,11 @@
-using NORBEMEX.Models;
-using NORBEMEX.ViewModels.Common;
+using GEOS.Models;
+using GEOS.ViewModels.Common;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.Common
+namespace GEOS.Views.Common
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpSelectFile : PopupPage

@@ -1,10 +1,10 @@
-using NORBEMEX.ViewModels.Common;
+using GEOS.ViewModels.Common;
 using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpNoConnection : Rg.Plugins.Popup.Pages.PopupPage

@@ -1,8 +1,8 @@
-using NORBEMEX.ViewModels;
+using GEOS.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
     /// <summary>
     /// Classe responsável por exibir informações detalhadas do contato.

@@ -1,11 +1,11 @@
 using DevExpress.XamarinForms.Scheduler;
-using NORBEMEX.ViewModels;
+using GEOS.ViewModels;
 using System.Globalization;
 using System.Windows;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CalendarPage : ContentPage

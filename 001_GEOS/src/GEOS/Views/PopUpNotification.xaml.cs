@@ -4,7 +4,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpNotification : PopupPage
