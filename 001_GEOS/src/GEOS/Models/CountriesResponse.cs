@@ -14,4 +14,18 @@ namespace GEOS.Models
 
         public List<Countri> Countries { get; set; }
     }
+
+    /// <summary>
+    /// A country; Code is its ISO code and Image the name of its flag picture ("flag_" + Code),
+    /// filled on the device.
+    /// </summary>
+    public class Countri
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Code { get; set; }
+        public string Region { get; set; }
+        public Continent Continent { get; set; }
+        public string Image { get; set; }
+    }
 }

@@ -15,4 +15,24 @@ namespace GEOS.Models
 
         public List<Currency> Currencies { get; set; }
     }
+
+    public class Currency
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Code { get; set; }
+        public string Symbol { get; set; }
+    }
+
+    /// <summary>
+    /// A currency as a picker shows it; Image is the name of its flag picture ("flag_" + Code).
+    /// </summary>
+    public class CurrencyItem
+    {
+        public int Id { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string Symbol { get; set; }
+        public string Image { get; set; }
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Xamarin.Forms;
 
 namespace GEOS.Models
 {
@@ -21,10 +22,77 @@ namespace GEOS.Models
     {
         public int Id { get; set; }
         public string Caption { get; set; }
+        public Color Color { get; set; }
+    }
+
+    /// <summary>
+    /// One holiday of a company. Dates come as "yyyy-MM-dd" and times as "HH:mm"; the calendar
+    /// pages reuse the class for their rows, with the dates in the device's short format,
+    /// HolidayType translated and VisibleNOTAllDay set.
+    /// </summary>
+    public class Holiday
+    {
+        public string Name { get; set; }
+        public string StartDate { get; set; }
+        public string StartTime { get; set; }
+        public string EndDate { get; set; }
+        public string EndTime { get; set; }
+        public bool AllDayEvent { get; set; }
+        /// <summary>
+        /// Abbreviation of the company whose holiday it is.
+        /// </summary>
+        public string Company { get; set; }
+        public Type Type { get; set; }
+
+        public EnumeratedItem HolidayType { get; set; }
+        public bool VisibleNOTAllDay { get; set; }
+
+        /// <summary>
+        /// The row text of a holiday: its name and its hours.
+        /// </summary>
+        public string HolidayFrendly => Name + " (" + StartTime + " - " + EndTime + ")";
     }
     #endregion
 
     #region Companies
+    /// <summary>
+    /// A company or plant of the group. The Is* flags are 1 or 0; the companies page fills the
+    /// display fields (Image_Source, HeightImage, BusinessTypeTranslated) itself.
+    /// </summary>
+    public class CompaniesItem
+    {
+        public int Id { get; set; }
+        public string Abbreviation { get; set; }
+        public string RegisteredName { get; set; }
+        public string RegisteredNumber { get; set; }
+        public string Address { get; set; }
+        public string City { get; set; }
+        public string Zipcode { get; set; }
+        public string State { get; set; }
+        public string Country { get; set; }
+        public string CountryISO2 { get; set; }
+        public Continent Continent { get; set; }
+        public string Phone { get; set; }
+        public string Plant { get; set; }
+        public Type BusinessType { get; set; }
+        public int IsCompany { get; set; }
+        public int IsLocation { get; set; }
+        public int IsOrganization { get; set; }
+
+        public string BusinessTypeTranslated { get; set; }
+        public ImageSource Image_Source { get; set; }
+        public double HeightImage { get; set; }
+    }
+
+    /// <summary>
+    /// The company an expense report belongs to.
+    /// </summary>
+    public class Company
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+
     /// <summary>
     /// Companies reply; Companies may be null when success is false.
     /// </summary>

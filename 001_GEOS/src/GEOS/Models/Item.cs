@@ -51,4 +51,64 @@ namespace GEOS.Models
 		public Status Status { get; set; }
 		public LinkedReport LinkedReport { get; set; }
 	}
+
+	/// <summary>
+	/// The employee an expense or report belongs to; the app reads none of its fields.
+	/// </summary>
+	public class Employee
+	{
+	}
+
+	/// <summary>
+	/// A file attached to an expense, a job or a box. Type.Id 1570 marks a receipt photo.
+	/// </summary>
+	public class Attachment
+	{
+		public int Id { get; set; }
+		public string FileName { get; set; }
+		public Type Type { get; set; }
+	}
+
+	/// <summary>
+	/// Where an expense was made, as the server returns it.
+	/// </summary>
+	public class Locatiion
+	{
+		public string Address { get; set; }
+		public string City { get; set; }
+		public Countri Country { get; set; }
+		public double Latitude { get; set; }
+		public double Longitude { get; set; }
+	}
+
+	/// <summary>
+	/// Where an expense was made, as the app sends it.
+	/// </summary>
+	public class Locationii
+	{
+		public string Address { get; set; }
+		public string City { get; set; }
+		public int CountryId { get; set; }
+		public double Latitude { get; set; }
+		public double Longitude { get; set; }
+	}
+
+	/// <summary>
+	/// The report an expense is in; an expense whose report has Status.Id 39 or 21 is locked.
+	/// </summary>
+	public class LinkedReport
+	{
+		public Status Status { get; set; }
+	}
+
+	/// <summary>
+	/// The person behind an attendee of an expense. Photo is the employee's picture file name.
+	/// </summary>
+	public class Person
+	{
+		public int Id { get; set; }
+		public string FirstName { get; set; }
+		public string LastName { get; set; }
+		public string Photo { get; set; }
+	}
 }

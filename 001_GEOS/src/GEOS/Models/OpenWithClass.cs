@@ -45,6 +45,8 @@ namespace GEOS.Models
 
         private bool _isSelected;
 
+        private Color _selectedBackgroundColor;
+
         public bool IsSelected
         {
             get => _isSelected;

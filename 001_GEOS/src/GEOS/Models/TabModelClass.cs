@@ -14,6 +14,7 @@ namespace GEOS.Models
 		/// color.
 		/// </summary>
 		private FontAttributes fontAttributes;
+		private Color color;
 		public int Id { get; set; }
 		public string Name { get; set; }
 		public Color Color

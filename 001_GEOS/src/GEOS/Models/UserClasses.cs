@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GEOS.Models.HRM;
 using Xamarin.Forms;
 
 namespace GEOS.Models
@@ -14,6 +15,58 @@ namespace GEOS.Models
         public List<User> Users { get; set; }
         public Error error { get; set; }
 	}
+
+    /// <summary>
+    /// A GEOS user. IsImpersonate is the text "true" or "false"; LinkedEmployee is null for a
+    /// user who is no employee.
+    /// </summary>
+    public class User
+    {
+        public int Id { get; set; }
+        public string UserName { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string Email { get; set; }
+        public Gender Gender { get; set; }
+        public string Plant { get; set; }
+        public string Region { get; set; }
+        public string Country { get; set; }
+        public string IsImpersonate { get; set; }
+        public LinkedEmployee LinkedEmployee { get; set; }
+        public List<AuthorizedModule> AuthorizedModules { get; set; }
+    }
+
+    /// <summary>
+    /// The employee behind a user (or behind an operator of a module).
+    /// </summary>
+    public class LinkedEmployee
+    {
+        public int Id { get; set; }
+        public string Code { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string DisplayName { get; set; }
+        public JobDescription_short JobDescription { get; set; }
+        public List<ShiftClass> Shifts { get; set; }
+    }
+
+    /// <summary>
+    /// What the app keeps of the logged user (stored as JSON under "UserInfo" and sent to the
+    /// flyout header). PhotoToOpen is the photo in Base64.
+    /// </summary>
+    public class UserInfo
+    {
+        public int LinkedEmployeeID { get; set; }
+        public string UserName { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string DisplayName { get; set; }
+        public string Email { get; set; }
+        public string Plant { get; set; }
+        public JobDescription_short JobDescription { get; set; }
+        public string PhotoToOpen { get; set; }
+        public bool IsDefaultPhoto { get; set; }
+    }
 
     /// <summary>
     /// GEOS.Models.Gender. A separate Gender type with more fields exists in GEOS.Models.TSM; which

@@ -3,7 +3,6 @@ using DevExpress.XamarinForms.Editors;
 using DevExpress.XamarinForms.Grid;
 using DevExpress.XamarinForms.Navigation;
 using GEOS.Models;
-using GEOS.Services.WebServiceClient;
 using GEOS.ViewModels;
 using System;
 using System.Linq;
@@ -15,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsPage : ContentPage
     {
         /// <summary>
@@ -24,14 +22,6 @@ namespace GEOS.Views
         /// </summary>
         private DrawerView drawer;
         private SearchBar searchBar;
-
-        public ContactsPage()
-        {
-            // Builds the whole page in code, so every binding below waits for the view model
-            // assigned on the next line before it resolves.
-            InitializeComponent();
-            BindingContext = new ContactsPageViewModel();
-        }
 
         private void InitializeComponent()
         {
@@ -186,10 +176,17 @@ namespace GEOS.Views
         /// </summary>
         private static object GetResource(string key) => Application.Current.Resources[key];
 
-        // Command Method (Event of searchBar).
-        private void SearchBar_TextChanged(object sender, TextChangedEventArgs e) => Task.Run(async () => await ((ContactsPageViewModel)BindingContext).GetEmployeesBySearch());
+        // Row builders of the lists above, from the row templates of the other pieces.
+        private object CreateCompanyItem() => CreateCompanyItemTemplate().CreateContent();
 
-        // Command Method (Event of clearFilterButton).
-        private void CloseFilterDrawer(object sender, EventArgs e) => drawer.IsDrawerOpened = false;
+        private object CreateJobTitleItem() => new EnumeratedItemTemplate().LoadDataTemplate();
+
+        private object CreateDepartmentItem() => new EnumeratedItemTemplate().LoadDataTemplate();
+
+        private object CreateLocationItem() => new CountryItemTemplate().LoadDataTemplate();
+
+        private object CreateFilterItem() => new FilterBallonTemplate { root = this }.LoadDataTemplate();
+
+        private object CreateEmployeeItem() => new EmployeeItemTemplate().LoadDataTemplate();
     }
 }

@@ -1,31 +1,16 @@
 using DevExpress.XamarinForms.Navigation;
-using GEOS.EventHandlers;
 using GEOS.Models;
-using GEOS.Resx;
 using GEOS.Services;
-using GEOS.UserControls;
 using GEOS.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
-using GEOS.PopupPages;
 
 namespace GEOS.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsPage : ContentPage
     {
-        public ContactsPage()
-        {
-            // The view model is assigned before InitializeComponent so that bindings declared in
-            // XAML resolve against it as soon as they are created. The view model also receives
-            // this page.
-            BindingContext = new ContactsPageViewModel(this);
-
-            InitializeComponent();
-        }
-
         #region Methods
 
         #region Initialization

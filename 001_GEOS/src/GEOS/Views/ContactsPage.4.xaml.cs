@@ -6,7 +6,6 @@ using GEOS.ViewModels;
 
 namespace GEOS.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views\\FlyoutPages\\ContactsPage.xaml")]
     public partial class ContactsPage : ContentPage
     {

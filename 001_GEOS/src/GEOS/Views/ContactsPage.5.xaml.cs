@@ -6,16 +6,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using GEOS.Services;
-using GEOS.Services.Api.Repositories;
 
 using GEOS.ViewModels;
-using GEOS.Controls;
-using GEOS.Models.Request;
 using GEOS.Resources;
 
 namespace GEOS.Views
 {    
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsPage : ContentPage
     {
         private sealed partial class EmployeeItemTemplate

@@ -4,7 +4,6 @@ using DevExpress.XamarinForms.Navigation;
 using GEOS.Resources;
 using GEOS.Services;
 using GEOS.ViewModels;
-using GEOS.Views.Popups;
 using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Forms;

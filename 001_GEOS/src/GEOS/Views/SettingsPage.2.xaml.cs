@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPage : ContentPage
     {
         public SettingsPage()
@@ -69,5 +68,42 @@ namespace GEOS.Views
             }
             return Application.Current.Resources[key];
         }
+
+        #region Row templates of the combo boxes
+
+        /// <summary>
+        /// Rows of the language list: flag and name.
+        /// </summary>
+        private sealed class LanguageItemTemplate
+        {
+            internal object[] parentValues;
+            internal SettingsPage root;
+
+            internal object LoadDataTemplate() => root.CreateLanguageItemTemplate().CreateContent();
+        }
+
+        /// <summary>
+        /// The chosen currency in the closed combo box: picture and code.
+        /// </summary>
+        private sealed class CurrencySelectedItemTemplate
+        {
+            internal object[] parentValues;
+            internal SettingsPage root;
+
+            internal object LoadDataTemplate() => root.CreateCurrencyItemTemplate().CreateContent();
+        }
+
+        /// <summary>
+        /// Rows of the open currency list: picture, code over name, and symbol.
+        /// </summary>
+        private sealed class CurrencyItemTemplate
+        {
+            internal object[] parentValues;
+            internal SettingsPage root;
+
+            internal object LoadDataTemplate() => root.LoadDataTemplate();
+        }
+
+        #endregion
     }
 }

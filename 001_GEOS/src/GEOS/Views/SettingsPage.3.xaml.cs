@@ -3,12 +3,12 @@ using Xamarin.Forms.Xaml;
 
 using DevExpress.XamarinForms.Scheduler;
 
-using NORBEMEX.Models;
-using NORBEMEX.ViewModels;
+using GEOS.Models;
+using GEOS.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
     public partial class SettingsPage : ContentPage
     {

@@ -1,7 +1,7 @@
-using NORBEMEX.Models;
+using GEOS.Models;
 using Xamarin.Forms;
 
-namespace NORBEMEX.Views
+namespace GEOS.Views
 {
 	public partial class SettingsPage : ContentPage
 	{
