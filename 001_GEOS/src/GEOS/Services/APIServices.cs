@@ -12,10 +12,6 @@ using GEOS.Views;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static GEOS.Models.CrmModels;
-using static GEOS.Models.StoreModels.Post;
-using static GEOS.Models.StoreModels.Put;
-using static GEOS.ViewModels.CustomCtrls.GeosAttachmentControlViewModel;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Diacritics;
@@ -55,7 +51,7 @@ namespace GEOS.Services
         {
             try
             {
-                URL = "https://api.geos-server.example/GEOS/API/";
+                URL = Environment.GetEnvironmentVariable("GEOS_API_URL") ?? "https://api.geos-server.example/GEOS/API/";
             }
             catch (Exception ex)
             {
@@ -2463,7 +2459,7 @@ namespace GEOS.Services
             }
         }
 
-        public async Task<Models.PCM.ModulesListResponse> GetModulesList(string idTemplate)
+        public async Task<Models.PCM.ModulesListResponse> GetModulesList(string idTemplate = null)
         {
             GetUrl();
 
@@ -2732,7 +2728,7 @@ namespace GEOS.Services
             }
         }
 
-        public async Task<Models.CCM.ConnectorsInfo> GetSearchOfConnectors(string reference, EnumeratedItem family, EnumeratedItem subfamily, Models.CCM.ColorClass color, EnumeratedItem gender, EnumeratedItem company, bool? isSealed, int? numberCavities, int offSet)
+        public async Task<Models.CCM.ConnectorsInfo> GetSearchOfConnectors(string reference, EnumeratedItem family = null, EnumeratedItem subfamily = null, Models.CCM.ColorClass color = null, EnumeratedItem gender = null, EnumeratedItem company = null, bool? isSealed = null, int? numberCavities = null, int offSet = 0)
         {
             GetUrl();
 
@@ -3282,7 +3278,7 @@ namespace GEOS.Services
             }
         }
 
-        public async Task<Models.CostumersResponse> GetCostumers(string plants)
+        public async Task<Models.CostumersResponse> GetCostumers(string plants = null)
         {
             GetUrl();
             string action;
@@ -3391,7 +3387,7 @@ namespace GEOS.Services
             }
         }
 
-        public async Task<Models.UserExpenses> GetExpensesOfUser(int idEmployee, int? idCurrency, string fromDate, string toDate)
+        public async Task<Models.UserExpenses> GetExpensesOfUser(int idEmployee, int? idCurrency = null, string fromDate = null, string toDate = null)
         {
             GetUrl();
             if(string.IsNullOrEmpty(fromDate))

@@ -199,7 +199,7 @@ namespace GEOS.ViewModels
         {
             try
             {
-                PhotoResponse = await api.GetPhotoEmployee(Employee.ID, mobile: true);
+                PhotoResponse = await api.GetPhotoEmployee(Employee.ID, roundedShape: true);
             }
             catch (Exception ex)
             {

@@ -126,18 +126,18 @@ namespace GEOS.ViewModels
                     await Shell.Current.GoToAsync("HRMpage?Permissions_String=" + ReplaceSpecialCharactersToSerialize(attendanceUserPermissions));
                     break;
                 case "SRM":
-                    await Shell.Current.GoToAsync(nameof(SRMpage));
+                    await Shell.Current.GoToAsync(nameof(Views.SRM.SRMpage));
                     break;
                 case "SCM":
                     await Shell.Current.GoToAsync("CCMPage");
                     break;
                 case "PCM":
-                    await Shell.Current.GoToAsync(nameof(PCMpage));
+                    await Shell.Current.GoToAsync(nameof(Views.PCM.PCMpage));
                     break;
                 case "CRM":
 
                     if (PermissionHideContent.Contains(User.Users[0].LinkedEmployee.Id))
-                        await Shell.Current.GoToAsync(nameof(CRMPage));
+                        await Shell.Current.GoToAsync(nameof(Views.CRM.CRMPage));
                     else
                         await Shell.Current.GoToAsync(nameof(UnfunctionalPage) + "?NameModule=" + moduleSelected.Acronym);
 
@@ -145,7 +145,7 @@ namespace GEOS.ViewModels
                 case "WMS":
 
                     if (PermissionHideContent.Contains(User.Users[0].LinkedEmployee.Id) || User.Users[0].LinkedEmployee.Id == 1306 || User.Users[0].LinkedEmployee.Id == 1133)
-                        await Shell.Current.GoToAsync(nameof(WMSPage));
+                        await Shell.Current.GoToAsync(nameof(Views.WMS.WMSPage));
                     else
                         await Shell.Current.GoToAsync(nameof(UnfunctionalPage) + "?NameModule=" + moduleSelected.Acronym);
 
@@ -153,7 +153,7 @@ namespace GEOS.ViewModels
                 case "TSM":
                     string userPermissions = moduleSelected.Permissions != null ? JsonConvert.SerializeObject(moduleSelected.Permissions) : "";
                     await SecureStorage.SetAsync("TSM_UserPermissions", userPermissions);
-                    await Shell.Current.GoToAsync(nameof(TSMPage));
+                    await Shell.Current.GoToAsync(nameof(Views.TSM.TSMPage));
                     break;
                 default:
                     await Shell.Current.GoToAsync(nameof(UnfunctionalPage) + "?NameModule=" + moduleSelected.Acronym);

@@ -138,7 +138,7 @@ namespace GEOS.ViewModels
         /// </summary>
         private async void OnLoginClicked()
         {
-            if (GetBusyStatus() == WebserviceStatus.Initial) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             Acr.UserDialogs.UserDialogs.Instance.ShowLoading(AppResources.ValidatingUser);
 
@@ -303,8 +303,8 @@ namespace GEOS.ViewModels
 
         private async void PerformSupportRequired()
         {
-            // Ignored while the busy status is Initial, as in the other commands.
-            if (GetBusyStatus() == WebserviceStatus.Initial) return;
+            // Ignored while the busy status is Busy, as in the other commands.
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             var uri = new Uri("https://helpdesk.example/servicedesk/customer/portal/1/create/19");
             await Browser.OpenAsync(uri, BrowserLaunchMode.SystemPreferred);

@@ -1,10 +1,7 @@
 using Acr.UserDialogs;
-using GEOS.Controls;
-using GEOS.Helpers;
 using GEOS.Models;
 using GEOS.Resources;
 using GEOS.ViewModels;
-using GEOS.Views.Menu;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -27,10 +27,10 @@ namespace GEOS.Views
             UserDialogs.Instance.Confirm(
                 new ConfirmConfig()
                 {
-                    Message = Resources.AppResources.QuitApplication,
-                    OkText = Resources.AppResources.Yes,
-                    CancelText = Resources.AppResources.No,
-                    Title = Resources.AppResources.Exit,
+                    Message = GEOS.Resources.AppResources.QuitApplication,
+                    OkText = GEOS.Resources.AppResources.Yes,
+                    CancelText = GEOS.Resources.AppResources.No,
+                    Title = GEOS.Resources.AppResources.Exit,
                     
                     OnAction = (confirmed) =>
                     {

@@ -150,9 +150,9 @@ namespace GEOS.ViewModels.Common
 
         async void PerformSaveButton()
         {
-            // Each command returns at once when GetBusyStatus reports NOTBUSY, so it runs only in
-            // the other state.
-            if (GetBusyStatus() == IsBusy.NOTBUSY)
+            // Each command returns at once while GetBusyStatus reports Busy, so a second tap is
+            // dropped.
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             // A path must be set and the placeholder replaced; otherwise the user gets the
             // no-photo alert and the popup stays open.
@@ -175,7 +175,7 @@ namespace GEOS.ViewModels.Common
         void PerformTakePicture()
         {
 
-            if (GetBusyStatus() == IsBusy.NOTBUSY)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             // The picker and every following property change run on the main thread, because both
             // the native UI and the bound properties need it.
@@ -224,7 +224,7 @@ namespace GEOS.ViewModels.Common
 
         void PerformPickImage()
         {
-            if (GetBusyStatus() == IsBusy.NOTBUSY)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -303,7 +303,7 @@ namespace GEOS.ViewModels.Common
 
         async void CropImage()
         {
-            if (GetBusyStatus() == IsBusy.NOTBUSY)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             // Cropping is offered only while a real photo is shown, not a placeholder.
             if (EditIsPermitted)
@@ -392,7 +392,7 @@ namespace GEOS.ViewModels.Common
 
         async void PerformPickFile()
         {
-            if (GetBusyStatus() == IsBusy.NOTBUSY)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             // Only PDF, Word and Excel types are offered, using UTType identifiers on iOS and MIME
             // types on Android.
