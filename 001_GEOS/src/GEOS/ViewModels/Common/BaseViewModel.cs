@@ -32,6 +32,15 @@ namespace GEOS.ViewModels.Common
 
         private string twoLetterISO;
 
+        /// <summary>
+        /// The company blue (#00509F) that the view models colouring tabs, filters and balances
+        /// set in their constructors; BlueTeltarex is the same colour under the name the search
+        /// pages use.
+        /// </summary>
+        protected Color BlueCompany;
+
+        protected Color BlueTeltarex;
+
         public BaseViewModel()
         {
         }
