@@ -8,9 +8,19 @@ namespace GEOS.Views
 {
     public partial class SettingsPage : ContentPage
     {
+        SettingsPageViewModel _vm;
+
         public SettingsPage()
         {
             InitializeComponent();
+            // The page built in code binds to this view model, as the other flyout pages do.
+            BindingContext = _vm = new SettingsPageViewModel();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _vm.OnAppearing();
         }
 
         /// <summary>
