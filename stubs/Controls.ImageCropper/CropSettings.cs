@@ -6,7 +6,8 @@ namespace Controls.ImageCropper
     {
         public enum CropShapeType
         {
-            Rectangle
+            Rectangle,
+            Square
         }
 
         public CropShapeType CropShape { get; set; }
