@@ -30,5 +30,14 @@ namespace Rg.Plugins.Popup.Pages
             get => (IPopupAnimation)GetValue(AnimationProperty);
             set => SetValue(AnimationProperty, value);
         }
+
+        /// <summary>
+        /// A popup keeps no back key by default: the platform closes it. (A page that is not
+        /// MainPage under the application would otherwise take the key as a modal pop.)
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
     }
 }
