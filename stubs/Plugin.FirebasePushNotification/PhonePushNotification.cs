@@ -1,9 +1,7 @@
 // Stands in for Plugin.FirebasePushNotification (not served here): the phone's push service. It
 // keeps the topics the app subscribed to; Deliver hands the app a notification as it arrives.
 // The phone has no notification shade, so none is ever opened from it.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Plugin.FirebasePushNotification
 {

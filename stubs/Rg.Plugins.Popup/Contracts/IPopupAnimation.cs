@@ -1,11 +1,8 @@
-// Stands in for Rg.Plugins.Popup (not served here): what a popup's animation tells about the way
-// the popup comes in and goes out.
+// Stands in for Rg.Plugins.Popup (not served here): the kind of the animations a popup page is
+// given (ScaleAnimation).
 namespace Rg.Plugins.Popup.Contracts
 {
     public interface IPopupAnimation
     {
-        uint DurationIn { get; }
-
-        uint DurationOut { get; }
     }
 }
