@@ -70,28 +70,28 @@ namespace Phone
             return true;
         }
 
-        partial void WaitingCustom(ref bool waiting);
-        partial void DescribeCustom(List<string> lines);
-        partial void AnswerCustom(string text, ref bool answered);
+        partial void WaitingMisc(ref bool waiting);
+        partial void DescribeMisc(List<string> lines);
+        partial void AnswerMisc(string text, ref bool answered);
 
         bool CustomWaiting()
         {
             var waiting = false;
-            WaitingCustom(ref waiting);
+            WaitingMisc(ref waiting);
             return waiting;
         }
 
         IEnumerable<string> CustomDescribe()
         {
             var lines = new List<string>();
-            DescribeCustom(lines);
+            DescribeMisc(lines);
             return lines;
         }
 
         bool CustomAnswer(string text)
         {
             var answered = false;
-            AnswerCustom(text, ref answered);
+            AnswerMisc(text, ref answered);
             return answered;
         }
     }

@@ -349,29 +349,29 @@ namespace Phone
                 Say("back at the first page: the app goes to the background");
         }
 
-        partial void BackOnPopupCustom(Page popup);
+        void BackOnPopup(Page popup) => BackOnPopupMisc(popup);
 
-        void BackOnPopup(Page popup) => BackOnPopupCustom(popup);
+        // Hooks for the parts of the phone that know the stand-in controls and devices:
+        // DevicesMisc.cs (popups, devices) and DevExpress.cs (the DevExpress controls).
+        partial void BackOnPopupMisc(Page popup);
+        partial void TextDx(Element e, ref string text);
+        partial void TappableDx(Element e, ref bool yes);
+        partial void TapDx(Element e, ref bool done);
+        partial void TypableDx(Element e, ref bool yes);
+        partial void TypeDx(Element e, string text);
+        partial void PickDx(Element list, object item, View view, ref bool done);
+        partial void SelectableDx(Element e, ref bool yes);
+        partial void SelectDx(Element e, string itemText, ref bool done);
+        partial void DeviceMisc(string verb, string rest, ref bool done);
 
-        // Hooks for the parts of the phone that know the stand-in controls and devices.
-        partial void CustomTextImpl(Element e, ref string text);
-        partial void CustomTappableImpl(Element e, ref bool yes);
-        partial void TapCustomImpl(Element e, ref bool done);
-        partial void CustomTypableImpl(Element e, ref bool yes);
-        partial void TypeCustomImpl(Element e, string text);
-        partial void PickCustomImpl(Element list, object item, View view, ref bool done);
-        partial void CustomSelectableImpl(Element e, ref bool yes);
-        partial void SelectCustomImpl(Element e, string itemText, ref bool done);
-        partial void DeviceImpl(string verb, string rest, ref bool done);
-
-        string CustomText(Element e) { string t = null; CustomTextImpl(e, ref t); return t; }
-        bool CustomTappable(Element e) { var y = false; CustomTappableImpl(e, ref y); return y; }
-        bool TapCustom(Element e) { var d = false; TapCustomImpl(e, ref d); return d; }
-        bool CustomTypable(Element e) { var y = false; CustomTypableImpl(e, ref y); return y; }
-        void TypeCustom(Element e, string text) => TypeCustomImpl(e, text);
-        bool PickCustom(Element list, object item, View view) { var d = false; PickCustomImpl(list, item, view, ref d); return d; }
-        bool CustomSelectable(Element e) { var y = false; CustomSelectableImpl(e, ref y); return y; }
-        bool SelectCustom(Element e, string itemText) { var d = false; SelectCustomImpl(e, itemText, ref d); return d; }
-        bool Device(string verb, string rest) { var d = false; DeviceImpl(verb, rest, ref d); return d; }
+        string CustomText(Element e) { string t = null; TextDx(e, ref t); return t; }
+        bool CustomTappable(Element e) { var y = false; TappableDx(e, ref y); return y; }
+        bool TapCustom(Element e) { var d = false; TapDx(e, ref d); return d; }
+        bool CustomTypable(Element e) { var y = false; TypableDx(e, ref y); return y; }
+        void TypeCustom(Element e, string text) => TypeDx(e, text);
+        bool PickCustom(Element list, object item, View view) { var d = false; PickDx(list, item, view, ref d); return d; }
+        bool CustomSelectable(Element e) { var y = false; SelectableDx(e, ref y); return y; }
+        bool SelectCustom(Element e, string itemText) { var d = false; SelectDx(e, itemText, ref d); return d; }
+        bool Device(string verb, string rest) { var d = false; DeviceMisc(verb, rest, ref d); return d; }
     }
 }

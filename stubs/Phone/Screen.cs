@@ -394,45 +394,49 @@ namespace Phone
             return text.ToString();
         }
 
-        // Extension points filled by the parts of the phone that know the stand-in controls.
-        partial void DescribeCustom(Element e, ref string line);
-        partial void ChildrenCustom(Element e, ref IEnumerable<Element> children);
-        partial void ItemsCustom(Element e, ref IEnumerable items);
-        partial void ItemTemplateCustom(Element e, object item, ref DataTemplate template);
-        partial void PopupsCustom(ref IEnumerable<Page> popups);
+        // Extension points filled by the parts of the phone that know the stand-in controls:
+        // DevicesMisc.cs (popups, dialogs, devices) and DevExpress.cs (the DevExpress controls).
+        partial void DescribeMisc(Element e, ref string line);
+        partial void DescribeDx(Element e, ref string line);
+        partial void ChildrenDx(Element e, ref IEnumerable<Element> children);
+        partial void ItemsDx(Element e, ref IEnumerable items);
+        partial void ItemTemplateDx(Element e, object item, ref DataTemplate template);
+        partial void PopupsMisc(ref IEnumerable<Page> popups);
 
         string CustomDescribe(Element e)
         {
             string line = null;
-            DescribeCustom(e, ref line);
+            DescribeMisc(e, ref line);
+            if (line == null)
+                DescribeDx(e, ref line);
             return line;
         }
 
         IEnumerable<Element> CustomChildren(Element e)
         {
             IEnumerable<Element> children = null;
-            ChildrenCustom(e, ref children);
+            ChildrenDx(e, ref children);
             return children;
         }
 
         IEnumerable CustomItems(Element e)
         {
             IEnumerable items = null;
-            ItemsCustom(e, ref items);
+            ItemsDx(e, ref items);
             return items;
         }
 
         DataTemplate CustomItemTemplate(Element e, object item)
         {
             DataTemplate template = null;
-            ItemTemplateCustom(e, item, ref template);
+            ItemTemplateDx(e, item, ref template);
             return template;
         }
 
         public IEnumerable<Page> Popups()
         {
             IEnumerable<Page> popups = null;
-            PopupsCustom(ref popups);
+            PopupsMisc(ref popups);
             return popups ?? Enumerable.Empty<Page>();
         }
 
