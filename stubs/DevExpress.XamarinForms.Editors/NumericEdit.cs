@@ -1,0 +1,107 @@
+// Stand-in for DevExpress.XamarinForms (not served here).
+// NumericEdit: keeps Value (null when AllowNullValue) two-way; the user types the number in an
+// Entry, and the value shows with DisplayFormat and Suffix when the entry is left.
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace DevExpress.XamarinForms.Editors
+{
+    public class NumericEdit : EditBase
+    {
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(decimal?), typeof(NumericEdit), null, BindingMode.TwoWay, propertyChanged: OnValueChanged, coerceValue: CoerceValue);
+        public static readonly BindableProperty AllowNullValueProperty = BindableProperty.Create(nameof(AllowNullValue), typeof(bool), typeof(NumericEdit), false);
+        public static readonly BindableProperty MaxDecimalDigitCountProperty = BindableProperty.Create(nameof(MaxDecimalDigitCount), typeof(int), typeof(NumericEdit), -1, propertyChanged: OnFormatChanged);
+        public static readonly BindableProperty DisplayFormatProperty = BindableProperty.Create(nameof(DisplayFormat), typeof(string), typeof(NumericEdit), null, propertyChanged: OnFormatChanged);
+        public static readonly BindableProperty SuffixProperty = BindableProperty.Create(nameof(Suffix), typeof(string), typeof(NumericEdit), null, propertyChanged: OnFormatChanged);
+        public static readonly BindableProperty AffixColorProperty = BindableProperty.Create(nameof(AffixColor), typeof(Color), typeof(NumericEdit), Color.Default);
+
+        readonly Entry entry = new Entry { Keyboard = Keyboard.Numeric };
+        bool typing;
+
+        public NumericEdit()
+        {
+            entry.SetBinding(InputView.IsReadOnlyProperty, new Binding(nameof(IsReadOnly), source: this));
+            entry.TextChanged += OnEntryTextChanged;
+            entry.Unfocused += (sender, e) => ShowValue();
+            SetValueView(entry);
+            ShowValue();
+        }
+
+        public decimal? Value { get => (decimal?)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
+        public bool AllowNullValue { get => (bool)GetValue(AllowNullValueProperty); set => SetValue(AllowNullValueProperty, value); }
+        public int MaxDecimalDigitCount { get => (int)GetValue(MaxDecimalDigitCountProperty); set => SetValue(MaxDecimalDigitCountProperty, value); }
+        public string DisplayFormat { get => (string)GetValue(DisplayFormatProperty); set => SetValue(DisplayFormatProperty, value); }
+        public string Suffix { get => (string)GetValue(SuffixProperty); set => SetValue(SuffixProperty, value); }
+        public Color AffixColor { get => (Color)GetValue(AffixColorProperty); set => SetValue(AffixColorProperty, value); }
+
+        /// <summary>The entry the user types the number into.</summary>
+        public Entry Input => entry;
+
+        public event EventHandler ValueChanged;
+
+        public override string DisplayText
+        {
+            get
+            {
+                if (Value == null)
+                    return string.Empty;
+                var text = Core.Internal.MemberPath.Format(Value.Value, DisplayFormat);
+                return string.IsNullOrEmpty(Suffix) ? text : text + " " + Suffix;
+            }
+        }
+
+        protected override void ClearValue()
+        {
+            Value = AllowNullValue ? (decimal?)null : 0m;
+        }
+
+        void OnEntryTextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (typing || entry.Text == DisplayText)
+                return;
+            var text = entry.Text;
+            if (!string.IsNullOrEmpty(Suffix) && text != null && text.EndsWith(Suffix))
+                text = text.Substring(0, text.Length - Suffix.Length);
+            typing = true;
+            try
+            {
+                if (string.IsNullOrWhiteSpace(text))
+                    ClearValue();
+                else if (decimal.TryParse(text.Trim(), NumberStyles.Number, CultureInfo.CurrentCulture, out var number))
+                    Value = number;
+            }
+            finally
+            {
+                typing = false;
+            }
+        }
+
+        void ShowValue()
+        {
+            if (!typing)
+                entry.Text = DisplayText;
+            OnDisplayTextChanged();
+        }
+
+        static object CoerceValue(BindableObject bindable, object value)
+        {
+            var edit = (NumericEdit)bindable;
+            if (value is decimal number && edit.MaxDecimalDigitCount >= 0)
+                return Math.Round(number, edit.MaxDecimalDigitCount);
+            return value;
+        }
+
+        static void OnValueChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var edit = (NumericEdit)bindable;
+            edit.ShowValue();
+            edit.ValueChanged?.Invoke(edit, EventArgs.Empty);
+        }
+
+        static void OnFormatChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            ((NumericEdit)bindable).ShowValue();
+        }
+    }
+}
