@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // ComboBoxEdit: keeps SelectedItem and SelectedIndex two-way over ItemsSource and shows the selected
-// item's text; the user picks an item by setting SelectedItem (or SelectedIndex).
+// item's text (or SelectedItemTemplate); the user picks an item by setting SelectedItem (or SelectedIndex).
 using System;
 using System.Collections;
 using Xamarin.Forms;
@@ -12,6 +12,7 @@ namespace DevExpress.XamarinForms.Editors
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ComboBoxEdit), null, BindingMode.TwoWay, propertyChanged: OnSelectedItemChanged);
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(ComboBoxEdit), -1, BindingMode.TwoWay, propertyChanged: OnSelectedIndexChanged);
         public static readonly BindableProperty ApplyItemTemplateToSelectedItemProperty = BindableProperty.Create(nameof(ApplyItemTemplateToSelectedItem), typeof(bool), typeof(ComboBoxEdit), false, propertyChanged: OnTemplateChanged);
+        public static readonly BindableProperty SelectedItemTemplateProperty = BindableProperty.Create(nameof(SelectedItemTemplate), typeof(DataTemplate), typeof(ComboBoxEdit), null, propertyChanged: OnTemplateChanged);
         public static readonly BindableProperty IsFilterEnabledProperty = BindableProperty.Create(nameof(IsFilterEnabled), typeof(bool), typeof(ComboBoxEdit), false);
         public static readonly BindableProperty FilterModeProperty = BindableProperty.Create(nameof(FilterMode), typeof(FilterMode), typeof(ComboBoxEdit), FilterMode.StartsWith);
         public static readonly BindableProperty IsDropDownIconVisibleProperty = BindableProperty.Create(nameof(IsDropDownIconVisible), typeof(bool), typeof(ComboBoxEdit), true);
@@ -29,6 +30,7 @@ namespace DevExpress.XamarinForms.Editors
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public bool ApplyItemTemplateToSelectedItem { get => (bool)GetValue(ApplyItemTemplateToSelectedItemProperty); set => SetValue(ApplyItemTemplateToSelectedItemProperty, value); }
+        public DataTemplate SelectedItemTemplate { get => (DataTemplate)GetValue(SelectedItemTemplateProperty); set => SetValue(SelectedItemTemplateProperty, value); }
         public bool IsFilterEnabled { get => (bool)GetValue(IsFilterEnabledProperty); set => SetValue(IsFilterEnabledProperty, value); }
         public FilterMode FilterMode { get => (FilterMode)GetValue(FilterModeProperty); set => SetValue(FilterModeProperty, value); }
         public bool IsDropDownIconVisible { get => (bool)GetValue(IsDropDownIconVisibleProperty); set => SetValue(IsDropDownIconVisibleProperty, value); }
@@ -51,9 +53,10 @@ namespace DevExpress.XamarinForms.Editors
         protected override void OnDisplayTextChanged()
         {
             valueLabel.Text = DisplayText;
-            if (ApplyItemTemplateToSelectedItem && ItemTemplate != null && SelectedItem != null)
+            var selectedTemplate = SelectedItemTemplate ?? (ApplyItemTemplateToSelectedItem ? ItemTemplate : null);
+            if (selectedTemplate != null && SelectedItem != null)
             {
-                var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(SelectedItem, this) : ItemTemplate;
+                var template = selectedTemplate is DataTemplateSelector selector ? selector.SelectTemplate(SelectedItem, this) : selectedTemplate;
                 if (template.CreateContent() is View view)
                 {
                     view.BindingContext = SelectedItem;

@@ -1,5 +1,6 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
-// The editors' enumerations: filter mode, icon visibility and the time format.
+// The editors' enumerations: filter mode, icon visibility, the time format and where a numeric
+// editor's up/down icons sit.
 namespace DevExpress.XamarinForms.Editors
 {
     public enum FilterMode
@@ -20,5 +21,11 @@ namespace DevExpress.XamarinForms.Editors
         Default,
         HourFormat12,
         HourFormat24
+    }
+
+    public enum UpDownIconAlignment
+    {
+        Start,
+        End
     }
 }

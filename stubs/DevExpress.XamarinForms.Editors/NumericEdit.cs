@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // NumericEdit: keeps Value (null when AllowNullValue) two-way; the user types the number in an
-// Entry, and the value shows with DisplayFormat and Suffix when the entry is left.
+// Entry (or taps the up/down icons), and the value shows with DisplayFormat and Suffix.
 using System;
 using System.Globalization;
 using Xamarin.Forms;
@@ -15,8 +15,17 @@ namespace DevExpress.XamarinForms.Editors
         public static readonly BindableProperty DisplayFormatProperty = BindableProperty.Create(nameof(DisplayFormat), typeof(string), typeof(NumericEdit), null, propertyChanged: OnFormatChanged);
         public static readonly BindableProperty SuffixProperty = BindableProperty.Create(nameof(Suffix), typeof(string), typeof(NumericEdit), null, propertyChanged: OnFormatChanged);
         public static readonly BindableProperty AffixColorProperty = BindableProperty.Create(nameof(AffixColor), typeof(Color), typeof(NumericEdit), Color.Default);
+        public static readonly BindableProperty AffixFontSizeProperty = BindableProperty.Create(nameof(AffixFontSize), typeof(double), typeof(NumericEdit), -1d);
+        public static readonly BindableProperty AffixFontAttributesProperty = BindableProperty.Create(nameof(AffixFontAttributes), typeof(FontAttributes), typeof(NumericEdit), FontAttributes.None);
+        public static readonly BindableProperty IsUpDownIconVisibleProperty = BindableProperty.Create(nameof(IsUpDownIconVisible), typeof(bool), typeof(NumericEdit), false, propertyChanged: OnUpDownChanged);
+        public static readonly BindableProperty UpDownIconAlignmentProperty = BindableProperty.Create(nameof(UpDownIconAlignment), typeof(UpDownIconAlignment), typeof(NumericEdit), UpDownIconAlignment.End, propertyChanged: OnUpDownChanged);
+        public static readonly BindableProperty UpIconColorProperty = BindableProperty.Create(nameof(UpIconColor), typeof(Color), typeof(NumericEdit), Color.Default);
+        public static readonly BindableProperty DownIconColorProperty = BindableProperty.Create(nameof(DownIconColor), typeof(Color), typeof(NumericEdit), Color.Default);
 
-        readonly Entry entry = new Entry { Keyboard = Keyboard.Numeric };
+        readonly Entry entry = new Entry { Keyboard = Keyboard.Numeric, HorizontalOptions = LayoutOptions.FillAndExpand };
+        readonly ImageButton upIcon = new ImageButton { AutomationId = "UpIcon", IsVisible = false };
+        readonly ImageButton downIcon = new ImageButton { AutomationId = "DownIcon", IsVisible = false };
+        readonly StackLayout valueLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
         bool typing;
 
         public NumericEdit()
@@ -24,7 +33,10 @@ namespace DevExpress.XamarinForms.Editors
             entry.SetBinding(InputView.IsReadOnlyProperty, new Binding(nameof(IsReadOnly), source: this));
             entry.TextChanged += OnEntryTextChanged;
             entry.Unfocused += (sender, e) => ShowValue();
-            SetValueView(entry);
+            upIcon.Clicked += (sender, e) => Step(1);
+            downIcon.Clicked += (sender, e) => Step(-1);
+            UpdateUpDown();
+            SetValueView(valueLayout);
             ShowValue();
         }
 
@@ -34,6 +46,12 @@ namespace DevExpress.XamarinForms.Editors
         public string DisplayFormat { get => (string)GetValue(DisplayFormatProperty); set => SetValue(DisplayFormatProperty, value); }
         public string Suffix { get => (string)GetValue(SuffixProperty); set => SetValue(SuffixProperty, value); }
         public Color AffixColor { get => (Color)GetValue(AffixColorProperty); set => SetValue(AffixColorProperty, value); }
+        public double AffixFontSize { get => (double)GetValue(AffixFontSizeProperty); set => SetValue(AffixFontSizeProperty, value); }
+        public FontAttributes AffixFontAttributes { get => (FontAttributes)GetValue(AffixFontAttributesProperty); set => SetValue(AffixFontAttributesProperty, value); }
+        public bool IsUpDownIconVisible { get => (bool)GetValue(IsUpDownIconVisibleProperty); set => SetValue(IsUpDownIconVisibleProperty, value); }
+        public UpDownIconAlignment UpDownIconAlignment { get => (UpDownIconAlignment)GetValue(UpDownIconAlignmentProperty); set => SetValue(UpDownIconAlignmentProperty, value); }
+        public Color UpIconColor { get => (Color)GetValue(UpIconColorProperty); set => SetValue(UpIconColorProperty, value); }
+        public Color DownIconColor { get => (Color)GetValue(DownIconColorProperty); set => SetValue(DownIconColorProperty, value); }
 
         /// <summary>The entry the user types the number into.</summary>
         public Entry Input => entry;
@@ -54,6 +72,37 @@ namespace DevExpress.XamarinForms.Editors
         protected override void ClearValue()
         {
             Value = AllowNullValue ? (decimal?)null : 0m;
+        }
+
+        /// <summary>What tapping the up (1) or down (-1) icon does.</summary>
+        public void Step(int direction)
+        {
+            if (IsReadOnly || !IsEnabled)
+                return;
+            Value = (Value ?? 0m) + direction;
+        }
+
+        void UpdateUpDown()
+        {
+            valueLayout.Children.Clear();
+            upIcon.IsVisible = downIcon.IsVisible = IsUpDownIconVisible;
+            if (UpDownIconAlignment == UpDownIconAlignment.Start)
+            {
+                valueLayout.Children.Add(downIcon);
+                valueLayout.Children.Add(upIcon);
+                valueLayout.Children.Add(entry);
+            }
+            else
+            {
+                valueLayout.Children.Add(entry);
+                valueLayout.Children.Add(downIcon);
+                valueLayout.Children.Add(upIcon);
+            }
+        }
+
+        static void OnUpDownChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            ((NumericEdit)bindable).UpdateUpDown();
         }
 
         void OnEntryTextChanged(object sender, TextChangedEventArgs e)

@@ -33,7 +33,7 @@ namespace DevExpress.XamarinForms.Navigation
 
         public bool IsAuto { get; }
 
-        public static explicit operator TabItemLength(double length)
+        public static implicit operator TabItemLength(double length)
         {
             return new TabItemLength(length);
         }
