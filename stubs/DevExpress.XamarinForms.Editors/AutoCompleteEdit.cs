@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // AutoCompleteEdit: an entry whose Text is kept two-way, with the matching suggestions listed under
-// it; tapping a suggestion puts its text in the entry and selects it.
+// it; tapping a suggestion puts its text in the entry.
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -11,7 +11,6 @@ namespace DevExpress.XamarinForms.Editors
     public class AutoCompleteEdit : ItemsEditBase
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(AutoCompleteEdit), null, BindingMode.TwoWay, propertyChanged: OnTextChanged);
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(AutoCompleteEdit), null, BindingMode.TwoWay);
         public static readonly BindableProperty SubmitIconVisibilityProperty = BindableProperty.Create(nameof(SubmitIconVisibility), typeof(IconVisibility), typeof(AutoCompleteEdit), IconVisibility.Auto);
         public static readonly BindableProperty ItemsSourceProviderProperty = BindableProperty.Create(nameof(ItemsSourceProvider), typeof(FilteredItemsSourceProvider), typeof(AutoCompleteEdit), null, propertyChanged: OnProviderChanged);
 
@@ -27,27 +26,19 @@ namespace DevExpress.XamarinForms.Editors
         }
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public IconVisibility SubmitIconVisibility { get => (IconVisibility)GetValue(SubmitIconVisibilityProperty); set => SetValue(SubmitIconVisibilityProperty, value); }
         public FilteredItemsSourceProvider ItemsSourceProvider { get => (FilteredItemsSourceProvider)GetValue(ItemsSourceProviderProperty); set => SetValue(ItemsSourceProviderProperty, value); }
 
-        /// <summary>The entry the user types into.</summary>
-        public Entry Input => entry;
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
-
         public override string DisplayText => Text ?? string.Empty;
 
-        /// <summary>What tapping a suggestion does: the item is selected and its text fills the entry.</summary>
+        /// <summary>What tapping a suggestion does: its text fills the entry.</summary>
         public void SelectSuggestion(object item)
         {
-            SelectedItem = item;
             Text = GetItemDisplayText(item);
         }
 
         protected override void ClearValue()
         {
-            SelectedItem = null;
             Text = string.Empty;
         }
 
@@ -134,7 +125,6 @@ namespace DevExpress.XamarinForms.Editors
             var edit = (AutoCompleteEdit)bindable;
             edit.OnDisplayTextChanged();
             edit.ShowSuggestions();
-            edit.TextChanged?.Invoke(edit, new TextChangedEventArgs((string)oldValue, (string)newValue));
         }
     }
 }

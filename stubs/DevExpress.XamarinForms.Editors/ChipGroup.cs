@@ -1,7 +1,6 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // ChipGroup and ChoiceChipGroup: one chip (a tappable label) per item of ItemsSource; tapping a
 // chip of a ChoiceChipGroup selects its item (SelectedItem is kept two-way).
-using System;
 using System.Collections;
 using System.Collections.Specialized;
 using Xamarin.Forms;
@@ -34,12 +33,9 @@ namespace DevExpress.XamarinForms.Editors
         public double ChipBorderThickness { get => (double)GetValue(ChipBorderThicknessProperty); set => SetValue(ChipBorderThicknessProperty, value); }
         public double ChipFontSize { get => (double)GetValue(ChipFontSizeProperty); set => SetValue(ChipFontSizeProperty, value); }
 
-        public event EventHandler<ChipEventArgs> ChipTap;
-
         /// <summary>What tapping the item's chip does.</summary>
         public virtual void TapChip(object item)
         {
-            ChipTap?.Invoke(this, new ChipEventArgs(item));
         }
 
         protected virtual bool IsChipSelected(object item) => false;
@@ -105,21 +101,10 @@ namespace DevExpress.XamarinForms.Editors
         public override void TapChip(object item)
         {
             SelectedItem = item;
-            base.TapChip(item);
         }
 
         protected override bool IsChipSelected(object item) => Equals(item, SelectedItem);
 
         protected override Color ChipSelectedTextColorOrDefault => ChipSelectedTextColor;
-    }
-
-    public class ChipEventArgs : EventArgs
-    {
-        public ChipEventArgs(object item)
-        {
-            Item = item;
-        }
-
-        public object Item { get; }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // ComboBoxEdit: keeps SelectedItem and SelectedIndex two-way over ItemsSource and shows the selected
 // item's text (or SelectedItemTemplate); the user picks an item by setting SelectedItem (or SelectedIndex).
-using System;
 using System.Collections;
 using Xamarin.Forms;
 
@@ -34,8 +33,6 @@ namespace DevExpress.XamarinForms.Editors
         public bool IsFilterEnabled { get => (bool)GetValue(IsFilterEnabledProperty); set => SetValue(IsFilterEnabledProperty, value); }
         public FilterMode FilterMode { get => (FilterMode)GetValue(FilterModeProperty); set => SetValue(FilterModeProperty, value); }
         public bool IsDropDownIconVisible { get => (bool)GetValue(IsDropDownIconVisibleProperty); set => SetValue(IsDropDownIconVisibleProperty, value); }
-
-        public event EventHandler SelectionChanged;
 
         public override string DisplayText => SelectedItem == null ? string.Empty : GetItemDisplayText(SelectedItem);
 
@@ -116,7 +113,6 @@ namespace DevExpress.XamarinForms.Editors
             var edit = (ComboBoxEdit)bindable;
             edit.SyncIndex();
             edit.OnDisplayTextChanged();
-            edit.SelectionChanged?.Invoke(edit, EventArgs.Empty);
         }
 
         static void OnSelectedIndexChanged(BindableObject bindable, object oldValue, object newValue)

@@ -28,8 +28,6 @@ namespace DevExpress.XamarinForms.Editors
         public string DisplayFormat { get => (string)GetValue(DisplayFormatProperty); set => SetValue(DisplayFormatProperty, value); }
         public bool IsDateIconVisible { get => (bool)GetValue(IsDateIconVisibleProperty); set => SetValue(IsDateIconVisibleProperty, value); }
 
-        public event EventHandler DateChanged;
-
         public override string DisplayText => Date == null
             ? string.Empty
             : Core.Internal.MemberPath.Format(Date.Value, string.IsNullOrEmpty(DisplayFormat) ? CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern : DisplayFormat);
@@ -60,9 +58,7 @@ namespace DevExpress.XamarinForms.Editors
 
         static void OnDateChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var edit = (DateEdit)bindable;
-            edit.OnDisplayTextChanged();
-            edit.DateChanged?.Invoke(edit, EventArgs.Empty);
+            ((DateEdit)bindable).OnDisplayTextChanged();
         }
 
         static void OnFormatChanged(BindableObject bindable, object oldValue, object newValue)
@@ -85,8 +81,6 @@ namespace DevExpress.XamarinForms.Editors
 
         public DateTime? Time { get => (DateTime?)GetValue(TimeProperty); set => SetValue(TimeProperty, value); }
         public TimeFormatMode TimeFormatMode { get => (TimeFormatMode)GetValue(TimeFormatModeProperty); set => SetValue(TimeFormatModeProperty, value); }
-
-        public event EventHandler TimeChanged;
 
         public override string DisplayText
         {
@@ -119,9 +113,7 @@ namespace DevExpress.XamarinForms.Editors
 
         static void OnTimeChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var edit = (TimeEdit)bindable;
-            edit.OnDisplayTextChanged();
-            edit.TimeChanged?.Invoke(edit, EventArgs.Empty);
+            ((TimeEdit)bindable).OnDisplayTextChanged();
         }
 
         static void OnFormatChanged(BindableObject bindable, object oldValue, object newValue)

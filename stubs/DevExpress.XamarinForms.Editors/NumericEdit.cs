@@ -53,11 +53,6 @@ namespace DevExpress.XamarinForms.Editors
         public Color UpIconColor { get => (Color)GetValue(UpIconColorProperty); set => SetValue(UpIconColorProperty, value); }
         public Color DownIconColor { get => (Color)GetValue(DownIconColorProperty); set => SetValue(DownIconColorProperty, value); }
 
-        /// <summary>The entry the user types the number into.</summary>
-        public Entry Input => entry;
-
-        public event EventHandler ValueChanged;
-
         public override string DisplayText
         {
             get
@@ -143,9 +138,7 @@ namespace DevExpress.XamarinForms.Editors
 
         static void OnValueChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var edit = (NumericEdit)bindable;
-            edit.ShowValue();
-            edit.ValueChanged?.Invoke(edit, EventArgs.Empty);
+            ((NumericEdit)bindable).ShowValue();
         }
 
         static void OnFormatChanged(BindableObject bindable, object oldValue, object newValue)

@@ -1,7 +1,6 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // TextEditBase and the text editors (TextEdit, PasswordEdit, MultilineEdit): Text is kept two-way
 // and shown in an Entry (an Editor for MultilineEdit) that the user types into.
-using System;
 using Xamarin.Forms;
 
 namespace DevExpress.XamarinForms.Editors
@@ -10,9 +9,11 @@ namespace DevExpress.XamarinForms.Editors
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextEditBase), null, BindingMode.TwoWay, propertyChanged: OnTextChanged);
 
+        readonly InputView input;
+
         protected TextEditBase(InputView input)
         {
-            Input = input;
+            this.input = input;
             input.SetBinding(InputView.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this));
             input.SetBinding(InputView.IsReadOnlyProperty, new Binding(nameof(IsReadOnly), source: this));
             input.SetBinding(InputView.TextColorProperty, new Binding(nameof(TextColor), source: this));
@@ -20,11 +21,6 @@ namespace DevExpress.XamarinForms.Editors
         }
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-
-        /// <summary>The entry the user types into; typing there sets Text.</summary>
-        public InputView Input { get; }
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
 
         public override string DisplayText => Text ?? string.Empty;
 
@@ -36,17 +32,15 @@ namespace DevExpress.XamarinForms.Editors
         protected override void OnDisplayTextChanged()
         {
             base.OnDisplayTextChanged();
-            if (Input is Entry entry)
+            if (input is Entry entry)
                 entry.Placeholder = PlaceholderText;
-            else if (Input is Editor editor)
+            else if (input is Editor editor)
                 editor.Placeholder = PlaceholderText;
         }
 
         static void OnTextChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var edit = (TextEditBase)bindable;
-            edit.OnDisplayTextChanged();
-            edit.TextChanged?.Invoke(edit, new TextChangedEventArgs((string)oldValue, (string)newValue));
+            ((TextEditBase)bindable).OnDisplayTextChanged();
         }
     }
 

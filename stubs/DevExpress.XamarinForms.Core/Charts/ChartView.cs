@@ -31,13 +31,10 @@ namespace DevExpress.XamarinForms.Charts
     /// <summary>The point a colorizer colours.</summary>
     public class ColoredPointInfo
     {
-        internal ColoredPointInfo(object argument, double value)
+        internal ColoredPointInfo(double value)
         {
-            Argument = argument;
             Value = value;
         }
-
-        public object Argument { get; }
 
         public double Value { get; }
     }
@@ -85,7 +82,7 @@ namespace DevExpress.XamarinForms.Charts
                 foreach (var point in series.Data?.GetPoints() ?? new List<KeyValuePair<object, double>>())
                 {
                     var color = series is BarSeries bars && bars.PointColorizer != null
-                        ? bars.PointColorizer.GetColor(new ColoredPointInfo(point.Key, point.Value))
+                        ? bars.PointColorizer.GetColor(new ColoredPointInfo(point.Value))
                         : Color.Default;
                     points.Children.Add(new Label
                     {

@@ -115,27 +115,18 @@ namespace DevExpress.XamarinForms.DataGrid
     /// <summary>What a template cell is bound to: the row's item and the column's value in it.</summary>
     public class CellData
     {
-        internal CellData(object item, int rowHandle, GridColumn column, object value)
+        internal CellData(object item, GridColumn column, object value)
         {
             Item = item;
-            RowHandle = rowHandle;
-            Column = column;
-            FieldName = column?.FieldName;
             Value = value;
             DisplayText = column?.GetDisplayText(value) ?? string.Empty;
         }
 
         public object Item { get; }
 
-        public int RowHandle { get; }
-
-        public GridColumn Column { get; }
-
-        public string FieldName { get; }
-
         public object Value { get; }
 
-        public string DisplayText { get; }
+        internal string DisplayText { get; }
     }
 
     /// <summary>What a group caption is bound to: the grouped column and the group's value.</summary>
@@ -143,18 +134,12 @@ namespace DevExpress.XamarinForms.DataGrid
     {
         internal GroupRowData(GridColumn column, object value, string displayText)
         {
-            Column = column;
-            FieldName = column.FieldName;
             Value = value;
             DisplayText = displayText;
         }
 
-        public GridColumn Column { get; }
-
-        public string FieldName { get; }
-
         public object Value { get; }
 
-        public string DisplayText { get; }
+        internal string DisplayText { get; }
     }
 }

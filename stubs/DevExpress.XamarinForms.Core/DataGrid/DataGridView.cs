@@ -1,7 +1,7 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // DataGridView: a header row of captions and one row per ItemsSource item, grouped by the grouped
-// column under a caption from GroupCaptionTemplate. Tapping a cell selects its row and raises Tap;
-// a double tap raises DoubleTap. Both carry the item, the row handle and the column's field name.
+// column under a caption from GroupCaptionTemplate. A double tap on a cell raises DoubleTap with the
+// item, the row handle and the column's field name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +18,6 @@ namespace DevExpress.XamarinForms.DataGrid
     public class DataGridView : ContentView
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(object), typeof(DataGridView), null, propertyChanged: OnItemsSourceChanged);
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(DataGridView), null, BindingMode.TwoWay);
         public static readonly BindableProperty GroupCaptionTemplateProperty = BindableProperty.Create(nameof(GroupCaptionTemplate), typeof(DataTemplate), typeof(DataGridView), null, propertyChanged: OnLayoutChanged);
         public static readonly BindableProperty CellStyleProperty = BindableProperty.Create(nameof(CellStyle), typeof(CellStyle), typeof(DataGridView), null, propertyChanged: OnLayoutChanged);
         public static readonly BindableProperty ColumnHeaderStyleProperty = BindableProperty.Create(nameof(ColumnHeaderStyle), typeof(ColumnHeaderStyle), typeof(DataGridView), null, propertyChanged: OnLayoutChanged);
@@ -50,7 +49,6 @@ namespace DevExpress.XamarinForms.DataGrid
         public IList<GridColumn> Columns { get; }
 
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
-        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public DataTemplate GroupCaptionTemplate { get => (DataTemplate)GetValue(GroupCaptionTemplateProperty); set => SetValue(GroupCaptionTemplateProperty, value); }
         public CellStyle CellStyle { get => (CellStyle)GetValue(CellStyleProperty); set => SetValue(CellStyleProperty, value); }
         public ColumnHeaderStyle ColumnHeaderStyle { get => (ColumnHeaderStyle)GetValue(ColumnHeaderStyleProperty); set => SetValue(ColumnHeaderStyleProperty, value); }
@@ -60,15 +58,10 @@ namespace DevExpress.XamarinForms.DataGrid
         public bool ShowFilterIcon { get => (bool)GetValue(ShowFilterIconProperty); set => SetValue(ShowFilterIconProperty, value); }
         public bool AllowInitiallySelectedRow { get => (bool)GetValue(AllowInitiallySelectedRowProperty); set => SetValue(AllowInitiallySelectedRowProperty, value); }
 
-        public event EventHandler<DataGridGestureEventArgs> Tap;
-
         public event EventHandler<DataGridGestureEventArgs> DoubleTap;
 
-        /// <summary>The number of data rows.</summary>
-        public int RowCount => items.Count;
-
         /// <summary>The item of a row (its handle is its index among the rows), or null.</summary>
-        public object GetItem(int rowHandle)
+        object GetItem(int rowHandle)
         {
             return rowHandle >= 0 && rowHandle < items.Count ? items[rowHandle] : null;
         }
@@ -81,16 +74,6 @@ namespace DevExpress.XamarinForms.DataGrid
             var column = Columns.FirstOrDefault(c => c.FieldName == fieldName);
             var value = MemberPath.GetValue(item, fieldName);
             return column != null ? column.GetDisplayText(value) : MemberPath.Format(value, null);
-        }
-
-        /// <summary>What a tap on a cell does: the row is selected and Tap is raised.</summary>
-        public void TapCell(int rowHandle, string fieldName)
-        {
-            var item = GetItem(rowHandle);
-            if (item == null)
-                return;
-            SelectedItem = item;
-            Tap?.Invoke(this, new DataGridGestureEventArgs(item, rowHandle, fieldName));
         }
 
         /// <summary>What a double tap on a cell does: DoubleTap is raised.</summary>
@@ -180,10 +163,9 @@ namespace DevExpress.XamarinForms.DataGrid
                 row.HeightRequest = RowHeight;
             foreach (var column in columns)
             {
-                var cell = new CellData(item, handle, column, MemberPath.GetValue(item, column.FieldName));
+                var cell = new CellData(item, column, MemberPath.GetValue(item, column.FieldName));
                 var view = column.CreateCellView(cell, CellStyle);
                 var fieldName = column.FieldName;
-                view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => TapCell(handle, fieldName)) });
                 view.GestureRecognizers.Add(new TapGestureRecognizer { NumberOfTapsRequired = 2, Command = new Command(() => DoubleTapCell(handle, fieldName)) });
                 row.Children.Add(view);
             }

@@ -23,15 +23,15 @@ namespace DevExpress.XamarinForms.Navigation
             IsAuto = auto;
         }
 
-        public static TabItemLength Star => new TabItemLength(true, false);
+        internal static TabItemLength Star => new TabItemLength(true, false);
 
-        public static TabItemLength Auto => new TabItemLength(false, true);
+        internal static TabItemLength Auto => new TabItemLength(false, true);
 
-        public double Length { get; }
+        internal double Length { get; }
 
-        public bool IsStar { get; }
+        internal bool IsStar { get; }
 
-        public bool IsAuto { get; }
+        internal bool IsAuto { get; }
 
         public static implicit operator TabItemLength(double length)
         {

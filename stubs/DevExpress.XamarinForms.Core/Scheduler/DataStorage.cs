@@ -93,8 +93,7 @@ namespace DevExpress.XamarinForms.Scheduler
                     End = end < start ? start : end,
                     Subject = MemberPath.GetText(MemberPath.GetValue(source, mappings.Subject), null),
                     Description = MemberPath.GetText(MemberPath.GetValue(source, mappings.Description), null),
-                    LabelId = ToInt(MemberPath.GetValue(source, mappings.LabelId)),
-                    SourceObject = source
+                    LabelId = ToInt(MemberPath.GetValue(source, mappings.LabelId))
                 };
             }
         }
@@ -182,8 +181,5 @@ namespace DevExpress.XamarinForms.Scheduler
         public string Description { get; set; }
 
         public int LabelId { get; set; }
-
-        /// <summary>The AppointmentsSource item the appointment was made from.</summary>
-        public object SourceObject { get; internal set; }
     }
 }

@@ -57,7 +57,7 @@ namespace DevExpress.XamarinForms.Scheduler
                 return;
             foreach (var appointment in DataStorage.GetAppointments(month, month.AddMonths(1)))
             {
-                var model = new AppointmentViewModel(appointment)
+                var model = new AppointmentViewModel
                 {
                     BackgroundColor = DataStorage.GetLabelColor(appointment.LabelId),
                     TextColor = AppointmentStyle?.TextStyle?.Color ?? Color.Default,
@@ -135,14 +135,11 @@ namespace DevExpress.XamarinForms.Scheduler
     /// <summary>How one appointment shows; a customizer may change it.</summary>
     public class AppointmentViewModel
     {
-        internal AppointmentViewModel(AppointmentItem appointment)
+        internal AppointmentViewModel()
         {
-            Appointment = appointment;
         }
 
-        public AppointmentItem Appointment { get; }
-
-        public Color BackgroundColor { get; set; }
+        internal Color BackgroundColor { get; set; }
 
         public Color TextColor { get; set; }
 
