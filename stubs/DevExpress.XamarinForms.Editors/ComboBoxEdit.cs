@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
-// ComboBoxEdit: keeps SelectedItem and SelectedIndex two-way over ItemsSource and shows the selected
-// item's text (or SelectedItemTemplate); the user picks an item by setting SelectedItem (or SelectedIndex).
+// ComboBoxEdit: keeps SelectedItem and SelectedIndex two-way over ItemsSource and shows the
+// selected item's text (or its SelectedItemTemplate); the user picks an item by setting
+// SelectedItem (or SelectedIndex).
 using System.Collections;
 using Xamarin.Forms;
 
