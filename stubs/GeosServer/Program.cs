@@ -1,6 +1,6 @@
 // Stand-in for the company's ERP backend that GEOS talks to (not available here): the REST paths
 // that APIServices calls under /GEOS/API/, served from made-up data kept in memory, loaded at
-// start from seed.json beside this program.
+// start from the seed/*.json files beside this program.
 using System.Text.Json.Nodes;
 
 namespace GeosServer
@@ -8,13 +8,13 @@ namespace GeosServer
     public static class Server
     {
         // Builds the server on a loopback address; port 0 takes a free one.
-        public static WebApplication Build(string url = "http://127.0.0.1:0", string seedPath = null)
+        public static WebApplication Build(string url = "http://127.0.0.1:0", string seedFolder = null)
         {
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
             var app = builder.Build();
-            var store = new Store(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            var store = new Store(seedFolder ?? Path.Combine(AppContext.BaseDirectory, "seed"));
             app.Use(async (context, next) =>
             {
                 // Every call carries the app's fixed Basic credentials.
@@ -31,9 +31,9 @@ namespace GeosServer
             return app;
         }
 
-        public static async Task<WebApplication> StartAsync(string url = "http://127.0.0.1:0", string seedPath = null)
+        public static async Task<WebApplication> StartAsync(string url = "http://127.0.0.1:0", string seedFolder = null)
         {
-            var app = Build(url, seedPath);
+            var app = Build(url, seedFolder);
             await app.StartAsync();
             return app;
         }

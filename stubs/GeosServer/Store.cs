@@ -1,4 +1,4 @@
-// Stand-in for the ERP backend: its data, in memory, as the seed file gives it at start.
+// Stand-in for the ERP backend: its data, in memory, as the seed files give it at start.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -8,9 +8,14 @@ namespace GeosServer
     {
         readonly JsonObject data;
 
-        public Store(string seedPath)
+        // Every .json file of the seed folder; their collections are joined by name.
+        public Store(string seedFolder)
         {
-            data = JsonNode.Parse(File.ReadAllText(seedPath)).AsObject();
+            data = new JsonObject();
+            foreach (var file in Directory.GetFiles(seedFolder, "*.json").OrderBy(f => f))
+                foreach (var (name, items) in JsonNode.Parse(File.ReadAllText(file)).AsObject().ToList())
+                    foreach (var item in items.AsArray().ToList())
+                        this[name].Add(Copy(item));
         }
 
         public object Lock { get; } = new object();
