@@ -61,7 +61,7 @@ namespace GEOS.Models.TSM
     /// <summary>
     /// One component of a drawing. The fields after Extra are set by the app.
     /// </summary>
-    public class TSM_Component
+    public partial class TSM_Component
     {
         public string Name { get; set; }
         public string Quantity { get; set; }

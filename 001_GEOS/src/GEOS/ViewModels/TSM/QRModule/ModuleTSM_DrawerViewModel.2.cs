@@ -27,7 +27,7 @@ namespace GEOS.ViewModels.TSM.QRModule
 {
     [QueryProperty("Plant", "Plant")]
     [QueryProperty("SerialNumber", "SerialNumber")]
-    public class ModuleTSM_DrawerViewModel : BaseViewModel
+    public partial class ModuleTSM_DrawerViewModel : BaseViewModel
     {
         #region --Attributes--
 

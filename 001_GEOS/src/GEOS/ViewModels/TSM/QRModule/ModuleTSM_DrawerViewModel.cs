@@ -1,6 +1,5 @@
 using GEOS.Models;
 using GEOS.Models.TSM;
-using GEOS.ViewModels.MaintenanceModule;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
@@ -10,7 +9,7 @@ namespace GEOS.ViewModels.TSM.QRModule
     /// Holds one component per category plus the full drawing list. The row template finds this
     /// type by ancestor binding context to reach the tap command.
     /// </summary>
-    public class ModuleTSM_DrawerViewModel : BaseViewModel
+    public partial class ModuleTSM_DrawerViewModel : BaseViewModel
     {
         #region [- VARIABLES -]
 

@@ -23,7 +23,7 @@ using GEOS.Views;
 
 namespace GEOS.ViewModels.TSM.Services
 {
-    public class ServicesManagerViewModel : BaseViewModel
+    public partial class ServicesManagerViewModel : BaseViewModel
     {
         APIServices api;
         CompaniesModel CompaniesResponse;
