@@ -1,8 +1,8 @@
-using NORBEMEX.ViewModels.TSM;
+using GEOS.ViewModels.TSM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.TSM
+namespace GEOS.Views.TSM
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSMPage : ContentPage

@@ -1,13 +1,13 @@
 using DevExpress.XamarinForms.Editors;
 using FFImageLoading.Forms;
-using NORBEMEX.Models;
+using GEOS.Models;
 using PinchZoomImage;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.TSM.Reports
+namespace GEOS.Views.TSM.Reports
 {
     public partial class TSM_EditReportPage : ContentPage
     {

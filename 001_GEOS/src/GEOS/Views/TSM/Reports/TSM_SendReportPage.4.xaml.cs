@@ -1,15 +1,15 @@
 using DevExpress.XamarinForms.Editors;
 using DevExpress.XamarinForms.Popup;
-using NORBEMEX.Models;
-using NORBEMEX.Resources;
-using NORBEMEX.ViewModels.TSM.Reports;
+using GEOS.Models;
+using GEOS.Resources;
+using GEOS.ViewModels.TSM.Reports;
 using SignaturePad.Forms;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.TSM.Reports
+namespace GEOS.Views.TSM.Reports
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_SendReportPage : ContentPage

@@ -1,14 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.Services;
-using NORBEMEX.ViewModels.Timesheet;
-using NORBEMEX.Mobile;
-using NORBEMEX.IService;
-using NORBEMEX.Views.TSM.Assistances;
-using NORBEMEX.Views.TSM.Orders;
-using NORBEMEX.ViewModels.TSM.Services;
+using GEOS.Services;
+using GEOS.ViewModels.TSM.Services;
 
-namespace NORBEMEX.Views.TSM.Services
+namespace GEOS.Views.TSM.Services
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddSparePartPage : ContentPage

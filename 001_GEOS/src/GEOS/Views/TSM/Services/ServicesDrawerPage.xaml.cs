@@ -1,11 +1,11 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.ViewModels.TSM.Services;
+using GEOS.ViewModels.TSM.Services;
 using System;
-using NORBEMEX.Models;
+using GEOS.Models;
 using DevExpress.XamarinForms.Navigation;
 
-namespace NORBEMEX.Views.TSM.Services
+namespace GEOS.Views.TSM.Services
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
 
