@@ -6,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_AddReportPage : ContentPage
     {
-        public TSM_AddReportPage()
-        {
-            InitializeComponent();
-        }
-
         private sealed partial class ServiceItemTemplate
         {
             internal object LoadDataTemplate()

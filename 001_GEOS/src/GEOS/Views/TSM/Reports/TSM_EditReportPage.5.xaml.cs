@@ -7,14 +7,8 @@ using ViewModel = GEOS.ViewModels.TSM.Reports.TSM_EditReportViewModel;
 
 namespace GEOS.Views.TSM.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_EditReportPage : ContentPage
     {
-        public TSM_EditReportPage()
-        {
-            InitializeComponent();
-        }
-
         private sealed partial class WorkLogItemTemplate
         {
             /// <summary>

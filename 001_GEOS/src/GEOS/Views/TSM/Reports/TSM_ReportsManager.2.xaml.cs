@@ -11,14 +11,8 @@ using GEOS.Views.TSM.Reports.Pop_ups;
 
 namespace GEOS.Views.TSM.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_ReportsManager : ContentPage
     {
-        public TSM_ReportsManager()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole page in code in place of XAML; bindings resolve against whatever
         /// BindingContext is later assigned.

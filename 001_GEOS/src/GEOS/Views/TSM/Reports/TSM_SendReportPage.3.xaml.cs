@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_SendReportPage : ContentPage
     {
 

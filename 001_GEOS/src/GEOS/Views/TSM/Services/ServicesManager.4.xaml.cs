@@ -13,31 +13,8 @@ using GEOS.ViewModels.TSM.Services;
 
 namespace GEOS.Views.TSM.Services
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServicesManager : ContentPage
     {
-        private DataTemplate CreateDropDownItemTemplate()
-        {
-            // The factory runs once per realized row, so each row gets its own grid and label.
-            return new DataTemplate(() =>
-            {
-                var grid = new Grid
-                {
-                    RowDefinitions = { new RowDefinition { Height = GridLength.Auto } }
-                };
-
-                var label = new Label
-                {
-                    FontSize = GetResourceDouble("dropDownItemFontSize"),
-                    Padding = new Thickness(10)
-                };
-                label.SetBinding(Label.TextProperty, "Namel18N");
-                grid.Children.Add(label);
-
-                return grid;
-            });
-        }
-
         private DataTemplate CreateCompanyItemTemplate()
         {
             // The image binds to CountryISO2, so that property must resolve to an image source for

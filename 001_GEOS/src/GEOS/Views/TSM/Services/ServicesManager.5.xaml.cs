@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.Services
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServicesManager : ContentPage
     {
         /// <summary>

@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DrawingInfo : ContentView
 	{
 		private SearchBar searchBar;

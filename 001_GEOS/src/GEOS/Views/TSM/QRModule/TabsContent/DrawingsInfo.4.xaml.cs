@@ -4,25 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DrawingInfo : ContentView
     {
-        public DrawingInfo()
-        {
-            InitializeComponent();
-        }
-
-        /// <summary>
-        /// Looks in this view's own resources first, then falls back to the application resources;
-        /// a key found in neither makes the indexer throw.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            return Application.Current.Resources[key];
-        }
-
         private DataTemplate CreateComponentTemplate()
         {
             return new DataTemplate(() =>

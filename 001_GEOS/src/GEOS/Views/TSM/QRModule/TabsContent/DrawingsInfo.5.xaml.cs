@@ -7,14 +7,8 @@ using DevExpress.XamarinForms.Editors;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DrawingInfo : ContentView
     {
-        public DrawingInfo()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the row template: a bold name label on the left and a checkbox pushed to the
         /// right, both bound to the row's binding context. The factory runs once per created cell,

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TrackingsInfo : ContentView
     {
         public TrackingsInfo()

@@ -7,7 +7,6 @@ using Xamarin.Essentials;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	[XamlFilePath("Views\\TSM\\QRModule\\TabsContent\\TrackingsInfo.xaml")]
 	public partial class TrackingsInfo : ContentView
 	{

@@ -5,13 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TrackingsInfo : ContentView
     {
-        public TrackingsInfo()
-        {
-        }
-
         /// <summary>
         /// Builds one tracking entry: a status marker and a vertical connector in the 30-unit left
         /// column, with the stage name and its details on the right.

@@ -23,7 +23,6 @@ using GEOS.Models;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TrackingsInfo : ContentView
     {
         /// <summary>

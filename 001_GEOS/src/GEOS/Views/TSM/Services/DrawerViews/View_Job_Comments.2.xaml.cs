@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.Services.DrawerViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Job_Comments : ContentView, INotifyPropertyChanged
     {
         private DrawerView drawer_changeLogFilter;

@@ -9,7 +9,6 @@ using DevExpress.XamarinForms.Editors;
 
 namespace GEOS.Views.TSM.Services.DrawerViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Job_Comments : ContentView, INotifyPropertyChanged
     {
         /// <summary>

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.Services.DrawerViews
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class View_Job_Comments : ContentView, INotifyPropertyChanged
 	{
 		private DataTemplate CreateEnumeratedItemTemplate()
