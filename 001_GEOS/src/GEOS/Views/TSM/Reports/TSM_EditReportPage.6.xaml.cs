@@ -1,7 +1,6 @@
 using DevExpress.XamarinForms.Editors;
 using FFImageLoading.Forms;
 using GEOS.Models;
-using PinchZoomImage;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
@@ -124,7 +123,7 @@ namespace GEOS.Views.TSM.Reports
             requesterEdit.SetBinding(EditBase.LabelTextProperty, Translate("Requester"));
             requesterEdit.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedRequester");
             requesterEdit.SetBinding(ItemsEditBase.ItemsSourceProperty, "RequestersList");
-            requesterEdit.ItemTemplate = new DataTemplate(CreateRequesterItem);
+            requesterEdit.ItemTemplate = FirstEnumeratedItemTemplate;
             formLayout.Children.Add(requesterEdit);
 
             // Contact
@@ -132,7 +131,7 @@ namespace GEOS.Views.TSM.Reports
             contactEdit.SetBinding(EditBase.LabelTextProperty, Translate("Contact"));
             contactEdit.SetBinding(ItemsEditBase.ItemsSourceProperty, "ContactsList");
             contactEdit.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedContact");
-            contactEdit.ItemTemplate = new DataTemplate(CreateContactItem);
+            contactEdit.ItemTemplate = SecondEnumeratedItemTemplate;
             formLayout.Children.Add(contactEdit);
 
             // Services
@@ -142,7 +141,7 @@ namespace GEOS.Views.TSM.Reports
             servicesHeader.Children.Add(CreateCountBadge("ServicesCount"));
             servicesHeader.Children.Add(CreateExpandArrow());
             formLayout.Children.Add(CreateSectionFrame(servicesHeader,
-                CreateSectionContent("ServicesList", new DataTemplate(CreateServiceItem))));
+                CreateSectionContent("ServicesList", LoadDataTemplate())));
 
             // Working times
             var workTimesHeader = CreateSectionHeader();
@@ -168,7 +167,7 @@ namespace GEOS.Views.TSM.Reports
             Grid.SetColumn(totalTimeLabel, 1);
             workTimesHeader.Children.Add(totalTimeLabel);
             formLayout.Children.Add(CreateSectionFrame(workTimesHeader,
-                CreateSectionContent("WorkLogsList", new DataTemplate(CreateWorkLogItem))));
+                CreateSectionContent("WorkLogsList", new DataTemplate(new WorkLogItemTemplate().LoadDataTemplate))));
 
             // Parts
             var partsHeader = CreateSectionHeader();
@@ -325,6 +324,82 @@ namespace GEOS.Views.TSM.Reports
                     Content = content
                 }
             };
+        }
+
+        /// <summary>
+        /// One row of the parts list: the article image, its reference over its description, and
+        /// the quantity in a round badge.
+        /// </summary>
+        private static object CreatePartItem()
+        {
+            var grid = new Grid
+            {
+                Padding = new Thickness(0, 5),
+                RowSpacing = 2.5,
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = 75 },
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Auto }
+                },
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = 0.5 }
+                }
+            };
+
+            var image = new CachedImage
+            {
+                LoadingPlaceholder = "empty.jpg",
+                Aspect = Aspect.AspectFit,
+                VerticalOptions = LayoutOptions.Center
+            };
+            image.SetBinding(CachedImage.SourceProperty, new Binding("ImageSource", targetNullValue: "empty.jpg"));
+            Grid.SetRowSpan(image, 3);
+            grid.Children.Add(image);
+
+            var referenceLabel = new Label
+            {
+                FontSize = (double)Application.Current.Resources["fontBoxes"],
+                FontAttributes = FontAttributes.Bold
+            };
+            referenceLabel.SetBinding(Label.TextProperty, "Reference");
+            Grid.SetColumn(referenceLabel, 1);
+            grid.Children.Add(referenceLabel);
+
+            var descriptionLabel = new Label { VerticalOptions = LayoutOptions.Center };
+            descriptionLabel.SetBinding(Label.TextProperty, "DescriptionTranslated");
+            Grid.SetColumn(descriptionLabel, 1);
+            Grid.SetRow(descriptionLabel, 1);
+            grid.Children.Add(descriptionLabel);
+
+            var quantityBadge = new Grid
+            {
+                WidthRequest = 25,
+                HeightRequest = 25,
+                VerticalOptions = LayoutOptions.Center
+            };
+            quantityBadge.Children.Add(new BoxView { BackgroundColor = PrimaryColor, CornerRadius = 12.5 });
+            var quantityLabel = new Label
+            {
+                TextColor = Color.White,
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+            quantityLabel.SetBinding(Label.TextProperty, "Quantity");
+            quantityBadge.Children.Add(quantityLabel);
+            Grid.SetColumn(quantityBadge, 2);
+            Grid.SetRowSpan(quantityBadge, 2);
+            grid.Children.Add(quantityBadge);
+
+            var separator = new BoxView { BackgroundColor = Color.LightGray };
+            Grid.SetRow(separator, 2);
+            Grid.SetColumnSpan(separator, 3);
+            grid.Children.Add(separator);
+
+            return grid;
         }
     }
 }

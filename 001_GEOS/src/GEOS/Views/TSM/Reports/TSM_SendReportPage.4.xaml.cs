@@ -13,6 +13,8 @@ namespace GEOS.Views.TSM.Reports
 {
     public partial class TSM_SendReportPage : ContentPage
     {
+        private SignaturePadView signature;
+
         /// <summary>
         /// Builds the page in code; every string path binds against the BindingContext, and the pad
         /// is kept in the signature field for the Save button's handler.
@@ -63,13 +65,7 @@ namespace GEOS.Views.TSM.Reports
 
             var attendeesLayout = new StackLayout();
             attendeesLayout.SetBinding(BindableLayout.ItemsSourceProperty, "AttendeesToSend");
-            var attendeeTemplate = new DataTemplate();
-            var attendeeTemplateLoader = new ep
-            {
-                parentValues = new object[] { attendeeTemplate, attendeesLayout, contentLayout, scroll, mainLayout, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)attendeeTemplate).LoadTemplate = attendeeTemplateLoader.LoadDataTemplate;
+            var attendeeTemplate = new DataTemplate(LoadDataTemplate);
             BindableLayout.SetItemTemplate(attendeesLayout, attendeeTemplate);
             contentLayout.Children.Add(attendeesLayout);
 
