@@ -244,12 +244,25 @@ namespace GEOS.Models.TSM
         /// A path or name for the icon that corresponds to Success.
         /// </summary>
         public string SuccessImage { get; set; }
+        public Color BackGroundColor { get; set; }
 
         //Extra Added
         public string OpenDateToDisplay { get; set; }
         public string StartDateToDisplay { get; set; }
         public string CloseDateToDisplay { get; set; }
         
+    }
+    #endregion
+
+    #region Feature Class
+    /// <summary>
+    /// One feature of a module, as a translated name and its value.
+    /// </summary>
+    public class Feature
+    {
+        public Dictionary<string, string> NameI18N { get; set; }
+        public string NameTranslated { get; set; }
+        public string Value { get; set; }
     }
     #endregion
 
@@ -287,6 +300,28 @@ namespace GEOS.Models.TSM
         public ImageSource PhotoToDisplay { get; set; }
     }
 
+
+    public class LinkedEmployee
+    {
+        public string Code { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string DisplayName { get; set; }
+    }
+
+    /// <summary>
+    /// A shipping address. ZipCode_City is built by the app from Zipcode and City.
+    /// </summary>
+    public class Address
+    {
+        public string Street { get; set; }
+        public string Zipcode { get; set; }
+        public string City { get; set; }
+        public ShippingCountry Country { get; set; }
+
+        // Extra
+        public string ZipCode_City { get; set; }
+    }
 
     /// <summary>
     /// Flag holds text naming the flag image for Iso2.

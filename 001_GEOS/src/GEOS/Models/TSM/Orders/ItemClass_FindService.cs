@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static GEOS.Models.TSM.Orders.Attachment;
 
 namespace GEOS.Models.TSM.Orders
 {

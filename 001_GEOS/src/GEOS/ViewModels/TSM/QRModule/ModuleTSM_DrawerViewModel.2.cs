@@ -127,6 +127,24 @@ namespace GEOS.ViewModels.TSM.QRModule
 
         FontAttributes _componentsTabFont;
 
+        Color BlueCompany;
+
+        Color _summaryTabColor;
+
+        Color _productionTabColor;
+
+        Color _summaryTextColor;
+
+        Color _productionTextColor;
+
+        Color _articlesTabColor;
+
+        Color _componentsTabColor;
+
+        Color _articlesTextTabColor;
+
+        Color _componentsTextTabColor;
+
         #endregion
 
         #region --Get/Set--

@@ -1,5 +1,6 @@
 using GEOS.Models;
 using GEOS.Models.TSM;
+using GEOS.ViewModels.Common;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
