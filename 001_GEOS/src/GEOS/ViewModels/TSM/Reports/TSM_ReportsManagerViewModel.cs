@@ -309,7 +309,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         async void PerformSearchCountry()
         {
-            if (GetBusyStatus() == BusyStatus.Busy)
+            if (GetBusyStatus() == 0)
                 return;
 
             if (SelectedCountry == null)
@@ -499,7 +499,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformCancelButton()
         {
-            if (GetBusyStatus() == BusyStatus.Busy)
+            if (GetBusyStatus() == 0)
                 return;
 
             IsExpanded = false;
@@ -507,7 +507,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         async void PerformReportClicked(int id)
         {
-            if (GetBusyStatus() == BusyStatus.Busy)
+            if (GetBusyStatus() == 0)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
@@ -524,7 +524,7 @@ namespace GEOS.ViewModels.TSM.Reports
         }
         async void PerformNewReportButton()
         {
-            if (GetBusyStatus() == BusyStatus.Busy)
+            if (GetBusyStatus() == 0)
                 return;
 
             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", "Tiene sentido darle a un nuevo informe desde aqui? Pues, es q no tenemos los servicios selecionados, tendremos q pasar todos q estan en draft? ", "Ok");

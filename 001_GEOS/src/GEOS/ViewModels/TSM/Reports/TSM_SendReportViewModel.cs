@@ -437,7 +437,7 @@ namespace GEOS.ViewModels.TSM.Reports
         /// </summary>
         private async void PerformSendReportButton()
         {
-            if (GetBusyStatus() == true)
+            if (GetBusyStatus() != 0)
             {
                 bool Success = true;
                 if (await ValidationBeforeSend())
@@ -586,7 +586,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformShowContacts()
         {
-            if (GetBusyStatus() == true)
+            if (GetBusyStatus() != 0)
             {
                 UserDialogs.Instance.ActionSheet(new ActionSheetConfig()
                    .SetTitle(AppResources.ChooseType)
@@ -675,7 +675,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformCustomerTapped(CostumerITEM contact)
         {
-            if (GetBusyStatus() == true)
+            if (GetBusyStatus() != 0)
             {
                 UserDialogs.Instance.Confirm(new ConfirmConfig()
                 {
@@ -712,7 +712,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformRemoveContact(AttendeePersonInfo contact)
         {
-            if (GetBusyStatus() == true)
+            if (GetBusyStatus() != 0)
             {
                 UserDialogs.Instance.Confirm(new ConfirmConfig()
                 {
@@ -733,7 +733,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformClosePopContacts()
         {
-            if (GetBusyStatus() == true)
+            if (GetBusyStatus() != 0)
             {
                 _ = PopupNavigation.Instance.PopAsync(true);
             }

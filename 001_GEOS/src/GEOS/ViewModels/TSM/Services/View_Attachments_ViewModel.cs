@@ -135,7 +135,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async Task PostAttachment(AttachmentITEM att)
         {
-            if (GetBusyStatus() == false)
+            if (GetBusyStatus() == 0)
             {
                 return;
             }
@@ -190,7 +190,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformButtonNewClicked()
         {
-            if (GetBusyStatus() == false)
+            if (GetBusyStatus() == 0)
             {
                 return;
             }
@@ -217,7 +217,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformAttachmentClicked(AttachmentITEM attachment)
         {
-            if (GetBusyStatus() == false)
+            if (GetBusyStatus() == 0)
             {
                 return;
             }
@@ -250,7 +250,7 @@ namespace GEOS.ViewModels.TSM.Services
         
         private void PerformRemoveAttachment(AttachmentITEM attachment)
         {
-            if (GetBusyStatus() == false)
+            if (GetBusyStatus() == 0)
             {
                 return;
             }
@@ -275,7 +275,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async Task RemoveAttachmentFromService(AttachmentITEM attachment)
         {
-            if (GetBusyStatus() == false)
+            if (GetBusyStatus() == 0)
             {
                 return;
             }
@@ -330,7 +330,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async Task LoadAndOpenPDF(AttachmentITEM document)
         {
-            if (GetBusyStatus() == false)
+            if (GetBusyStatus() == 0)
             {
                 return;
             }

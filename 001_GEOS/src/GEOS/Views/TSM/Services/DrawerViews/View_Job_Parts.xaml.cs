@@ -231,7 +231,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
         {
             // Navigation and the edit popup open only while BaseViewModel reports Free. Taps while
             // busy are ignored.
-            if (BaseViewModel.GetBusyStatus() == ViewModels.Common.BusyStatus.Free)
+            if (BaseViewModel.GetBusyStatus() != 0)
             {
                 // Plant and PartNumber are inserted without escaping, so a value containing & or =
                 // would split the query.
@@ -248,7 +248,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
 
         private async void PerformPartClicked(Models.TSM.Orders.Parts_FindService part)
         {
-            if (BaseViewModel.GetBusyStatus() == ViewModels.Common.BusyStatus.Free)
+            if (BaseViewModel.GetBusyStatus() != 0)
             {
                 var partSelectedPopUp = new GEOS.Views.Controls.PopUps.PopUp_EditPart(part, Plant);
 

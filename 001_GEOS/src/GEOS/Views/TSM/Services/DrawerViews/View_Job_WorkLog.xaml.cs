@@ -254,9 +254,9 @@ namespace GEOS.Views.TSM.Services.DrawerViews
 
         async void PerformWorkLogTapped(WorkLogToDisplay workLog)
         {
-            // Taps are handled only when GetBusyStatus returns true; otherwise the tap is dropped
+            // Taps are handled only when GetBusyStatus returns non-zero; otherwise the tap is dropped
             // with no feedback.
-            if (!BaseViewModel.GetBusyStatus()) { return; }
+            if (BaseViewModel.GetBusyStatus() == 0) { return; }
 
             // Only entries created by the signed-in user open for editing; taps on other people's
             // entries do nothing.
@@ -279,7 +279,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
         
         private async void ButtonNew_Clicked(object sender, EventArgs e)
         {
-            if (!BaseViewModel.GetBusyStatus()) { return; }
+            if (BaseViewModel.GetBusyStatus() == 0) { return; }
 
             await Shell.Current.GoToAsync($"AddWorkLogPage?Plant={Plant}&Code={Code}");
         }
