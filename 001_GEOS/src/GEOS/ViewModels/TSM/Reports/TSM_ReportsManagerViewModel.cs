@@ -20,9 +20,7 @@ using GEOS.Models.TSM;
 using GEOS.Models.TSM.Orders;
 using Newtonsoft.Json;
 using GEOS.Views.TSM.Reports;
-using GEOS.Models.EUR;
 using Xamarin.Forms.Xaml;
-using GEOS.Models.TSM.LabBack;
 
 namespace GEOS.ViewModels.TSM.Reports
 {

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using GEOS.Models;
 using GEOS.Models.TSM.Orders;
-using GEOS.Pages;
 using GEOS.Resources;
 using GEOS.Services;
 using GEOS.ViewModels.Common;

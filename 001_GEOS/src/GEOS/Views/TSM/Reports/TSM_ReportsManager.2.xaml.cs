@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Extensions;
 using DevExpress.XamarinForms.Editors;
-using GEOS.Resx;
 using Xamarin.Essentials;
 using GEOS.Models;
 using GEOS.Models.TSM.Reports;

@@ -1,10 +1,6 @@
 using GEOS.Models;
 using GEOS.Services;
 using GEOS.ViewModels;
-using GEOS.ViewModels.LoadInfo;
-using GEOS.ViewModels.TSMViewModels.Reports;
-using GEOS.Views.MobilePopUps;
-using GEOS.Views.MobilePopUps.DynamicEnums;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,5 @@
 using FFImageLoading.Forms;
-using GEOS.Helpers;
-using GEOS.Helpers.EmailHelper;
 using GEOS.ViewModels;
-using GEOS.ViewModels.Profile;
 using GEOS.ViewModels.TSM.Reports;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;

@@ -1,12 +1,10 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using GEOS.CustomClasses;
 using Xamarin.Essentials;
 using GEOS.ViewModels.TSM.Reports;
 using GEOS.Services;
 using Acr.UserDialogs;
-using GEOS.Resx;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 
 

@@ -1,10 +1,5 @@
 using GEOS.Models;
-using GEOS.Models.HRM.Job;
 using GEOS.Models.TSM.Orders;
-using GEOS.Resources.Localization;
-using GEOS.Resources.Values;
-using GEOS.ViewCellTemplates.TSM.Services;
-using GEOS.ViewModels.TSM.Orders;
 using GEOS.ViewModels.TSM.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

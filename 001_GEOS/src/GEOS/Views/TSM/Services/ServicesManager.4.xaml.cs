@@ -7,8 +7,6 @@ using ZXing.Mobile;
 using DevExpress.XamarinForms.Navigation;
 using GEOS.Models;
 using GEOS.Models.TSM.Orders;
-using GEOS.Utilities;
-using GEOS.Models.TSM.Clients;
 using GEOS.ViewModels.TSM.Services;
 
 namespace GEOS.Views.TSM.Services

@@ -4,14 +4,10 @@ using Xamarin.Forms.Xaml;
 using GEOS.Models;
 using GEOS.Services;
 using GEOS.ViewModels.TSM.Services;
-using GEOS.CustomHandlers;
-using GEOS.Helpers;
-using GEOS.Views.TSM.Services.Popups;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.Effects;
 using DevExpress.XamarinForms.Core.Internal;
-using static GEOS.Services.TSMService;
 using DevExpress.XamarinForms.DataGrid;
 
 namespace GEOS.Views.TSM.Services

@@ -4,7 +4,6 @@ using DevExpress.XamarinForms.Scheduler;
 using FFImageLoading.Forms;
 using GEOS.Models.TSM;
 using GEOS.Services;
-using GEOS.Services.TSM;
 using GEOS.ViewModels.TSM.QRModule;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Extensions;

@@ -1,4 +1,3 @@
-using GEOS.Resources.Localizations;
 using GEOS.ViewModels.TSM.QRModule;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,24 +1,16 @@
-using GEOS.Interfaces.TSM;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GEOS.Models.TSM;
-using GEOS.Services.TSM;
 using Xamarin.Essentials;
-using GEOS.Helpers;
 using Acr.UserDialogs;
 using System.Security.Cryptography;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
 using Rg.Plugins.Popup.Services;
-using GEOS.Models.EngineModels;
-using GEOS.Views.TSM.Shared.PopUps;
-using GEOS.Views.TSM.QRModule.Popups;
 using DevExpress.XamarinForms.Scheduler;
-using GEOS.Services.EngineServices;
 using GEOS.Services;
-using GEOS.Enums;
 using GEOS.Models;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent

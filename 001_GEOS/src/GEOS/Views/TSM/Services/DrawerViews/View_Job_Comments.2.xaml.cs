@@ -1,6 +1,5 @@
 using DevExpress.XamarinForms.Editors;
 using DevExpress.XamarinForms.Navigation;
-using GEOS.Common;
 using GEOS.Models;
 using GEOS.ViewModels.TSM.Services;
 using System.ComponentModel;

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
 using System.Web;
-using GEOS.Helpers;
 using System.ComponentModel;
 using Rg.Plugins.Popup.Services;
 using Font = Xamarin.Forms.Font;
