@@ -620,7 +620,7 @@ namespace GEOS.ViewModels.TSM.Reports
             {
                 try
                 {
-                    AllEmployees = await api.GetEmployees(null, null, onlyActive: true);
+                    AllEmployees = await api.GetEmployees(null, null, true);
                 }
                 catch (Exception ex)
                 {

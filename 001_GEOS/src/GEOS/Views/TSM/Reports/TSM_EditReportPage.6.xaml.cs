@@ -24,7 +24,7 @@ namespace GEOS.Views.TSM.Reports
         /// </summary>
         private void InitializeComponent()
         {
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             var backButtonBehavior = new BackButtonBehavior();
             if (Device.RuntimePlatform == Device.iOS)
@@ -356,7 +356,7 @@ namespace GEOS.Views.TSM.Reports
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center
             };
-            image.SetBinding(CachedImage.SourceProperty, new Binding("ImageSource", targetNullValue: "empty.jpg"));
+            image.SetBinding(CachedImage.SourceProperty, new Binding("ImageSource") { TargetNullValue = "empty.jpg" });
             Grid.SetRowSpan(image, 3);
             grid.Children.Add(image);
 
