@@ -10,6 +10,8 @@ namespace GEOS.Views.TSM.Reports
     {
         private sealed partial class ServiceItemTemplate
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid

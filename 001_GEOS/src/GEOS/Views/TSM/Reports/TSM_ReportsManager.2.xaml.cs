@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 using GEOS.Models;
 using GEOS.Models.TSM.Reports;
 using GEOS.ViewModels.TSM.Reports;
-using GEOS.Views.TSM.Reports.Pop_ups;
 
 namespace GEOS.Views.TSM.Reports
 {
@@ -91,7 +90,7 @@ namespace GEOS.Views.TSM.Reports
             var countryCombo = new ComboBoxEdit
             {
                 ApplyItemTemplateToSelectedItem = true,
-                ItemTemplate = new DataTemplate(LoadCountryItemTemplate)
+                ItemTemplate = CreateEnumeratedItemTemplate()
             };
             countryCombo.SetBinding(EditBase.LabelTextProperty, Translate("Country"));
             countryCombo.SetBinding(ItemsEditBase.ItemsSourceProperty, "CountriesList_ToSearch");
@@ -187,7 +186,7 @@ namespace GEOS.Views.TSM.Reports
             // Reports list
             var reportsList = new CollectionView
             {
-                ItemTemplate = new DataTemplate(LoadReportItemTemplate)
+                ItemTemplate = new DataTemplate(new en { parentValues = new object[] { this } }.LoadDataTemplate)
             };
             reportsList.SetBinding(ItemsView.ItemsSourceProperty, "ReportsToDisplay");
 

@@ -9,6 +9,8 @@ namespace GEOS.Views.TSM.Reports {
     public partial class TSM_ReportsManager : ContentPage {
         
         private sealed partial class en {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one report card with four rows: status badge, group line, services line and
             /// separator. It has three columns: code, details, and date or work-log creators. A new
@@ -159,16 +161,7 @@ namespace GEOS.Views.TSM.Reports {
                 };
                 workLogsImages.SetBinding(ItemsView.ItemsSourceProperty, new Binding("WorkLogsImages"));
 
-                DataTemplate workLogsTemplate = new DataTemplate();
-                eo workLogsTemplateLoader = new eo();
-                // The nested loader sees this card's elements first and then the outer chain. So a
-                // resource lookup from a work-log image tries the innermost element first and
-                // reaches the application last.
-                workLogsTemplateLoader.parentValues = new object[] { workLogsTemplate, workLogsImages, workLogsGrid, reportGrid }
-                    .Concat(parentValues).ToArray();
-                workLogsTemplateLoader.root = root;
-                ((IDataTemplate)workLogsTemplate).LoadTemplate = workLogsTemplateLoader.LoadDataTemplate;
-                workLogsImages.ItemTemplate = workLogsTemplate;
+                workLogsImages.ItemTemplate = CreateWorkLogImageTemplate();
                 workLogsGrid.Children.Add(workLogsImages);
 
                 Grid moreCreatorsGrid = new Grid();

@@ -8,6 +8,8 @@ namespace GEOS.Views.TSM.Services {
     public partial class ServicesManager : ContentPage {
 
         private sealed partial class ServiceDataTemplate {
+            internal object[] parentValues;
+
 
             /// <summary>
             /// Builds one list row: a checkbox column (Auto) beside the tappable content (Star).

@@ -244,7 +244,7 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
 				Margin = new Thickness(0, 2.5, 0, 2.5)
 			};
 			filtersFlex.SetBinding(BindableLayout.ItemsSourceProperty, "FiltersList");
-			BindableLayout.SetItemTemplate(filtersFlex, new DataTemplate(CreateFilterTemplate));
+			BindableLayout.SetItemTemplate(filtersFlex, CreateFilterBallonTemplate());
 			filtersScroll.Content = filtersFlex;
 			searchGrid.Children.Add(filtersScroll);
 
@@ -252,7 +252,7 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
 
 			var partsCollection = new CollectionView { Margin = new Thickness(10, 0, 10, 0) };
 			partsCollection.SetBinding(ItemsView.ItemsSourceProperty, "DrawingParts_toDisplay");
-			partsCollection.ItemTemplate = new DataTemplate(CreateDrawingPartTemplate);
+			partsCollection.ItemTemplate = new DataTemplate(LoadDrawingPartTemplate);
 			articlesContent.Children.Add(partsCollection);
 
 			var partsCountLabel = new Label
@@ -273,7 +273,7 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
 
 			var componentsCollection = new CollectionView { Margin = new Thickness(10, 0, 10, 0) };
 			componentsCollection.SetBinding(ItemsView.ItemsSourceProperty, "Module.Drawing.Components");
-			componentsCollection.ItemTemplate = new DataTemplate(CreateComponentTemplate);
+			componentsCollection.ItemTemplate = CreateComponentTemplate();
 			componentsContent.Children.Add(componentsCollection);
 
 			var componentsCountLabel = new Label
@@ -344,7 +344,7 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
 			categoriesList.SetBinding(ListView.ItemsSourceProperty, "CategoriesList");
 			categoriesList.ItemSelected += categoriesList_ItemSelected;
 			categoriesList.SetValue(CornerRadiusEffect.CornerRadiusProperty, new CornerRadius(20));
-			categoriesList.ItemTemplate = new DataTemplate(CreateCategoryTemplate);
+			categoriesList.ItemTemplate = LoadDataTemplate();
 			popupContent.Children.Add(categoriesList);
 
 			var applyButton = new Button

@@ -20,16 +20,16 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
             {
                 Label NameLabel = new Label()
                 {
-                    FontSize = (double)Resources["fontBoxes"]
+                    FontSize = (double)FindStaticResource("fontBoxes")
                 };
                 NameLabel.SetBinding(Label.TextProperty, "Name");
                 NameLabel.VerticalOptions = LayoutOptions.Center;
                 NameLabel.HorizontalOptions = LayoutOptions.StartAndExpand;
                 // Sets the font size again from the same "fontBoxes" resource as the initializer;
                 // the cast there throws if the resource is not a double.
-                NameLabel.SetValue(Label.FontSizeProperty, Resources["fontBoxes"]);
+                NameLabel.SetValue(Label.FontSizeProperty, FindStaticResource("fontBoxes"));
                 NameLabel.SetValue(Label.FontAttributesProperty, FontAttributes.Bold);
-                NameLabel.SetValue(Label.TextColorProperty, Resources["TextBoxsColor"]);
+                NameLabel.SetValue(Label.TextColorProperty, FindStaticResource("TextBoxsColor"));
 
 
                 StackLayout Layout = new StackLayout();

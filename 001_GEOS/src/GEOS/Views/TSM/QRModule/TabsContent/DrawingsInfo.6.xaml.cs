@@ -1,12 +1,12 @@
 /// <summary>
 /// Класс, отвечающий информацию о чертежах ТСМ
 /// </summary>
-using NORBEMEX.Models;
-using NORBEMEX.ViewModels.TSM.QRModule;
+using GEOS.Models;
+using GEOS.ViewModels.TSM.QRModule;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 
-namespace NORBEMEX.Views.TSM.QRModule.TabsContent {
+namespace GEOS.Views.TSM.QRModule.TabsContent {
     public partial class DrawingInfo : ContentView {
         private static DataTemplate CreateFilterBallonTemplate() {
             return new DataTemplate(() => {
