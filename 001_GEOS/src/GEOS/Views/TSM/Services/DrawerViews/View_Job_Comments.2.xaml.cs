@@ -53,7 +53,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
             var userCombo = new ComboBoxEdit
             {
                 ApplyItemTemplateToSelectedItem = true,
-                ItemTemplate = new DataTemplate(CreateUserItemView)
+                ItemTemplate = CreateEnumeratedItemTemplate()
             };
             userCombo.SetBinding(ItemsEditBase.ItemsSourceProperty, "UsersList");
             userCombo.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedUser");
@@ -95,7 +95,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
                 JustifyContent = FlexJustify.Start
             };
             filtersFlex.SetBinding(BindableLayout.ItemsSourceProperty, "FiltersList");
-            BindableLayout.SetItemTemplate(filtersFlex, new DataTemplate(CreateFilterItemView));
+            BindableLayout.SetItemTemplate(filtersFlex, CreateFilterBallonTemplate());
 
             var filtersScroll = new ScrollView
             {
@@ -104,7 +104,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
                 Content = filtersFlex
             };
 
-            var commentsCollection = new CollectionView { ItemTemplate = new DataTemplate(CreateCommentItemView) };
+            var commentsCollection = new CollectionView { ItemTemplate = new DataTemplate(new dj { parentValues = new object[] { this } }.LoadDataTemplate) };
             commentsCollection.SetBinding(ItemsView.ItemsSourceProperty, "CommentsToDisplay");
 
             var commentsLayout = new StackLayout { Padding = new Thickness(10, 10, 10, 0) };

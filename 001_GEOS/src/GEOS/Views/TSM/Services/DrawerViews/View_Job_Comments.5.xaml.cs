@@ -1,4 +1,4 @@
-namespace NORBEMEX.Views.TSM.Services.DrawerViews {
+namespace GEOS.Views.TSM.Services.DrawerViews {
     using System;
     using System.ComponentModel;
     using Xamarin.Forms;
@@ -7,6 +7,8 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
     
     public partial class View_Job_Comments : global::Xamarin.Forms.ContentView, System.ComponentModel.INotifyPropertyChanged {
         private sealed partial class dj {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one comment row and returns its root grid. The binding context is expected to
             /// be a CommentToDisplay, and the long-press command is looked up on the nearest
@@ -18,44 +20,44 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 // This type must match the view model type the comments screen's ancestors carry.
                 // If no ancestor has this type, the long-press command binding resolves to nothing
                 // and long-press does nothing.
-                var viewModelType = typeof(global::NORBEMEX.ViewModels.TSM.Services.View_Comments_ViewModel);
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(viewModelType, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 107, 29);
+                var viewModelType = typeof(global::GEOS.ViewModels.TSM.Services.View_Comments_ViewModel);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(viewModelType, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 107, 29);
                 var relativeSource = new global::Xamarin.Forms.Xaml.RelativeSourceExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(relativeSource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 107, 29);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(relativeSource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 107, 29);
                 var longPressCommandBinding = new global::Xamarin.Forms.Xaml.BindingExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(longPressCommandBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 107, 29);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(longPressCommandBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 107, 29);
                 var longPressParameterBinding = new global::Xamarin.Forms.Xaml.BindingExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(longPressParameterBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 108, 29);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(longPressParameterBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 108, 29);
                 var avatarColorResource = new global::Xamarin.Forms.Xaml.StaticResourceExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(avatarColorResource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 111, 68);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(avatarColorResource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 111, 68);
                 var avatarBackground = new global::Xamarin.Forms.BoxView();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(avatarBackground, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 111, 42);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(avatarBackground, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 111, 42);
                 var creatorPhotoBinding = new global::Xamarin.Forms.Xaml.BindingExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorPhotoBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 112, 57);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorPhotoBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 112, 57);
                 var creatorPhoto = new global::FFImageLoading.Forms.CachedImage();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorPhoto, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 112, 42);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorPhoto, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 112, 42);
                 var avatarGrid = new global::Xamarin.Forms.Grid();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(avatarGrid, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 110, 38);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(avatarGrid, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 110, 38);
                 var creatorNameBinding = new global::Xamarin.Forms.Xaml.BindingExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 117, 60);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 117, 60);
                 var creatorNameFontResource = new global::Xamarin.Forms.Xaml.StaticResourceExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameFontResource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 117, 89);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameFontResource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 117, 89);
                 var creatorNameColorResource = new global::Xamarin.Forms.Xaml.StaticResourceExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameColorResource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 117, 127);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameColorResource, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 117, 127);
                 var creatorNameLabel = new global::Xamarin.Forms.Label();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameLabel, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 117, 38);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(creatorNameLabel, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 117, 38);
                 var dateBinding = new global::Xamarin.Forms.Xaml.BindingExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(dateBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 119, 60);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(dateBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 119, 60);
                 var dateLabel = new global::Xamarin.Forms.Label();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(dateLabel, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 119, 38);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(dateLabel, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 119, 38);
                 var commentBubble = new global::Xamarin.Forms.BoxView();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(commentBubble, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 121, 38);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(commentBubble, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 121, 38);
                 var commentBinding = new global::Xamarin.Forms.Xaml.BindingExtension();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(commentBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 125, 34);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(commentBinding, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 125, 34);
                 var commentLabel = new global::Xamarin.Forms.Label();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(commentLabel, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 124, 38);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(commentLabel, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 124, 38);
                 var main = new global::Xamarin.Forms.Grid();
-                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(main, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "NORBEMEX", global::System.UriKind.RelativeOrAbsolute), 106, 34);
+                global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(main, new global::System.Uri("Views\\TSM\\Services\\DrawerViews\\View_Job_Comments.xaml" + ";assembly=" + "GEOS", global::System.UriKind.RelativeOrAbsolute), 106, 34);
                 // The name scope is attached to this row's root, not to the page. It is passed to
                 // every resource lookup below, so names stay local to a single row.
                 var nameScope = new global::Xamarin.Forms.Internals.NameScope();
@@ -82,7 +84,7 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 // The path "." means the whole CommentToDisplay is passed, not one of its
                 // properties. The getter returns the context as it is, even when it is null.
                 longPressParameterBinding.Path = ".";
-                longPressParameterBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::NORBEMEX.Models.CommentToDisplay, global::NORBEMEX.Models.CommentToDisplay>((global::NORBEMEX.Models.CommentToDisplay s) => new global::System.ValueTuple<global::NORBEMEX.Models.CommentToDisplay, bool>(s, true), null, null);
+                longPressParameterBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::GEOS.Models.CommentToDisplay, global::GEOS.Models.CommentToDisplay>((global::GEOS.Models.CommentToDisplay s) => new global::System.ValueTuple<global::GEOS.Models.CommentToDisplay, bool>(s, true), null, null);
                 var longPressParameter = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>) longPressParameterBinding).ProvideValue(null);
                 main.SetBinding(global::Xamarin.CommunityToolkit.Effects.TouchEffect.LongPressCommandParameterProperty, longPressParameter);
                 // The avatar spans the name row and the comment row. It is pinned to the top, so a
@@ -118,11 +120,11 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 avatarColorNamespaces.Add("", "http://xamarin.com/schemas/2014/forms");
                 avatarColorNamespaces.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
                 avatarColorNamespaces.Add("xct", "http://xamarin.com/schemas/2020/toolkit");
-                avatarColorNamespaces.Add("globalModels", "clr-namespace:NORBEMEX.Models");
+                avatarColorNamespaces.Add("globalModels", "clr-namespace:GEOS.Models");
                 avatarColorNamespaces.Add("ff", "clr-namespace:FFImageLoading.Forms;assembly=FFImageLoading.Forms");
                 avatarColorNamespaces.Add("dxe", "http://schemas.devexpress.com/xamarin/2014/forms/editors");
                 avatarColorNamespaces.Add("dxn", "http://schemas.devexpress.com/xamarin/2014/forms/navigation");
-                avatarColorNamespaces.Add("viewmodel", "clr-namespace:NORBEMEX.ViewModels.TSM.Services");
+                avatarColorNamespaces.Add("viewmodel", "clr-namespace:GEOS.ViewModels.TSM.Services");
                 avatarColorNamespaces.Add("ios", "clr-namespace:Xamarin.Forms.PlatformConfiguration.iOSSpecific;assembly=Xamarin.Forms.Core");
                 avatarColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(avatarColorNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.dj)).Assembly));
                 // The position given here is only used to report errors against the view file.
@@ -136,7 +138,7 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 // The getter returns "no value" for a null context, and the setter ignores a null
                 // context. A row that is not yet bound therefore shows the loading placeholder
                 // rather than throwing.
-                creatorPhotoBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::NORBEMEX.Models.CommentToDisplay, global::Xamarin.Forms.ImageSource>((global::NORBEMEX.Models.CommentToDisplay s) => s != null ? new global::System.ValueTuple<global::Xamarin.Forms.ImageSource, bool>(s.CreatorPhoto, true) : default(global::System.ValueTuple<global::Xamarin.Forms.ImageSource, bool>), (global::NORBEMEX.Models.CommentToDisplay s, global::Xamarin.Forms.ImageSource v) => {if (s != null) s.CreatorPhoto = v;}, new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, object>, string>(s => s, "CreatorPhoto") });
+                creatorPhotoBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::GEOS.Models.CommentToDisplay, global::Xamarin.Forms.ImageSource>((global::GEOS.Models.CommentToDisplay s) => s != null ? new global::System.ValueTuple<global::Xamarin.Forms.ImageSource, bool>(s.CreatorPhoto, true) : default(global::System.ValueTuple<global::Xamarin.Forms.ImageSource, bool>), (global::GEOS.Models.CommentToDisplay s, global::Xamarin.Forms.ImageSource v) => {if (s != null) s.CreatorPhoto = v;}, new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, object>, string>(s => s, "CreatorPhoto") });
                 var creatorPhotoSource = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>) creatorPhotoBinding).ProvideValue(null);
                 creatorPhoto.SetBinding(global::FFImageLoading.Forms.CachedImage.SourceProperty, creatorPhotoSource);
                 // The placeholder is shown while the photo is loading. AspectFit keeps the whole
@@ -147,7 +149,7 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 main.Children.Add(avatarGrid);
                 creatorNameLabel.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 1);
                 creatorNameBinding.Path = "CreatorName";
-                creatorNameBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::NORBEMEX.Models.CommentToDisplay, System.String>((global::NORBEMEX.Models.CommentToDisplay s) => s != null ? new global::System.ValueTuple<System.String, bool>(s.CreatorName, true) : default(global::System.ValueTuple<System.String, bool>), (global::NORBEMEX.Models.CommentToDisplay s, System.String v) => {if (s != null) s.CreatorName = v;}, new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, object>, string>(s => s, "CreatorName") });
+                creatorNameBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::GEOS.Models.CommentToDisplay, System.String>((global::GEOS.Models.CommentToDisplay s) => s != null ? new global::System.ValueTuple<System.String, bool>(s.CreatorName, true) : default(global::System.ValueTuple<System.String, bool>), (global::GEOS.Models.CommentToDisplay s, System.String v) => {if (s != null) s.CreatorName = v;}, new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, object>, string>(s => s, "CreatorName") });
                 var creatorNameText = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>) creatorNameBinding).ProvideValue(null);
                 creatorNameLabel.SetBinding(global::Xamarin.Forms.Label.TextProperty, creatorNameText);
                 // "fontBoxes" must hold a double. The cast to double throws if the resource is
@@ -167,11 +169,11 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 fontSizeNamespaces.Add("", "http://xamarin.com/schemas/2014/forms");
                 fontSizeNamespaces.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
                 fontSizeNamespaces.Add("xct", "http://xamarin.com/schemas/2020/toolkit");
-                fontSizeNamespaces.Add("globalModels", "clr-namespace:NORBEMEX.Models");
+                fontSizeNamespaces.Add("globalModels", "clr-namespace:GEOS.Models");
                 fontSizeNamespaces.Add("ff", "clr-namespace:FFImageLoading.Forms;assembly=FFImageLoading.Forms");
                 fontSizeNamespaces.Add("dxe", "http://schemas.devexpress.com/xamarin/2014/forms/editors");
                 fontSizeNamespaces.Add("dxn", "http://schemas.devexpress.com/xamarin/2014/forms/navigation");
-                fontSizeNamespaces.Add("viewmodel", "clr-namespace:NORBEMEX.ViewModels.TSM.Services");
+                fontSizeNamespaces.Add("viewmodel", "clr-namespace:GEOS.ViewModels.TSM.Services");
                 fontSizeNamespaces.Add("ios", "clr-namespace:Xamarin.Forms.PlatformConfiguration.iOSSpecific;assembly=Xamarin.Forms.Core");
                 fontSizeProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(fontSizeNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.dj)).Assembly));
                 fontSizeProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(117, 89)));
@@ -192,11 +194,11 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 textColorNamespaces.Add("", "http://xamarin.com/schemas/2014/forms");
                 textColorNamespaces.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
                 textColorNamespaces.Add("xct", "http://xamarin.com/schemas/2020/toolkit");
-                textColorNamespaces.Add("globalModels", "clr-namespace:NORBEMEX.Models");
+                textColorNamespaces.Add("globalModels", "clr-namespace:GEOS.Models");
                 textColorNamespaces.Add("ff", "clr-namespace:FFImageLoading.Forms;assembly=FFImageLoading.Forms");
                 textColorNamespaces.Add("dxe", "http://schemas.devexpress.com/xamarin/2014/forms/editors");
                 textColorNamespaces.Add("dxn", "http://schemas.devexpress.com/xamarin/2014/forms/navigation");
-                textColorNamespaces.Add("viewmodel", "clr-namespace:NORBEMEX.ViewModels.TSM.Services");
+                textColorNamespaces.Add("viewmodel", "clr-namespace:GEOS.ViewModels.TSM.Services");
                 textColorNamespaces.Add("ios", "clr-namespace:Xamarin.Forms.PlatformConfiguration.iOSSpecific;assembly=Xamarin.Forms.Core");
                 textColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(textColorNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.dj)).Assembly));
                 textColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(117, 127)));
@@ -208,7 +210,7 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 dateBinding.Path = "DateToDisplay";
                 // Unlike the name and photo bindings, this getter reports a value even for a null
                 // context. A null comment yields a null string, which shows as an empty label.
-                dateBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::NORBEMEX.Models.CommentToDisplay, System.String>((global::NORBEMEX.Models.CommentToDisplay s) => new global::System.ValueTuple<System.String, bool>(s?.DateToDisplay, true), (global::NORBEMEX.Models.CommentToDisplay s, System.String v) => {if (s != null) s.DateToDisplay = v;}, new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, object>, string>(s => s, "DateToDisplay") });;
+                dateBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::GEOS.Models.CommentToDisplay, System.String>((global::GEOS.Models.CommentToDisplay s) => new global::System.ValueTuple<System.String, bool>(s?.DateToDisplay, true), (global::GEOS.Models.CommentToDisplay s, System.String v) => {if (s != null) s.DateToDisplay = v;}, new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, object>, string>(s => s, "DateToDisplay") });;
                 var dateText = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>) dateBinding).ProvideValue(null);
                 dateLabel.SetBinding(global::Xamarin.Forms.Label.TextProperty, dateText);
                 // The date is grey and vertically centred in row 0, so it lines up with the name
@@ -237,7 +239,7 @@ namespace NORBEMEX.Views.TSM.Services.DrawerViews {
                 commentLabel.SetValue(global::Xamarin.Forms.Grid.RowProperty, 1);
                 commentBinding.Path = "Comment";
                 // As with the date, a null context gives null text rather than no value.
-                commentBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::NORBEMEX.Models.CommentToDisplay, System.String>((global::NORBEMEX.Models.CommentToDisplay s) => new global::System.ValueTuple<System.String, bool>(s?.Comment, true), (global::NORBEMEX.Models.CommentToDisplay s, System.String v) => {if (s != null) s.Comment = v;}, new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::NORBEMEX.Models.CommentToDisplay, object>, string>(s => s, "Comment") });;
+                commentBinding.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::GEOS.Models.CommentToDisplay, System.String>((global::GEOS.Models.CommentToDisplay s) => new global::System.ValueTuple<System.String, bool>(s?.Comment, true), (global::GEOS.Models.CommentToDisplay s, System.String v) => {if (s != null) s.Comment = v;}, new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, global::System.Object>, System.String>[] { new global::System.Tuple<global::System.Func<global::GEOS.Models.CommentToDisplay, object>, string>(s => s, "Comment") });;
                 var commentText = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>) commentBinding).ProvideValue(null);
                 commentLabel.SetBinding(global::Xamarin.Forms.Label.TextProperty, commentText);
                 // Character wrapping breaks long words or links anywhere. Without it, a single
