@@ -249,7 +249,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
         {
             if (BaseViewModel.GetBusyStatus() != 0)
             {
-                var partSelectedPopUp = new GEOS.Views.Controls.PopUps.PopUp_EditPart(part, Plant);
+                var partSelectedPopUp = new GEOS.Views.TSM.Services.PopUp_EditPart(part, Plant);
 
                 await PopupNavigation.Instance.PushAsync(partSelectedPopUp, true);
             }
