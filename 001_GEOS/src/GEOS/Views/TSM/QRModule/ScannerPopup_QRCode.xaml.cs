@@ -74,7 +74,7 @@ namespace GEOS.Views.TSM.QRModule {
                                     plant = parametersDict["plant"];
                                     sn = parametersDict["sn"];
 
-                                    Acr.UserDialogs.UserDialogs.Instance.ShowLoading(Resources.AppResources.Loading);
+                                    Acr.UserDialogs.UserDialogs.Instance.ShowLoading(GEOS.Resources.AppResources.Loading);
                                     // The short delay lets the loading indicator appear before
                                     // navigation starts.
                                     await Task.Delay(100);
@@ -99,9 +99,9 @@ namespace GEOS.Views.TSM.QRModule {
                     error = true;
                 } finally {
                     if (error) {
-                        await Application.Current.MainPage.DisplayAlert(Resources.AppResources.Error,
-                                                        Resources.AppResources.InvalidQRCode,
-                                                        Resources.AppResources.Ok);
+                        await Application.Current.MainPage.DisplayAlert(GEOS.Resources.AppResources.Error,
+                                                        GEOS.Resources.AppResources.InvalidQRCode,
+                                                        GEOS.Resources.AppResources.Ok);
                     }
                 }
             });

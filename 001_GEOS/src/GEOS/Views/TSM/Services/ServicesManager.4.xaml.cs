@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using AppCenter.TelemetryCrashesHandlers;
 using Acr.UserDialogs;
 using ZXing.Mobile;
 using DevExpress.XamarinForms.Navigation;
