@@ -70,7 +70,8 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
                 Children =
                 {
                     tabs,
-                    new ScrollView { Content = trackings }
+                    new ScrollView { Content = trackings },
+                    CreateTrackingsLayout()
                 }
             };
         }

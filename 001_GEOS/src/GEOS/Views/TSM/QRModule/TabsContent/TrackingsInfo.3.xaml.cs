@@ -25,6 +25,7 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
 
 			var trackingsList = new CollectionView();
 			trackingsList.SetBinding(ItemsView.ItemsSourceProperty, "Module.Trackings");
+			trackingsList.ItemTemplate = CreateTrackingItemTemplate();
 
 			var layout = new StackLayout
 			{
