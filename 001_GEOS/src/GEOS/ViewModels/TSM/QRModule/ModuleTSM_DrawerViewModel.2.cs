@@ -127,8 +127,6 @@ namespace GEOS.ViewModels.TSM.QRModule
 
         FontAttributes _componentsTabFont;
 
-        Color BlueCompany;
-
         Color _summaryTabColor;
 
         Color _productionTabColor;
