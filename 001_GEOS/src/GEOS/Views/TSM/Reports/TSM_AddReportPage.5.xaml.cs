@@ -6,16 +6,12 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_AddReportPage : ContentPage
     {
-        public TSM_AddReportPage()
-        {
-            InitializeComponent();
-        }
-
         private sealed partial class ServiceItemTemplate
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid

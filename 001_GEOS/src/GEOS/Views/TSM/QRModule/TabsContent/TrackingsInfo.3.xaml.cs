@@ -7,7 +7,6 @@ using Xamarin.Essentials;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	[XamlFilePath("Views\\TSM\\QRModule\\TabsContent\\TrackingsInfo.xaml")]
 	public partial class TrackingsInfo : ContentView
 	{
@@ -26,6 +25,7 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
 
 			var trackingsList = new CollectionView();
 			trackingsList.SetBinding(ItemsView.ItemsSourceProperty, "Module.Trackings");
+			trackingsList.ItemTemplate = CreateTrackingItemTemplate();
 
 			var layout = new StackLayout
 			{

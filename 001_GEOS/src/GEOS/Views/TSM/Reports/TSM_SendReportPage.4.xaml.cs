@@ -1,19 +1,20 @@
 using DevExpress.XamarinForms.Editors;
 using DevExpress.XamarinForms.Popup;
-using NORBEMEX.Models;
-using NORBEMEX.Resources;
-using NORBEMEX.ViewModels.TSM.Reports;
+using GEOS.Models;
+using GEOS.Resources;
+using GEOS.ViewModels.TSM.Reports;
 using SignaturePad.Forms;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.TSM.Reports
+namespace GEOS.Views.TSM.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_SendReportPage : ContentPage
     {
+        private SignaturePadView signature;
+
         /// <summary>
         /// Builds the page in code; every string path binds against the BindingContext, and the pad
         /// is kept in the signature field for the Save button's handler.
@@ -64,13 +65,7 @@ namespace NORBEMEX.Views.TSM.Reports
 
             var attendeesLayout = new StackLayout();
             attendeesLayout.SetBinding(BindableLayout.ItemsSourceProperty, "AttendeesToSend");
-            var attendeeTemplate = new DataTemplate();
-            var attendeeTemplateLoader = new ep
-            {
-                parentValues = new object[] { attendeeTemplate, attendeesLayout, contentLayout, scroll, mainLayout, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)attendeeTemplate).LoadTemplate = attendeeTemplateLoader.LoadDataTemplate;
+            var attendeeTemplate = new DataTemplate(LoadDataTemplate);
             BindableLayout.SetItemTemplate(attendeesLayout, attendeeTemplate);
             contentLayout.Children.Add(attendeesLayout);
 
