@@ -1,9 +1,9 @@
 using Rg.Plugins.Popup.Pages;
-using NORBEMEX.ViewModels.HRM.Expenses;
+using GEOS.ViewModels.HRM.Expenses;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.HRM.Expenses
+namespace GEOS.Views.HRM.Expenses
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToPickImageEDIT : PopupPage

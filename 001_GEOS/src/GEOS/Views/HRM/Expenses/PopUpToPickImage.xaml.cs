@@ -1,8 +1,8 @@
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.ViewModels.HRM.Expenses;
+using GEOS.ViewModels.HRM.Expenses;
 
-namespace NORBEMEX.Views.HRM.Expenses
+namespace GEOS.Views.HRM.Expenses
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToPickImage : PopupPage

@@ -6,7 +6,7 @@ using ItemsEditBase = DevExpress.XamarinForms.Editors.ItemsEditBase;
 using DXCollectionView = DevExpress.XamarinForms.CollectionView.DXCollectionView;
 using TranslateExtension = Xamarin.CommunityToolkit.Extensions.TranslateExtension;
 
-namespace NORBEMEX.Views.HRM.Expenses {
+namespace GEOS.Views.HRM.Expenses {
     public partial class ExpenseManager : ContentPage {
 
         /// <summary>

@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.ObjectModel;
-using NORBEMEX.Models;
-using NORBEMEX.Services;
+using GEOS.Models;
+using GEOS.Services;
 using System.Windows.Input;
 using Xamarin.Forms;
-using NORBEMEX.ViewModels.Common;
+using GEOS.ViewModels.Common;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Services;
-using NORBEMEX.Views;
+using GEOS.Views;
 using Newtonsoft.Json;
 using Acr.UserDialogs;
-using NORBEMEX.Resources;
+using GEOS.Resources;
 using SignaturePad.Forms;
 using Diacritics.Extensions;
 using System.Threading;
@@ -23,7 +23,7 @@ using Xamarin.CommunityToolkit.Helpers;
 using System.IO;
 using Device = Xamarin.Forms.Device;
 
-namespace NORBEMEX.ViewModels.HRM.Expenses.Reports
+namespace GEOS.ViewModels.HRM.Expenses.Reports
 {
     [QueryProperty(nameof(CompaniesJson), nameof(CompaniesJson))]
     [QueryProperty(nameof(BodyToFinishJson), nameof(BodyToFinishJson))]

@@ -8,9 +8,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Diacritics.Extensions;
-using NORBEMEX.Models;
-using NORBEMEX.Resources;
-using NORBEMEX.Services;
+using GEOS.Models;
+using GEOS.Resources;
+using GEOS.Services;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
@@ -19,7 +19,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.HRM.Expenses
+namespace GEOS.Views.HRM.Expenses
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToSelectCostumer : PopupPage, INotifyPropertyChanged

@@ -2,10 +2,10 @@ using System;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.ViewModels.HRM.Expenses.Reports;
+using GEOS.ViewModels.HRM.Expenses.Reports;
 using Charts = DevExpress.XamarinForms.Charts;
 
-namespace NORBEMEX.Views.HRM.Expenses.Reports {
+namespace GEOS.Views.HRM.Expenses.Reports {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EditReport_PopUpMealBudget : Rg.Plugins.Popup.Pages.PopupPage{
 		/// <summary>

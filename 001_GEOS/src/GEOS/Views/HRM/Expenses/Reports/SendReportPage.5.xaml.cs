@@ -1,9 +1,9 @@
-using NORBEMEX.ViewModels.HRM.Expenses.Reports;
+using GEOS.ViewModels.HRM.Expenses.Reports;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.HRM.Expenses.Reports
+namespace GEOS.Views.HRM.Expenses.Reports
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SendReportPage : ContentPage

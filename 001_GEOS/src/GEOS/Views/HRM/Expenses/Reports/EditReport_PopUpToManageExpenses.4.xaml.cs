@@ -1,5 +1,5 @@
 using Xamarin.Forms;
-using NORBEMEX.ViewModels.HRM.Expenses.Reports;
+using GEOS.ViewModels.HRM.Expenses.Reports;
 using DevExpress.XamarinForms.CollectionView;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Enums;
@@ -7,7 +7,7 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Extensions;
 
-namespace NORBEMEX.Views.HRM.Expenses.Reports
+namespace GEOS.Views.HRM.Expenses.Reports
 {
     public partial class EditReport_PopUpToManageExpenses : PopupPage
     {
