@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using GEOS.Models;
-using GEOS.Models.API.Request;
 using GEOS.Models.HRM;
 using GEOS.Services;
-using GEOS.Services.HRM;
-using GEOS.Services.Language;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -16,6 +13,8 @@ namespace GEOS.Views.HRM.Expenses
 	{
 		private sealed partial class iz
 		{
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate()
 			{
 				Grid grid = new Grid();

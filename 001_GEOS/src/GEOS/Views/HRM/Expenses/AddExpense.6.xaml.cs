@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddExpense : ContentPage
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditExpense : ContentPage
     {
         private DataTemplate CreateEnumeratedItemTemplate()

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditExpense : ContentPage
     {
         private DataTemplate CreateCountryItemTemplate()
@@ -42,20 +41,6 @@ namespace GEOS.Views.HRM.Expenses
 
                 return grid;
             });
-        }
-
-        /// <summary>
-        /// Looks the key up in this page's own resources first, then in the application's, so a
-        /// page-level value overrides the shared one. A key in neither place makes the application
-        /// lookup throw rather than return null.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return value;
-            }
-            return Application.Current.Resources[key];
         }
     }
 }

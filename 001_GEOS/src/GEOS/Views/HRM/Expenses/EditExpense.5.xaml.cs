@@ -10,7 +10,6 @@ using DevExpress.XamarinForms.Layout;
 using DevExpress.Data.Extensions;
 
 namespace GEOS.Views.HRM.Expenses{
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditExpense : ContentPage{
         public EditExpense(int? idExpense = null){
             InitializeComponent();
@@ -128,16 +127,6 @@ namespace GEOS.Views.HRM.Expenses{
 
         private static RelativeBindingSource CreateViewModelSource(){
             return new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(EditExpenseViewModel));
-        }
-
-        /// <summary>
-        /// Page resources are checked first so a page-level key overrides the application one; a
-        /// key missing from both makes the application indexer throw rather than return null.
-        /// </summary>
-        private object FindStaticResource(string key){
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

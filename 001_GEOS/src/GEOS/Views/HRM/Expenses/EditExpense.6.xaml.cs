@@ -1,5 +1,4 @@
 using DevExpress.XamarinForms.Editors;
-using GEOS.Helpers;
 using GEOS.Models;
 using GEOS.Services;
 using GEOS.ViewModels;

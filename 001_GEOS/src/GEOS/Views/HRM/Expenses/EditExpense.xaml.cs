@@ -1,10 +1,8 @@
 using DevExpress.XamarinForms.Scheduler;
 using GEOS.Models;
 using GEOS.Services;
-using GEOS.Resources.Strings;
 using GEOS.ViewModels;
 using GEOS.ViewModels.HRM.Expenses;
-using GEOS.Views.HRM.Expenses.CameraExpenses;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

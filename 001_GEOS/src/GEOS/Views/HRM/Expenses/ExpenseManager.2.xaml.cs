@@ -6,6 +6,8 @@ namespace GEOS.Views.HRM.Expenses {
     public partial class ExpenseManager : ContentPage {
         private sealed partial class CurrencyItemTemplate
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 // The negative top and bottom padding pulls content 2.5 units past each edge of

@@ -1,5 +1,4 @@
 using FFImageLoading;
-using GEOS.Utils;
 using GEOS.Models;
 using Xamarin.Forms;
 using Newtonsoft.Json;
@@ -7,7 +6,6 @@ using Xamarin.Essentials;
 using Plugin.FirebasePushNotification;
 using System.Net.NetworkInformation;
 using Acr.UserDialogs;
-using GEOS.Views.Menus;
 using Microsoft.AppCenter.Crashes;
 using System.Net.Http;
 using Rg.Plugins.Popup.Extensions;
@@ -19,7 +17,6 @@ namespace GEOS.Views.HRM.Expenses
 {
   public partial class ExpenseManager : ContentPage
   {        
-    public ExpenseManager() => InitializeComponent();
 
     private sealed partial class ExpenseItemTemplate
     {

@@ -105,7 +105,7 @@ namespace GEOS.Views.HRM.Expenses {
             currencyComboBox.SetBinding(EditBase.LabelTextProperty, Translate("Currency"));
             currencyComboBox.SetBinding(ComboBoxEdit.SelectedItemProperty, "CurrSelected");
             currencyComboBox.SetValue(EditBase.BoxHeightProperty, 42d);
-            currencyComboBox.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(LoadCurrencyItemTemplate));
+            currencyComboBox.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(new CurrencyItemTemplate().LoadDataTemplate));
             totalsGrid.Children.Add(currencyComboBox);
 
             var currencyCountGrid = new Grid {
@@ -178,7 +178,7 @@ namespace GEOS.Views.HRM.Expenses {
             expensesCollectionView.SetBinding(DXCollectionView.ItemsSourceProperty, "ExpensesToDisplay");
             expensesCollectionView.SetValue(DXCollectionView.IsLoadMoreEnabledProperty, true);
             expensesCollectionView.SetValue(DXCollectionView.IndicatorColorProperty, (Color)FindStaticResource("Primary"));
-            expensesCollectionView.SetValue(DXCollectionView.ItemTemplateProperty, new DataTemplate(LoadExpenseItemTemplate));
+            expensesCollectionView.SetValue(DXCollectionView.ItemTemplateProperty, new DataTemplate(new ExpenseItemTemplate().LoadDataTemplate));
             expensesLayout.Children.Add(expensesCollectionView);
 
             readyLayout.Children.Add(expensesLayout);

@@ -1,6 +1,4 @@
 using Acr.UserDialogs;
-using GEOS.DB;
-using GEOS.DB.Services;
 using GEOS.Models;
 using GEOS.Resources;
 using GEOS.Services;

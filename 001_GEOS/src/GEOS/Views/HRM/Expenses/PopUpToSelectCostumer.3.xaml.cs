@@ -7,7 +7,6 @@ using SwipeItem = DevExpress.XamarinForms.CollectionView.SwipeItem;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToSelectCostumer : Rg.Plugins.Popup.Pages.PopupPage, INotifyPropertyChanged
     {
         /// <summary>

@@ -6,8 +6,7 @@ namespace GEOS.Views.HRM.Expenses
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public class PopUpToSelectCostumer : PopupPage, INotifyPropertyChanged
+    public partial class PopUpToSelectCostumer : PopupPage, INotifyPropertyChanged
     {
         /// <summary>
         /// One template instance is shared by every row; Xamarin.Forms calls CreateCostumerItem

@@ -1,5 +1,4 @@
 using GEOS.Models;
-using GEOS.Models.HRM.Expenses;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System.ComponentModel;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToSelectCostumer : PopupPage, INotifyPropertyChanged
     {
         /// <summary>

@@ -11,7 +11,6 @@ using DevExpress.XamarinForms.DataSorting.Internal;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToSelectCostumer : Rg.Plugins.Popup.Pages.PopupPage, INotifyPropertyChanged
     {
         /// <summary>

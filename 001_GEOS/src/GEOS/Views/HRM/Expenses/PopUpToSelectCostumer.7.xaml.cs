@@ -21,7 +21,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToSelectCostumer : PopupPage, INotifyPropertyChanged
     {
         CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
@@ -319,7 +318,6 @@ namespace GEOS.Views.HRM.Expenses
             UserDialogs.Instance.HideLoading();
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
         {
             if (PropertyChanged != null)

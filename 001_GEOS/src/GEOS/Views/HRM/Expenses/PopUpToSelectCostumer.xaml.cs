@@ -112,7 +112,7 @@ namespace GEOS.Views.HRM.Expenses
             var recentsCollection = new DXCollectionView();
             recentsCollection.SetBinding(DXCollectionView.ItemsSourceProperty, new Binding("CustomersToDisplay"));
             recentsCollection.SetBinding(VisualElement.IsVisibleProperty, new Binding("RecentsVisible"));
-            recentsCollection.ItemTemplate = new DataTemplate(LoadRecentsItemTemplate);
+            recentsCollection.ItemTemplate = new DataTemplate(LoadCustomerItemTemplate);
             Grid.SetRow(recentsCollection, 2);
             grid.Children.Add(recentsCollection);
 
@@ -120,7 +120,7 @@ namespace GEOS.Views.HRM.Expenses
             var customersCollection = new CollectionView();
             customersCollection.SetBinding(ItemsView.ItemsSourceProperty, new Binding("CustomersToDisplay"));
             customersCollection.SetBinding(VisualElement.IsVisibleProperty, new Binding("AllListVisible"));
-            customersCollection.ItemTemplate = new DataTemplate(LoadCustomersItemTemplate);
+            customersCollection.ItemTemplate = new DataTemplate(CreateCustomerItemView);
             Grid.SetRow(customersCollection, 2);
             grid.Children.Add(customersCollection);
 

@@ -7,6 +7,8 @@ namespace GEOS.Views.HRM.Expenses
     {
         private sealed partial class kr
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one expense row: a header with attendees and status, then the type icon, name
             /// and summary beside date, amount and payment details, and a thin separator. Each call

@@ -5,23 +5,14 @@ using GEOS.Models;
 using Newtonsoft.Json;
 using System.Net.Http;
 using GEOS.Services;
-using GEOS.StaticData;
 
 using DevExpress.XamarinForms.DataGrid;
 using GEOS.ViewModels.HRM.Expenses;
 
 namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchExpensesPage : ContentPage
     {
-        #region | Constructors |
-        public SearchExpensesPage()
-        {
-            InitializeComponent();
-        }
-        #endregion | Constructors |
-
         #region | Templates |
         /// <summary>
         /// Builds one row per ItemToCheck: the Name label on the left and a CheckBox on the right,

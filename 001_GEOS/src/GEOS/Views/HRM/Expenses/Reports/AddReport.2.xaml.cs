@@ -1,4 +1,3 @@
-using GEOS.Helpers;
 using GEOS.Models;
 using GEOS.ViewModels.HRM.Expenses.Reports;
 using Xamarin.Forms;
@@ -7,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddReport : ContentPage
     {
         private DataTemplate CreateCompanyItemTemplate()

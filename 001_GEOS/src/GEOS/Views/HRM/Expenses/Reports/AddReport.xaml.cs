@@ -1,5 +1,4 @@
 using GEOS.ViewModels.HRM.Expenses.Reports;
-using GEOS.ViewModels.HRM.Leaves.Request;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

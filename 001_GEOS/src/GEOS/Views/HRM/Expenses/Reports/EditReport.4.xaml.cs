@@ -9,11 +9,6 @@ namespace GEOS.Views.HRM.Expenses.Reports
 {
     public partial class EditReport : ContentPage
     {
-        public EditReport()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateCurrencyItemTemplate()
         {
             // The factory runs once per list item, so every row gets its own grid, image and

@@ -6,7 +6,6 @@ using GEOS.ViewModels.HRM.Expenses.Reports;
 using Charts = DevExpress.XamarinForms.Charts;
 
 namespace GEOS.Views.HRM.Expenses.Reports {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EditReport_PopUpMealBudget : Rg.Plugins.Popup.Pages.PopupPage{
 		/// <summary>
 		/// Paths are bound without a source, so they resolve against the page's BindingContext.

@@ -9,19 +9,12 @@ using GEOS.ViewModels.HRM.Expenses.Reports;
 
 namespace GEOS.Views.HRM.Expenses.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditReport_PopUpToManageExpenses : PopupPage
     {
         /// <summary>
         /// Stays null until __InitComponentRuntime has run.
         /// </summary>
         private global::Xamarin.Forms.Frame popup;
-
-        public EditReport_PopUpToManageExpenses()
-        {
-            
-
-        }
 
         private void __InitComponentRuntime()
         {

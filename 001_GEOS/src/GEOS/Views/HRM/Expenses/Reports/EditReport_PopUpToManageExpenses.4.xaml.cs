@@ -133,7 +133,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             var expensesView = new DXCollectionView
             {
                 Margin = new Thickness(0, -4),
-                ItemTemplate = new DataTemplate(LoadExpenseItemTemplate)
+                ItemTemplate = new DataTemplate(LoadDataTemplate)
             };
             expensesView.SetBinding(DXCollectionView.ItemsSourceProperty, new Binding("ExpensesToDisplay"));
 

@@ -13,14 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReportsManager : ContentPage
     {
-        public ReportsManager()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             SetBinding(Page.TitleProperty, Translate("Reports"));

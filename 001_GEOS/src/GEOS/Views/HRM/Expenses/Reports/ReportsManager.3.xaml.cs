@@ -8,6 +8,9 @@ namespace GEOS.Views.HRM.Expenses.Reports
     {
         private sealed partial class lj
         {
+            internal object[] parentValues;
+            internal ReportsManager root;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid
@@ -82,6 +85,14 @@ namespace GEOS.Views.HRM.Expenses.Reports
         {
             internal object[] parentValues;
             internal ReportsManager root;
+
+            /// <summary>
+            /// One report row, built by the page's report template.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                return root.LoadDataTemplate().CreateContent();
+            }
         }
     }
 }

@@ -7,15 +7,6 @@ namespace GEOS.Views.HRM.Expenses.Reports
 {
     public partial class ReportsManager : ContentPage
     {
-        public ReportsManager()
-        {
-            InitializeComponent();
-
-            // The template is built in code and assigned after InitializeComponent, because
-            // ReportsSL only exists once the XAML has been loaded.
-            ReportsSL.ItemTemplate = LoadDataTemplate();
-        }
-
         private DataTemplate LoadDataTemplate()
         {
             // The factory runs once per realized row, so every view below is created fresh for

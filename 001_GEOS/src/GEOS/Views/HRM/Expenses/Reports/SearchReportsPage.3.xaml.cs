@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchReportsPage : ContentPage
     {
         /// <summary>

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SendReportPage : ContentPage
     {
-        public SendReportPage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateCompanyItemTemplate()
         {
             // This runs once per drop-down item, so lookups repeat.

@@ -1,6 +1,3 @@
-using Esh;
-using GEOS.Controls.Template;
-using GEOS.Controls.Template.NavDrawer;
 using GEOS.Models;
 using GEOS.ViewModels.HRM.Expenses.Reports;
 using Plugin.FirebasePushNotification;
@@ -11,14 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SendReportPage : ContentPage
     {
-        public SendReportPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the visual tree for one employee row in code; each row's BindingContext is
         /// expected to be an employee item exposing NameAbbreviation, PhotoSource, Name, JobTitle

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Expenses.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SendReportPage : ContentPage
     {
         SendReportViewModel _vm;

@@ -13,12 +13,6 @@ namespace GEOS.Views.HRM.Expenses.Reports
 		/// </summary>
 		SignaturePadView signature;
 
-		public SendReportPage ()
-		{
-			InitializeComponent ();
-			
-		}
-
 		/// <summary>
 		/// Builds the whole page in code. Every binding below is a string path on the
 		/// BindingContext, which this page never sets, so a renamed view-model property just stops
