@@ -82,6 +82,10 @@ namespace GEOS.Models
         public string NameAbbreviation { get; set; }
         public ImageSource ImageSource { get; set; }
         public string Email { get; set; }
+        /// <summary>
+        /// Colour of the round badge behind the attendee's picture; it tells the kind of attendee.
+        /// </summary>
+        public Color BackgroundColor { get; set; }
     }
 
     /// <summary>

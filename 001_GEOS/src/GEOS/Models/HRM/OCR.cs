@@ -21,4 +21,17 @@ namespace GEOS.Models.HRM
         public String ParsedText { get; set; }
         public ProcessedFields ProcessedFields { get; set; }
     }
+
+    /// <summary>
+    /// Fields read from the receipt, as text: Date as "yyyy-MM-dd", Time as "HH:mm", Currency as
+    /// a currency code. A field that was not found is empty.
+    /// </summary>
+    public class ProcessedFields
+    {
+        public String Vendor { get; set; }
+        public String Date { get; set; }
+        public String Time { get; set; }
+        public String Amount { get; set; }
+        public String Currency { get; set; }
+    }
 }

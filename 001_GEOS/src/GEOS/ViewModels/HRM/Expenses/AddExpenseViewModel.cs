@@ -558,7 +558,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             // This is the index of the page just below the current one. It is used after
             // duplicating, to drop the EditExpense page so that Back skips it.
             int pagesCount = Shell.Current.Navigation.NavigationStack.Count - 2;
-            Type myType = typeof(EditExpense);
+            System.Type myType = typeof(EditExpense);
             
             if(Shell.Current.Navigation.NavigationStack[pagesCount].GetType() == myType )
             {

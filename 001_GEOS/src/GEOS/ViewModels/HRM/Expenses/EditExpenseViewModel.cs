@@ -311,7 +311,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         public void RemovePageInStack()
         {
             int count = Shell.Current.Navigation.NavigationStack.Count - 2;
-            Type type = typeof(SearchExpensesPage);
+            System.Type type = typeof(SearchExpensesPage);
             if(Shell.Current.Navigation.NavigationStack[count].GetType() == type)
             {
                 Page pageToRemove = Shell.Current.Navigation.NavigationStack[count];

@@ -33,7 +33,7 @@ namespace GEOS.Views.HRM.Expenses
         string PlantOwner;
         public bool DownloadIsAvailable { get; set; }
 
-        public PopUpAttachment(ImageSource source, int idAttach, string nameType, string filename, bool isHRM_Attach, bool isTSM_Attach, int? idOT, string plantOwner)
+        public PopUpAttachment(ImageSource source, int idAttach, string nameType, string filename, bool isHRM_Attach, bool isTSM_Attach, int? idOT = null, string plantOwner = null)
         {
             InitializeComponent();
             api = new APIServices();

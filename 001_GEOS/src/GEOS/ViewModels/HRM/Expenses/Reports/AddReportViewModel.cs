@@ -33,6 +33,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         public List<int> ExpensesIDsToAutomaticFill;
         public AddReportModel ReportModel;
         APIServices api;
+        Color BlueCompany;
         public CompaniesModel CompanyResponse;
         public ReportResponse PostResponse;
         EnumeratedResponse ExpenseColors;
@@ -1151,21 +1152,25 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             set => SetProperty(ref _notIncFont, value);
         }
 
+        Color _incColor;
         public Color IncColor
         {
             get => _incColor;
             set => SetProperty(ref _incColor, value);
         }
+        Color _notIncColor;
         public Color NotIncColor
         {
             get => _notIncColor;
             set => SetProperty(ref _notIncColor, value);
         }
+        Color _textIncColor;
         public Color TextIncColor
         {
             get => _textIncColor;
             set => SetProperty(ref _textIncColor, value);
         }
+        Color _textNotIncColor;
         public Color TextNotIncColor
         {
             get => _textNotIncColor;
@@ -1187,6 +1192,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             }
         }
 
+        Color _balanceColor;
         public Color BalanceColor
         {
             get => _balanceColor;

@@ -31,6 +31,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         #region Properties
         Models.ReportModel Report;
         APIServices api;
+        Color BlueCompany;
         ReportsResponse ReportReloaded;
         UserExpenses AllExpenses;
         CompaniesModel CompanyResponse;
@@ -55,11 +56,14 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         bool _isExpensesByTypeTabVisible;
         bool _isExpenseCategoriesTabVisible;
         List<ChartItem> ExpensesByCategry_ChartItems;
+        List<Color> ExpensesByCategry_ColorsPallete;
+        Color _expenseTypesTabColor;
         public Color ExpenseTypesTabColor
         {
             get => _expenseTypesTabColor;
             set => SetProperty(ref _expenseTypesTabColor, value);
         }
+        Color _expenseCatTabColor;
         public Color ExpenseCatTabColor
         {
             get => _expenseCatTabColor;
@@ -75,11 +79,13 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             get => _expenseCatTabFont;
             set => SetProperty(ref _expenseCatTabFont, value);
         }
+        Color _expenseTypesTextTabColor;
         public Color ExpenseTypesTextTabColor
         {
             get => _expenseTypesTextTabColor;
             set => SetProperty(ref _expenseTypesTextTabColor, value);
         }
+        Color _expenseCatTextTabColor;
         public Color ExpenseCatTextTabColor
         {
             get => _expenseCatTextTabColor;
@@ -106,6 +112,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         }
 
         List<ChartItem> ExpensesByType_ChartItems;
+        List<Color> ExpensesByType_ColorsPallete;
 
         string _expensesByType_ChartTitle;
         public string ExpensesByType_ChartTitle
@@ -160,6 +167,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             get => _budget_TotalBalance;
             set => SetProperty(ref _budget_TotalBalance, value);
         }
+        Color _budget_BalanceColor;
         public Color Budget_BalanceColor
         {
             get => _budget_BalanceColor;
@@ -191,6 +199,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             get => _maxBudgetText;
             set => SetProperty(ref _maxBudgetText, value);
         }
+        Color _budget_ExpensesAVGColor;
         public Color Budget_ExpensesAVGColor
         {
             get => _budget_ExpensesAVGColor;
@@ -235,6 +244,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             get => _budget_TotalWeeksBalance;
             set => SetProperty(ref _budget_TotalWeeksBalance, value);
         }
+        Color _budget_WeeksBalanceColor;
         public Color Budget_WeeksBalanceColor
         {
             get => _budget_WeeksBalanceColor;
@@ -301,6 +311,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             set => SetProperty(ref _plusMinus_prefix, value);
         }
 
+        Color _plusMinus_Color;
         public Color PlusMinusColor
         {
             get => _plusMinus_Color;
@@ -548,22 +559,26 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             get => _notIncFont;
             set => SetProperty(ref _notIncFont, value);
         }
+        Color _incColor;
         public Color IncColor
         {
             get => _incColor;
             set => SetProperty(ref _incColor, value);
         }
+        Color _notIncColor;
         public Color NotIncColor
         {
             get => _notIncColor;
             set => SetProperty(ref _notIncColor, value);
         }
 
+        Color _textIncColor;
         public Color TextIncColor
         {
             get => _textIncColor;
             set => SetProperty(ref _textIncColor, value);
         }
+        Color _textNotIncColor;
         public Color TextNotIncColor
         {
             get => _textNotIncColor;
@@ -663,21 +678,25 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             get => _dailyTabFont;
             set => SetProperty(ref _dailyTabFont, value);
         }
+        Color _weeklyTabColor;
         public Color WeeklyTabColor
         {
             get => _weeklyTabColor;
             set => SetProperty(ref _weeklyTabColor, value);
         }
+        Color _dailyTabColor;
         public Color DailyTabColor
         {
             get => _dailyTabColor;
             set => SetProperty(ref _dailyTabColor, value);
         }
+        Color _textWeeklyTabColor;
         public Color TextWeeklyTabColor
         {
             get => _textWeeklyTabColor;
             set => SetProperty(ref _textWeeklyTabColor, value);
         }
+        Color _textDailyTabColor;
         public Color TextDailyTabColor
         {
             get => _textDailyTabColor;
@@ -712,6 +731,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 }
             }
         }
+        Color _colorProgressBarOfBalance;
         public Color ColorProgressBarOfBalance
         {
             get => _colorProgressBarOfBalance;
@@ -731,6 +751,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             get => _balance;
             set => SetProperty(ref _balance, ((float)System.Math.Round(value, 2)));
         }
+        Color _balanceColor;
         public Color BalanceColor
         {
             get => _balanceColor;
@@ -1933,7 +1954,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             {
                 // This request takes the date as dd-MM-yyyy, unlike the yyyy-MM-dd used everywhere
                 // else.
-                AllExpenses = await api.GetExpensesOfUser(IDEmployee, SelectedCurrency.Id, FromDate.ToString("dd-MM-yyyy"));
+                AllExpenses = await api.GetExpensesOfUser(IDEmployee, SelectedCurrency.Id, FromDate.ToString("dd-MM-yyyy"), null);
 
             }
             catch (Exception ex)

@@ -19,6 +19,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
     public class SearchReportsViewModel : Common.BaseViewModel
     {
         #region PROPERTIES
+        Color BlueTeltarex;
+
         private Color _status_TextColor;
         public Color Status_TextColor
         {
