@@ -13,7 +13,7 @@ namespace GEOS.Views.HRM.Expenses{
     public partial class EditExpense : ContentPage{
         public EditExpense(int? idExpense = null){
             InitializeComponent();
-            BindingContext = new EditExpenseViewModel(idExpense);
+            BindingContext = idExpense == null ? new EditExpenseViewModel() : new EditExpenseViewModel { ExpenseID = idExpense.Value };
         }
 
         private DataTemplate CreateAttachmentTemplate(){
