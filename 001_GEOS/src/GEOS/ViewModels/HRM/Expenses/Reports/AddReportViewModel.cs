@@ -33,7 +33,6 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         public List<int> ExpensesIDsToAutomaticFill;
         public AddReportModel ReportModel;
         APIServices api;
-        Color BlueCompany;
         public CompaniesModel CompanyResponse;
         public ReportResponse PostResponse;
         EnumeratedResponse ExpenseColors;

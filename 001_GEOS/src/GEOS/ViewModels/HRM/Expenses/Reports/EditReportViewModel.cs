@@ -31,7 +31,6 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         #region Properties
         Models.ReportModel Report;
         APIServices api;
-        Color BlueCompany;
         ReportsResponse ReportReloaded;
         UserExpenses AllExpenses;
         CompaniesModel CompanyResponse;

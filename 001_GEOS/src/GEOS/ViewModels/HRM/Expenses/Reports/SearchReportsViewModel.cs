@@ -19,8 +19,6 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
     public class SearchReportsViewModel : Common.BaseViewModel
     {
         #region PROPERTIES
-        Color BlueTeltarex;
-
         private Color _status_TextColor;
         public Color Status_TextColor
         {
