@@ -115,7 +115,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                 catch (Exception ex)
                 {
                     Crashes.TrackError(ex, await SendDataToAppCenter());
-                    PopUpNoConnection PopUp = new PopUpNoConnection(ex: ex);
+                    PopUpNoConnection PopUp = new PopUpNoConnection(null, null, ex);
                     await PopupNavigation.Instance.PushAsync(PopUp);
                 }
                 finally

@@ -341,7 +341,7 @@ namespace GEOS.Views.HRM.Expenses
                     await PopupNavigation.Instance.PopAsync();
                     UserDialogs.Instance.HideLoading();
 
-                    PopUpNoConnection pop = new PopUpNoConnection(exceptionEx: exe);
+                    PopUpNoConnection pop = new PopUpNoConnection(null, null, exe);
 
                     await PopupNavigation.Instance.PushAsync(pop);
 

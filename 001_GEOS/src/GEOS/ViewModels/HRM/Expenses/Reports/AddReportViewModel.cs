@@ -224,7 +224,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 }
                 catch (Exception ex)
                 {
-                    PopUpNoConnection popup = new PopUpNoConnection(ex: ex);
+                    PopUpNoConnection popup = new PopUpNoConnection(null, null, ex);
                     await PopupNavigation.Instance.PushAsync(popup);
                     Crashes.TrackError(ex, await SendDataToAppCenter());
                 }
@@ -331,7 +331,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             }
             catch (System.Exception ex)
             {
-                PopUpNoConnection popup = new PopUpNoConnection(ex: ex);
+                PopUpNoConnection popup = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popup);
 
                 Crashes.TrackError(ex, await SendDataToAppCenter());
