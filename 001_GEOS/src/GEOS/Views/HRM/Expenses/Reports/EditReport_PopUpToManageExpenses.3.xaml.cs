@@ -2,6 +2,7 @@ using DevExpress.XamarinForms.CollectionView;
 using GEOS.ViewModels.HRM.Expenses.Reports;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
+using SwipeItem = DevExpress.XamarinForms.CollectionView.SwipeItem;
 
 namespace GEOS.Views.HRM.Expenses.Reports;
 
