@@ -77,6 +77,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
 
 			var closeSignatureButton = new Button { Text = "OK" };
 			closeSignatureButton.SetBinding (Button.CommandProperty, "ClosePopSignature");
+			closeSignatureButton.Clicked += Button_Clicked;
 
 			// The half-transparent backdrop fills the page and blocks taps on the content beneath
 			// while shown.
