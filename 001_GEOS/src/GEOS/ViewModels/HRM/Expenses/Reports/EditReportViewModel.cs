@@ -1953,7 +1953,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             {
                 // This request takes the date as dd-MM-yyyy, unlike the yyyy-MM-dd used everywhere
                 // else.
-                AllExpenses = await api.GetExpensesOfUser(IDEmployee, SelectedCurrency.Id, FromDate.ToString("dd-MM-yyyy"), null);
+                AllExpenses = await api.GetExpensesOfUser(IDEmployee, SelectedCurrency.Id, FromDate.ToString("dd-MM-yyyy"));
 
             }
             catch (Exception ex)

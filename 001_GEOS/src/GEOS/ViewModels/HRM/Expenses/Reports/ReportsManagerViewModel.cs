@@ -714,7 +714,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
             try
             {
-                var expense = await api.GetExpensesOfUser(IDEmployee, null, null, null);
+                var expense = await api.GetExpensesOfUser(IDEmployee);
                 AllExpenses = expense;
             }
             catch (Exception ex)
