@@ -224,7 +224,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 }
                 catch (Exception ex)
                 {
-                    PopUpNoConnection popup = new PopUpNoConnection(ex: ex);
+                    PopUpNoConnection popup = new PopUpNoConnection(null, null, ex);
                     await PopupNavigation.Instance.PushAsync(popup);
                     Crashes.TrackError(ex, await SendDataToAppCenter());
                 }
@@ -331,7 +331,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             }
             catch (System.Exception ex)
             {
-                PopUpNoConnection popup = new PopUpNoConnection(ex: ex);
+                PopUpNoConnection popup = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popup);
 
                 Crashes.TrackError(ex, await SendDataToAppCenter());
@@ -1151,21 +1151,25 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             set => SetProperty(ref _notIncFont, value);
         }
 
+        Color _incColor;
         public Color IncColor
         {
             get => _incColor;
             set => SetProperty(ref _incColor, value);
         }
+        Color _notIncColor;
         public Color NotIncColor
         {
             get => _notIncColor;
             set => SetProperty(ref _notIncColor, value);
         }
+        Color _textIncColor;
         public Color TextIncColor
         {
             get => _textIncColor;
             set => SetProperty(ref _textIncColor, value);
         }
+        Color _textNotIncColor;
         public Color TextNotIncColor
         {
             get => _textNotIncColor;
@@ -1187,6 +1191,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             }
         }
 
+        Color _balanceColor;
         public Color BalanceColor
         {
             get => _balanceColor;

@@ -1,5 +1,5 @@
 using Xamarin.Forms;
-using NORBEMEX.ViewModels.HRM.Expenses.Reports;
+using GEOS.ViewModels.HRM.Expenses.Reports;
 using DevExpress.XamarinForms.CollectionView;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Enums;
@@ -7,7 +7,7 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Extensions;
 
-namespace NORBEMEX.Views.HRM.Expenses.Reports
+namespace GEOS.Views.HRM.Expenses.Reports
 {
     public partial class EditReport_PopUpToManageExpenses : PopupPage
     {
@@ -133,7 +133,7 @@ namespace NORBEMEX.Views.HRM.Expenses.Reports
             var expensesView = new DXCollectionView
             {
                 Margin = new Thickness(0, -4),
-                ItemTemplate = new DataTemplate(LoadExpenseItemTemplate)
+                ItemTemplate = new DataTemplate(LoadDataTemplate)
             };
             expensesView.SetBinding(DXCollectionView.ItemsSourceProperty, new Binding("ExpensesToDisplay"));
 

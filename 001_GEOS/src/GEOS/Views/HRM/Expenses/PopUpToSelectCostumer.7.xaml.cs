@@ -8,9 +8,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Diacritics.Extensions;
-using NORBEMEX.Models;
-using NORBEMEX.Resources;
-using NORBEMEX.Services;
+using GEOS.Models;
+using GEOS.Resources;
+using GEOS.Services;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
@@ -19,9 +19,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.HRM.Expenses
+namespace GEOS.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToSelectCostumer : PopupPage, INotifyPropertyChanged
     {
         CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
@@ -319,7 +318,6 @@ namespace NORBEMEX.Views.HRM.Expenses
             UserDialogs.Instance.HideLoading();
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
         {
             if (PropertyChanged != null)

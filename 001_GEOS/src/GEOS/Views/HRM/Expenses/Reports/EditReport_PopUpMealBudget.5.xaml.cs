@@ -2,11 +2,10 @@ using System;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.ViewModels.HRM.Expenses.Reports;
+using GEOS.ViewModels.HRM.Expenses.Reports;
 using Charts = DevExpress.XamarinForms.Charts;
 
-namespace NORBEMEX.Views.HRM.Expenses.Reports {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
+namespace GEOS.Views.HRM.Expenses.Reports {
 	public partial class EditReport_PopUpMealBudget : Rg.Plugins.Popup.Pages.PopupPage{
 		/// <summary>
 		/// Paths are bound without a source, so they resolve against the page's BindingContext.

@@ -6,7 +6,7 @@ using ItemsEditBase = DevExpress.XamarinForms.Editors.ItemsEditBase;
 using DXCollectionView = DevExpress.XamarinForms.CollectionView.DXCollectionView;
 using TranslateExtension = Xamarin.CommunityToolkit.Extensions.TranslateExtension;
 
-namespace NORBEMEX.Views.HRM.Expenses {
+namespace GEOS.Views.HRM.Expenses {
     public partial class ExpenseManager : ContentPage {
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace NORBEMEX.Views.HRM.Expenses {
             currencyComboBox.SetBinding(EditBase.LabelTextProperty, Translate("Currency"));
             currencyComboBox.SetBinding(ComboBoxEdit.SelectedItemProperty, "CurrSelected");
             currencyComboBox.SetValue(EditBase.BoxHeightProperty, 42d);
-            currencyComboBox.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(LoadCurrencyItemTemplate));
+            currencyComboBox.SetValue(ItemsEditBase.ItemTemplateProperty, new DataTemplate(new CurrencyItemTemplate().LoadDataTemplate));
             totalsGrid.Children.Add(currencyComboBox);
 
             var currencyCountGrid = new Grid {
@@ -178,7 +178,7 @@ namespace NORBEMEX.Views.HRM.Expenses {
             expensesCollectionView.SetBinding(DXCollectionView.ItemsSourceProperty, "ExpensesToDisplay");
             expensesCollectionView.SetValue(DXCollectionView.IsLoadMoreEnabledProperty, true);
             expensesCollectionView.SetValue(DXCollectionView.IndicatorColorProperty, (Color)FindStaticResource("Primary"));
-            expensesCollectionView.SetValue(DXCollectionView.ItemTemplateProperty, new DataTemplate(LoadExpenseItemTemplate));
+            expensesCollectionView.SetValue(DXCollectionView.ItemTemplateProperty, new DataTemplate(new ExpenseItemTemplate().LoadDataTemplate));
             expensesLayout.Children.Add(expensesCollectionView);
 
             readyLayout.Children.Add(expensesLayout);
