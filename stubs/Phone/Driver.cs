@@ -259,11 +259,10 @@ namespace Phone
             {
                 foreach (var item in Screen.Items(list))
                 {
-                    var view = Screen.ItemView(list, item);
-                    var text = string.Join(" | ", Screen.Texts(view, item));
+                    var text = Screen.ItemText(list, item);
                     if (text.IndexOf(key, StringComparison.OrdinalIgnoreCase) < 0)
                         continue;
-                    PickItem(list, item, view);
+                    PickItem(list, item, Screen.ItemView(list, item));
                     return;
                 }
             }
@@ -295,8 +294,10 @@ namespace Phone
                     }
                     break;
             }
-            if (view != null && TapTarget(view) is View target && target == view)
-                TapElement(view);
+            // The item's own tap: the first view inside it that takes a tap.
+            var tappable = view == null ? null : Visible(view).FirstOrDefault(e => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || e is Button);
+            if (tappable != null && !(list is ListView))
+                TapElement(tappable);
         }
 
         static int IndexOf(IEnumerable source, object item)

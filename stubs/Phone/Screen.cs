@@ -140,12 +140,19 @@ namespace Phone
                 text.Append(' ', depth * 2).AppendLine(line);
             foreach (var item in Items(element))
             {
-                var view = ItemView(element, item);
-                var flat = string.Join(" | ", Texts(view ?? (Element)null, item));
+                var flat = ItemText(element, item);
                 text.Append(' ', depth * 2 + 2).AppendLine("- " + flat);
             }
             foreach (var child in Children(element))
                 Walk(child, text, line == null ? depth : depth + 1);
+        }
+
+        // An item of a list as one line: the texts of its view, flattened.
+        public string ItemText(Element list, object item)
+        {
+            IEnumerable<string> texts = null;
+            ItemTextsDx(list, item, ref texts);
+            return string.Join(" | ", texts ?? Texts(ItemView(list, item), item));
         }
 
         // All texts of an item view, flattened.
@@ -298,8 +305,12 @@ namespace Phone
         {
             if (item == null)
                 return null;
+            View view = null;
+            ItemViewDx(list, item, ref view);
+            if (view != null)
+                return view;
             var views = itemViews.GetOrCreateValue(list);
-            if (views.TryGetValue(item, out var view))
+            if (views.TryGetValue(item, out view))
                 return view;
             var template = ItemTemplate(list, item);
             if (template is DataTemplateSelector selector)
@@ -401,6 +412,8 @@ namespace Phone
         partial void ChildrenDx(Element e, ref IEnumerable<Element> children);
         partial void ItemsDx(Element e, ref IEnumerable items);
         partial void ItemTemplateDx(Element e, object item, ref DataTemplate template);
+        partial void ItemViewDx(Element e, object item, ref View view);
+        partial void ItemTextsDx(Element e, object item, ref IEnumerable<string> texts);
         partial void PopupsMisc(ref IEnumerable<Page> popups);
 
         string CustomDescribe(Element e)

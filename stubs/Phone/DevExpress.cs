@@ -1,0 +1,183 @@
+// Stand-in for the Android phone: how the user sees and touches the DevExpress controls (their
+// stand-ins in stubs/DevExpress.XamarinForms.*): an editor is one line with its label and value,
+// a grid or collection view lists its items, a grid row is picked by a double tap.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using DevExpress.XamarinForms.CollectionView;
+using DevExpress.XamarinForms.DataGrid;
+using DevExpress.XamarinForms.Editors;
+using Xamarin.Forms;
+
+namespace Phone
+{
+    public partial class Screen
+    {
+        partial void DescribeDx(Element e, ref string line)
+        {
+            switch (e)
+            {
+                case EditBase edit:
+                    var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
+                        : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
+                    var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
+                    var label = edit.LabelText ?? edit.PlaceholderText;
+                    line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
+                        + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
+                    break;
+                case DataGridView grid:
+                    line = "[grid" + NameSuffix(grid) + "] " + string.Join(" | ", grid.Columns.Where(c => !c.IsGrouped).Select(c => c.Caption ?? c.FieldName));
+                    break;
+                case DXCollectionView list:
+                    line = "[list" + NameSuffix(list) + "]";
+                    break;
+            }
+        }
+
+        partial void ChildrenDx(Element e, ref IEnumerable<Element> children)
+        {
+            if (e is DataGridView || e is DXCollectionView || e is EditBase && !(e is AutoCompleteEdit))
+                children = Enumerable.Empty<Element>();
+        }
+
+        partial void ItemsDx(Element e, ref IEnumerable items)
+        {
+            if (e is DataGridView grid)
+                items = grid.ItemsSource as IEnumerable;
+            else if (e is DXCollectionView list)
+                items = list.ItemsSource as IEnumerable;
+        }
+
+        // A collection view builds its own item views: the phone shows those.
+        partial void ItemViewDx(Element e, object item, ref View view)
+        {
+            if (e is DXCollectionView list && list.Content is Layout<View> layout)
+                view = layout.Children.FirstOrDefault(v => ReferenceEquals(v.BindingContext, item));
+        }
+
+        // A grid row reads as its cells' texts.
+        partial void ItemTextsDx(Element e, object item, ref IEnumerable<string> texts)
+        {
+            if (e is DataGridView grid && grid.ItemsSource is IEnumerable source)
+            {
+                var handle = source.Cast<object>().ToList().IndexOf(item);
+                texts = grid.Columns.Where(c => !c.IsGrouped).Select(c => grid.GetCellDisplayText(handle, c.FieldName)).ToList();
+            }
+        }
+    }
+
+    public partial class Driver
+    {
+        partial void TextDx(Element e, ref string text)
+        {
+            if (e is EditBase edit)
+                text = edit.LabelText ?? edit.PlaceholderText;
+        }
+
+        partial void TappableDx(Element e, ref bool yes)
+        {
+            yes = e is EditBase edit && EndIcon(edit) != null;
+        }
+
+        // Tapping an editor's name taps its end icon.
+        partial void TapDx(Element e, ref bool done)
+        {
+            if (e is EditBase edit && EndIcon(edit) is ImageButton icon)
+            {
+                ((IButtonController)icon).SendClicked();
+                done = true;
+            }
+        }
+
+        static ImageButton EndIcon(EditBase edit) =>
+            Descendants(edit).OfType<ImageButton>().FirstOrDefault(b => b.AutomationId == "EndIcon" && b.IsVisible);
+
+        static IEnumerable<Element> Descendants(Element e) =>
+            ((IElementController)e).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        partial void TypableDx(Element e, ref bool yes)
+        {
+            yes = e is TextEditBase || e is AutoCompleteEdit || e is NumericEdit || e is DateEdit || e is TimeEdit;
+        }
+
+        partial void TypeDx(Element e, string text)
+        {
+            switch (e)
+            {
+                case TextEditBase edit:
+                    edit.Text = text;
+                    break;
+                case AutoCompleteEdit auto:
+                    auto.Text = text;
+                    break;
+                case NumericEdit number:
+                    number.Value = string.IsNullOrEmpty(text) ? (decimal?)null : decimal.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                case DateEdit date:
+                    date.Date = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                case TimeEdit time:
+                    time.Time = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Today.Add(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
+                    break;
+            }
+        }
+
+        // A grid row is opened by a double tap on its first cell.
+        partial void PickDx(Element list, object item, View view, ref bool done)
+        {
+            if (list is DataGridView grid && grid.ItemsSource is IEnumerable source)
+            {
+                grid.DoubleTapCell(source.Cast<object>().ToList().IndexOf(item), grid.Columns.FirstOrDefault(c => !c.IsGrouped)?.FieldName);
+                done = true;
+            }
+        }
+
+        partial void SelectableDx(Element e, ref bool yes)
+        {
+            yes = e is ItemsEditBase || e is ChipGroup;
+        }
+
+        partial void SelectDx(Element e, string itemText, ref bool done)
+        {
+            switch (e)
+            {
+                case ComboBoxEdit combo:
+                    var item = Match(combo.ItemsSource, combo.GetItemDisplayText, itemText);
+                    if (item != null)
+                    {
+                        combo.SelectedItem = item;
+                        done = true;
+                    }
+                    break;
+                case AutoCompleteEdit auto:
+                    var suggestion = Match(auto.ItemsSource, auto.GetItemDisplayText, itemText);
+                    if (suggestion != null)
+                    {
+                        auto.SelectSuggestion(suggestion);
+                        done = true;
+                    }
+                    break;
+                case ChipGroup chips:
+                    var chip = Match(chips.ItemsSource, i => DevExpressText(i, chips.DisplayMember), itemText);
+                    if (chip != null)
+                    {
+                        chips.TapChip(chip);
+                        done = true;
+                    }
+                    break;
+            }
+        }
+
+        static object Match(IEnumerable items, Func<object, string> text, string wanted)
+        {
+            var all = items?.Cast<object>().ToList() ?? new List<object>();
+            return all.FirstOrDefault(i => string.Equals(text(i), wanted, StringComparison.OrdinalIgnoreCase))
+                ?? all.FirstOrDefault(i => text(i)?.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+
+        static string DevExpressText(object item, string member) =>
+            string.IsNullOrEmpty(member) ? item?.ToString() : item?.GetType().GetProperty(member)?.GetValue(item)?.ToString();
+    }
+}
