@@ -30,8 +30,8 @@ namespace Phone
         {
             PhonePlatform.Init();
             var driver = new Driver();
-            Application app = null;
-            PhonePlatform.Loop.Send(_ => app = createApp(), null);
+            PhonePlatform.Loop.Bind();
+            var app = createApp();
             Screen.AppAssembly = app.GetType().Assembly;
             Application.Current = app;
             app.SendStart();

@@ -23,12 +23,19 @@ namespace Phone
         public UiLoop()
         {
             Current = this;
-            thread = Thread.CurrentThread;
-            SetSynchronizationContext(this);
+            Bind();
             DiagnosticListener.AllListeners.Subscribe(new HttpCounter(this));
         }
 
         public bool IsUiThread => Thread.CurrentThread == thread;
+
+        // The thread that pumps the queue is the UI thread (a test may run on another thread
+        // than the one before it).
+        public void Bind()
+        {
+            thread = Thread.CurrentThread;
+            SetSynchronizationContext(this);
+        }
 
         public override void Post(SendOrPostCallback d, object state)
         {
@@ -79,6 +86,7 @@ namespace Phone
         // async handler finished or waiting for the user. Gives up waiting after the timeout.
         public void RunUntilIdle(int timeoutMs = 15000)
         {
+            Bind();
             var watch = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < timeoutMs)
@@ -99,6 +107,7 @@ namespace Phone
         // Runs the queue for a while, whatever the app does (the phone's `wait MS`).
         public void RunFor(int milliseconds)
         {
+            Bind();
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < milliseconds)
             {
