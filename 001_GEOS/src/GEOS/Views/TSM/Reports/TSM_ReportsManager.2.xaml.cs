@@ -2,23 +2,15 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Extensions;
 using DevExpress.XamarinForms.Editors;
-using GEOS.Resx;
 using Xamarin.Essentials;
 using GEOS.Models;
 using GEOS.Models.TSM.Reports;
 using GEOS.ViewModels.TSM.Reports;
-using GEOS.Views.TSM.Reports.Pop_ups;
 
 namespace GEOS.Views.TSM.Reports
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TSM_ReportsManager : ContentPage
     {
-        public TSM_ReportsManager()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole page in code in place of XAML; bindings resolve against whatever
         /// BindingContext is later assigned.
@@ -98,7 +90,7 @@ namespace GEOS.Views.TSM.Reports
             var countryCombo = new ComboBoxEdit
             {
                 ApplyItemTemplateToSelectedItem = true,
-                ItemTemplate = new DataTemplate(LoadCountryItemTemplate)
+                ItemTemplate = CreateEnumeratedItemTemplate()
             };
             countryCombo.SetBinding(EditBase.LabelTextProperty, Translate("Country"));
             countryCombo.SetBinding(ItemsEditBase.ItemsSourceProperty, "CountriesList_ToSearch");
@@ -194,7 +186,7 @@ namespace GEOS.Views.TSM.Reports
             // Reports list
             var reportsList = new CollectionView
             {
-                ItemTemplate = new DataTemplate(LoadReportItemTemplate)
+                ItemTemplate = new DataTemplate(new en { parentValues = new object[] { this } }.LoadDataTemplate)
             };
             reportsList.SetBinding(ItemsView.ItemsSourceProperty, "ReportsToDisplay");
 
