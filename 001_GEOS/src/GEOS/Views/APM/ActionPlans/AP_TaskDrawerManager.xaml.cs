@@ -1,9 +1,9 @@
 using System;
-using NORBEMEX.ViewModels.APM.ActionPlans;
+using GEOS.ViewModels.APM.ActionPlans;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.APM.ActionPlans
+namespace GEOS.Views.APM.ActionPlans
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AP_TaskDrawerManager : ContentPage

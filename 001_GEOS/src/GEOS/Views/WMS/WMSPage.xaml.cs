@@ -1,10 +1,10 @@
-using NORBEMEX.Services;
-using NORBEMEX.Utils;
-using NORBEMEX.ViewModels.WMS;
+using GEOS.Services;
+using GEOS.Utils;
+using GEOS.ViewModels.WMS;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.WMS
+namespace GEOS.Views.WMS
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WMSPage : ContentPage

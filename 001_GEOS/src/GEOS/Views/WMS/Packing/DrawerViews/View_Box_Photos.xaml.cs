@@ -1,8 +1,8 @@
-using NORBEMEX.ViewModels.WMS.Packing;
+using GEOS.ViewModels.WMS.Packing;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.WMS.Packing.DrawerViews
+namespace GEOS.Views.WMS.Packing.DrawerViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Box_Photos : ContentView

@@ -4,12 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using NORBEMEX.Models;
-using NORBEMEX.Models.WMS.Packing;
-using NORBEMEX.Resources;
-using NORBEMEX.Services;
-using NORBEMEX.ViewModels.Common;
-using NORBEMEX.Views;
+using GEOS.Models;
+using GEOS.Models.WMS.Packing;
+using GEOS.Resources;
+using GEOS.Services;
+using GEOS.ViewModels.Common;
+using GEOS.Views;
 using Newtonsoft.Json;
 using Acr.UserDialogs;
 using Microsoft.AppCenter.Crashes;
@@ -18,7 +18,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
 
-namespace NORBEMEX.ViewModels.WMS.Packing
+namespace GEOS.ViewModels.WMS.Packing
 {
     public class BoxesInProgressManagerVM : BaseViewModel
     {

@@ -1,9 +1,9 @@
 using System;
-using NORBEMEX.ViewModels.WMS.Articles;
+using GEOS.ViewModels.WMS.Articles;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.WMS.Articles
+namespace GEOS.Views.WMS.Articles
 {
   [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class WMS_ArticlesDrawerPage : ContentPage

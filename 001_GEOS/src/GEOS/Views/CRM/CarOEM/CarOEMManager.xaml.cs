@@ -1,8 +1,8 @@
-using NORBEMEX.ViewModels.CRM.CarOEM;
+using GEOS.ViewModels.CRM.CarOEM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.CRM.CarOEM
+namespace GEOS.Views.CRM.CarOEM
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CarOEMManager : ContentPage

@@ -1,11 +1,11 @@
-using NORBEMEX.Models.CRM;
-using NORBEMEX.ViewModels.CRM.Sites;
+using GEOS.Models.CRM;
+using GEOS.ViewModels.CRM.Sites;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.CRM.Sites
+namespace GEOS.Views.CRM.Sites
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SiteInfo : ContentPage

@@ -1,8 +1,8 @@
-using NORBEMEX.ViewModels.APM;
+using GEOS.ViewModels.APM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.APM
+namespace GEOS.Views.APM
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class APMPage : ContentPage

@@ -1,10 +1,10 @@
-using NORBEMEX.Models.WMS;
+using GEOS.Models.WMS;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.WMS.Articles.DrawerViews
+namespace GEOS.Views.WMS.Articles.DrawerViews
 {    
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_WMSArticle_Locations : ContentView

@@ -5,10 +5,10 @@ using Rg.Plugins.Popup.Services;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.Models.SRM;
+using GEOS.Models.SRM;
 using Acr.UserDialogs;
 
-namespace NORBEMEX.Views.SRM
+namespace GEOS.Views.SRM
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpShowProduct : PopupPage

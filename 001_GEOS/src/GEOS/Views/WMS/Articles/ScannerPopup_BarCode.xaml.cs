@@ -1,4 +1,4 @@
-using NORBEMEX.Resources;
+using GEOS.Resources;
 using System;
 using System.Drawing;
 using ZXing;
@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Acr.UserDialogs;
 
-namespace NORBEMEX.Views.WMS.Articles
+namespace GEOS.Views.WMS.Articles
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScannerPopup_BarCode : Rg.Plugins.Popup.Pages.PopupPage

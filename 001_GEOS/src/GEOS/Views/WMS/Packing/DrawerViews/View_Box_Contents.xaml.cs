@@ -1,15 +1,15 @@
-using NORBEMEX.Models;
-using NORBEMEX.ViewModels;
+using GEOS.Models;
+using GEOS.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 using Xamarin.CommunityToolkit.UI.Views;
-using NORBEMEX.Models.WMS.Packing;
-using NORBEMEX.ViewModels.WMS.Packing;
+using GEOS.Models.WMS.Packing;
+using GEOS.ViewModels.WMS.Packing;
 using System;
 using Xamarin.Essentials;
 
-namespace NORBEMEX.Views.WMS.Packing.DrawerViews
+namespace GEOS.Views.WMS.Packing.DrawerViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Box_Contents : ContentView
