@@ -1,13 +1,8 @@
 using Acr.UserDialogs;
-using GeosMapRendererNative.Services.SRM;
-using GEOS.Controllers;
 using GEOS.Models;
 using GEOS.Models.SRM;
 using GEOS.Services;
 using GEOS.ViewModels.SRM;
-using GEOS.Views.Master;
-using GEOS.Views.PopUps;
-using GEOS.Views.PopUps.SRM;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
@@ -19,18 +14,12 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.SRM
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchaseOrdersManager : ContentPage
     {
         #region - - -     Members     - - -
         private List<RecievingItemsFilter> recievingItemsFilterList;
 
         #endregion
-
-        public PurchaseOrdersManager()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the row shown for each warehouse in the choice list: a fixed 25x25 warehouse icon

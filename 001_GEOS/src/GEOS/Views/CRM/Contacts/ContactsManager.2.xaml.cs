@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CRM.Contacts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsManager : ContentPage
     {
         private DataTemplate CreateEnumeratedItemTemplate()

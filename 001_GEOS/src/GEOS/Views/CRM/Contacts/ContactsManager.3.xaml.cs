@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CRM.Contacts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsManager : ContentPage
     {
         /// <summary>
@@ -24,27 +23,6 @@ namespace GEOS.Views.CRM.Contacts
             if (Resources != null && Resources.TryGetValue(key, out object value))
                 return value;
             return Application.Current.Resources[key];
-        }
-
-        // Item of a drop-down list of enumerated values
-        private DataTemplate CreateEnumeratedItemTemplate()
-        {
-            // The factory runs once per item shown, so each row gets its own grid and label; the
-            // resources are looked up again every time.
-            return new DataTemplate(() =>
-            {
-                var grid = new Grid();
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-
-                var label = new Label();
-                label.SetBinding(Label.TextProperty, "Namel18N");
-                label.TextColor = (Color)GetStaticResource("TextBoxsColor");
-                label.FontSize = (double)GetStaticResource("dropDownItemFontSize");
-                label.Padding = new Thickness(10);
-                grid.Children.Add(label);
-
-                return grid;
-            });
         }
 
         // Tag of an active filter with a close icon

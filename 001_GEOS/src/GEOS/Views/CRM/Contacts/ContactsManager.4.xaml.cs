@@ -7,17 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CRM.Contacts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsManager : ContentPage
     {
-        private readonly ContactsManagerViewModel manager;
-        public ContactsManager()
-        {
-            InitializeComponent();
-            manager = new ContactsManagerViewModel();
-            BindingContext = manager;
-        }
-
         /// <summary>
         /// Builds one contact row in code rather than XAML; LoadDataTemplate matches the
         /// Func&lt;object&gt; shape a DataTemplate takes, so each call must return a fresh view

@@ -29,17 +29,5 @@ namespace GEOS.Views.CRM.Sites
                 return grid;
             });
         }
-
-        /// <summary>
-        /// Looks in the page's own resources first, so a page-level key overrides the
-        /// application-wide one; otherwise the application dictionary indexer is used, which throws
-        /// for a missing key.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
     }
 }

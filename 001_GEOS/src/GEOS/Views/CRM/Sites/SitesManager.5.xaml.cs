@@ -6,7 +6,6 @@ using GEOS.ViewModels.CRM.Sites;
 
 namespace GEOS.Views.CRM.Sites
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SitesManager : ContentPage
     {
         private DataTemplate CreateRegionTemplate()
@@ -64,15 +63,6 @@ namespace GEOS.Views.CRM.Sites
 
                 return regionLayout;
             });
-        }
-
-        private object FindResource(string key)
-        {
-            // Page resources take precedence over application resources with the same key.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            // Throws KeyNotFoundException when neither dictionary holds the key.
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -6,8 +6,6 @@ using Xamarin.Forms.Xaml;
 namespace GEOS.Views.CRM.Sites {
     
     
-    [XamlFilePathAttribute("Views\\CRM\\Sites\\SitesManager.xaml")]
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
     public partial class SitesManager : ContentPage {
         /// <summary>
         /// Builds one filter tag; BindingContext is left unset so the tag binds to whatever

@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CRM.Sites
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SitesManager : ContentPage
 	{
-		public SitesManager ()
-		{
-			InitializeComponent ();
-		}
-
 		private DataTemplate CreateCustomerSitesTemplate()
 		{
 			return new DataTemplate(() =>

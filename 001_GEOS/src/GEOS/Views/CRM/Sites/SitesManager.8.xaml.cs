@@ -9,8 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CRM.Sites
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\CRM\\Sites\\SitesManager.xaml")]
     public partial class SitesManager : ContentPage
     {
         private DataTemplate CreateSiteItemTemplate()

@@ -10,14 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.WMS.Articles
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class WMS_ArticlesCatalogue : ContentPage
 	{
-		public WMS_ArticlesCatalogue ()
-		{
-			InitializeComponent ();
-		}
-
 		/// <summary>
 		/// Builds the row template for one subcategory. The nested template is passed in, so a
 		/// caller can feed this template back into itself to render deeper levels.

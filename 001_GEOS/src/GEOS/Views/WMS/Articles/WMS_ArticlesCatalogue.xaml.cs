@@ -18,19 +18,9 @@ namespace GEOS.Views.WMS.Articles
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WMS_ArticlesCatalogue : ContentPage
     {
-        #region Builders
-
-        /// <summary>
-        /// Инициализация страницы
-        /// </summary>
-        public WMS_ArticlesCatalogue()
-        {
-            InitializeComponent();
-        }
-
-        #endregion
-
         #region Layout
+
+        private DrawerView drawer;
 
         /// <summary>
         /// Builds the page in code: a right-side drawer holds the categories, and the main grid
@@ -207,10 +197,7 @@ namespace GEOS.Views.WMS.Articles
             var articlesView = new CollectionView();
             articlesView.SetBinding(ItemsView.ItemsSourceProperty, "ArticlesToDisplay");
             articlesView.SetBinding(VisualElement.IsVisibleProperty, "ArticlesVisible");
-            var articleTemplateLoader = new ArticleItemTemplate { root = this };
-            var articleTemplate = new DataTemplate(articleTemplateLoader.LoadDataTemplate);
-            articleTemplateLoader.parentValues = new object[] { articleTemplate, articlesView, articlesLayout, mainGrid, drawer, this };
-            articlesView.ItemTemplate = articleTemplate;
+            articlesView.ItemTemplate = new DataTemplate(LoadArticleTemplate);
             articlesLayout.Children.Add(articlesView);
 
             var countLabel = new Label();
@@ -227,6 +214,68 @@ namespace GEOS.Views.WMS.Articles
             drawer.DrawerContent = drawerContent;
             drawer.MainContent = mainGrid;
             Content = drawer;
+        }
+
+        /// <summary>
+        /// Row of a top-level category in the drawer: a tappable header (arrow and bold name) and,
+        /// while expanded, its subcategories, whose rows hold the third level.
+        /// </summary>
+        private sealed class CategoryItemTemplate
+        {
+            internal WMS_ArticlesCatalogue root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate()
+            {
+                var categoryGrid = new Grid
+                {
+                    Padding = new Thickness(2.5),
+                    RowSpacing = 5
+                };
+                categoryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                categoryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+                var headerGrid = new Grid();
+                headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                TouchEffect.SetPressedOpacity(headerGrid, 0.2);
+
+                var headerTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+                headerTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("CategoryClicked",
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(WMS_ArticlesCatalogueViewModel))));
+                headerTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+                headerGrid.GestureRecognizers.Add(headerTap);
+
+                var arrowImage = new Image
+                {
+                    WidthRequest = 25,
+                    HeightRequest = 25
+                };
+                arrowImage.SetBinding(VisualElement.IsVisibleProperty, "ShowExpandImage");
+                arrowImage.SetBinding(Image.SourceProperty, "ArrowSource");
+                headerGrid.Children.Add(arrowImage);
+
+                var nameLabel = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["Primary"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                    FontAttributes = FontAttributes.Bold,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                nameLabel.SetBinding(Label.TextProperty, "NameToDisplay");
+                Grid.SetColumn(nameLabel, 1);
+                headerGrid.Children.Add(nameLabel);
+                categoryGrid.Children.Add(headerGrid);
+
+                var subCategoriesLayout = new StackLayout();
+                Grid.SetRow(subCategoriesLayout, 1);
+                subCategoriesLayout.SetBinding(VisualElement.IsVisibleProperty, "IsExpanded");
+                subCategoriesLayout.SetBinding(BindableLayout.ItemsSourceProperty, "SubCategories");
+                BindableLayout.SetItemTemplate(subCategoriesLayout, root.CreateSubCategoryTemplate(root.CreateSubCategoryTemplate()));
+                categoryGrid.Children.Add(subCategoriesLayout);
+
+                return categoryGrid;
+            }
         }
 
         #endregion

@@ -10,14 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.WMS.Packing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BoxesInProgressManagerPage : ContentPage
     {
-        public BoxesInProgressManagerPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Page-level resources take precedence over application resources; a key missing from both
         /// makes the indexer throw, and the casts at the call sites throw if the stored value has

@@ -2,15 +2,14 @@ using System;
 using DevExpress.XamarinForms.DataGrid;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.Resx;
-using NORBEMEX.ViewModels;
-using NORBEMEX.Models;
-using NORBEMEX.ViewModels.WMS.Articles;
-using NORBEMEX.Views.WMS.Packs;
+using GEOS.Resx;
+using GEOS.ViewModels;
+using GEOS.Models;
+using GEOS.ViewModels.WMS.Articles;
+using GEOS.Views.WMS.Packs;
 
-namespace NORBEMEX.Views.WMS.Articles
+namespace GEOS.Views.WMS.Articles
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WMS_ArticlesCatalogue : ContentPage
     {
         /**********************************

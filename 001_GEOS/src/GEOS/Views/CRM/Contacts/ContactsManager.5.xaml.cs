@@ -3,39 +3,26 @@ using System.Transactions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DevExpress.XamarinForms.Editors;
-using static NORBEMEX.ViewModels.CRM.Contacts.ContactsManagerViewModel;
-using NORBEMEX.ViewModels.CRM.Contacts;
+using static GEOS.ViewModels.CRM.Contacts.ContactsManagerViewModel;
+using GEOS.ViewModels.CRM.Contacts;
 using Microsoft.AppCenter.Crashes;
-using ContactsCapabilities;
 using DevExpress.XamarinForms.Grid;
 using Xamarin.Forms.Internals;
 using Xamarin.Essentials;
-using NORBEMEX.Services;
-using NORBEMEX.Models;
+using GEOS.Services;
+using GEOS.Models;
 using System.Linq;
-using NORBEMEX.Views.CRM.TasksActivities;
-using NORBEMEX.Views.CRM.Leads;
-using NORBEMEX.Views.Admin.Print.UDF;
-using NORBEMEX.Services.Common.CustomTabControl;
 using DevExpress.XamarinForms.Navigation;
-using NORBEMEX.Resources.Locales;
-using NORBEMEX.Views.Admin.CRM;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Extensions;
 
-namespace NORBEMEX.Views.CRM.Contacts
+namespace GEOS.Views.CRM.Contacts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views\\CRM\\Contacts\\ContactsManager.xaml")]
     public partial class ContactsManager : ContentPage
     {
-        /// <summary>
-        /// The constructor only builds the UI.
-        /// </summary>
-        public ContactsManager()
-        {
-            InitializeComponent();
-        }
+        private DrawerView drawer;
+        private SearchBar searchBar;
 
         /// <summary>
         /// ProvideValue is called with a null service provider, so TranslateExtension must not
@@ -52,8 +39,8 @@ namespace NORBEMEX.Views.CRM.Contacts
         }
 
         /// <summary>
-        /// Builds in code the tree a XAML file would declare. Each item template's loader gets the
-        /// template, its owning editor or list and the enclosing layouts, drawer and page. Bindings
+        /// Builds in code the tree a XAML file would declare. The rows come from the item templates of
+        /// the other pieces of this page. Bindings
         /// resolve against the view model set as BindingContext.
         /// </summary>
         private void InitializeComponent()
@@ -105,10 +92,7 @@ namespace NORBEMEX.Views.CRM.Contacts
             groupProvider.SetValue(FilteredItemsSourceProvider.FilterComparisonTypeProperty, StringComparison.CurrentCultureIgnoreCase);
             groupProvider.SetValue(FilteredItemsSourceProvider.FilterMembersProperty, "Namel18N");
             groupEdit.SetValue(AutoCompleteEdit.ItemsSourceProviderProperty, groupProvider);
-            var groupLoader = new GroupItemTemplate { root = this };
-            var groupTemplate = new DataTemplate(groupLoader.LoadDataTemplate);
-            groupLoader.parentValues = new object[] { groupTemplate, groupEdit, filterPanel, drawer, this };
-            groupEdit.SetValue(ItemsEditBase.ItemTemplateProperty, groupTemplate);
+            groupEdit.SetValue(ItemsEditBase.ItemTemplateProperty, CreateEnumeratedItemTemplate());
             filterPanel.Children.Add(groupEdit);
 
             var regionEdit = new ComboBoxEdit();
@@ -116,10 +100,7 @@ namespace NORBEMEX.Views.CRM.Contacts
             regionEdit.SetBinding(EditBase.LabelTextProperty, Translate("Region"));
             regionEdit.SetValue(ItemsEditBase.DisplayMemberProperty, "Namel18N");
             regionEdit.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedRegion");
-            var regionLoader = new RegionItemTemplate { root = this };
-            var regionTemplate = new DataTemplate(regionLoader.LoadDataTemplate);
-            regionLoader.parentValues = new object[] { regionTemplate, regionEdit, filterPanel, drawer, this };
-            regionEdit.SetValue(ItemsEditBase.ItemTemplateProperty, regionTemplate);
+            regionEdit.SetValue(ItemsEditBase.ItemTemplateProperty, CreateEnumeratedItemTemplate());
             filterPanel.Children.Add(regionEdit);
 
             var countryEdit = new ComboBoxEdit();
@@ -130,10 +111,7 @@ namespace NORBEMEX.Views.CRM.Contacts
             countryEdit.SetValue(ComboBoxEdit.IsFilterEnabledProperty, true);
             countryEdit.SetValue(ComboBoxEdit.FilterModeProperty, DevExpress.XamarinForms.Editors.FilterMode.Contains);
             countryEdit.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedCountry");
-            var countryLoader = new CountryItemTemplate { root = this };
-            var countryTemplate = new DataTemplate(countryLoader.LoadDataTemplate);
-            countryLoader.parentValues = new object[] { countryTemplate, countryEdit, filterPanel, drawer, this };
-            countryEdit.SetValue(ItemsEditBase.ItemTemplateProperty, countryTemplate);
+            countryEdit.SetValue(ItemsEditBase.ItemTemplateProperty, CreateCountryTemplate());
             filterPanel.Children.Add(countryEdit);
 
             var departmentEdit = new ComboBoxEdit();
@@ -141,10 +119,7 @@ namespace NORBEMEX.Views.CRM.Contacts
             departmentEdit.SetBinding(EditBase.LabelTextProperty, Translate("Department"));
             departmentEdit.SetValue(ItemsEditBase.DisplayMemberProperty, "Namel18N");
             departmentEdit.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedDepartment");
-            var departmentLoader = new DepartmentItemTemplate { root = this };
-            var departmentTemplate = new DataTemplate(departmentLoader.LoadDataTemplate);
-            departmentLoader.parentValues = new object[] { departmentTemplate, departmentEdit, filterPanel, drawer, this };
-            departmentEdit.SetValue(ItemsEditBase.ItemTemplateProperty, departmentTemplate);
+            departmentEdit.SetValue(ItemsEditBase.ItemTemplateProperty, CreateEnumeratedItemTemplate());
             filterPanel.Children.Add(departmentEdit);
 
             var applyButton = new Button { Margin = new Thickness(0, 20, 0, 10) };
@@ -166,10 +141,7 @@ namespace NORBEMEX.Views.CRM.Contacts
                 JustifyContent = FlexJustify.Start
             };
             filtersLayout.SetBinding(BindableLayout.ItemsSourceProperty, "FiltersList");
-            var filterLoader = new FilterItemTemplate { root = this };
-            var filterTemplate = new DataTemplate(filterLoader.LoadDataTemplate);
-            filterLoader.parentValues = new object[] { filterTemplate, filtersLayout, filtersPanel, mainPanel, drawer, this };
-            BindableLayout.SetItemTemplate(filtersLayout, filterTemplate);
+            BindableLayout.SetItemTemplate(filtersLayout, CreateFilterBallonTemplate());
             filtersPanel.Children.Add(filtersLayout);
             mainPanel.Children.Add(filtersPanel);
 
@@ -191,10 +163,7 @@ namespace NORBEMEX.Views.CRM.Contacts
 
             var customersView = new CollectionView();
             customersView.SetBinding(ItemsView.ItemsSourceProperty, "CustomersToDisplay");
-            var customerLoader = new CustomerItemTemplate { root = this };
-            var customerTemplate = new DataTemplate(customerLoader.LoadDataTemplate);
-            customerLoader.parentValues = new object[] { customerTemplate, customersView, listPanel, mainPanel, drawer, this };
-            customersView.ItemTemplate = customerTemplate;
+            customersView.ItemTemplate = new DataTemplate(new CustomerItemTemplate().LoadDataTemplate);
             listPanel.Children.Add(customersView);
             mainPanel.Children.Add(listPanel);
 

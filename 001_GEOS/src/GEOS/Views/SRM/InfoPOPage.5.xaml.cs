@@ -7,9 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Image = Xamarin.Forms.Image;
 
-namespace NORBEMEX.Views.SRM
+namespace GEOS.Views.SRM
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfoPOPage : ContentPage
     {
         /// <summary>
@@ -17,11 +16,6 @@ namespace NORBEMEX.Views.SRM
         /// frame border and the popup title.
         /// </summary>
         private static readonly Color AccentBlue = Color.FromHex("#00509F");
-
-        public InfoPOPage()
-        {
-            InitializeComponent();
-        }
 
         private static T Resource<T>(string key)
         {
@@ -149,7 +143,7 @@ namespace NORBEMEX.Views.SRM
             supplierCombo.FocusedBorderColor = AccentBlue;
             supplierCombo.FocusedLabelColor = AccentBlue;
             supplierCombo.FocusedBorderThickness = 1.5;
-            supplierCombo.ItemTemplate = new DataTemplate(LoadSupplierTemplate);
+            supplierCombo.ItemTemplate = CreateSupplierItemTemplate();
             headerGrid.Children.Add(supplierCombo);
             mainGrid.Children.Add(headerGrid);
 
@@ -192,7 +186,7 @@ namespace NORBEMEX.Views.SRM
             currencyCombo.FocusedBorderColor = AccentBlue;
             currencyCombo.FocusedLabelColor = AccentBlue;
             currencyCombo.FocusedBorderThickness = 1.5;
-            currencyCombo.ItemTemplate = new DataTemplate(LoadCurrencyTemplate);
+            currencyCombo.ItemTemplate = CreateCurrencyItemTemplate();
             footerGrid.Children.Add(currencyCombo);
 
             var totalGrid = new Grid

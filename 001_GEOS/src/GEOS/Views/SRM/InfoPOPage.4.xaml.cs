@@ -2,11 +2,10 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using NORBEMEX.ViewModels.SRM;
+using GEOS.ViewModels.SRM;
 
-namespace NORBEMEX.Views.SRM
+namespace GEOS.Views.SRM
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfoPOPage : ContentPage
     {
         private InfoPOViewModel _vm;

@@ -1,68 +1,15 @@
-using NORBEMEX.Services;
-using NORBEMEX.ViewModels.SOP;
+using GEOS.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NORBEMEX.ViewModels.WMS.Articles;
+using GEOS.ViewModels.WMS.Articles;
 using FFImageLoading.Forms;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Extensions;
 
-namespace NORBEMEX.Views.WMS.Articles
+namespace GEOS.Views.WMS.Articles
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WMS_ArticlesCatalogue : ContentPage
     {
-        /// <summary>
-        /// Created once in the constructor and never replaced, so every handler below acts on the
-        /// same instance that is the page's BindingContext.
-        /// </summary>
-        WMS_ArticlesCatalogueViewModel viewModel;
-        public WMS_ArticlesCatalogue()
-        {
-            // The BindingContext is set before InitializeComponent so the XAML bindings resolve
-            // against this view model as they are built.
-            BindingContext = viewModel = new WMS_ArticlesCatalogueViewModel();
-            InitializeComponent();
-        }
-
-        protected override void OnAppearing()
-        {
-            // Until the app reports it has started, nothing is loaded; a later appearance loads
-            // the data instead.
-            if (!NorbemexApp.IsStarted)
-                return;
-
-            // Data loads only while ItemsSource is still null, so coming back to the page keeps
-            // the list already shown rather than fetching it again.
-            if (viewModel.ItemsSource == null)
-                viewModel.GetArticlesData();
-
-        }
-
-        void OnCatalogueFilterChanged(object sender, IndividualFilterChangedEventArgs e)
-        {
-            switch (e.PropertyName)
-            {
-                case "Mark":
-                    viewModel.SelectedMark = (string)e.NewValue;
-                    break;
-                case "Selection":
-                    // "All" clears the selection filter by passing null; any other text must match
-                    // an entry in WMSArticlesList, since Find returns null when nothing matches
-                    // and reading Selection would then throw.
-                    if((string)e.NewValue == "All")
-                        viewModel.GetArticlesData(null);
-                    else
-                        viewModel.GetArticlesData(WMS_SelectedOptionViewModel.WMSArticlesList.Find(x => x.Text == (string)e.NewValue).Selection);
-                    break;
-            }
-        }
-
-        void OnArticleSelected(object sender, IndividualRadioButtonEventArgs e)
-        {
-            viewModel.SelectedArticle = e.NewValue;
-        }
-
         /// <summary>
         /// Builds one article card with five rows: the discontinued banner, a 220-high image, the
         /// reference, the description with the stock badge beside it, and a 10-high bottom row

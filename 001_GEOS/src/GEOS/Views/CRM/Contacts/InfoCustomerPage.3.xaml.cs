@@ -1,8 +1,8 @@
-using NORBEMEX.ViewModels.CRM.Contacts;
+using GEOS.ViewModels.CRM.Contacts;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.CRM.Contacts
+namespace GEOS.Views.CRM.Contacts
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfoCustomerPage : ContentPage

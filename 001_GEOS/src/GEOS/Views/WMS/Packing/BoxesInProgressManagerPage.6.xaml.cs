@@ -1,11 +1,10 @@
 using DevExpress.XamarinForms.Scheduler;
-using NORBEMEX.CustomControls;
-using NORBEMEX.ViewModels.WMS.Packing;
+using GEOS.ViewModels.WMS.Packing;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.WMS.Packing
+namespace GEOS.Views.WMS.Packing
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BoxesInProgressManagerPage : ContentPage
