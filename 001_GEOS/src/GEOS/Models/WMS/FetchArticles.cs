@@ -147,6 +147,28 @@ namespace GEOS.Models.WMS
         public CountryManufacturer Country { get; set; }
     }
 
+    /// <summary>
+    /// A manufacturer's country; FlagSource is set by the app from Iso2.
+    /// </summary>
+    public class CountryManufacturer
+    {
+        public string Name { get; set; }
+        public string Iso2 { get; set; }
+
+        // Extra
+        public string FlagSource { get; set; }
+    }
+
+    /// <summary>
+    /// Article size, in centimetres.
+    /// </summary>
+    public class Size
+    {
+        public double Length { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+    }
+
     public class WMS_Location
     {
         public string Name { get; set; }

@@ -603,9 +603,9 @@ namespace GEOS.ViewModels.SRM
 
         async void PerformPOTapped(Order order)
         {
-            // This returns early when GetBusyStatus() equals IsNotBusy. The same guard is used by
+            // This returns early when GetBusyStatus() equals BusyStatus.Busy. The same guard is used by
             // the head button, cancel and apply filter.
-            if (GetBusyStatus() == IsNotBusy)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -793,7 +793,7 @@ namespace GEOS.ViewModels.SRM
 
         async void PerformHeadButton()
         {
-            if (GetBusyStatus() == IsNotBusy)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -879,7 +879,7 @@ namespace GEOS.ViewModels.SRM
 
         void CancelLongPress()
         {
-            if (GetBusyStatus() == IsNotBusy)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1021,7 +1021,7 @@ namespace GEOS.ViewModels.SRM
 
         async void PerformApplyFilter()
         {
-            if (GetBusyStatus() == IsNotBusy)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -9,6 +9,8 @@ using GEOS.Resources;
 using GEOS.Services;
 using GEOS.ViewModels.Common;
 using GEOS.Views;
+using GEOS.Views.WMS.Articles;
+using GEOS.Views.WMS.Packing;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using Microsoft.AppCenter.Crashes;
@@ -141,7 +143,7 @@ namespace GEOS.ViewModels.WMS
 
         private async void PerformGo_Products_Articles()
         {
-            if (GetBusyStatus() == WebserviceStatus.Initial) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (SelectedWarehouse != null)
             {
@@ -164,7 +166,7 @@ namespace GEOS.ViewModels.WMS
 
         private async void PerformGo_Packing_BoxesInProgress()
         {
-            if (GetBusyStatus() == WebserviceStatus.Initial) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (SelectedWarehouse != null)
             {

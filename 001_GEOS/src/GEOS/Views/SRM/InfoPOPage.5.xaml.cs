@@ -34,7 +34,7 @@ namespace GEOS.Views.SRM
         /// </summary>
         private void InitializeComponent()
         {
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             var backButtonBehavior = new BackButtonBehavior();
             if (Device.RuntimePlatform == Device.iOS)

@@ -57,8 +57,8 @@ namespace GEOS.Views.SRM
         }
         private async void Button_Clicked(object sender, EventArgs e)
         {
-            // Any call is ignored unless GetBusyStatus returns true.
-            if (baseViewModel.GetBusyStatus() == false)
+            // Any call is ignored unless GetBusyStatus returns 1.
+            if (baseViewModel.GetBusyStatus() == 0)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Signing);

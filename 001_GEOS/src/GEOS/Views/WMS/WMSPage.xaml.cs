@@ -1,5 +1,4 @@
 using GEOS.Services;
-using GEOS.Utils;
 using GEOS.ViewModels.WMS;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System;
-using static GEOS.Services.Constants;
 
 namespace GEOS.Models.WMS.Packing
 {
@@ -90,9 +89,11 @@ namespace GEOS.Models.WMS.Packing
         public bool IsOpen { get; set; }
         public bool IsClosed { get; set; }
         public string StatusString { get; set; }
+        public Color StatusBackgroundColor { get; set; }
         public int ItemsQty { get; set; }
         public int ItemsQty_ColumnWidht { get; set; }
         public bool IsStackable { get; set; }
+        public Color BoxIsStackableColor { get; set; }
         public string BoxIconStatus { get; set; }
         public string CustomerPlant { get; set; }
         public string CustomerCountry_Flag { get; set; }

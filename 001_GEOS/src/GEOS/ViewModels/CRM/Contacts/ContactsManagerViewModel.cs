@@ -190,7 +190,7 @@ namespace GEOS.ViewModels.CRM.Contacts
         private async void PerformCustomerTapped(CostumerITEM customer)
         {
             // Taps are ignored while busy, so repeated taps do not open several detail pages.
-            if (GetBusyStatus() != BusyStatus.BUSY)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
                 await Task.Delay(100);
@@ -322,7 +322,7 @@ namespace GEOS.ViewModels.CRM.Contacts
         {
             // Ignored while busy, so overlapping calls cannot clear and refill the list at the
             // same time.
-            if (GetBusyStatus() != BusyStatus.BUSY)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
                 await Task.Delay(50);

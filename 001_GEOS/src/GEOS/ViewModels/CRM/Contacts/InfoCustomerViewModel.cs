@@ -3,7 +3,6 @@ using GEOS.Models;
 using GEOS.Resources;
 using GEOS.Services;
 using GEOS.ViewModels.Common;
-using GEOS.ViewModels.Generic;
 using GEOS.Views;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;

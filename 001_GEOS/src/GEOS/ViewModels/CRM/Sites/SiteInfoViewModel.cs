@@ -1,5 +1,4 @@
 using GEOS.Models.CRM;
-using GEOS.Models.Quality.LeaksOrder;
 using GEOS.Resources;
 using GEOS.ViewModels.Common;
 using System;

@@ -86,7 +86,7 @@ namespace GEOS.ViewModels.WMS.Articles
             if (Shell.Current.Navigation.NavigationStack.Count > 2)
             {
                 int index = Shell.Current.Navigation.NavigationStack.Count - 2;
-                Type page = typeof(WMS_ArticlesDrawerPage);
+                System.Type page = typeof(WMS_ArticlesDrawerPage);
 
                 // If the page just under the top is another article drawer, it is removed so
                 // drilling from article to article does not pile up drawer pages.

@@ -456,7 +456,7 @@ namespace GEOS.ViewModels.WMS.Packing
                 UserDialogs.Instance.ShowLoading(AppResources.Sending);
                 await Task.Delay(50);
 
-                WMS_SaveBoxPhoto save = await api.PostNewPhoto_WMS(photo.FilePath, photo.FileName, Preferences.Get("PreferedWarehouse_WMS", "EWHQ"), SelectedBoxInfo.Id);
+                GenericResponse save = await api.PostNewPhoto_WMS(photo.FilePath, photo.FileName, Preferences.Get("PreferedWarehouse_WMS", "EWHQ"), SelectedBoxInfo.Id);
 
                 // Only a non-null save result adds the photo to the local list. The local file
                 // path is used as the image source, so the photo shows without fetching it from

@@ -1,7 +1,5 @@
 using GEOS.Models;
 using GEOS.Services;
-using GEOS.Views.Popus.Administration;
-using GEOS.Views.Popus.Filter;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

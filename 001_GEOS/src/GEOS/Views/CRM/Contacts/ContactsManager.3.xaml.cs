@@ -1,8 +1,6 @@
-using GEOS.Functions;
 using GEOS.Models;
 using GEOS.Services;
 using GEOS.ViewModels.CRM.Contacts;
-using GEOS.Views.Attentions.Customers;
 using Newtonsoft.Json;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Essentials;

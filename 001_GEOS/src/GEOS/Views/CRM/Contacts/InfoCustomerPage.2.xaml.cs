@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using GEOS.Services;
-using GEOS.Helpers;
 using GEOS.ViewModels.CRM.Contacts;
 
 namespace GEOS.Views.CRM.Contacts

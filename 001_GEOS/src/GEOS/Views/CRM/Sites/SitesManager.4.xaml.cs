@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
 using DevExpress.XamarinForms.CollectionView;
-using GEOS.Commons;
-using GEOS.Helpers;
 using GEOS.Models;
 using GEOS.Models.CRM;
 using GEOS.ViewModels.CRM.Sites;
@@ -12,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CRM.Sites
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SitesManager : ContentPage
     {
         /// <summary>
@@ -110,12 +107,12 @@ namespace GEOS.Views.CRM.Sites
             }
         }
 
-        private sealed partial class ItemTemplateLoader
+        private sealed partial class CountryItemTemplate
         {
             internal object[] parentValues;
             internal SitesManager root;
 
-            public ItemTemplateLoader()
+            public CountryItemTemplate()
             {
             }
         }

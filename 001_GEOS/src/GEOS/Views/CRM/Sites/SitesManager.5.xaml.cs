@@ -30,7 +30,7 @@ namespace GEOS.Views.CRM.Sites
                 // same FiltersList.
                 filtersLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("FiltersList",
                     source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(SitesManagerViewModel))));
-                BindableLayout.SetItemTemplate(filtersLayout, CreateFilterTemplate());
+                BindableLayout.SetItemTemplate(filtersLayout, new DataTemplate(CreateFilterBallonView));
 
                 var filtersContainer = new StackLayout
                 {
@@ -41,7 +41,7 @@ namespace GEOS.Views.CRM.Sites
 
                 var sitesLayout = new StackLayout();
                 sitesLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(GroupedSitesByRegion.SitesToDisplay)));
-                BindableLayout.SetItemTemplate(sitesLayout, CreateSiteTemplate());
+                BindableLayout.SetItemTemplate(sitesLayout, CreateSiteItemTemplate());
 
                 var sitesScroll = new ScrollView
                 {

@@ -71,7 +71,7 @@ namespace GEOS.Views.CRM.Sites
 				// to zero height instead of removing children.
 				sites.SetBinding(VisualElement.IsVisibleProperty, "IsExpanded");
 				Grid.SetRow(sites, 1);
-				BindableLayout.SetItemTemplate(sites, CreateSiteTemplate());
+				BindableLayout.SetItemTemplate(sites, CreateSiteItemTemplate());
 				container.Children.Add(sites);
 
 				var separator = new BoxView

@@ -1,7 +1,5 @@
-using GEOS.Effects;
 using GEOS.ViewModels;
 using GEOS.ViewModels.WMS.Articles;
-using ImageCrop;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -2,11 +2,9 @@ using System;
 using DevExpress.XamarinForms.DataGrid;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using GEOS.Resx;
 using GEOS.ViewModels;
 using GEOS.Models;
 using GEOS.ViewModels.WMS.Articles;
-using GEOS.Views.WMS.Packs;
 
 namespace GEOS.Views.WMS.Articles
 {

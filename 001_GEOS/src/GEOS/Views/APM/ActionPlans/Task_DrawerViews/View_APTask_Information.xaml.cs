@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using GEOS.Components;
-using GEOS.Constants;
 using GEOS.ViewModels.APM.ActionPlans;
 
 namespace GEOS.Views.APM.ActionPlans.Task_DrawerViews

@@ -1,4 +1,3 @@
-using GEOS.Functionalities.Writing;
 using GEOS.Models.WMS;
 using GEOS.Resources;
 using GEOS.ViewModels.Common;

@@ -164,9 +164,9 @@ namespace GEOS.Views.WMS.Articles.DrawerViews
         {
             if (BaseViewModel == null)
                 BaseViewModel = new BaseViewModel();
-            // Navigation goes ahead only when GetBusyStatus returns true; otherwise the tap is
+            // Navigation goes ahead only when GetBusyStatus returns 1; otherwise the tap is
             // ignored.
-            if (!BaseViewModel.GetBusyStatus())
+            if (BaseViewModel.GetBusyStatus() == 0)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
