@@ -96,7 +96,7 @@ namespace GEOS.Models.WMS
         public List<WMS_Link> Links { get; set; }
         public List<Manufacturer> Manufacturers { get; set; }
         public List<WMS_Location> Locations { get; set; }
-        public List<Models.PCM.Forecast> Forecast { get; set; }
+        public List<Forecast> Forecast { get; set; }
     }
 
     public class WMS_Category

@@ -1,4 +1,4 @@
-namespace GEOS.Models.PCM
+namespace GEOS.Models.WMS
 {
     /// <summary>
     /// One planned stock movement of an article: a purchase order brings a positive Quantity, a
