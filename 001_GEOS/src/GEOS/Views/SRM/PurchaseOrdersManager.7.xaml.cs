@@ -1,8 +1,8 @@
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
-using NORBEMEX.ViewModels.SRM;
+using GEOS.ViewModels.SRM;
 
-namespace NORBEMEX.Views.SRM {
+namespace GEOS.Views.SRM {
 
     public partial class PurchaseOrdersManager : global::Xamarin.Forms.ContentPage {
 

@@ -1,4 +1,4 @@
-namespace NORBEMEX.Views.SRM {
+namespace GEOS.Views.SRM {
     /// <summary> Page which lists all Purchase Orders</summary>
     public partial class PurchaseOrdersManager : Xamarin.Forms.ContentPage {
 

@@ -1,9 +1,9 @@
-using NORBEMEX.ViewModels.SRM;
+using GEOS.ViewModels.SRM;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.SRM
+namespace GEOS.Views.SRM
 {
     /// <summary>
     /// Page used for PurchaseOrdersManager.
