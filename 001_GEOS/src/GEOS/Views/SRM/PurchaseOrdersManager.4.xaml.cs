@@ -53,14 +53,7 @@ namespace GEOS.Views.SRM
                 warehouseCombo.SetBinding(EditBase.LabelTextProperty, Translate("Warehouse"));
                 warehouseCombo.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedWarehouse");
                 warehouseCombo.SetValue(EditBase.BoxHeightProperty, 42d);
-                var warehouseTemplateLoader = new fr { root = root };
-                var warehouseTemplate = new DataTemplate(warehouseTemplateLoader.LoadDataTemplate);
-                // The list starts with the new template, then runs from the combo outward through
-                // topGrid, headerGrid and content. The order of this list must match the nesting,
-                // and the child loader's parentValues only become set after the template object
-                // exists.
-                warehouseTemplateLoader.parentValues = WithParents(warehouseTemplate, warehouseCombo, topGrid, headerGrid, content);
-                warehouseCombo.SetValue(ItemsEditBase.ItemTemplateProperty, warehouseTemplate);
+                warehouseCombo.SetValue(ItemsEditBase.ItemTemplateProperty, root.CreateWarehouseItemTemplate());
                 topGrid.Children.Add(warehouseCombo);
 
                 // The top margin of 12.5 lowers the badge and the filters stack to line up with
@@ -154,10 +147,7 @@ namespace GEOS.Views.SRM
                 // FiltersList is read from the view model found by ancestor search, not from the
                 // inherited BindingContext. This keeps the chip row tied to the page's view model.
                 filtersFlex.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("FiltersList", source: ViewModelSource()));
-                var filterTemplateLoader = new fs { root = root };
-                var filterTemplate = new DataTemplate(filterTemplateLoader.LoadDataTemplate);
-                filterTemplateLoader.parentValues = WithParents(filterTemplate, filtersFlex, filtersScroll, headerGrid, content);
-                BindableLayout.SetItemTemplate(filtersFlex, filterTemplate);
+                BindableLayout.SetItemTemplate(filtersFlex, root.LoadDataTemplate());
                 filtersScroll.Content = filtersFlex;
                 headerGrid.Children.Add(filtersScroll);
                 content.Children.Add(headerGrid);

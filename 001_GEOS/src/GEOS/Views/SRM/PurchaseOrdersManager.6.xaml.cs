@@ -4,6 +4,8 @@ namespace GEOS.Views.SRM {
 
         private sealed partial class fp {
 
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one group tile per item: a rounded frame whose bold white label shows
             /// GroupKey.

@@ -10,6 +10,9 @@ namespace GEOS.Views.SRM {
 
             internal sealed partial class ft {
 
+                internal object[] parentValues;
+                internal PurchaseOrdersManager root;
+
                 /// <summary>
                 /// Builds one row: column 0 holds the selection checkbox and column 1 the order
                 /// content, so the content stays beside the checkbox whether or not it is visible.

@@ -8,8 +8,6 @@ namespace GEOS.Views.SRM
     /// <summary>
     /// Page used for PurchaseOrdersManager.
     /// </summary>
-    [XamlFilePath("Views\\SRM\\PurchaseOrdersManager.xaml")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchaseOrdersManager : ContentPage
     {
         DataTemplate _loadDataTemplate;

@@ -19,6 +19,10 @@ namespace GEOS.Views.SRM
             // Sized from the main page width when the page is built, leaving 100 units of the page
             // uncovered; for example a 400-wide page gives a 300-wide drawer.
             drawer.DrawerWidth = Application.Current.MainPage.Width - 100;
+            // The tabs are built by the template loaders of the other pieces: one tile per status
+            // group, and the group's orders with the warehouse choice and the filter chips.
+            tabView.ItemHeaderTemplate = new DataTemplate(new fp { parentValues = new object[] { tabView, drawer, this } }.LoadDataTemplate);
+            tabView.ItemTemplate = new DataTemplate(new fq { root = this, parentValues = new object[] { tabView, drawer, this } }.LoadDataTemplate);
         }
         protected override void OnAppearing()
         {
