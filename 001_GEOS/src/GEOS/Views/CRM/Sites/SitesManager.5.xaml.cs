@@ -41,7 +41,7 @@ namespace GEOS.Views.CRM.Sites
 
                 var sitesLayout = new StackLayout();
                 sitesLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(GroupedSitesByRegion.SitesToDisplay)));
-                BindableLayout.SetItemTemplate(sitesLayout, CreateSiteItemTemplate());
+                BindableLayout.SetItemTemplate(sitesLayout, CreateCustomerSitesTemplate());
 
                 var sitesScroll = new ScrollView
                 {

@@ -18,6 +18,9 @@ namespace GEOS.Views.CRM.Sites
             // the result negative.
             drawer.DrawerWidth = ((VisualElement)Xamarin.Forms.Application.Current.MainPage).Width - 100;
             BindingContext = _vm = new SitesManagerViewModel();
+            // Each region's tab is built by CreateRegionTemplate: filter chips, then the customers
+            // with their sites.
+            tabView.ItemTemplate = CreateRegionTemplate();
 
             OpenDrawer = new Command(Open_Drawer);
             ToolbarItems.Add(new ToolbarItem { IconImageSource = "ic_filterWhite", Command = OpenDrawer });
