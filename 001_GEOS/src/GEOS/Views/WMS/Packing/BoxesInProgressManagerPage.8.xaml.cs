@@ -1,9 +1,9 @@
-using NORBEMEX.Models;
-using NORBEMEX.ViewModels.WMS.Packing;
+using GEOS.Models;
+using GEOS.ViewModels.WMS.Packing;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 
-namespace NORBEMEX.Views.WMS.Packing
+namespace GEOS.Views.WMS.Packing
 {
     public partial class BoxesInProgressManagerPage : ContentPage
     {

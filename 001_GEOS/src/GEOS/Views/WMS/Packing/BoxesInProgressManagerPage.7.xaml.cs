@@ -1,10 +1,10 @@
-using NORBEMEX.Popups;
-using NORBEMEX.SelectionPopups;
-using NORBEMEX.ViewModels;
-using NORBEMEX.ViewModels.WMS.Packing;
+using GEOS.Popups;
+using GEOS.SelectionPopups;
+using GEOS.ViewModels;
+using GEOS.ViewModels.WMS.Packing;
 using Xamarin.Forms;
 
-namespace NORBEMEX.Views.WMS.Packing
+namespace GEOS.Views.WMS.Packing
 {
     public partial class BoxesInProgressManagerPage : ContentPage
     {
