@@ -279,5 +279,61 @@ namespace GEOS.Views.WMS.Packing
                 return card;
             });
         }
+
+        /// <summary>
+        /// Content of one status tab: the active filter chips, the group's boxes as cards, or a
+        /// message when none is left, and the count of boxes.
+        /// </summary>
+        private DataTemplate CreateBoxesTabTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var content = new StackLayout
+                {
+                    Padding = new Thickness(10, 10, 10, 5)
+                };
+
+                var filtersLayout = new FlexLayout
+                {
+                    Direction = FlexDirection.Row,
+                    Wrap = FlexWrap.Wrap,
+                    JustifyContent = FlexJustify.Start
+                };
+                filtersLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(BoxesInProgressManagerVM.FiltersList),
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(BoxesInProgressManagerVM))));
+                BindableLayout.SetItemTemplate(filtersLayout, CreateFilterBallonTemplate());
+                content.Children.Add(filtersLayout);
+
+                var boxesView = new CollectionView
+                {
+                    ItemTemplate = CreateBoxTemplate()
+                };
+                boxesView.SetBinding(ItemsView.ItemsSourceProperty, nameof(GroupedBoxesStates.BoxesToDisplay));
+                boxesView.SetBinding(VisualElement.IsVisibleProperty, nameof(GroupedBoxesStates.HaveBoxesToDisplay));
+                content.Children.Add(boxesView);
+
+                var noBoxesLabel = new Label
+                {
+                    Text = Resources.AppResources.NoBoxesToShow,
+                    TextColor = (Color)FindResource("TextBoxsColor"),
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    Margin = new Thickness(0, 20, 0, 0)
+                };
+                noBoxesLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(GroupedBoxesStates.NoBoxesToDisplay));
+                content.Children.Add(noBoxesLabel);
+
+                var countLabel = new Label
+                {
+                    TextColor = (Color)FindResource("Secondary"),
+                    FontSize = (double)FindResource("fontBoxes"),
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.EndAndExpand
+                };
+                countLabel.SetBinding(Label.TextProperty, nameof(GroupedBoxesStates.BoxesCount));
+                content.Children.Add(countLabel);
+
+                return content;
+            });
+        }
     }
 }

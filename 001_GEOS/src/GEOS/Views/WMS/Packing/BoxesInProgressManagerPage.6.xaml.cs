@@ -21,6 +21,11 @@ namespace GEOS.Views.WMS.Packing
             drawer.DrawerWidth = Application.Current.MainPage.Width - 100;
 
             BindingContext = _vm = new BoxesInProgressManagerVM();
+            // The filter lists and the status tabs are built by the templates of the other pieces.
+            customerCombo.ItemTemplate = CreateCustomerItemTemplate();
+            stackableCombo.ItemTemplate = CreateEnumeratedItemTemplate();
+            tabView.ItemHeaderTemplate = CreateBoxesStatesGroupTemplate();
+            tabView.ItemTemplate = CreateBoxesTabTemplate();
             OpenDrawer = new Command(Open_Drawer);
             ToolbarItems.Add(new ToolbarItem
             {

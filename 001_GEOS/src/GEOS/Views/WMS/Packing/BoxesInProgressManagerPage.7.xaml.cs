@@ -1,5 +1,3 @@
-using GEOS.Popups;
-using GEOS.SelectionPopups;
 using GEOS.ViewModels;
 using GEOS.ViewModels.WMS.Packing;
 using Xamarin.Forms;
@@ -9,7 +7,7 @@ namespace GEOS.Views.WMS.Packing
     public partial class BoxesInProgressManagerPage : ContentPage
     {
         #region Templates
-        private DataTemplate CreateEnumeratedItemTemplate()
+        private DataTemplate CreateCustomerItemTemplate()
         {
             // The factory runs once per displayed item, so every row gets its own grid, image and
             // label; views must not be shared across calls.

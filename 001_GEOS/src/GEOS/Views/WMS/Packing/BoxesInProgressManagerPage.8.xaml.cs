@@ -51,7 +51,7 @@ namespace GEOS.Views.WMS.Packing
 			    // The template's binding context is the filter item, so the command is looked up
 			    // on an ancestor whose binding context is BoxesInProgressManagerVM. The "."
 			    // parameter passes that item to RemoveFromFilter.
-			    closeTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("RemoveFromFilter", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(BoxesInProgressManagerVM))));
+			    closeTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("RemoveFromFilter", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(BoxesInProgressManagerVM))));
 
                 var closeImage = new Image()
                 {
