@@ -202,10 +202,9 @@ namespace GEOS.Views.SRM {
                     {
                         foreach (object parent in parentValues)
                         {
-                            // IsResourcesCreated is checked before Resources is touched, so the
-                            // lookup skips parents that have no dictionary yet instead of creating
-                            // an empty one.
-                            if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out object value))
+                            // Parents that are not visual elements hold no resources and are
+                            // passed over.
+                            if (parent is VisualElement provider && provider.Resources.TryGetValue(key, out object value))
                                 return value;
                         }
                     }

@@ -1,6 +1,7 @@
 using Acr.UserDialogs;
 using GEOS.Models;
 using GEOS.Models.WMS.Packing;
+using GEOS.Resources;
 using GEOS.ViewModels.WMS.Packing;
 using GEOS.Views.WMS.Packing;
 using Rg.Plugins.Popup.Services;
@@ -314,7 +315,7 @@ namespace GEOS.Views.WMS.Packing
 
                 var noBoxesLabel = new Label
                 {
-                    Text = Resources.AppResources.NoBoxesToShow,
+                    Text = AppResources.NoBoxesToShow,
                     TextColor = (Color)FindResource("TextBoxsColor"),
                     HorizontalTextAlignment = TextAlignment.Center,
                     Margin = new Thickness(0, 20, 0, 0)
