@@ -140,12 +140,19 @@ namespace Phone
                 text.Append(' ', depth * 2).AppendLine(line);
             foreach (var item in Items(element))
             {
-                var view = ItemView(element, item);
-                var flat = string.Join(" | ", Texts(view ?? (Element)null, item));
+                var flat = ItemText(element, item);
                 text.Append(' ', depth * 2 + 2).AppendLine("- " + flat);
             }
             foreach (var child in Children(element))
                 Walk(child, text, line == null ? depth : depth + 1);
+        }
+
+        // An item of a list as one line: the texts of its view, flattened.
+        public string ItemText(Element list, object item)
+        {
+            IEnumerable<string> texts = null;
+            ItemTextsDx(list, item, ref texts);
+            return string.Join(" | ", texts ?? Texts(ItemView(list, item), item));
         }
 
         // All texts of an item view, flattened.
@@ -298,8 +305,12 @@ namespace Phone
         {
             if (item == null)
                 return null;
+            View view = null;
+            ItemViewDx(list, item, ref view);
+            if (view != null)
+                return view;
             var views = itemViews.GetOrCreateValue(list);
-            if (views.TryGetValue(item, out var view))
+            if (views.TryGetValue(item, out view))
                 return view;
             var template = ItemTemplate(list, item);
             if (template is DataTemplateSelector selector)
@@ -394,45 +405,51 @@ namespace Phone
             return text.ToString();
         }
 
-        // Extension points filled by the parts of the phone that know the stand-in controls.
-        partial void DescribeCustom(Element e, ref string line);
-        partial void ChildrenCustom(Element e, ref IEnumerable<Element> children);
-        partial void ItemsCustom(Element e, ref IEnumerable items);
-        partial void ItemTemplateCustom(Element e, object item, ref DataTemplate template);
-        partial void PopupsCustom(ref IEnumerable<Page> popups);
+        // Extension points filled by the parts of the phone that know the stand-in controls:
+        // DevicesMisc.cs (popups, dialogs, devices) and DevExpress.cs (the DevExpress controls).
+        partial void DescribeMisc(Element e, ref string line);
+        partial void DescribeDx(Element e, ref string line);
+        partial void ChildrenDx(Element e, ref IEnumerable<Element> children);
+        partial void ItemsDx(Element e, ref IEnumerable items);
+        partial void ItemTemplateDx(Element e, object item, ref DataTemplate template);
+        partial void ItemViewDx(Element e, object item, ref View view);
+        partial void ItemTextsDx(Element e, object item, ref IEnumerable<string> texts);
+        partial void PopupsMisc(ref IEnumerable<Page> popups);
 
         string CustomDescribe(Element e)
         {
             string line = null;
-            DescribeCustom(e, ref line);
+            DescribeMisc(e, ref line);
+            if (line == null)
+                DescribeDx(e, ref line);
             return line;
         }
 
         IEnumerable<Element> CustomChildren(Element e)
         {
             IEnumerable<Element> children = null;
-            ChildrenCustom(e, ref children);
+            ChildrenDx(e, ref children);
             return children;
         }
 
         IEnumerable CustomItems(Element e)
         {
             IEnumerable items = null;
-            ItemsCustom(e, ref items);
+            ItemsDx(e, ref items);
             return items;
         }
 
         DataTemplate CustomItemTemplate(Element e, object item)
         {
             DataTemplate template = null;
-            ItemTemplateCustom(e, item, ref template);
+            ItemTemplateDx(e, item, ref template);
             return template;
         }
 
         public IEnumerable<Page> Popups()
         {
             IEnumerable<Page> popups = null;
-            PopupsCustom(ref popups);
+            PopupsMisc(ref popups);
             return popups ?? Enumerable.Empty<Page>();
         }
 

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TrackingsInfo : ContentView
     {
         public TrackingsInfo()
@@ -71,7 +70,8 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
                 Children =
                 {
                     tabs,
-                    new ScrollView { Content = trackings }
+                    new ScrollView { Content = trackings },
+                    CreateTrackingsLayout()
                 }
             };
         }

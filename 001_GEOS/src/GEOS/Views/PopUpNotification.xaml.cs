@@ -1,0 +1,33 @@
+using Rg.Plugins.Popup.Pages;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GEOS.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PopUpNotification : PopupPage
+    {
+        public PopUpNotification(string title, string body)
+        {
+            InitializeComponent();
+            Title.Text = title;
+            Body.Text = body;
+            Task.Delay(1000);
+            StartCounter();
+        }
+
+        private void StartCounter()
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                // The three seconds count from construction, not from when the page appears, so a
+                // late push shortens the visible time.
+                await Task.Delay(3000);
+                // This pops whichever popup is topmost, not necessarily this one.
+                await PopupNavigation.Instance.PopAsync(true);
+            });
+        }
+    }
+}
