@@ -1,8 +1,8 @@
-using NORBEMEX.ViewModels.HRM.Attendances;
+using GEOS.ViewModels.HRM.Attendances;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.HRM.Attendances
+namespace GEOS.Views.HRM.Attendances
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddAttendance : ContentPage

@@ -1,11 +1,11 @@
 using DevExpress.XamarinForms.Editors;
-using NORBEMEX.ViewModels.HRM.Attendances;
+using GEOS.ViewModels.HRM.Attendances;
 using System;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.HRM.Attendances
+namespace GEOS.Views.HRM.Attendances
 {
     public partial class AddAttendance : ContentPage
     {

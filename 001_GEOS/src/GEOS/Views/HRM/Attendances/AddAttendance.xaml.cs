@@ -1,29 +1,14 @@
-using GEOS.Custom;
 using GEOS.Models;
 using GEOS.Models.HRM;
-using GEOS.Services.HRM.Attendances;
-using GEOS.ViewModels.Account;
 using GEOS.ViewModels.HRM.Attendances;
-using GEOS.Views.Chat;
-using GEOS.Views.Contacts;
-using GEOS.Views.ExpressPopUp;
-using GEOS.Services.ELibrary;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DevExpress.XamarinForms.Grid;
-using GEOS.Views.HRM.Shifts;
 
 namespace GEOS.Views.HRM.Attendances;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class AddAttendance : ContentPage
 {
-    public AddAttendance()
-    {
-        InitializeComponent();
-    }
-
     private DataTemplate CreateShiftTemplate()
     {
         // The factory runs once per row, so every row gets its own grid and label.

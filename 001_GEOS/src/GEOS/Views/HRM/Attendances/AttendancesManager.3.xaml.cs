@@ -10,14 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Attendances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AttendancesManager : ContentPage
     {
-        public AttendancesManager()
-        {
-            InitializeComponent();
-        }
-
         // Row template for an enumerated item: round avatar with its localized name.
         private DataTemplate CreateEnumeratedItemTemplate()
         {

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Attendances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToWatchAppointment : PopupPage
     {
         /// <summary>

@@ -9,7 +9,6 @@ using Rg.Plugins.Popup.Pages;
 
 namespace GEOS.Views.HRM.Attendances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToWatchAppointment : PopupPage
     {
         /// <summary>

@@ -5,15 +5,13 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using NORBEMEX.Models.HRM.Attendances;
-using NORBEMEX.ViewModels.HRM.Attendances;
-using NORBEMEX.Models.HRM.Leaves;
-using NORBEMEX.Models;
+using GEOS.Models.HRM.Attendances;
+using GEOS.ViewModels.HRM.Attendances;
+using GEOS.Models.HRM.Leaves;
+using GEOS.Models;
 
-namespace NORBEMEX.Views.HRM.Attendances
+namespace GEOS.Views.HRM.Attendances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\HRM\\Attendances\\PopUpToWatchAppointment.xaml")]
     public partial class PopUpToWatchAppointment : PopupPage
     {
         private PopUpToWatchAppointmentVM _vm;

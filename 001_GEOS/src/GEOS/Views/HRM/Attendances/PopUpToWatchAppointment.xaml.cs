@@ -11,14 +11,5 @@ namespace GEOS.Views.HRM.Attendances
         {
             InitializeComponent();
         }
-
-        /// <summary>
-        /// Pops the top page of the Navigation stack, not the PopupNavigation stack, where
-        /// Rg.Plugins.Popup tracks pop-ups.
-        /// </summary>
-        void  CloseButton_Tapped(System.Object sender, System.EventArgs e)
-        {
-            Navigation.PopAsync();
-        }
     }
 }

@@ -1,4 +1,3 @@
-using GEOS.Interfaces;
 using GEOS.ViewModels.HRM.Attendances;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
@@ -7,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Attendances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SearchAttendancesPage : ContentPage
 	{
         /// <summary>

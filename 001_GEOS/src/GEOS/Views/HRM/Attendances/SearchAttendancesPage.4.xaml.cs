@@ -1,11 +1,7 @@
 using System.Collections.Generic;
-using GEOS.Helpers;
-using GEOS.Helpers.PdfAttendance;
 using GEOS.Models;
 using GEOS.Models.HRM.Attendances;
-using GEOS.Services.HRM;
 using GEOS.ViewModels.HRM.Attendances;
-using IO.Swagger.Model;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Leaves
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditLeave : ContentPage
     {
         private DataTemplate CreateLeaveTypeItemTemplate()

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Leaves
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditLeave : ContentPage
     {
         private DataTemplate CreateAttachmentTemplate()
@@ -65,17 +64,6 @@ namespace GEOS.Views.HRM.Leaves
                 container.Children.Add(row);
                 return container;
             });
-        }
-
-        private object FindStaticResource(string key)
-        {
-            // Page resources are checked before application resources, so a page-level key
-            // overrides an application-level key of the same name.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
         }
     }
 }

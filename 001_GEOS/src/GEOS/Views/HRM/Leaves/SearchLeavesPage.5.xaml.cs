@@ -6,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Leaves
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchLeavesPage : ContentPage
     {
-        public SearchLeavesPage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateItemToCheckTemplate()
         {
             // The factory runs once per row, so every item gets its own label and checkbox.
