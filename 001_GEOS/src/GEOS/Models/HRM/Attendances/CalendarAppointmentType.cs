@@ -1,4 +1,5 @@
 using System;
+using Xamarin.Forms;
 
 namespace GEOS.Models.HRM.Attendances
 {
@@ -9,5 +10,6 @@ namespace GEOS.Models.HRM.Attendances
 	{
 		public int Id { get; set; }
 		public String Caption { get; set; }
+		public Color Color { get; set; }
 	}
 }

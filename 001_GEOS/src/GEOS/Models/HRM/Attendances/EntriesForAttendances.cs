@@ -62,6 +62,11 @@ namespace GEOS.Models.HRM.Attendances
 		public bool PermissionToCheck { get; set; }
 		public bool HaveLocation { get; set; }
 		public String PlatformReported_Source { get; set; }
+
+		/// <summary>
+		/// One line for the day popup: type, check-in and check-out times and the hours worked.
+		/// </summary>
+		public String AttendanceString => $"{TypeName}: {TimeCheckIn} - {TimeCheckOut} ({TotalHours})";
 	}
 
 	/// <summary>

@@ -64,6 +64,11 @@ namespace GEOS.Models.HRM.Leaves
 
 		public bool IsRegisteredManually { get; set; }
         #endregion
+
+        /// <summary>
+        /// One line for the day popup: type, time range and duration.
+        /// </summary>
+        public String LeaveString => $"{TypeName}: {TimeRange} ({TotalTime})";
     }
     
     public class CreatorInfo

@@ -57,6 +57,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         string _expectedTime;
         public string ExpectedTime { set { SetProperty(ref _expectedTime, value); } get { return _expectedTime; } }
 
+        Color _balanceTimeColor;
         public Color BalanceTimeColor
         {
             set { SetProperty(ref _balanceTimeColor, value); }
@@ -459,7 +460,7 @@ namespace GEOS.ViewModels.HRM.Attendances
             }
             catch (Exception ex)
             {
-                var popup = new PopUpNoConnection(exception: ex);
+                var popup = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popup);
 
                 Exception exception = ex;
@@ -532,11 +533,11 @@ namespace GEOS.ViewModels.HRM.Attendances
 
                 // Holidays come from the plant calendar (UserPlant), not from the employee, so
                 // they follow the selected person's location.
-                HolidaysResponse = await api.GetCalendar(calendarId: null, minDate: StartDate.ToString("yyyy-MM-dd"), maxDate: EndDate.ToString("yyyy-MM-dd"), plantCode: UserPlant, isHoliday: true);
+                HolidaysResponse = await api.GetCalendar(null, StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"), UserPlant, true);
             }
             catch (Exception ex)
             {
-                var popup = new PopUpNoConnection(exception: ex);
+                var popup = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popup);
 
                 Exception exception = ex;

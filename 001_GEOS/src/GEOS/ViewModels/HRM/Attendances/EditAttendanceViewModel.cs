@@ -177,7 +177,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
 
         public void RemovePageInStack() {
             int index = Shell.Current.Navigation.NavigationStack.Count - 2;
-            Type typeOfPage = typeof(SearchAttendancesPage);
+            System.Type typeOfPage = typeof(SearchAttendancesPage);
             if (Shell.Current.Navigation.NavigationStack[index].GetType() == typeOfPage) {
                 var currentPage = Shell.Current.Navigation.NavigationStack[index];
                 Shell.Current.Navigation.RemovePage(currentPage);

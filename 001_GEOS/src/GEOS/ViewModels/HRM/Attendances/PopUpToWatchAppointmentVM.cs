@@ -19,6 +19,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
 
         #region Binding ----------
         public string TotalString { get; set; }
+        public Color ExpectedTimeColor { get; set; }
         public ObservableCollection<AttendanceToDisplay> AttendancesList { get; set; }
         public ObservableCollection<LeaveToDisplay> LeavesList { get; set; }
 

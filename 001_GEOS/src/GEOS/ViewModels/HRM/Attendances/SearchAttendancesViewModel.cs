@@ -27,6 +27,7 @@ namespace GEOS.ViewModels.HRM.Attendances
 
         List<Attendance> AllAttendancesResponse;
         List<AttendanceToDisplay> AttendancesList;
+        Color BlueTeltarex;
 
         #region Pop
 

@@ -22,7 +22,6 @@ using GEOS.Resources;
 using System.Globalization;
 using Plugin.FirebasePushNotification;
 using GEOS.Models.HRM.Attendances;
-using GEOS.Models.HRM.BusinessTravels;
 using Xamarin.CommunityToolkit.ObjectModel;
 using GEOS.Models.HRM;
 
@@ -441,7 +440,7 @@ namespace GEOS.ViewModels.HRM.Leaves
             }
             catch (Exception ex)
             {
-                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(exception: ex);
+                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popUpNoConnection, true);
 
                 Crashes.TrackError(ex, await SendDataToAppCenter());
@@ -511,7 +510,7 @@ namespace GEOS.ViewModels.HRM.Leaves
             }
             catch (Exception ex)
             {
-                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(exception: ex);
+                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popUpNoConnection, true);
 
                 Crashes.TrackError(ex, await SendDataToAppCenter());

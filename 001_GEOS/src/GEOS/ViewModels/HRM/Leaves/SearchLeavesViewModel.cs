@@ -35,6 +35,7 @@ namespace GEOS.ViewModels.HRM.Leaves
         List<Leave> AllLeaves;
         EnumeratedResponse LeaveTypes;
         EnumeratedResponse LeaveStatus;
+        Color BlueTeltarex;
 
         #endregion
 

@@ -60,7 +60,7 @@ namespace GEOS.Views.HRM.Attendances
                 DisabledLabelColor = GetResource<Color>("Primary"),
                 DisabledTextColor = GetResource<Color>("TextBoxsColor"),
                 DisabledBorderThickness = 1.5,
-                ItemTemplate = new DataTemplate(LoadShiftItemTemplate)
+                ItemTemplate = CreateShiftTemplate()
             };
             shiftComboBox.SetBinding(ItemsEditBase.ItemsSourceProperty, "UserShifts");
             shiftComboBox.SetBinding(EditBase.LabelTextProperty, Translate("Shift"));
@@ -82,7 +82,7 @@ namespace GEOS.Views.HRM.Attendances
                 IsFilterEnabled = true,
                 FilterMode = FilterMode.Contains,
                 IsLabelFloating = false,
-                ItemTemplate = new DataTemplate(LoadWorkTypeItemTemplate)
+                ItemTemplate = CreateEnumeratedItemTemplate()
             };
             workTypeComboBox.SetBinding(ItemsEditBase.ItemsSourceProperty, "WorkTypesList");
             workTypeComboBox.SetBinding(EditBase.LabelTextProperty, Translate("Type"));

@@ -1,7 +1,6 @@
 using GEOS.Models.HRM.Attendances;
 using GEOS.Resources;
 using GEOS.Services;
-using GEOS.Services.HRM.Attendances;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

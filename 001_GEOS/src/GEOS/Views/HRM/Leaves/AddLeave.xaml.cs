@@ -1,4 +1,3 @@
-using GEOS.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GEOS.ViewModels.HRM.Leaves;

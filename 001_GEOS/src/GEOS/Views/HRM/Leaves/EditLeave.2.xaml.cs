@@ -3,10 +3,8 @@ using Acr.UserDialogs;
 using DevExpress.XamarinForms.Editors;
 using DevExpress.XamarinForms.Scheduler;
 
-using GEOS.Components.Icons;
 using GEOS.Resources;
 using GEOS.ViewModels.HRM.Leaves;
-using GEOS.Views.Camera;
 
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 

@@ -3,10 +3,7 @@ using System.Globalization;
 using System.Threading.Tasks;
 using DevExpress.XamarinForms.Scheduler;
 using GEOS.Services;
-using GEOS.ValueConverters;
 using GEOS.ViewModels.HRM.Leaves;
-using GEOS.ViewModels.JobsPlanning.Placements;
-using SharedCross.Background;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

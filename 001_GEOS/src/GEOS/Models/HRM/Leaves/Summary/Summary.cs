@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Xamarin.Forms;
 
 namespace GEOS.Models.HRM.Leaves.Summary
 {
@@ -55,6 +56,7 @@ namespace GEOS.Models.HRM.Leaves.Summary
 		public String Enjoyed { get; set; }
 		public String Enjoying { get; set; }
 		public String Remaining { get; set; }
+		public Color RemainingColor { get; set; }
 	}
 
 	public class LeaveSummaryInfoToDisplay

@@ -237,7 +237,7 @@ namespace GEOS.ViewModels.HRM.Leaves.Summary
                     idToFetch = ChildSelected.Id;
                 }
 
-                LeavesSummaryResponse leavesSummaryResponse = await api.FetchLeavesSummary(newEmployee: idToFetch, year: DateTime.Now.Year.ToString());
+                LeavesSummaryResponse leavesSummaryResponse = await api.FetchLeavesSummary(DateTime.Now.Year.ToString(), null, idToFetch);
                 LeavesSummaryResponse = leavesSummaryResponse;
 
                 LeavesResponse leavesResponse = await api.GetLeavesEmployee(idToFetch, $"{DateTime.Now.Year}-01-01", $"{DateTime.Now.Year}-12-31");
@@ -245,7 +245,7 @@ namespace GEOS.ViewModels.HRM.Leaves.Summary
             }
             catch (Exception ex)
             {
-                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(ex: ex);
+                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popUpNoConnection, true);
                 Crashes.TrackError(ex, await SendDataToAppCenter());
                 await Shell.Current.GoToAsync("..");
