@@ -1,5 +1,4 @@
 using DevExpress.XamarinForms.Scheduler;
-using DevExpress.XamarinForms.Scheduler.Commands;
 using GEOS.Models;
 using GEOS.Models.HRM;
 using GEOS.ViewModels.HRM.Leaves;
