@@ -16,7 +16,7 @@ namespace GEOS.Models.HRM.Attendances
 		public String CheckOutTime { get; set; }
 		public Type Type { get; set; }
 		public Status Status { get; set; }
-		public Shift Shift { get; set; }
+		public ShiftClass Shift { get; set; }
 		public bool IsRegisteredManually { get; set; }
 		public CreatorInfo Creator { get; set; }
 		public LocationCoordinates Location { get; set; }
