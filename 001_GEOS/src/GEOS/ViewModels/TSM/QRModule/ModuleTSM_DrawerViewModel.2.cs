@@ -27,7 +27,7 @@ namespace GEOS.ViewModels.TSM.QRModule
 {
     [QueryProperty("Plant", "Plant")]
     [QueryProperty("SerialNumber", "SerialNumber")]
-    public class ModuleTSM_DrawerViewModel : BaseViewModel
+    public partial class ModuleTSM_DrawerViewModel : BaseViewModel
     {
         #region --Attributes--
 
@@ -126,6 +126,22 @@ namespace GEOS.ViewModels.TSM.QRModule
         FontAttributes _articlesTabFont;
 
         FontAttributes _componentsTabFont;
+
+        Color _summaryTabColor;
+
+        Color _productionTabColor;
+
+        Color _summaryTextColor;
+
+        Color _productionTextColor;
+
+        Color _articlesTabColor;
+
+        Color _componentsTabColor;
+
+        Color _articlesTextTabColor;
+
+        Color _componentsTextTabColor;
 
         #endregion
 

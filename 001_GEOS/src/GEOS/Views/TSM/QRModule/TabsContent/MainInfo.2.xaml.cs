@@ -1,11 +1,9 @@
-using GEOS.Resources.Localizations;
 using GEOS.ViewModels.TSM.QRModule;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.QRModule.TabsContent
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainInfo : ContentView
     {
         /// <summary>

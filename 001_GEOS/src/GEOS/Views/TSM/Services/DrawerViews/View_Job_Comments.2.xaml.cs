@@ -1,6 +1,5 @@
 using DevExpress.XamarinForms.Editors;
 using DevExpress.XamarinForms.Navigation;
-using GEOS.Common;
 using GEOS.Models;
 using GEOS.ViewModels.TSM.Services;
 using System.ComponentModel;
@@ -11,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.TSM.Services.DrawerViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Job_Comments : ContentView, INotifyPropertyChanged
     {
         private DrawerView drawer_changeLogFilter;
@@ -55,7 +53,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
             var userCombo = new ComboBoxEdit
             {
                 ApplyItemTemplateToSelectedItem = true,
-                ItemTemplate = new DataTemplate(CreateUserItemView)
+                ItemTemplate = CreateEnumeratedItemTemplate()
             };
             userCombo.SetBinding(ItemsEditBase.ItemsSourceProperty, "UsersList");
             userCombo.SetBinding(ComboBoxEdit.SelectedItemProperty, "SelectedUser");
@@ -97,7 +95,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
                 JustifyContent = FlexJustify.Start
             };
             filtersFlex.SetBinding(BindableLayout.ItemsSourceProperty, "FiltersList");
-            BindableLayout.SetItemTemplate(filtersFlex, new DataTemplate(CreateFilterItemView));
+            BindableLayout.SetItemTemplate(filtersFlex, CreateFilterBallonTemplate());
 
             var filtersScroll = new ScrollView
             {
@@ -106,7 +104,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
                 Content = filtersFlex
             };
 
-            var commentsCollection = new CollectionView { ItemTemplate = new DataTemplate(CreateCommentItemView) };
+            var commentsCollection = new CollectionView { ItemTemplate = new DataTemplate(new dj { parentValues = new object[] { this } }.LoadDataTemplate) };
             commentsCollection.SetBinding(ItemsView.ItemsSourceProperty, "CommentsToDisplay");
 
             var commentsLayout = new StackLayout { Padding = new Thickness(10, 10, 10, 0) };

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
 using System.Web;
-using GEOS.Helpers;
 using System.ComponentModel;
 using Rg.Plugins.Popup.Services;
 using Font = Xamarin.Forms.Font;
@@ -231,7 +230,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
         {
             // Navigation and the edit popup open only while BaseViewModel reports Free. Taps while
             // busy are ignored.
-            if (BaseViewModel.GetBusyStatus() == ViewModels.Common.BusyStatus.Free)
+            if (BaseViewModel.GetBusyStatus() != 0)
             {
                 // Plant and PartNumber are inserted without escaping, so a value containing & or =
                 // would split the query.
@@ -248,9 +247,9 @@ namespace GEOS.Views.TSM.Services.DrawerViews
 
         private async void PerformPartClicked(Models.TSM.Orders.Parts_FindService part)
         {
-            if (BaseViewModel.GetBusyStatus() == ViewModels.Common.BusyStatus.Free)
+            if (BaseViewModel.GetBusyStatus() != 0)
             {
-                var partSelectedPopUp = new GEOS.Views.Controls.PopUps.PopUp_EditPart(part, Plant);
+                var partSelectedPopUp = new GEOS.Views.TSM.Services.PopUp_EditPart(part, Plant);
 
                 await PopupNavigation.Instance.PushAsync(partSelectedPopUp, true);
             }
