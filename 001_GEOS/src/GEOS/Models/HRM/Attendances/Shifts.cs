@@ -22,7 +22,6 @@ namespace GEOS.Models.HRM.Attendances
 	public class Shift
 	{
 		public int Id { get; set; }
-		public String Name { get; set; }
 		public Type Type { get; set; }
 		public String SunStartTime { get; set; }
 		public String SunEndTime { get; set; }

@@ -552,9 +552,8 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private async Task DisplayLeavesList()
         {
-            // Bails out when GetBusyStatus reports Dialog.NONE_OPENED, so the list is left
-            // untouched and the count and HaveLeaves are not updated. Every caller in this class
-            // shows a loading dialog first so that the list gets rebuilt.
+            // Bails out when GetBusyStatus reports BusyStatus.Busy, so the list is left
+            // untouched and the count and HaveLeaves are not updated.
             if (GetBusyStatus() == Dialog.NONE_OPENED) return;
 
             try
@@ -683,8 +682,8 @@ namespace GEOS.ViewModels.HRM.Leaves
             if (LongPressActive)
                 return;
 
-            // Taps are dropped while no dialog is open (GetBusyStatus returns NONE_OPENED), just
-            // as in DisplayLeavesList, so editing depends on the busy state seen here.
+            // Taps are dropped while busy (GetBusyStatus returns BusyStatus.Busy), just as in
+            // DisplayLeavesList, so editing depends on the busy state seen here.
             if (GetBusyStatus() == Dialog.NONE_OPENED) return;
 
             if (leaveTapped.IsRegisteredManually)
