@@ -554,7 +554,7 @@ namespace GEOS.ViewModels.HRM.Leaves
         {
             // Bails out when GetBusyStatus reports BusyStatus.Busy, so the list is left
             // untouched and the count and HaveLeaves are not updated.
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             try
             {
@@ -684,7 +684,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
             // Taps are dropped while busy (GetBusyStatus returns BusyStatus.Busy), just as in
             // DisplayLeavesList, so editing depends on the busy state seen here.
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (leaveTapped.IsRegisteredManually)
             {
@@ -725,7 +725,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private async void PerformNewLeave()
         {
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             UserDialogs.Instance.ShowLoading(GEOS.Resources.AppResources.Loading);
             await Task.Delay(100);
@@ -735,7 +735,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         public async void PerformSendLeavesToReport()
         {
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (LongPressActive)
             {
@@ -855,7 +855,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private void CancelLongPress()
         {
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             foreach (LeaveToDisplay leave in LeavesToDisplay)
             {
