@@ -1,5 +1,4 @@
 using DevExpress.XamarinForms.Scheduler;
-using DevExpress.XamarinForms.Scheduler.Commands;
 using GEOS.Models;
 using GEOS.Models.HRM;
 using GEOS.ViewModels.HRM.Leaves;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.HRM.Leaves
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditLeave : ContentPage
     {
         private DataTemplate CreateLeaveTypeItemTemplate()
