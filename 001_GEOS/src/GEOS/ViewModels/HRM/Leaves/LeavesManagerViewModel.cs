@@ -22,7 +22,6 @@ using GEOS.Resources;
 using System.Globalization;
 using Plugin.FirebasePushNotification;
 using GEOS.Models.HRM.Attendances;
-using GEOS.Models.HRM.BusinessTravels;
 using Xamarin.CommunityToolkit.ObjectModel;
 using GEOS.Models.HRM;
 
@@ -441,7 +440,7 @@ namespace GEOS.ViewModels.HRM.Leaves
             }
             catch (Exception ex)
             {
-                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(exception: ex);
+                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popUpNoConnection, true);
 
                 Crashes.TrackError(ex, await SendDataToAppCenter());
@@ -511,7 +510,7 @@ namespace GEOS.ViewModels.HRM.Leaves
             }
             catch (Exception ex)
             {
-                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(exception: ex);
+                PopUpNoConnection popUpNoConnection = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popUpNoConnection, true);
 
                 Crashes.TrackError(ex, await SendDataToAppCenter());
@@ -553,10 +552,9 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private async Task DisplayLeavesList()
         {
-            // Bails out when GetBusyStatus reports Dialog.NONE_OPENED, so the list is left
-            // untouched and the count and HaveLeaves are not updated. Every caller in this class
-            // shows a loading dialog first so that the list gets rebuilt.
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            // Bails out when GetBusyStatus reports BusyStatus.Busy, so the list is left
+            // untouched and the count and HaveLeaves are not updated.
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             try
             {
@@ -684,9 +682,9 @@ namespace GEOS.ViewModels.HRM.Leaves
             if (LongPressActive)
                 return;
 
-            // Taps are dropped while no dialog is open (GetBusyStatus returns NONE_OPENED), just
-            // as in DisplayLeavesList, so editing depends on the busy state seen here.
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            // Taps are dropped while busy (GetBusyStatus returns BusyStatus.Busy), just as in
+            // DisplayLeavesList, so editing depends on the busy state seen here.
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (leaveTapped.IsRegisteredManually)
             {
@@ -727,7 +725,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private async void PerformNewLeave()
         {
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             UserDialogs.Instance.ShowLoading(GEOS.Resources.AppResources.Loading);
             await Task.Delay(100);
@@ -737,7 +735,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         public async void PerformSendLeavesToReport()
         {
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (LongPressActive)
             {
@@ -857,7 +855,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private void CancelLongPress()
         {
-            if (GetBusyStatus() == Dialog.NONE_OPENED) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             foreach (LeaveToDisplay leave in LeavesToDisplay)
             {
