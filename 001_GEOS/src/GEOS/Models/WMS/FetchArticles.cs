@@ -96,7 +96,7 @@ namespace GEOS.Models.WMS
         public List<WMS_Link> Links { get; set; }
         public List<Manufacturer> Manufacturers { get; set; }
         public List<WMS_Location> Locations { get; set; }
-        public List<Models.PCM.Forecast> Forecast { get; set; }
+        public List<Forecast> Forecast { get; set; }
     }
 
     public class WMS_Category
@@ -145,6 +145,28 @@ namespace GEOS.Models.WMS
         public int Id { get; set; }
         public string Name { get; set; }
         public CountryManufacturer Country { get; set; }
+    }
+
+    /// <summary>
+    /// A manufacturer's country; FlagSource is set by the app from Iso2.
+    /// </summary>
+    public class CountryManufacturer
+    {
+        public string Name { get; set; }
+        public string Iso2 { get; set; }
+
+        // Extra
+        public string FlagSource { get; set; }
+    }
+
+    /// <summary>
+    /// Article size, in centimetres.
+    /// </summary>
+    public class Size
+    {
+        public double Length { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
     }
 
     public class WMS_Location

@@ -1,14 +1,11 @@
 using GEOS.Models;
 using GEOS.Services;
-using GEOS.Views.Popus.Administration;
-using GEOS.Views.Popus.Filter;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.CRM.Contacts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsManager : ContentPage
     {
         private DataTemplate CreateEnumeratedItemTemplate()

@@ -6,7 +6,6 @@ using GEOS.ViewModels.CRM.Sites;
 
 namespace GEOS.Views.CRM.Sites
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SitesManager : ContentPage
     {
         private DataTemplate CreateRegionTemplate()
@@ -31,7 +30,7 @@ namespace GEOS.Views.CRM.Sites
                 // same FiltersList.
                 filtersLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("FiltersList",
                     source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(SitesManagerViewModel))));
-                BindableLayout.SetItemTemplate(filtersLayout, CreateFilterTemplate());
+                BindableLayout.SetItemTemplate(filtersLayout, new DataTemplate(CreateFilterBallonView));
 
                 var filtersContainer = new StackLayout
                 {
@@ -42,7 +41,7 @@ namespace GEOS.Views.CRM.Sites
 
                 var sitesLayout = new StackLayout();
                 sitesLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(GroupedSitesByRegion.SitesToDisplay)));
-                BindableLayout.SetItemTemplate(sitesLayout, CreateSiteTemplate());
+                BindableLayout.SetItemTemplate(sitesLayout, CreateCustomerSitesTemplate());
 
                 var sitesScroll = new ScrollView
                 {
@@ -64,15 +63,6 @@ namespace GEOS.Views.CRM.Sites
 
                 return regionLayout;
             });
-        }
-
-        private object FindResource(string key)
-        {
-            // Page resources take precedence over application resources with the same key.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            // Throws KeyNotFoundException when neither dictionary holds the key.
-            return Application.Current.Resources[key];
         }
     }
 }
