@@ -1,7 +1,6 @@
 using GEOS.Models.HRM.Attendances;
 using GEOS.Resources;
 using GEOS.Services;
-using GEOS.Services.HRM.Attendances;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,7 +8,6 @@ using Rg.Plugins.Popup.Pages;
 
 namespace GEOS.Views.HRM.Attendances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpToWatchAppointment : PopupPage
     {
         /// <summary>

@@ -1,7 +1,5 @@
-using GEOS.Effects;
 using GEOS.ViewModels;
 using GEOS.ViewModels.WMS.Articles;
-using ImageCrop;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -10,14 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.WMS.Articles
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class WMS_ArticlesCatalogue : ContentPage
 	{
-		public WMS_ArticlesCatalogue ()
-		{
-			InitializeComponent ();
-		}
-
 		/// <summary>
 		/// Builds the row template for one subcategory. The nested template is passed in, so a
 		/// caller can feed this template back into itself to render deeper levels.
