@@ -3,10 +3,7 @@ using GEOS.ViewModels.CCM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GEOS.Resources;
-using GEOS.Helpers;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
-using GEOS.Views.SignatureA;
-using GEOS.ViewModels.SignatureA;
 using Newtonsoft.Json;
 using System.Net.Http;
 using DevExpress.XamarinForms.Grid;
@@ -18,7 +15,6 @@ using Xamarin.CommunityToolkit.Extensions;
 
 namespace GEOS.Views.CCM
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CCatalogueManager : ContentPage
 	{
 		private View LoadConnectorTemplate()

@@ -1,11 +1,9 @@
 using GEOS.Models;
-using GEOS.Services.Methods;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace GEOS.Views.PCM.Modules.Modules_Drawer_Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_Module_Properties : ContentView
     {
         /// <summary>

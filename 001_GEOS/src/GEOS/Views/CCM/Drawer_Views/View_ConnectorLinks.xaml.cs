@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using NORBEMEX.Models.CCM;
-using NORBEMEX.Models.CCM.CCMEvents;
-using NORBEMEX.Resources;
-using NORBEMEX.Services;
-using NORBEMEX.Services.CCM;
-using NORBEMEX.ViewModels.CCM;
-using NORBEMEX.ViewModels.CCM.Drawer;
+using GEOS.Models.CCM;
+using GEOS.Resources;
+using GEOS.Services;
+using GEOS.ViewModels.CCM;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
@@ -19,14 +16,13 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Crashes;
-using NORBEMEX.Models;
+using GEOS.Models;
 using Xamarin.Forms.PlatformConfiguration;
 using DevExpress.XamarinForms.DataGrid;
-using NORBEMEX.Views.CCM.Inspections;
 using Newtonsoft.Json.Converters;
 using Plugin.FirebasePushNotification;
 
-namespace NORBEMEX.Views.CCM.Drawer_Views
+namespace GEOS.Views.CCM.Drawer_Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_ConnectorLinks : ContentView
@@ -70,7 +66,7 @@ namespace NORBEMEX.Views.CCM.Drawer_Views
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
 
-                ConnectorsInfo CI = await api.GetSearchOfConnectors(reference, null, null, null, null, null, false, null, 0);
+                ConnectorsInfo CI = await api.GetSearchOfConnectors(reference, null, null, null, null, null, null, null, 0);
                 connectorInfo = CI;
 
                 // Translations are fetched once and cached on this view; later taps reuse them.
