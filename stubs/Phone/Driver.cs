@@ -12,6 +12,8 @@ namespace Phone
     {
         public Screen Screen { get; } = new Screen();
 
+        public static readonly TimeSpan ThinkTime = TimeSpan.FromSeconds(3);
+
         public UiLoop Loop => PhonePlatform.Loop;
 
         public Driver()
@@ -25,6 +27,8 @@ namespace Phone
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
                 return true;
+            // The user takes a few seconds between two actions.
+            Loop.AdvanceClock(ThinkTime);
             var space = line.IndexOf(' ');
             var verb = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? "" : line.Substring(space + 1).Trim();

@@ -84,17 +84,7 @@ namespace Phone
 
             public void OpenUriAction(Uri uri) => Console.WriteLine("[browser] " + uri);
 
-            public void StartTimer(TimeSpan interval, Func<bool> callback)
-            {
-                Timer timer = null;
-                timer = new Timer(_ => Loop.Post(__ =>
-                {
-                    if (callback())
-                        timer.Change(interval, Timeout.InfiniteTimeSpan);
-                    else
-                        timer.Dispose();
-                }, null), null, interval, Timeout.InfiniteTimeSpan);
-            }
+            public void StartTimer(TimeSpan interval, Func<bool> callback) => Loop.StartTimer(interval, callback);
 
             public void QuitApplication() => Environment.Exit(0);
 

@@ -8,7 +8,7 @@ namespace Phone
 {
     public static class Program
     {
-        public static int Main(string[] args) => Run(() => new Application());
+        public static int Main(string[] args) => Run(() => new GEOS.App());
 
         public static int Run(Func<Application> createApp)
         {
@@ -18,7 +18,7 @@ namespace Phone
             while ((line = Console.ReadLine()) != null)
             {
                 Console.WriteLine("> " + line);
-                if (!driver.Run(line))
+                if (!driver.Run(line) || DeviceServices.AppClosed)
                     break;
                 Console.Write(driver.Screen.Render());
             }
@@ -29,6 +29,8 @@ namespace Phone
         public static Driver Start(Func<Application> createApp)
         {
             PhonePlatform.Init();
+            DeviceServices.Register();
+            DeviceServices.AppClosed = false;
             var driver = new Driver();
             PhonePlatform.Loop.Bind();
             var app = createApp();

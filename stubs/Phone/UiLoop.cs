@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 
 namespace Phone
@@ -56,6 +57,51 @@ namespace Phone
             done.Wait();
         }
 
+        // Device.StartTimer runs on the phone's clock, which moves while the user thinks between
+        // two actions (AdvanceClock) and while the phone waits (`wait MS`), so a page's timers
+        // fire as they would between the user's touches.
+        readonly List<(TimeSpan Due, TimeSpan Interval, Func<bool> Callback)> timers = new List<(TimeSpan, TimeSpan, Func<bool>)>();
+        TimeSpan clock;
+
+        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            lock (timers)
+                timers.Add((clock + interval, interval, callback));
+        }
+
+        public void AdvanceClock(TimeSpan time)
+        {
+            var end = clock + time;
+            while (true)
+            {
+                (TimeSpan Due, TimeSpan Interval, Func<bool> Callback) next;
+                lock (timers)
+                {
+                    if (timers.Count == 0)
+                        break;
+                    next = timers.OrderBy(t => t.Due).First();
+                    if (next.Due > end)
+                        break;
+                    timers.Remove(next);
+                }
+                clock = next.Due;
+                bool again;
+                try
+                {
+                    again = next.Callback();
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("[phone] unhandled: " + ex);
+                    again = false;
+                }
+                if (again)
+                    StartTimer(next.Interval, next.Callback);
+                RunUntilIdle();
+            }
+            clock = end;
+        }
+
         public override void OperationStarted() => Interlocked.Increment(ref pendingOperations);
 
         public override void OperationCompleted() => Interlocked.Decrement(ref pendingOperations);
@@ -104,10 +150,11 @@ namespace Phone
             }
         }
 
-        // Runs the queue for a while, whatever the app does (the phone's `wait MS`).
+        // Runs the queue for a while, whatever the app does, and moves the clock (`wait MS`).
         public void RunFor(int milliseconds)
         {
             Bind();
+            AdvanceClock(TimeSpan.FromMilliseconds(milliseconds));
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < milliseconds)
             {
