@@ -25,9 +25,10 @@ namespace GeosServer
                 }
                 await next();
             });
+            // Each *Api class of this program maps its part of the paths.
             var api = app.MapGroup("/GEOS/API");
-            CommonApi.Map(api, store);
-            HumanResourcesApi.Map(api, store);
+            foreach (var part in typeof(Server).Assembly.GetTypes().Where(t => t.Name.EndsWith("Api")).OrderBy(t => t.Name))
+                part.GetMethod("Map")?.Invoke(null, new object[] { api, store });
             return app;
         }
 
