@@ -23,6 +23,9 @@ namespace Phone
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
                     var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
+                    // A combo that shows its selected item through the item template reads as that view's texts.
+                    if (edit is ComboBoxEdit combo && combo.SelectedItem != null && TemplatedValue(combo) is View shown)
+                        value = string.Join(" ", Texts(shown));
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -35,6 +38,12 @@ namespace Phone
                     break;
             }
         }
+
+        static View TemplatedValue(ComboBoxEdit combo) =>
+            Descendants(combo).OfType<View>().FirstOrDefault(v => ReferenceEquals(v.BindingContext, combo.SelectedItem) && !ReferenceEquals(v.Parent?.BindingContext, combo.SelectedItem));
+
+        static IEnumerable<Element> Descendants(Element e) =>
+            ((IElementController)e).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
         partial void ChildrenDx(Element e, ref IEnumerable<Element> children)
         {

@@ -59,6 +59,9 @@ namespace Phone
                 case "back":
                     Back();
                     break;
+                case "up":
+                    Up();
+                    break;
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
@@ -128,6 +131,7 @@ namespace Phone
             switch (e)
             {
                 case Button b: return b.Text;
+                case ImageButton ib: return Screen.Source(ib.Source);
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
@@ -140,7 +144,8 @@ namespace Phone
         public void Tap(string key)
         {
             var page = Screen.CurrentPage;
-            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase));
+            // A toolbar item shows its text, or its icon when it has none.
+            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text ?? Screen.Source(t.IconImageSource), key, StringComparison.OrdinalIgnoreCase));
             if (toolbar != null)
             {
                 ((IMenuItemController)toolbar).Activate();
@@ -352,6 +357,16 @@ namespace Phone
             }
             if (!main.SendBackButtonPressed())
                 Say("back at the first page: the app goes to the background");
+        }
+
+        // The back arrow of the title bar: the page's back button behaviour, else one page back.
+        public void Up()
+        {
+            var behavior = Shell.GetBackButtonBehavior(Screen.CurrentPage);
+            if (behavior?.Command == null)
+                Shell.Current?.GoToAsync("..");
+            else if (behavior.Command.CanExecute(behavior.CommandParameter))
+                behavior.Command.Execute(behavior.CommandParameter);
         }
 
         void BackOnPopup(Page popup) => BackOnPopupMisc(popup);
