@@ -126,11 +126,32 @@ namespace Phone
                 ?? all.FirstOrDefault(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
+        // The first element that passes the filter in the list item whose text holds key (a
+        // check box or a quantity field of a row).
+        Element InItem(string key, Func<Element, bool> filter)
+        {
+            foreach (var list in Visible().Where(e => Screen.Items(e).Any()).ToList())
+                foreach (var item in Screen.Items(list))
+                    if (Screen.ItemText(list, item).IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        var view = Screen.ItemView(list, item);
+                        var found = view == null ? null : Visible(view).FirstOrDefault(filter);
+                        if (found != null)
+                            return found;
+                    }
+            return null;
+        }
+
+        // The first element that passes the filter after the label whose text is key (a field
+        // with its caption in a label beside it).
+        Element AfterLabel(string key, Func<Element, bool> filter) =>
+            Visible().SkipWhile(e => !(e is Label l && string.Equals(Text(l)?.Trim(), key, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(filter);
+
         string Text(Element e)
         {
             switch (e)
             {
-                case Button b: return b.Text;
+                case Button b: return b.Text ?? Screen.Source(b.ImageSource);
                 case ImageButton ib: return Screen.Source(ib.Source);
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
@@ -151,7 +172,7 @@ namespace Phone
                 ((IMenuItemController)toolbar).Activate();
                 return;
             }
-            var e = Find(key, Tappable);
+            var e = Find(key, Tappable) ?? InItem(key, Tappable);
             if (e != null)
             {
                 TapElement(e);
@@ -240,7 +261,8 @@ namespace Phone
 
         public void Type(string key, string text)
         {
-            var e = Find(key, x => x is InputView || x is SearchBar || CustomTypable(x));
+            Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
+            var e = Find(key, typable) ?? InItem(key, typable) ?? AfterLabel(key, typable);
             switch (e)
             {
                 case null:
