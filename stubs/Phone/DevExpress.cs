@@ -153,7 +153,7 @@ namespace Phone
             switch (e)
             {
                 case ComboBoxEdit combo:
-                    var item = Match(combo.ItemsSource, combo.GetItemDisplayText, itemText);
+                    var item = Match(combo.ItemsSource, i => ComboText(combo, i), itemText);
                     if (item != null)
                     {
                         combo.SelectedItem = item;
@@ -177,6 +177,19 @@ namespace Phone
                     }
                     break;
             }
+        }
+
+        // An item of a combo as the user reads it in the drop-down: its text, or the texts of the
+        // view its item template builds.
+        string ComboText(ComboBoxEdit combo, object item)
+        {
+            if (combo.ItemTemplate == null || !string.IsNullOrEmpty(combo.DisplayMember))
+                return combo.GetItemDisplayText(item);
+            var template = combo.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, combo) : combo.ItemTemplate;
+            if (!(template?.CreateContent() is View view))
+                return combo.GetItemDisplayText(item);
+            view.BindingContext = item;
+            return string.Join(" ", Screen.Texts(view));
         }
 
         static object Match(IEnumerable items, Func<object, string> text, string wanted)

@@ -62,6 +62,9 @@ namespace Phone
                 case "up":
                     Up();
                     break;
+                case "hold":
+                    Hold(rest);
+                    break;
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
@@ -379,6 +382,26 @@ namespace Phone
             }
             if (!main.SendBackButtonPressed())
                 Say("back at the first page: the app goes to the background");
+        }
+
+        // A long press: the nearest view at or above the element (or in the list item) whose
+        // text holds key that has a long-press command.
+        public void Hold(string key)
+        {
+            Func<Element, bool> pressable = x => Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommand(x) != null;
+            var e = InItem(key, pressable);
+            for (var p = Find(key); e == null && p != null && !(p is Page); p = p.Parent)
+                if (pressable(p))
+                    e = p;
+            if (e == null)
+            {
+                Say("nothing to hold: " + key);
+                return;
+            }
+            var command = Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommand(e);
+            var parameter = Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommandParameter(e);
+            if (command.CanExecute(parameter))
+                command.Execute(parameter);
         }
 
         // The back arrow of the title bar: the page's back button behaviour, else one page back.
