@@ -207,7 +207,7 @@ namespace GEOS.ViewModels.TSM.Services
                                 {
                                     Comment = CommentText,
                                     ModificationDate = now.ToString("yyyy-MM-dd HH:mm"),
-                                    ModifierId = UserID
+                                    ModifierId = UserId
                                 };
 
                                 response = await api.TSM_EditCommentInJobService(Plant, CommentToEdit.CommentID, comment_to_PUT);
