@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.CommunityToolkit (not served here): the Expander view.
-// A layout of a Header and a Content stacked one above the other. The Content is in the tree only
-// while IsExpanded is true; tapping the Header (a TapGestureRecognizer added to it, which the phone
+// A layout of a Header and a Content stacked one above the other. The Content stays in the tree in
+// a holder that is visible only while IsExpanded is true (so its bindings keep their source);
+// tapping the Header (a TapGestureRecognizer added to it, which the phone
 // stand-in taps like any other) toggles IsExpanded, which binds two-way to the view model.
 using Xamarin.Forms;
 
@@ -22,9 +23,11 @@ namespace Xamarin.CommunityToolkit.UI.Views
                 propertyChanged: (bindable, oldValue, newValue) => ((Expander)bindable).ShowContent());
 
         readonly TapGestureRecognizer headerTap;
+        readonly ContentView contentHolder = new ContentView { IsVisible = false };
 
         public Expander()
         {
+            Children.Add(contentHolder);
             headerTap = new TapGestureRecognizer
             {
                 Command = new Command(() => IsExpanded = !IsExpanded)
@@ -66,31 +69,14 @@ namespace Xamarin.CommunityToolkit.UI.Views
 
         void OnContentChanged(View oldContent)
         {
-            if (oldContent != null)
-            {
-                Children.Remove(oldContent);
-            }
-
+            contentHolder.Content = Content;
             ShowContent();
         }
 
-        /// <summary>The Content stands below the Header while expanded and leaves the tree when collapsed.</summary>
+        /// <summary>The Content stands below the Header and shows only while expanded.</summary>
         void ShowContent()
         {
-            var content = Content;
-            if (content == null)
-            {
-                return;
-            }
-
-            if (IsExpanded && !Children.Contains(content))
-            {
-                Children.Add(content);
-            }
-            else if (!IsExpanded && Children.Contains(content))
-            {
-                Children.Remove(content);
-            }
+            contentHolder.IsVisible = IsExpanded && Content != null;
         }
 
         protected override void LayoutChildren(double x, double y, double width, double height)
