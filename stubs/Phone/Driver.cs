@@ -65,6 +65,13 @@ namespace Phone
                 case "hold":
                     Hold(rest);
                     break;
+                case "check":
+                    var box = InItem(rest, x => x is CheckBox) ?? Find(rest, x => x is CheckBox) ?? AfterLabel(rest, x => x is CheckBox);
+                    if (box == null)
+                        Say("no check box: " + rest);
+                    else
+                        TapElement(box);
+                    break;
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
@@ -145,6 +152,20 @@ namespace Phone
             return null;
         }
 
+        // What a caption belongs to: the first thing that takes a tap in the nearest container of
+        // the label whose text is key (a file's icon above its name).
+        Element Captioned(string key)
+        {
+            var label = Visible().OfType<Label>().FirstOrDefault(l => string.Equals(Text(l)?.Trim(), key, StringComparison.OrdinalIgnoreCase));
+            for (var p = label?.Parent; p != null && !(p is Page); p = p.Parent)
+            {
+                var found = Visible(p).FirstOrDefault(x => x != label && Tappable(x));
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
         // The first element that passes the filter after the label whose text is key (a field
         // with its caption in a label beside it).
         Element AfterLabel(string key, Func<Element, bool> filter) =>
@@ -156,6 +177,7 @@ namespace Phone
             {
                 case Button b: return b.Text ?? Screen.Source(b.ImageSource);
                 case ImageButton ib: return Screen.Source(ib.Source);
+                case Image img: return Screen.Source(img.Source);
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
@@ -175,7 +197,7 @@ namespace Phone
                 ((IMenuItemController)toolbar).Activate();
                 return;
             }
-            var e = Find(key, Tappable) ?? InItem(key, Tappable);
+            var e = Find(key, Tappable) ?? InItem(key, Tappable) ?? Captioned(key);
             if (e != null)
             {
                 TapElement(e);
