@@ -37,6 +37,11 @@ namespace GEOS.Views.TSM.Reports
             sendItem.SetBinding(MenuItem.CommandProperty, "SendReport");
             ToolbarItems.Add(sendItem);
 
+            // Status change: the actions of the report's workflow from its status.
+            var statusItem = new ToolbarItem { IconImageSource = "ic_plus_white" };
+            statusItem.SetBinding(MenuItem.CommandProperty, "PlusBtnAction");
+            ToolbarItems.Add(statusItem);
+
             var validateItem = new ToolbarItem { Order = ToolbarItemOrder.Secondary };
             validateItem.SetBinding(MenuItem.TextProperty, Translate("Validate"));
             validateItem.SetBinding(MenuItem.CommandProperty, "ValidateCommand");
