@@ -48,6 +48,11 @@ namespace Phone
             waiting = UserDialogs.Phone.Top != null || CrossFingerprint.Phone.Pending != null;
         }
 
+        partial void LoadingMisc(ref bool loading)
+        {
+            loading = UserDialogs.Phone.IsLoading;
+        }
+
         partial void DescribeMisc(List<string> lines)
         {
             var phone = UserDialogs.Phone;

@@ -21,6 +21,17 @@ namespace Phone
 
         public bool Waiting => pending.Count > 0 || CustomWaiting();
 
+        // A loading dialog is up.
+        public bool Loading
+        {
+            get
+            {
+                var loading = false;
+                LoadingMisc(ref loading);
+                return loading;
+            }
+        }
+
         public IEnumerable<string> Describe()
         {
             foreach (var d in pending)
@@ -71,6 +82,7 @@ namespace Phone
         }
 
         partial void WaitingMisc(ref bool waiting);
+        partial void LoadingMisc(ref bool loading);
         partial void DescribeMisc(List<string> lines);
         partial void AnswerMisc(string text, ref bool answered);
 

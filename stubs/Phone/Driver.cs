@@ -19,6 +19,7 @@ namespace Phone
         public Driver()
         {
             Loop.IsWaitingForUser = () => Screen.Dialogs.Waiting;
+            Loop.IsShowingProgress = () => Screen.Dialogs.Loading;
         }
 
         // Runs one command line; returns false for `quit`.

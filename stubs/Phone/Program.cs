@@ -31,6 +31,8 @@ namespace Phone
             PhonePlatform.Init();
             DeviceServices.Register();
             DeviceServices.AppClosed = false;
+            // The phone has a fingerprint sensor with the user's finger enrolled.
+            Plugin.Fingerprint.CrossFingerprint.Phone.IsAvailable = true;
             var driver = new Driver();
             PhonePlatform.Loop.Bind();
             var app = createApp();

@@ -214,6 +214,9 @@ namespace Phone
                 case ActivityIndicator ai:
                     return ai.IsRunning ? "[busy]" : null;
                 case Image img:
+                    // A picture the app got as data (a photo) shows even without a name.
+                    if (img.Source is StreamImageSource && Name(img) == null)
+                        return "[image " + Source(img.Source) + "]";
                     return Name(img) != null && img.Source != null ? "[image " + Name(img) + ": " + Source(img.Source) + "]" : null;
                 case ListView lv:
                     return "[list" + NameSuffix(lv) + "]";
@@ -260,9 +263,32 @@ namespace Phone
             {
                 case FileImageSource f: return f.File;
                 case UriImageSource u: return u.Uri?.ToString();
+                case StreamImageSource st: return Picture(st);
                 case null: return null;
                 default: return "image";
             }
+        }
+
+        static readonly ConditionalWeakTable<StreamImageSource, string> pictures = new ConditionalWeakTable<StreamImageSource, string>();
+
+        // A picture given as data reads as its size, as the user sees it ("16x16 picture"), or
+        // "no picture" when its data is not an image.
+        static string Picture(StreamImageSource source)
+        {
+            if (pictures.TryGetValue(source, out var text))
+                return text;
+            try
+            {
+                using var stream = source.Stream?.Invoke(System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+                using var bitmap = stream == null ? null : SkiaSharp.SKBitmap.Decode(stream);
+                text = bitmap == null ? "no picture" : bitmap.Width + "x" + bitmap.Height + " picture";
+            }
+            catch (Exception)
+            {
+                text = "no picture";
+            }
+            pictures.AddOrUpdate(source, text);
+            return text;
         }
 
         // The items a list shows.

@@ -21,6 +21,9 @@ namespace Phone
         // Set by the phone while the app waits for the user (an alert, a dialog, a fingerprint).
         public Func<bool> IsWaitingForUser { get; set; } = () => false;
 
+        // Set by the phone while the app shows that it is loading: the user waits for it.
+        public Func<bool> IsShowingProgress { get; set; } = () => false;
+
         public UiLoop()
         {
             Current = this;
@@ -128,8 +131,9 @@ namespace Phone
             return true;
         }
 
-        // Runs the queue until the app is idle: nothing queued, no request in flight, and every
-        // async handler finished or waiting for the user. Gives up waiting after the timeout.
+        // Runs the queue until the app is idle: nothing queued, no request in flight, every async
+        // handler finished or waiting for the user, and no loading dialog that something may still
+        // end. Gives up waiting after the timeout.
         public void RunUntilIdle(int timeoutMs = 15000)
         {
             Bind();
@@ -144,7 +148,10 @@ namespace Phone
                 }
                 var busy = Volatile.Read(ref httpInFlight) > 0
                     || (Volatile.Read(ref pendingOperations) > 0 && !IsWaitingForUser());
-                if (!busy && quiet.ElapsedMilliseconds >= 30)
+                // Work the app runs off the UI thread shows only as its loading dialog: while that
+                // is up, the phone waits longer for the next thing to happen.
+                var patience = IsShowingProgress() && !IsWaitingForUser() ? 2000 : 30;
+                if (!busy && quiet.ElapsedMilliseconds >= patience)
                     return;
                 posted.WaitOne(10);
             }
