@@ -1,6 +1,7 @@
 // Stand-in for the Android phone: how the user sees and touches the DevExpress controls (their
 // stand-ins in stubs/DevExpress.XamarinForms.*): an editor is one line with its label and value,
-// a grid or collection view lists its items, a grid row is picked by a double tap.
+// a grid or collection view lists its items, a grid row is picked by a double tap, a month view
+// is swiped to a month by typing a date into it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using System.Linq;
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.DataGrid;
 using DevExpress.XamarinForms.Editors;
+using DevExpress.XamarinForms.Scheduler;
 using Xamarin.Forms;
 
 namespace Phone
@@ -23,6 +25,8 @@ namespace Phone
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
                     var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
+                    if (string.IsNullOrEmpty(value) && edit is ComboBoxEdit shown && shown.SelectedItem != null)
+                        value = ItemTemplateText(shown, shown.SelectedItem);
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -34,6 +38,17 @@ namespace Phone
                     line = "[list" + NameSuffix(list) + "]";
                     break;
             }
+        }
+
+        // An item of a combo box as its item template shows it, for items whose display member
+        // gives no text.
+        public string ItemTemplateText(ItemsEditBase edit, object item)
+        {
+            var template = edit.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : edit.ItemTemplate;
+            if (!(template?.CreateContent() is View view))
+                return null;
+            view.BindingContext = item;
+            return string.Join(" ", Texts(view));
         }
 
         partial void ChildrenDx(Element e, ref IEnumerable<Element> children)
@@ -99,7 +114,7 @@ namespace Phone
 
         partial void TypableDx(Element e, ref bool yes)
         {
-            yes = e is TextEditBase || e is AutoCompleteEdit || e is NumericEdit || e is DateEdit || e is TimeEdit;
+            yes = e is TextEditBase || e is AutoCompleteEdit || e is NumericEdit || e is DateEdit || e is TimeEdit || e is MonthView;
         }
 
         partial void TypeDx(Element e, string text)
@@ -117,6 +132,10 @@ namespace Phone
                     break;
                 case DateEdit date:
                     date.Date = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                // The user swipes the month view to the month of the date.
+                case MonthView month:
+                    month.Start = DateTime.Parse(text, CultureInfo.InvariantCulture);
                     break;
                 case TimeEdit time:
                     time.Time = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Today.Add(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
@@ -144,7 +163,7 @@ namespace Phone
             switch (e)
             {
                 case ComboBoxEdit combo:
-                    var item = Match(combo.ItemsSource, combo.GetItemDisplayText, itemText);
+                    var item = Match(combo.ItemsSource, i => string.IsNullOrEmpty(combo.GetItemDisplayText(i)) ? Screen.ItemTemplateText(combo, i) : combo.GetItemDisplayText(i), itemText);
                     if (item != null)
                     {
                         combo.SelectedItem = item;

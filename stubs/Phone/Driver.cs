@@ -52,7 +52,10 @@ namespace Phone
                     Select(field, item);
                     break;
                 case "flyout":
-                    Console.Write(Screen.RenderFlyout());
+                    if (FlyoutEnabled())
+                        Console.Write(Screen.RenderFlyout());
+                    else
+                        Say("this page has no flyout");
                     break;
                 case "go":
                     Shell.Current.GoToAsync(rest);
@@ -116,12 +119,23 @@ namespace Phone
                     yield return e;
         }
 
+        // The element named KEY, else the one whose text is KEY, else the one whose text holds
+        // KEY; "KEY#N" takes the N-th of them on the screen (the second of two copy icons).
         Element Find(string key, Func<Element, bool> filter = null)
         {
+            var nth = 1;
+            var hash = key.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(key.Substring(hash + 1), out var n) && n > 0)
+            {
+                nth = n;
+                key = key.Substring(0, hash);
+            }
             var all = Visible().Where(e => filter == null || filter(e)).ToList();
-            return all.FirstOrDefault(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
+            var named = all.Where(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase)).ToList();
+            var same = all.Where(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase)).ToList();
+            var holding = all.Where(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            var matches = named.Count > 0 ? named : same.Count > 0 ? same : holding;
+            return matches.Skip(nth - 1).FirstOrDefault();
         }
 
         string Text(Element e)
@@ -134,6 +148,8 @@ namespace Phone
                 case Editor ed: return ed.Placeholder;
                 case SearchBar sb: return sb.Placeholder;
                 case Picker p: return p.Title;
+                case Image i: return Screen.Source(i.Source);
+                case ImageButton ib: return Screen.Source(ib.Source);
             }
             return CustomText(e);
         }
@@ -141,7 +157,7 @@ namespace Phone
         public void Tap(string key)
         {
             var page = Screen.CurrentPage;
-            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase));
+            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text ?? Screen.Source(t.IconImageSource), key, StringComparison.OrdinalIgnoreCase));
             if (toolbar != null)
             {
                 ((IMenuItemController)toolbar).Activate();
@@ -153,9 +169,36 @@ namespace Phone
                 TapElement(e);
                 return;
             }
-            if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && TapFlyout(shell, key))
+            if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && FlyoutEnabled() && TapFlyout(shell, key))
                 return;
+            var toggle = ToggleBeside(key);
+            if (toggle != null)
+            {
+                TapElement(toggle);
+                return;
+            }
             Say("nothing to tap: " + key);
+        }
+
+        // The one switch or check box in the row of a label that holds the text: a tap on the
+        // row's text toggles it.
+        Element ToggleBeside(string key)
+        {
+            var labels = Visible().OfType<Label>().ToList();
+            var candidates = labels.Where(l => string.Equals(Text(l), key, StringComparison.OrdinalIgnoreCase))
+                .Concat(labels.Where(l => Text(l)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0));
+            foreach (var label in candidates)
+            {
+                for (var row = label.Parent; row != null && !(row is Page); row = row.Parent)
+                {
+                    var toggles = Visible(row).Where(e => e is Switch || e is CheckBox).ToList();
+                    if (toggles.Count == 1)
+                        return toggles[0];
+                    if (toggles.Count > 1)
+                        break;
+                }
+            }
+            return null;
         }
 
         bool Tappable(Element e)
@@ -210,6 +253,18 @@ namespace Phone
             }
             foreach (var g in target.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                 g.SendTapped(target);
+        }
+
+        // Whether the page shown lets the user open the flyout (Shell.FlyoutBehavior on the page or
+        // the shell items above it).
+        bool FlyoutEnabled()
+        {
+            if (!(Screen.App.MainPage is Shell) || Screen.App.MainPage.Navigation.ModalStack.Count > 0)
+                return false;
+            for (Element e = Screen.CurrentPage; e != null; e = e.Parent)
+                if (e.IsSet(Shell.FlyoutBehaviorProperty))
+                    return Shell.GetFlyoutBehavior(e) == FlyoutBehavior.Flyout;
+            return true;
         }
 
         bool TapFlyout(Shell shell, string key)

@@ -57,6 +57,7 @@ namespace Phone
         // Sends Appearing to a page that came into view and enables the platform on it.
         public void Refresh()
         {
+            Watch();
             var main = App?.MainPage;
             if (main == null)
                 return;
@@ -85,6 +86,34 @@ namespace Phone
 
         static void Enable(VisualElement element) => element.IsPlatformEnabled = true;
 
+        readonly List<Page> flashed = new List<Page>();
+        Application watched;
+
+        // Popups that come and go while the phone waits for the app (a notification that closes
+        // itself after a few seconds): the next screen shows each of them once, marked closed.
+        void Watch()
+        {
+            if (App == null || App == watched)
+                return;
+            watched = App;
+            flashed.Clear();
+            App.PageAppearing += (_, page) =>
+            {
+                if (Popups().Contains(page) && !flashed.Contains(page))
+                    flashed.Add(page);
+            };
+        }
+
+        void RenderClosedPopups(StringBuilder text)
+        {
+            foreach (var popup in flashed.Where(p => !Popups().Contains(p)))
+            {
+                text.AppendLine("== popup " + popup.GetType().Name + " (closed) ==");
+                Walk(popup, text, 1);
+            }
+            flashed.Clear();
+        }
+
         public string Render()
         {
             Refresh();
@@ -101,6 +130,7 @@ namespace Phone
                 Walk(page, text, 1);
             }
             RenderPopups(text);
+            RenderClosedPopups(text);
             RenderDialogs(text);
             return text.ToString();
         }
@@ -217,6 +247,9 @@ namespace Phone
                     // A picture the app got as data (a photo) shows even without a name.
                     if (img.Source is StreamImageSource && Name(img) == null)
                         return "[image " + Source(img.Source) + "]";
+                    // An icon that takes a tap reads like an image button.
+                    if (Name(img) == null && img.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                        return "[" + Source(img.Source) + "]";
                     return Name(img) != null && img.Source != null ? "[image " + Name(img) + ": " + Source(img.Source) + "]" : null;
                 case ListView lv:
                     return "[list" + NameSuffix(lv) + "]";
