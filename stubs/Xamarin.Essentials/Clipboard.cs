@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials (its library for this platform throws from every device API):
-// the phone's clipboard, kept in memory for as long as the program runs.
+// the phone's clipboard, kept in memory for as long as the program runs; what is copied is
+// printed ("[clipboard] <text>").
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -13,6 +14,7 @@ namespace Xamarin.Essentials
         public static Task SetTextAsync(string value)
         {
             text = value;
+            System.Console.WriteLine("[clipboard] " + value);
             return Task.CompletedTask;
         }
 
