@@ -196,10 +196,9 @@ namespace GEOS.ViewModels
                         HolidaysToDisplay.Clear();
                         if (e.AppointmentInfo != null)
                         {
-                            DateTime selectedDate = e.AppointmentInfo.Appointment.Start;
-                            // Dates are compared in the "yyyy-MM-dd" form. A tapped appointment's
-                            // Start includes its StartTime, so only holidays starting at midnight
-                            // compare equal to it.
+                            DateTime selectedDate = e.AppointmentInfo.Appointment.Start.Date;
+                            // Dates are compared in the "yyyy-MM-dd" form, on the day of the
+                            // tapped appointment.
                             IEnumerable<Holiday> holidaysOnDay = AllHolidaysList.Where(c => DateTime.ParseExact(c.StartDate, "yyyy-MM-dd", null) == selectedDate);
                             if (holidaysOnDay != null)
                             {
