@@ -28,8 +28,9 @@ namespace Phone
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
                 return true;
-            // The user takes a few seconds between two actions.
+            // The user takes a few seconds between two actions; the flyout closes at the next one.
             Loop.AdvanceClock(ThinkTime);
+            Screen.FlyoutOpen = false;
             var space = line.IndexOf(' ');
             var verb = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
@@ -53,7 +54,7 @@ namespace Phone
                     break;
                 case "flyout":
                     if (FlyoutEnabled())
-                        Console.Write(Screen.RenderFlyout());
+                        Screen.FlyoutOpen = true;
                     else
                         Say("this page has no flyout");
                     break;

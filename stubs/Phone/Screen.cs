@@ -118,6 +118,8 @@ namespace Phone
         {
             Refresh();
             var text = new StringBuilder();
+            if (FlyoutOpen)
+                text.Append(RenderFlyout());
             var page = CurrentPage;
             if (page == null)
             {
@@ -447,6 +449,9 @@ namespace Phone
                 yield return view;
             }
         }
+
+        // Opened by the phone's `flyout`, shown above the page until the next command.
+        public bool FlyoutOpen { get; set; }
 
         public string RenderFlyout()
         {
