@@ -17,8 +17,10 @@ namespace GeosServer
             var store = new Store(seedFolder ?? Path.Combine(AppContext.BaseDirectory, "seed"));
             app.Use(async (context, next) =>
             {
-                // Every call carries the app's fixed Basic credentials.
-                if (!context.Request.Headers.Authorization.ToString().StartsWith("Basic "))
+                // Every call carries the app's fixed Basic credentials; pictures (Images.aspx) are
+                // fetched without them.
+                if (!context.Request.Headers.Authorization.ToString().StartsWith("Basic ")
+                    && !context.Request.Path.Value.EndsWith("/Images.aspx", StringComparison.OrdinalIgnoreCase))
                 {
                     context.Response.StatusCode = 401;
                     return;
