@@ -158,7 +158,8 @@ namespace DevExpress.XamarinForms.DataGrid
         View CreateRow(int handle, IList<GridColumn> columns)
         {
             var item = items[handle];
-            var row = new StackLayout { Orientation = StackOrientation.Horizontal };
+            // A row is bound to its item, as the cells' values come from it.
+            var row = new StackLayout { Orientation = StackOrientation.Horizontal, BindingContext = item };
             if (RowHeight > 0)
                 row.HeightRequest = RowHeight;
             foreach (var column in columns)
