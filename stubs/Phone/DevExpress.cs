@@ -23,6 +23,8 @@ namespace Phone
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
                     var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
+                    if (edit is ComboBoxEdit shown && shown.SelectedItem != null)
+                        value = ItemShown(shown, shown.SelectedItem);
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -34,6 +36,18 @@ namespace Phone
                     line = "[list" + NameSuffix(list) + "]";
                     break;
             }
+        }
+
+        // An item of a combo as it shows: its display member, else the texts of its template.
+        public string ItemShown(ItemsEditBase edit, object item)
+        {
+            if (!string.IsNullOrEmpty(edit.DisplayMember) || edit.ItemTemplate == null)
+                return edit.GetItemDisplayText(item);
+            var template = edit.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : edit.ItemTemplate;
+            if (!(template.CreateContent() is View view))
+                return edit.GetItemDisplayText(item);
+            view.BindingContext = item;
+            return string.Join(" ", Texts(view));
         }
 
         partial void ChildrenDx(Element e, ref IEnumerable<Element> children)
@@ -55,6 +69,8 @@ namespace Phone
         {
             if (e is DXCollectionView list && list.Content is Layout<View> layout)
                 view = layout.Children.FirstOrDefault(v => ReferenceEquals(v.BindingContext, item));
+            else if (e is DataGridView grid && grid.Content is Layout<View> rows)
+                view = rows.Children.FirstOrDefault(v => ReferenceEquals(v.BindingContext, item));
         }
 
         // A grid row reads as its cells' texts.
@@ -124,12 +140,20 @@ namespace Phone
             }
         }
 
-        // A grid row is opened by a double tap on its first cell.
+        // A grid row is touched where one of its cells takes a tap (a link, an icon), else it is
+        // opened by a double tap on its first cell.
         partial void PickDx(Element list, object item, View view, ref bool done)
         {
             if (list is DataGridView grid && grid.ItemsSource is IEnumerable source)
             {
-                grid.DoubleTapCell(source.Cast<object>().ToList().IndexOf(item), grid.Columns.FirstOrDefault(c => !c.IsGrouped)?.FieldName);
+                var cell = view == null ? null : Visible(view).OfType<View>().FirstOrDefault(v => v != view && Screen.TakesTap(v));
+                if (cell != null)
+                {
+                    foreach (var tap in cell.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == 1).ToList())
+                        tap.SendTapped(cell);
+                }
+                else
+                    grid.DoubleTapCell(source.Cast<object>().ToList().IndexOf(item), grid.Columns.FirstOrDefault(c => !c.IsGrouped)?.FieldName);
                 done = true;
             }
         }
@@ -144,7 +168,7 @@ namespace Phone
             switch (e)
             {
                 case ComboBoxEdit combo:
-                    var item = Match(combo.ItemsSource, combo.GetItemDisplayText, itemText);
+                    var item = Match(combo.ItemsSource, i => Screen.ItemShown(combo, i), itemText);
                     if (item != null)
                     {
                         combo.SelectedItem = item;

@@ -35,8 +35,19 @@ namespace Phone
                 case ZXingScannerView scanner:
                     line = "[camera" + NameSuffix(scanner) + "] " + (scanner.IsScanning ? "scanning" : "off");
                     break;
+                // A picture that takes a tap (an icon, a photo to open) shows by its source.
+                case Image img when Name(img) == null && TakesTap(img) && img.Source != null:
+                    line = "[image " + Source(img.Source) + "]";
+                    break;
             }
         }
+    }
+
+    public partial class Screen
+    {
+        // The view itself takes a single tap.
+        public static bool TakesTap(View view) =>
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.NumberOfTapsRequired == 1);
     }
 
     public partial class Dialogs

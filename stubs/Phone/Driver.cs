@@ -131,7 +131,9 @@ namespace Phone
         {
             switch (e)
             {
-                case Button b: return b.Text;
+                case Button b: return b.Text ?? Screen.Source(b.ImageSource);
+                case ImageButton ib: return Screen.Source(ib.Source);
+                case Image img: return Screen.TakesTap(img) ? Screen.Source(img.Source) : null;
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
