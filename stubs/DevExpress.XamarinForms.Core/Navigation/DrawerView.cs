@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.XamarinForms (not served here).
 // DrawerView: holds MainContent and DrawerContent and shows the drawer while IsDrawerOpened (kept
-// two-way), the main content otherwise; the hidden one still follows the binding context.
+// two-way), the main content otherwise; both stay in the tree (as on the device), so the hidden
+// one keeps its binding context and its bindings.
 using System;
 using Xamarin.Forms;
 
@@ -32,28 +33,23 @@ namespace DevExpress.XamarinForms.Navigation
         public double DrawerShadowHeight { get => (double)GetValue(DrawerShadowHeightProperty); set => SetValue(DrawerShadowHeightProperty, value); }
         public double DrawerShadowRadius { get => (double)GetValue(DrawerShadowRadiusProperty); set => SetValue(DrawerShadowRadiusProperty, value); }
 
-        protected override void OnBindingContextChanged()
+        readonly ContentView mainHost = new ContentView();
+        readonly ContentView drawerHost = new ContentView { IsVisible = false };
+
+        public DrawerView()
         {
-            base.OnBindingContextChanged();
-            // The content not shown has no parent, so it is handed the binding context here.
-            foreach (var view in new[] { MainContent, DrawerContent })
-            {
-                if (view != null && view != Content)
-                    SetInheritedBindingContext(view, BindingContext);
-            }
+            Content = new Xamarin.Forms.Grid { Children = { mainHost, drawerHost } };
         }
 
         static void OnContentChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var drawer = (DrawerView)bindable;
-            var shown = drawer.IsDrawerOpened ? drawer.DrawerContent : drawer.MainContent;
-            if (drawer.Content != shown)
-                drawer.Content = shown;
-            foreach (var view in new[] { drawer.MainContent, drawer.DrawerContent })
-            {
-                if (view != null && view != shown)
-                    SetInheritedBindingContext(view, drawer.BindingContext);
-            }
+            if (drawer.mainHost.Content != drawer.MainContent)
+                drawer.mainHost.Content = drawer.MainContent;
+            if (drawer.drawerHost.Content != drawer.DrawerContent)
+                drawer.drawerHost.Content = drawer.DrawerContent;
+            drawer.drawerHost.IsVisible = drawer.IsDrawerOpened;
+            drawer.mainHost.IsVisible = !drawer.IsDrawerOpened;
         }
     }
 
