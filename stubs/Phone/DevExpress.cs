@@ -158,6 +158,16 @@ namespace Phone
             }
         }
 
+        // A collection view at its end asks for more items while it may load more.
+        partial void ScrollDx(ref bool done)
+        {
+            foreach (var list in Visible().OfType<DXCollectionView>().Where(l => l.IsLoadMoreEnabled).ToList())
+            {
+                list.LoadMore();
+                done = true;
+            }
+        }
+
         partial void SelectableDx(Element e, ref bool yes)
         {
             yes = e is ItemsEditBase || e is ChipGroup;

@@ -67,6 +67,13 @@ namespace Phone
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
                     break;
+                case "scroll":
+                    // The user scrolls the lists to their end.
+                    var scrolled = false;
+                    ScrollDx(ref scrolled);
+                    if (!scrolled)
+                        Say("no list loads more");
+                    break;
                 case "wait":
                     Loop.RunFor(int.TryParse(rest, out var ms) ? ms : 500);
                     break;
@@ -139,8 +146,21 @@ namespace Phone
                 case Editor ed: return ed.Placeholder;
                 case SearchBar sb: return sb.Placeholder;
                 case Picker p: return p.Title;
+                case CheckBox _:
+                case Switch _:
+                    return Screen.Name(e) == null ? SideLabel((View)e) : null;
             }
             return CustomText(e);
+        }
+
+        // A box or switch without a name goes by the label beside it (the next one, else the one before).
+        static string SideLabel(View view)
+        {
+            if (!(view.Parent is Layout<View> layout))
+                return null;
+            var index = layout.Children.IndexOf(view);
+            var label = layout.Children.Skip(index + 1).Take(1).Concat(layout.Children.Take(index).Reverse().Take(1)).OfType<Label>().FirstOrDefault();
+            return label?.Text;
         }
 
         public void Tap(string key)
@@ -390,6 +410,7 @@ namespace Phone
         partial void SelectableDx(Element e, ref bool yes);
         partial void SelectDx(Element e, string itemText, ref bool done);
         partial void DeviceMisc(string verb, string rest, ref bool done);
+        partial void ScrollDx(ref bool done);
 
         string CustomText(Element e) { string t = null; TextDx(e, ref t); return t; }
         bool CustomTappable(Element e) { var y = false; TappableDx(e, ref y); return y; }
