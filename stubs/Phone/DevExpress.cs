@@ -88,8 +88,10 @@ namespace Phone
     {
         partial void TextDx(Element e, ref string text)
         {
+            // An editor without a label or placeholder goes by the value it shows.
             if (e is EditBase edit)
-                text = edit.LabelText ?? edit.PlaceholderText;
+                text = edit.LabelText ?? edit.PlaceholderText
+                    ?? (edit is ComboBoxEdit combo && combo.SelectedItem != null ? Screen.ItemShown(combo, combo.SelectedItem) : edit.DisplayText);
         }
 
         partial void TappableDx(Element e, ref bool yes)
