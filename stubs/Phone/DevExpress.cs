@@ -24,7 +24,7 @@ namespace Phone
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
                     var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
                     if (edit is ComboBoxEdit shown && shown.SelectedItem != null)
-                        value = ItemShown(shown, shown.SelectedItem);
+                        value = ItemShown(shown, shown.SelectedItem, true);
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -38,12 +38,16 @@ namespace Phone
             }
         }
 
-        // An item of a combo as it shows: its display member, else the texts of its template.
-        public string ItemShown(ItemsEditBase edit, object item)
+        // An item of a combo as it shows: through its template (the drop-down's item template;
+        // for the selected item, the template the combo applies to it), else its display member.
+        public string ItemShown(ItemsEditBase edit, object item, bool selected = false)
         {
-            if (!string.IsNullOrEmpty(edit.DisplayMember) || edit.ItemTemplate == null)
+            var combo = edit as ComboBoxEdit;
+            var shownTemplate = !selected ? edit.ItemTemplate
+                : combo?.SelectedItemTemplate ?? (combo != null && combo.ApplyItemTemplateToSelectedItem ? edit.ItemTemplate : null);
+            if (shownTemplate == null)
                 return edit.GetItemDisplayText(item);
-            var template = edit.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : edit.ItemTemplate;
+            var template = shownTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : shownTemplate;
             if (!(template.CreateContent() is View view))
                 return edit.GetItemDisplayText(item);
             view.BindingContext = item;
@@ -91,7 +95,7 @@ namespace Phone
             // An editor without a label or placeholder goes by the value it shows.
             if (e is EditBase edit)
                 text = edit.LabelText ?? edit.PlaceholderText
-                    ?? (edit is ComboBoxEdit combo && combo.SelectedItem != null ? Screen.ItemShown(combo, combo.SelectedItem) : edit.DisplayText);
+                    ?? (edit is ComboBoxEdit combo && combo.SelectedItem != null ? Screen.ItemShown(combo, combo.SelectedItem, true) : edit.DisplayText);
         }
 
         partial void TappableDx(Element e, ref bool yes)

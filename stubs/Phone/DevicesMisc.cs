@@ -35,6 +35,13 @@ namespace Phone
                 case ZXingScannerView scanner:
                     line = "[camera" + NameSuffix(scanner) + "] " + (scanner.IsScanning ? "scanning" : "off");
                     break;
+                // A web view shows its page's text, or its address.
+                case WebView web when web.Source is HtmlWebViewSource html:
+                    line = "[web] " + System.Text.RegularExpressions.Regex.Replace(html.Html ?? "", "<[^>]*>", " ").Trim();
+                    break;
+                case WebView web when web.Source is UrlWebViewSource url:
+                    line = "[web] " + url.Url;
+                    break;
                 // A picture that takes a tap (an icon, a photo to open) shows by its source.
                 case Image img when Name(img) == null && TakesTap(img) && img.Source != null:
                     line = "[image " + Source(img.Source) + "]";
