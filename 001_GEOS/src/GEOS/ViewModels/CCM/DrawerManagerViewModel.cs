@@ -168,7 +168,7 @@ namespace GEOS.ViewModels.CCM
                                 {
                                     PathImage = new UriImageSource()
                                     {
-                                        Uri = new Uri("https://api.connectorhub.example/GEOS/Images.aspx?filepath=/Connector%20Visual%20Aids/Connectors/" + HttpUtility.UrlEncode(item.Type + "/" + this.ConnectorSelected.Reference + "/" + item.FileName)),
+                                        Uri = new Uri(this.api.GetURLString() + "Images.aspx?filepath=/Connector%20Visual%20Aids/Connectors/" + HttpUtility.UrlEncode(item.Type + "/" + this.ConnectorSelected.Reference + "/" + item.FileName)),
                                         CacheValidity = TimeSpan.FromHours(1),
                                     },
                                     IsEmpty = false

@@ -70,7 +70,7 @@ namespace GEOS.Views.PCM
                 subCategoriesLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(CategorySales.IsExpanded));
                 subCategoriesLayout.SetBinding(BindableLayout.ItemsSourceProperty, nameof(CategorySales.SubCategories));
                 // A fresh subcategory template is created for each row the factory builds.
-                BindableLayout.SetItemTemplate(subCategoriesLayout, CreateSubCategoryTemplate());
+                BindableLayout.SetItemTemplate(subCategoriesLayout, CreateSubCategoryTemplate(CreateSubCategoryTemplate()));
                 categoryGrid.Children.Add(subCategoriesLayout);
 
                 return categoryGrid;

@@ -1,18 +1,12 @@
-using NORBEMEX.ViewModels.PCM.Articles;
+using GEOS.ViewModels.PCM.Articles;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace NORBEMEX.Views.PCM
+namespace GEOS.Views.PCM
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ArticlesCataloguePage : ContentPage
     {
-        public ArticlesCataloguePage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the template for one category row; the caller supplies the template used for
         /// nested rows, so the same template can be passed in to render any depth.
