@@ -25,8 +25,8 @@ namespace Phone
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
                     var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
-                    if (string.IsNullOrEmpty(value) && edit is ComboBoxEdit shown && shown.SelectedItem != null)
-                        value = ItemTemplateText(shown, shown.SelectedItem);
+                    if (edit is ComboBoxEdit shown && shown.SelectedItem != null)
+                        value = ItemShown(shown, shown.SelectedItem, true);
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -40,13 +40,18 @@ namespace Phone
             }
         }
 
-        // An item of a combo box as its item template shows it, for items whose display member
-        // gives no text.
-        public string ItemTemplateText(ItemsEditBase edit, object item)
+        // An item of a combo as it shows: through its template (the drop-down's item template;
+        // for the selected item, the template the combo applies to it), else its display member.
+        public string ItemShown(ItemsEditBase edit, object item, bool selected = false)
         {
-            var template = edit.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : edit.ItemTemplate;
-            if (!(template?.CreateContent() is View view))
-                return null;
+            var combo = edit as ComboBoxEdit;
+            var shownTemplate = !selected ? edit.ItemTemplate
+                : combo?.SelectedItemTemplate ?? (combo != null && combo.ApplyItemTemplateToSelectedItem ? edit.ItemTemplate : null);
+            if (shownTemplate == null)
+                return edit.GetItemDisplayText(item);
+            var template = shownTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : shownTemplate;
+            if (!(template.CreateContent() is View view))
+                return edit.GetItemDisplayText(item);
             view.BindingContext = item;
             return string.Join(" ", Texts(view));
         }
@@ -70,6 +75,8 @@ namespace Phone
         {
             if (e is DXCollectionView list && list.Content is Layout<View> layout)
                 view = layout.Children.FirstOrDefault(v => ReferenceEquals(v.BindingContext, item));
+            else if (e is DataGridView grid && grid.Content is Layout<View> rows)
+                view = rows.Children.FirstOrDefault(v => ReferenceEquals(v.BindingContext, item));
         }
 
         // A grid row reads as its cells' texts.
@@ -87,8 +94,10 @@ namespace Phone
     {
         partial void TextDx(Element e, ref string text)
         {
+            // An editor without a label or placeholder goes by the value it shows.
             if (e is EditBase edit)
-                text = edit.LabelText ?? edit.PlaceholderText;
+                text = edit.LabelText ?? edit.PlaceholderText
+                    ?? (edit is ComboBoxEdit combo && combo.SelectedItem != null ? Screen.ItemShown(combo, combo.SelectedItem, true) : edit.DisplayText);
         }
 
         partial void TappableDx(Element e, ref bool yes)
@@ -143,12 +152,30 @@ namespace Phone
             }
         }
 
-        // A grid row is opened by a double tap on its first cell.
+        // A grid row is touched where one of its cells takes a tap (a link, an icon), else it is
+        // opened by a double tap on its first cell.
         partial void PickDx(Element list, object item, View view, ref bool done)
         {
             if (list is DataGridView grid && grid.ItemsSource is IEnumerable source)
             {
-                grid.DoubleTapCell(source.Cast<object>().ToList().IndexOf(item), grid.Columns.FirstOrDefault(c => !c.IsGrouped)?.FieldName);
+                var cell = view == null ? null : Visible(view).OfType<View>().FirstOrDefault(v => v != view && Screen.TakesTap(v));
+                if (cell != null)
+                {
+                    foreach (var tap in cell.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == 1).ToList())
+                        tap.SendTapped(cell);
+                }
+                else
+                    grid.DoubleTapCell(source.Cast<object>().ToList().IndexOf(item), grid.Columns.FirstOrDefault(c => !c.IsGrouped)?.FieldName);
+                done = true;
+            }
+        }
+
+        // A collection view at its end asks for more items while it may load more.
+        partial void ScrollDx(ref bool done)
+        {
+            foreach (var list in Visible().OfType<DXCollectionView>().Where(l => l.IsLoadMoreEnabled).ToList())
+            {
+                list.LoadMore();
                 done = true;
             }
         }
@@ -163,7 +190,7 @@ namespace Phone
             switch (e)
             {
                 case ComboBoxEdit combo:
-                    var item = Match(combo.ItemsSource, i => string.IsNullOrEmpty(combo.GetItemDisplayText(i)) ? Screen.ItemTemplateText(combo, i) : combo.GetItemDisplayText(i), itemText);
+                    var item = Match(combo.ItemsSource, i => Screen.ItemShown(combo, i), itemText);
                     if (item != null)
                     {
                         combo.SelectedItem = item;
