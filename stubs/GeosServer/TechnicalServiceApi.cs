@@ -585,7 +585,7 @@ namespace GeosServer
             });
             #endregion
 
-            #region TEMPORARY: paths other parts serve (remove once they land on main)
+            #region TEMPORARY: paths ExpensesApi serves (remove once it lands on main)
             api.MapGet("/Common/Workflows/List", (int idWorkflow) =>
             {
                 var list = store.All("workflows").Where(w => (int)w["Id"] == idWorkflow).ToList();
@@ -597,13 +597,6 @@ namespace GeosServer
             {
                 var wanted = HumanResourcesApi.List(plants);
                 return Store.Ok("Contacts", Store.Array(store.All("contacts")));
-            });
-            api.MapGet("/Sales/Articles/List", (int? idCategory, string reference) =>
-            {
-                var found = store.All("articles").Where(a => ((string)a["Reference"]).Contains(reference ?? "", StringComparison.OrdinalIgnoreCase)).ToList();
-                if (found.Count == 0)
-                    return Store.Fail(742, "There are no articles with this Reference to show");
-                return Store.Ok("Articles", Store.Array(found));
             });
             #endregion
         }

@@ -57,6 +57,7 @@ namespace Phone
         // Sends Appearing to a page that came into view and enables the platform on it.
         public void Refresh()
         {
+            Watch();
             var main = App?.MainPage;
             if (main == null)
                 return;
@@ -85,10 +86,40 @@ namespace Phone
 
         static void Enable(VisualElement element) => element.IsPlatformEnabled = true;
 
+        readonly List<Page> flashed = new List<Page>();
+        Application watched;
+
+        // Popups that come and go while the phone waits for the app (a notification that closes
+        // itself after a few seconds): the next screen shows each of them once, marked closed.
+        void Watch()
+        {
+            if (App == null || App == watched)
+                return;
+            watched = App;
+            flashed.Clear();
+            App.PageAppearing += (_, page) =>
+            {
+                if (Popups().Contains(page) && !flashed.Contains(page))
+                    flashed.Add(page);
+            };
+        }
+
+        void RenderClosedPopups(StringBuilder text)
+        {
+            foreach (var popup in flashed.Where(p => !Popups().Contains(p)))
+            {
+                text.AppendLine("== popup " + popup.GetType().Name + " (closed) ==");
+                Walk(popup, text, 1);
+            }
+            flashed.Clear();
+        }
+
         public string Render()
         {
             Refresh();
             var text = new StringBuilder();
+            if (FlyoutOpen)
+                text.Append(RenderFlyout());
             var page = CurrentPage;
             if (page == null)
             {
@@ -101,6 +132,7 @@ namespace Phone
                 Walk(page, text, 1);
             }
             RenderPopups(text);
+            RenderClosedPopups(text);
             RenderDialogs(text);
             return text.ToString();
         }
@@ -214,8 +246,11 @@ namespace Phone
                 case ActivityIndicator ai:
                     return ai.IsRunning ? "[busy]" : null;
                 case Image img:
-                    // A picture that takes taps is a button to the user.
-                    if (Name(img) == null && img.Source != null && img.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    // A picture the app got as data (a photo) shows even without a name.
+                    if (img.Source is StreamImageSource && Name(img) == null)
+                        return "[image " + Source(img.Source) + "]";
+                    // An icon that takes a tap reads like an image button.
+                    if (Name(img) == null && img.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                         return "[" + Source(img.Source) + "]";
                     return Name(img) != null && img.Source != null ? "[image " + Name(img) + ": " + Source(img.Source) + "]" : null;
                 case ListView lv:
@@ -263,9 +298,32 @@ namespace Phone
             {
                 case FileImageSource f: return f.File;
                 case UriImageSource u: return u.Uri?.ToString();
+                case StreamImageSource st: return Picture(st);
                 case null: return null;
                 default: return "image";
             }
+        }
+
+        static readonly ConditionalWeakTable<StreamImageSource, string> pictures = new ConditionalWeakTable<StreamImageSource, string>();
+
+        // A picture given as data reads as its size, as the user sees it ("16x16 picture"), or
+        // "no picture" when its data is not an image.
+        static string Picture(StreamImageSource source)
+        {
+            if (pictures.TryGetValue(source, out var text))
+                return text;
+            try
+            {
+                using var stream = source.Stream?.Invoke(System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+                using var bitmap = stream == null ? null : SkiaSharp.SKBitmap.Decode(stream);
+                text = bitmap == null ? "no picture" : bitmap.Width + "x" + bitmap.Height + " picture";
+            }
+            catch (Exception)
+            {
+                text = "no picture";
+            }
+            pictures.AddOrUpdate(source, text);
+            return text;
         }
 
         // The items a list shows.
@@ -391,6 +449,9 @@ namespace Phone
                 yield return view;
             }
         }
+
+        // Opened by the phone's `flyout`, shown above the page until the next command.
+        public bool FlyoutOpen { get; set; }
 
         public string RenderFlyout()
         {
