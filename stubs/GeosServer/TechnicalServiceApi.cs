@@ -338,7 +338,8 @@ namespace GeosServer
                         return Store.Fail(404, "Unknown user " + body["CreatorId"]);
                     var id = store.NextId("tsReports");
                     var year = DateTime.Today.ToString("yy");
-                    var number = store.All("tsReports").Count(r => ((string)r["Code"]).StartsWith("TAR" + year + "-")) + 1;
+                    var number = store.All("tsReports").Where(r => ((string)r["Code"]).StartsWith("TAR" + year + "-"))
+                        .Select(r => int.Parse(((string)r["Code"]).Substring(6))).DefaultIfEmpty(0).Max() + 1;
                     store["tsReports"].Add(new JsonObject
                     {
                         ["Id"] = id,
