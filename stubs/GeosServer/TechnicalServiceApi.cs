@@ -586,7 +586,9 @@ namespace GeosServer
             });
             #endregion
 
-            #region TEMPORARY: paths ExpensesApi serves (remove once it lands on main)
+            #region Paths ExpensesApi serves, while it is not in this server
+            if (typeof(TechnicalServiceApi).Assembly.GetType("GeosServer.ExpensesApi") != null)
+                return;
             api.MapGet("/Common/Workflows/List", (int idWorkflow) =>
             {
                 var list = store.All("workflows").Where(w => (int)w["Id"] == idWorkflow).ToList();
@@ -594,10 +596,14 @@ namespace GeosServer
                     return Store.Fail(404, "Unknown workflow " + idWorkflow);
                 return Store.Ok("Workflows", Store.Array(list));
             });
+            // The contacts of the plants (Plant), or of the customers whose jobs the sites serve.
             api.MapGet("/Sales/Contacts/List", (string plants) =>
             {
                 var wanted = HumanResourcesApi.List(plants);
-                return Store.Ok("Contacts", Store.Array(store.All("contacts")));
+                var served = store.All("tsServices").Where(s => wanted.Contains((string)s["TeltarexSite"]))
+                    .Select(s => (string)s["WorkOrder"]["Offer"]["Customer"]["Group"]).ToHashSet();
+                return Store.Ok("Contacts", Store.Array(store.All("contacts")
+                    .Where(c => wanted.Count == 0 || wanted.Contains((string)c["Plant"]) || served.Contains((string)c["Group"]))));
             });
             #endregion
         }
