@@ -22,11 +22,14 @@ namespace Phone
         public static string Home =>
             Xamarin.Essentials.PhoneFolders.Root;
 
+        // Each start of the app gets a UI thread of its own: what an app started before left
+        // queued or running there stays with that one.
         public static void Init()
         {
-            if (Loop != null)
-                return;
+            var first = Loop == null;
             Loop = new UiLoop();
+            if (!first)
+                return;
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);

@@ -29,6 +29,10 @@ namespace Phone
         public static Driver Start(Func<Application> createApp)
         {
             PhonePlatform.Init();
+            // A new start: nothing that a run before it left waiting stays on the phone.
+            Acr.UserDialogs.UserDialogs.Phone.HideLoading();
+            if (Plugin.Fingerprint.CrossFingerprint.Phone.Pending != null)
+                Plugin.Fingerprint.CrossFingerprint.Phone.Answer(false);
             DeviceServices.Register();
             DeviceServices.AppClosed = false;
             // The phone has a fingerprint sensor with the user's finger enrolled.
