@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 
 namespace Phone
@@ -48,6 +49,9 @@ namespace Phone
                 case "pick":
                     Pick(rest);
                     break;
+                case "longpress":
+                    LongPress(rest);
+                    break;
                 case "select":
                     var (field, item) = Split(rest);
                     Select(field, item);
@@ -67,6 +71,13 @@ namespace Phone
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
+                    break;
+                case "scroll":
+                    // The user scrolls the lists to their end.
+                    var scrolled = false;
+                    ScrollDx(ref scrolled);
+                    if (!scrolled)
+                        Say("no list loads more");
                     break;
                 case "wait":
                     Loop.RunFor(int.TryParse(rest, out var ms) ? ms : 500);
@@ -143,14 +154,14 @@ namespace Phone
         {
             switch (e)
             {
-                case Button b: return b.Text;
+                case Button b: return b.Text ?? Screen.Source(b.ImageSource);
+                case ImageButton ib: return Screen.Source(ib.Source);
+                case Image img: return Screen.TakesTap(img) ? Screen.Source(img.Source) : null;
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
                 case SearchBar sb: return sb.Placeholder;
                 case Picker p: return p.Title;
-                case Image i: return Screen.Source(i.Source);
-                case ImageButton ib: return Screen.Source(ib.Source);
             }
             return CustomText(e);
         }
@@ -200,6 +211,22 @@ namespace Phone
                 }
             }
             return null;
+        }
+
+        // A long press: the nearest view that holds a long-press command (TouchEffect) runs it.
+        public void LongPress(string key)
+        {
+            for (var p = Find(key); p != null && !(p is Page); p = p.Parent)
+            {
+                var command = TouchEffect.GetLongPressCommand(p);
+                if (command == null)
+                    continue;
+                var parameter = TouchEffect.GetLongPressCommandParameter(p);
+                if (command.CanExecute(parameter))
+                    command.Execute(parameter);
+                return;
+            }
+            Say("nothing to press long: " + key);
         }
 
         bool Tappable(Element e)
@@ -425,6 +452,7 @@ namespace Phone
         partial void SelectableDx(Element e, ref bool yes);
         partial void SelectDx(Element e, string itemText, ref bool done);
         partial void DeviceMisc(string verb, string rest, ref bool done);
+        partial void ScrollDx(ref bool done);
 
         string CustomText(Element e) { string t = null; TextDx(e, ref t); return t; }
         bool CustomTappable(Element e) { var y = false; TappableDx(e, ref y); return y; }
