@@ -249,9 +249,6 @@ namespace Phone
                     // A picture the app got as data (a photo) shows even without a name.
                     if (img.Source is StreamImageSource && Name(img) == null)
                         return "[image " + Source(img.Source) + "]";
-                    // An icon that takes a tap reads like an image button.
-                    if (Name(img) == null && img.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                        return "[" + Source(img.Source) + "]";
                     return Name(img) != null && img.Source != null ? "[image " + Name(img) + ": " + Source(img.Source) + "]" : null;
                 case ListView lv:
                     return "[list" + NameSuffix(lv) + "]";
