@@ -44,6 +44,16 @@ namespace GEOS.Tests
         }
 
         [Fact]
+        public void UnreachableServerShowsTheNoConnectionPopup()
+        {
+            using var phone = new PhoneSession();
+            Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:9/GEOS/API/");
+            var screen = phone.LogIn();
+            Assert.Contains("== popup PopUpNoConnection ==\n  Error, bad connection.", screen);
+            Assert.DoesNotContain("PopUpNoConnection", phone.Do("tap Ok"));
+        }
+
+        [Fact]
         public void EachTileOpensItsModulePage()
         {
             using var phone = new PhoneSession();
