@@ -37,7 +37,8 @@ namespace GeosServer
                         for (var day = start; day <= end; day = day.AddDays(1))
                         {
                             var one = (JsonObject)Store.Copy(h);
-                            one["StartDate"] = one["EndDate"] = day.ToString("yyyy-MM-dd");
+                            one["StartDate"] = day.ToString("yyyy-MM-dd");
+                            one["EndDate"] = day.ToString("yyyy-MM-dd");
                             result.Add(one);
                         }
                     }
@@ -52,7 +53,7 @@ namespace GeosServer
                 var result = store.All("employees")
                     .Where(e => (bool?)e["Active"] != false)
                     .Where(e => wanted.Count == 0 || wanted.Contains((string)e["Location"]))
-                    .Where(e => string.IsNullOrEmpty(jd) || (string)e["JobDescription"]?["JobCode"] == jd)
+                    .Where(e => string.IsNullOrEmpty(jd) || List(jd).Contains((string)e["JobDescription"]?["JobCode"]))
                     .Select(e =>
                     {
                         var copy = (JsonObject)Store.Copy(e);
