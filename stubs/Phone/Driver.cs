@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 
 namespace Phone
@@ -45,6 +46,9 @@ namespace Phone
                     break;
                 case "pick":
                     Pick(rest);
+                    break;
+                case "longpress":
+                    LongPress(rest);
                     break;
                 case "select":
                     var (field, item) = Split(rest);
@@ -140,7 +144,7 @@ namespace Phone
         public void Tap(string key)
         {
             var page = Screen.CurrentPage;
-            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase));
+            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text ?? Screen.Source(t.IconImageSource), key, StringComparison.OrdinalIgnoreCase));
             if (toolbar != null)
             {
                 ((IMenuItemController)toolbar).Activate();
@@ -155,6 +159,22 @@ namespace Phone
             if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && TapFlyout(shell, key))
                 return;
             Say("nothing to tap: " + key);
+        }
+
+        // A long press: the nearest view that holds a long-press command (TouchEffect) runs it.
+        public void LongPress(string key)
+        {
+            for (var p = Find(key); p != null && !(p is Page); p = p.Parent)
+            {
+                var command = TouchEffect.GetLongPressCommand(p);
+                if (command == null)
+                    continue;
+                var parameter = TouchEffect.GetLongPressCommandParameter(p);
+                if (command.CanExecute(parameter))
+                    command.Execute(parameter);
+                return;
+            }
+            Say("nothing to press long: " + key);
         }
 
         bool Tappable(Element e)
