@@ -23,6 +23,14 @@ namespace Phone
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
                     var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
+                    // A combo box that shows its selected item through the item template shows
+                    // that template's texts.
+                    if (edit is ComboBoxEdit combo && combo.SelectedItem != null && (combo.ApplyItemTemplateToSelectedItem || combo.SelectedItemTemplate != null))
+                    {
+                        var shown = TemplateTexts(combo, combo.SelectedItem).ToList();
+                        if (shown.Count > 0)
+                            value = string.Join(" ", shown);
+                    }
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -33,6 +41,17 @@ namespace Phone
                 case DXCollectionView list:
                     line = "[list" + NameSuffix(list) + "]";
                     break;
+            }
+        }
+
+        static IEnumerable<string> TemplateTexts(Element e, object item)
+        {
+            foreach (var child in ((IElementController)e).LogicalChildren)
+            {
+                if (child is Label label && ReferenceEquals(label.BindingContext, item) && label.IsVisible && !string.IsNullOrWhiteSpace(label.Text))
+                    yield return label.Text.Trim();
+                foreach (var text in TemplateTexts(child, item))
+                    yield return text;
             }
         }
 

@@ -50,6 +50,9 @@ namespace Phone
                 case "longpress":
                     LongPress(rest);
                     break;
+                case "check":
+                    Check(rest);
+                    break;
                 case "select":
                     var (field, item) = Split(rest);
                     Select(field, item);
@@ -119,12 +122,21 @@ namespace Phone
                     yield return e;
         }
 
+        // KEY#N: the Nth of the views that KEY names (the second "Date" field is Date#2).
         Element Find(string key, Func<Element, bool> filter = null)
         {
+            var nth = 1;
+            var hash = key.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(key.Substring(hash + 1), out var n) && n > 0)
+            {
+                nth = n;
+                key = key.Substring(0, hash);
+            }
             var all = Visible().Where(e => filter == null || filter(e)).ToList();
-            return all.FirstOrDefault(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
+            return all.Where(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase))
+                .Concat(all.Where(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase)))
+                .Concat(all.Where(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0))
+                .Distinct().Skip(nth - 1).FirstOrDefault();
         }
 
         string Text(Element e)
@@ -175,6 +187,26 @@ namespace Phone
                 return;
             }
             Say("nothing to press long: " + key);
+        }
+
+        // A tap on the check box (or switch) that stands beside the text in its row or list item.
+        public void Check(string key)
+        {
+            var texts = Visible().Where(e => Text(e) != null && !(e is CheckBox || e is Switch)).ToList();
+            foreach (var e in texts.Where(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
+                .Concat(texts.Where(e => Text(e).IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)))
+            {
+                for (var p = e.Parent; p != null && !(p is Page) && !(p is ItemsView) && !(p is ListView); p = p.Parent)
+                {
+                    var box = Visible(p).FirstOrDefault(x => x is CheckBox || x is Switch);
+                    if (box != null)
+                    {
+                        TapElement(box);
+                        return;
+                    }
+                }
+            }
+            Say("no check box beside: " + key);
         }
 
         bool Tappable(Element e)
