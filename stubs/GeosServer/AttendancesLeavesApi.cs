@@ -10,7 +10,7 @@ namespace GeosServer
     {
         // Enumerated lists: work types, leave types, attendance and leave statuses.
         const int WorkTypes = 33, LeaveTypes = 32, Statuses = 97;
-        const int Draft = 1618, PendingApproval = 1620;
+        const int Draft = 1618, Approved = 1619, PendingApproval = 1620;
 
         public static void Map(RouteGroupBuilder api, Store store)
         {
@@ -75,8 +75,8 @@ namespace GeosServer
                     var attendance = store.All("attendances").FirstOrDefault(a => (int)a["Id"] == idAttendance);
                     if (attendance == null)
                         return Store.Fail(404, "Attendance " + idAttendance + " not found");
-                    if ((int)attendance["Status"]["Id"] != Draft)
-                        return Store.Fail(409, "Only a draft attendance can be changed");
+                    if ((int)attendance["Status"]["Id"] == Approved)
+                        return Store.Fail(409, "An approved attendance cannot be changed");
                     var error = CheckAttendance(store, form);
                     if (error != null)
                         return Store.Fail(400, error);
@@ -94,8 +94,8 @@ namespace GeosServer
                     var attendance = store.All("attendances").FirstOrDefault(a => (int)a["Id"] == idAttendance);
                     if (attendance == null)
                         return Store.Fail(404, "Attendance " + idAttendance + " not found");
-                    if ((int)attendance["Status"]["Id"] != Draft)
-                        return Store.Fail(409, "Only a draft attendance can be deleted");
+                    if ((int)attendance["Status"]["Id"] == Approved)
+                        return Store.Fail(409, "An approved attendance cannot be deleted");
                     store["attendances"].Remove(attendance);
                     return Store.Ok();
                 }
@@ -186,8 +186,8 @@ namespace GeosServer
                     var leave = store.All("leaves").FirstOrDefault(l => (int)l["Id"] == idLeave);
                     if (leave == null)
                         return Store.Fail(404, "Leave " + idLeave + " not found");
-                    if ((int)leave["Status"]["Id"] != Draft)
-                        return Store.Fail(409, "Only a draft leave can be changed");
+                    if ((int)leave["Status"]["Id"] == Approved)
+                        return Store.Fail(409, "An approved leave cannot be changed");
                     var error = CheckLeave(store, form);
                     if (error != null)
                         return Store.Fail(400, error);
@@ -205,8 +205,8 @@ namespace GeosServer
                     var leave = store.All("leaves").FirstOrDefault(l => (int)l["Id"] == idLeave);
                     if (leave == null)
                         return Store.Fail(404, "Leave " + idLeave + " not found");
-                    if ((int)leave["Status"]["Id"] != Draft)
-                        return Store.Fail(409, "Only a draft leave can be deleted");
+                    if ((int)leave["Status"]["Id"] == Approved)
+                        return Store.Fail(409, "An approved leave cannot be deleted");
                     store["leaves"].Remove(leave);
                     return Store.Ok();
                 }
