@@ -22,15 +22,7 @@ namespace Phone
                 case EditBase edit:
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
-                    var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
-                    // A combo box that shows its selected item through the item template shows
-                    // that template's texts.
-                    if (edit is ComboBoxEdit combo && combo.SelectedItem != null && (combo.ApplyItemTemplateToSelectedItem || combo.SelectedItemTemplate != null))
-                    {
-                        var shown = TemplateTexts(combo, combo.SelectedItem).ToList();
-                        if (shown.Count > 0)
-                            value = string.Join(" ", shown);
-                    }
+                    var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : Value(edit);
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -44,15 +36,40 @@ namespace Phone
             }
         }
 
-        static IEnumerable<string> TemplateTexts(Element e, object item)
+        // What an editor shows: a combo box that shows its selected item through the item
+        // template shows that template's texts.
+        public static string Value(EditBase edit)
         {
-            foreach (var child in ((IElementController)e).LogicalChildren)
+            if (edit is ComboBoxEdit combo && combo.SelectedItem != null && (combo.ApplyItemTemplateToSelectedItem || combo.SelectedItemTemplate != null))
             {
-                if (child is Label label && ReferenceEquals(label.BindingContext, item) && label.IsVisible && !string.IsNullOrWhiteSpace(label.Text))
-                    yield return label.Text.Trim();
-                foreach (var text in TemplateTexts(child, item))
-                    yield return text;
+                var shown = LabelTexts(combo, combo.SelectedItem).ToList();
+                if (shown.Count > 0)
+                    return string.Join(" ", shown);
             }
+            return edit.DisplayText;
+        }
+
+        // An item of a list editor as its drop-down shows it: its DisplayMember, else the texts of
+        // its item template.
+        public static string ItemText(ItemsEditBase edit, object item)
+        {
+            if (!string.IsNullOrEmpty(edit.DisplayMember) || edit.ItemTemplate == null || item == null)
+                return edit.GetItemDisplayText(item);
+            var template = edit.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : edit.ItemTemplate;
+            if (!(template.CreateContent() is View view))
+                return edit.GetItemDisplayText(item);
+            view.BindingContext = item;
+            var texts = LabelTexts(view, item).ToList();
+            return texts.Count > 0 ? string.Join(" ", texts) : edit.GetItemDisplayText(item);
+        }
+
+        static IEnumerable<string> LabelTexts(Element e, object item)
+        {
+            if (e is Label label && ReferenceEquals(label.BindingContext, item) && label.IsVisible && !string.IsNullOrWhiteSpace(label.Text))
+                yield return label.Text.Trim();
+            foreach (var child in ((IElementController)e).LogicalChildren)
+                foreach (var text in LabelTexts(child, item))
+                    yield return text;
         }
 
         partial void ChildrenDx(Element e, ref IEnumerable<Element> children)
@@ -91,8 +108,9 @@ namespace Phone
     {
         partial void TextDx(Element e, ref string text)
         {
+            // An editor without a label or placeholder is known by what it shows.
             if (e is EditBase edit)
-                text = edit.LabelText ?? edit.PlaceholderText;
+                text = edit.LabelText ?? edit.PlaceholderText ?? Screen.Value(edit);
         }
 
         partial void TappableDx(Element e, ref bool yes)
@@ -163,7 +181,7 @@ namespace Phone
             switch (e)
             {
                 case ComboBoxEdit combo:
-                    var item = Match(combo.ItemsSource, combo.GetItemDisplayText, itemText);
+                    var item = Match(combo.ItemsSource, i => Screen.ItemText(combo, i), itemText);
                     if (item != null)
                     {
                         combo.SelectedItem = item;
