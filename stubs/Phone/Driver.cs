@@ -149,6 +149,7 @@ namespace Phone
                 case Editor ed: return ed.Placeholder;
                 case SearchBar sb: return sb.Placeholder;
                 case Picker p: return p.Title;
+                case RadioButton rb: return rb.Content?.ToString();
             }
             return CustomText(e);
         }
