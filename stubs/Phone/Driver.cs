@@ -143,7 +143,8 @@ namespace Phone
         {
             switch (e)
             {
-                case Button b: return b.Text;
+                case Button b: return b.Text ?? Screen.Source(b.ImageSource);
+                case ImageButton ib: return Screen.Source(ib.Source);
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
