@@ -703,7 +703,7 @@ public partial class EditLeave : ContentPage
         get
         {
             var binding = new Binding();
-            binding.Path = "Name";
+            binding.Path = "FileName";
             return binding;
         }
     }
@@ -756,7 +756,7 @@ public partial class EditLeave : ContentPage
         get
         {
             var binding = new Binding();
-            binding.Path = "RemoveCommand";
+            binding.Path = "RemoveAttachment";
             // Same ancestor lookup as the view command; the removed attachment arrives as the
             // command parameter.
             binding.Source = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(EditLeaveViewModel));
