@@ -256,7 +256,8 @@ namespace GeosServer
         #region Helpers
 
         // Seed dates written as "today", "today+N" or "today-N" are days counted from the day the
-        // server starts, so that the seeded records stay inside the app's default periods.
+        // server starts, and a Year of 0 or -N is this year or N years before, so that the seeded
+        // records stay inside the app's default periods.
         static void ResolveDays(Store store)
         {
             var today = DateTime.Today;
