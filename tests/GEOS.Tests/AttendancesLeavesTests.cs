@@ -126,6 +126,33 @@ namespace GEOS.Tests
         }
 
         [Fact]
+        public void LocationIsTakenOnlyWhenOnTrueAndPrecise()
+        {
+            using var phone = Open("List attendances");
+            var setting = Path.Combine(phone.Home, "data", "location.json");
+            phone.Do("tap New");
+
+            File.WriteAllText(setting, "{\"Enabled\":false}");
+            var screen = phone.Do("check Location");
+            Assert.Contains("[confirm] Location Settings", screen);
+            screen = phone.Do("answer Ok");
+            Assert.Contains("[switch] off", screen);
+
+            File.WriteAllText(setting, "{\"Enabled\":true,\"Latitude\":45.75,\"Longitude\":4.83,\"Accuracy\":10,\"IsFromMockProvider\":true}");
+            screen = phone.Do("check Location");
+            Assert.Contains("does not correspond to the truth", screen);
+            screen = phone.Do("answer Ok");
+            Assert.Contains("[switch] off", screen);
+
+            File.WriteAllText(setting, "{\"Enabled\":true,\"Latitude\":45.75,\"Longitude\":4.83,\"Accuracy\":800}");
+            screen = phone.Do("check Location");
+            Assert.Contains("Low accuracy location", screen);
+            screen = phone.Do("answer Ok");
+            Assert.Contains("[switch] off", screen);
+            Assert.DoesNotContain("Latitude", screen);
+        }
+
+        [Fact]
         public void EditAndDeleteAnAttendance()
         {
             using var phone = Open("List attendances");
