@@ -11,8 +11,6 @@ namespace GEOS.Tests
 {
     public class AttendancesLeavesTests
     {
-        const string TeamViewsNeedServer = "HumanResources/Employees/ListActive must take the comma list of job codes the app sends (JD=A,B,) and Holidays/List must split multi-day holidays: HumanResourcesApi.cs";
-
         static string Day(int fromToday) => DateTime.Today.AddDays(fromToday).ToShortDateString();
 
         static string Iso(int fromToday) => DateTime.Today.AddDays(fromToday).ToString("yyyy-MM-dd");
@@ -79,7 +77,7 @@ namespace GEOS.Tests
             Assert.DoesNotContain("Approved", screen.Substring(screen.IndexOf("[list]")));
         }
 
-        [Fact(Skip = TeamViewsNeedServer)]
+        [Fact]
         public void ManagerSeesTheTeamsAttendancesLeavesAndBalance()
         {
             using var phone = Open("List attendances", "lvidal", "Laura2026");
