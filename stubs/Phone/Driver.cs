@@ -78,13 +78,6 @@ namespace Phone
                 case "up":
                     Up();
                     break;
-                case "check":
-                    var box = InItem(rest, x => x is CheckBox) ?? Find(rest, x => x is CheckBox) ?? AfterLabel(rest, x => x is CheckBox);
-                    if (box == null)
-                        Say("no check box: " + rest);
-                    else
-                        TapElement(box);
-                    break;
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
@@ -167,8 +160,8 @@ namespace Phone
             return matches.Skip(nth - 1).FirstOrDefault();
         }
 
-        // The first element that passes the filter in the list item whose text holds key (a
-        // check box or a quantity field of a row).
+        // The first element that passes the filter in the list item whose text holds key (the
+        // quantity field of a row).
         Element InItem(string key, Func<Element, bool> filter)
         {
             foreach (var list in Visible().Where(e => Screen.Items(e).Any()).ToList())

@@ -39,7 +39,6 @@ namespace Phone
             Plugin.Fingerprint.CrossFingerprint.Phone.IsAvailable = true;
             var driver = new Driver();
             PhonePlatform.Loop.Bind();
-            PhonePlatform.Loop.ForgetPending();
             var app = createApp();
             Screen.AppAssembly = app.GetType().Assembly;
             Application.Current = app;

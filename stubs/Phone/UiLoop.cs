@@ -107,16 +107,7 @@ namespace Phone
 
         public override void OperationStarted() => Interlocked.Increment(ref pendingOperations);
 
-        public override void OperationCompleted()
-        {
-            // An operation of an app the phone has left may still end: the count stays at zero.
-            if (Interlocked.Decrement(ref pendingOperations) < 0)
-                Interlocked.Exchange(ref pendingOperations, 0);
-        }
-
-        // A new app starts: what the one before left waiting (an alert nobody answered) is no
-        // work of this one.
-        public void ForgetPending() => Interlocked.Exchange(ref pendingOperations, 0);
+        public override void OperationCompleted() => Interlocked.Decrement(ref pendingOperations);
 
         public override SynchronizationContext CreateCopy() => this;
 
