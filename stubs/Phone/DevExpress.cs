@@ -22,7 +22,8 @@ namespace Phone
                 case EditBase edit:
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
-                    var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
+                    var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length)
+                        : edit is ComboBoxEdit shown && shown.SelectedItem != null ? Driver.ItemShown(shown, shown.SelectedItem) : edit.DisplayText;
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -144,7 +145,7 @@ namespace Phone
             switch (e)
             {
                 case ComboBoxEdit combo:
-                    var item = Match(combo.ItemsSource, combo.GetItemDisplayText, itemText);
+                    var item = Match(combo.ItemsSource, i => ItemShown(combo, i), itemText);
                     if (item != null)
                     {
                         combo.SelectedItem = item;
@@ -168,6 +169,21 @@ namespace Phone
                     }
                     break;
             }
+        }
+
+        // An item as the editor shows it: its display member, else the texts of its item template
+        // (an editor whose display member names nothing of the item shows the template).
+        public static string ItemShown(ItemsEditBase edit, object item)
+        {
+            var member = edit.DisplayMember;
+            if (edit.ItemTemplate == null || item == null || !string.IsNullOrEmpty(member) && item.GetType().GetProperty(member.Split('.')[0]) != null)
+                return edit.GetItemDisplayText(item);
+            var template = edit.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : edit.ItemTemplate;
+            if (!(template.CreateContent() is View view))
+                return edit.GetItemDisplayText(item);
+            view.BindingContext = item;
+            var texts = new[] { view }.Concat(Descendants(view)).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t));
+            return string.Join(" ", texts);
         }
 
         static object Match(IEnumerable items, Func<object, string> text, string wanted)

@@ -123,6 +123,16 @@ namespace Phone
                 ?? all.FirstOrDefault(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
+        // A field named by the label shown just before it (a caption above an unnamed field).
+        Element AfterLabel(string key, Func<Element, bool> filter)
+        {
+            var all = Visible().ToList();
+            var label = all.FindIndex(e => e is Label && string.Equals(Text(e)?.Trim(), key, StringComparison.OrdinalIgnoreCase));
+            if (label < 0)
+                label = all.FindIndex(e => e is Label && Text(e)?.Trim().StartsWith(key, StringComparison.OrdinalIgnoreCase) == true);
+            return label < 0 ? null : all.Skip(label + 1).FirstOrDefault(filter);
+        }
+
         string Text(Element e)
         {
             switch (e)
@@ -140,7 +150,7 @@ namespace Phone
         public void Tap(string key)
         {
             var page = Screen.CurrentPage;
-            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase));
+            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text ?? Screen.Source(t.IconImageSource), key, StringComparison.OrdinalIgnoreCase));
             if (toolbar != null)
             {
                 ((IMenuItemController)toolbar).Activate();
@@ -235,7 +245,8 @@ namespace Phone
 
         public void Type(string key, string text)
         {
-            var e = Find(key, x => x is InputView || x is SearchBar || CustomTypable(x));
+            Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
+            var e = Find(key, typable) ?? AfterLabel(key, typable);
             switch (e)
             {
                 case null:
@@ -298,8 +309,9 @@ namespace Phone
                     }
                     break;
             }
-            // The item's own tap: the first view inside it that takes a tap.
-            var tappable = view == null ? null : Visible(view).FirstOrDefault(e => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || e is Button);
+            // The item's own tap: the first view inside it that takes a tap (a row's check box
+            // when it shows one, as in multi-selection).
+            var tappable = view == null ? null : Visible(view).FirstOrDefault(e => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || e is Button || e is CheckBox);
             if (tappable != null && !(list is ListView))
                 TapElement(tappable);
         }
@@ -318,7 +330,8 @@ namespace Phone
 
         public void Select(string key, string itemText)
         {
-            var e = Find(key, x => x is Picker || CustomSelectable(x));
+            Func<Element, bool> selectable = x => x is Picker || CustomSelectable(x);
+            var e = Find(key, selectable) ?? AfterLabel(key, selectable);
             if (e is Picker p)
             {
                 var index = p.Items.ToList().FindIndex(i => string.Equals(i, itemText, StringComparison.OrdinalIgnoreCase));
