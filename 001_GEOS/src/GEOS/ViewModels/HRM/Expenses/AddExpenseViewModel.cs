@@ -1170,8 +1170,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         public bool HideWhenLocationIsTrue
         {
             get { return _hideWhenLocationIsTrue; }
-            // This stores the opposite of what is assigned. LocationVisible true makes it false.
-            set { SetProperty(ref _hideWhenLocationIsTrue, !value); }
+            set { SetProperty(ref _hideWhenLocationIsTrue, value); }
         }
 
         public bool Error_NoSummary

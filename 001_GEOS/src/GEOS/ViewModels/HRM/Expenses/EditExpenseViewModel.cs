@@ -2773,14 +2773,10 @@ namespace GEOS.ViewModels.HRM.Expenses
             set => SetProperty(ref _error_NoSummary, value);
         }
 
-        /// <summary>
-        /// Always stores the opposite of the value it is given, so it stays the inverse of
-        /// LocationVisible.
-        /// </summary>
         public bool HideWhenLocationIsTrue
         {
             get => _hideWhenLocationIsTrue;
-            set => SetProperty(ref _hideWhenLocationIsTrue, !value);
+            set => SetProperty(ref _hideWhenLocationIsTrue, value);
         }
 
         public bool LocationVisible
