@@ -137,7 +137,9 @@ namespace Phone
         {
             switch (e)
             {
-                case Button b: return b.Text;
+                case Button b: return b.Text ?? Screen.Source(b.ImageSource);
+                case ImageButton ib: return Screen.Source(ib.Source);
+                case RadioButton rb: return rb.Content?.ToString();
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
@@ -164,6 +166,12 @@ namespace Phone
             }
             if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && TapFlyout(shell, key))
                 return;
+            e = AfterLabel(key, x => Tappable(x) && !(x is Label));
+            if (e != null)
+            {
+                TapElement(e);
+                return;
+            }
             Say("nothing to tap: " + key);
         }
 
