@@ -1012,8 +1012,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                     try
                     {
                         // The timestamp is built without zero padding by DateAndTimeNowToSring.
-                        await api.DeleteReport(report.Id, DateAndTimeNowToSring(DateTime.Now), UserID);
-                        reportsToRemove.Add(report.Id);
+                        if (await api.DeleteReport(report.Id, DateAndTimeNowToSring(DateTime.Now), UserID))
+                            reportsToRemove.Add(report.Id);
                     }
                     catch (Exception ex)
                     {

@@ -97,7 +97,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
                 Label codeLabel = new Label
                 {
                     // Label properties
-                    TextColor = (Color)Resources["Secondary"],
+                    TextColor = (Color)AppResource("Secondary"),
                     FontSize = 12,
                     VerticalOptions = LayoutOptions.Center
                 };
@@ -129,7 +129,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
                 statusLabel.SetBinding(Label.TextProperty, "StatusName");
                 // Text colour comes from the same status colour through ColorContrastConverter so
                 // the label stays legible on whatever badge colour the status carries.
-                statusLabel.SetBinding(Label.TextColorProperty, "HtmlStatusColor", converter: (IValueConverter)Resources["ColorContrastConverter"]);
+                statusLabel.SetBinding(Label.TextColorProperty, "HtmlStatusColor", converter: (IValueConverter)AppResource("ColorContrastConverter"));
                 headerGrid.Children.Add(statusLabel);
 
                 contentGrid.Children.Add(headerGrid);
@@ -151,7 +151,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     FontSize = 12,
-                    TextColor = (Color)Resources["Primary"],
+                    TextColor = (Color)AppResource("Primary"),
                     FontAttributes = FontAttributes.Bold
                 };
                 companyLabel.SetBinding(Label.TextProperty, "Company.Name");
@@ -221,7 +221,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
                 {
                     FontSize = 15,
                     HorizontalOptions = LayoutOptions.End,
-                    TextColor = (Color)Resources["Primary"],
+                    TextColor = (Color)AppResource("Primary"),
                     FontAttributes = FontAttributes.Bold
                 };
                 Grid.SetColumn(totalLabel, 2);
