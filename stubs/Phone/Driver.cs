@@ -39,6 +39,9 @@ namespace Phone
                 case "tap":
                     Tap(rest);
                     break;
+                case "hold":
+                    Hold(rest);
+                    break;
                 case "type":
                     var (name, text) = Split(rest);
                     Type(name, text);
@@ -251,6 +254,23 @@ namespace Phone
             return true;
         }
 
+        // A long press: the view that takes it (TouchEffect's long-press command) at or around
+        // the element the key names.
+        public void Hold(string key)
+        {
+            for (var e = Find(key); e != null && !(e is Page); e = e.Parent)
+            {
+                var command = Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommand(e);
+                if (command == null)
+                    continue;
+                var parameter = Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommandParameter(e);
+                if (command.CanExecute(parameter))
+                    command.Execute(parameter);
+                return;
+            }
+            Say("nothing to hold: " + key);
+        }
+
         public void Type(string key, string text)
         {
             Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
@@ -286,6 +306,17 @@ namespace Phone
                     if (text.IndexOf(key, StringComparison.OrdinalIgnoreCase) < 0)
                         continue;
                     PickItem(list, item, Screen.ItemView(list, item));
+                    return;
+                }
+            }
+            // A layout filled from a list (BindableLayout) reads as a list too.
+            foreach (var layout in Visible().OfType<Layout<View>>().Where(l => BindableLayout.GetItemsSource(l) != null).Reverse().ToList())
+            {
+                foreach (var view in layout.Children.Where(Screen.Visible).ToList())
+                {
+                    if (string.Join(" | ", Screen.Texts(view)).IndexOf(key, StringComparison.OrdinalIgnoreCase) < 0)
+                        continue;
+                    PickItem(layout, view.BindingContext, view);
                     return;
                 }
             }
