@@ -100,8 +100,9 @@ namespace GEOS.ViewModels.HRM.Expenses
             // reloaded.
             MessagingCenter.Subscribe<PopToExportExpensesVM>(this, "SuccessExportExpenses", async (s) =>
             {
-                // The reload is skipped when GetBusyStatus reports 0.
-                if (GetBusyStatus() == 0) return;
+                // The reload is skipped while busy; it does not mark the page busy itself, or the
+                // reload's own redraw (DisplayExpensesList) would be skipped.
+                if (IsBusy) return;
 
                 await OnAppearing();
             });
@@ -874,8 +875,6 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         private async Task CarriesExpensesToNewReport(List<int> expensesSelected)
         {
-            if (GetBusyStatus() == 0) return;
-
             try
             {
                 // Create a list with expenses without reports

@@ -7,10 +7,24 @@ namespace GEOS.Views.HRM.Expenses.Reports
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AddReport : ContentPage
 	{
+        AddReportViewModel _vm;
         public AddReport()
         {
             // InitializeComponent builds the XAML tree; named elements stay null until then.
             InitializeComponent();
+            BindingContext = _vm = new AddReportViewModel();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _vm.OnAppearing();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            _vm.PerformBackButtonPressed();
+            return true;
         }
 	}
 }
