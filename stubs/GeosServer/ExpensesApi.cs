@@ -3,10 +3,10 @@
 // supplier contacts that attend an expense, and the workflows (Common/Workflows/List, any workflow
 // of the seed's "workflows" collection).
 // Expenses and reports are kept as the app sends them (ids of types, currencies ...) and shown
-// with those ids looked up in the seed. Seed dates are given in days before today (DaysAgo ...),
-// so the made-up data stays recent. A receipt's text is read from the picture's PNG text chunks
-// (this stand-in has no character recognition); the mails the backend would send are kept in the
-// "mails" collection.
+// with those ids looked up in the seed; expenses come newest first. Seed dates are given in days
+// before today (DaysAgo ...), so the made-up data stays recent. A receipt's text is read from the
+// picture's PNG text chunks (this stand-in has no character recognition); the mails the backend
+// would send are kept in the "mails" collection.
 using System.Globalization;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -45,7 +45,7 @@ namespace GeosServer
                         .Where(e => idExpense == null || (int)e["Id"] == idExpense)
                         .Where(e => idCurrency == null || (int)e["CurrencyId"] == idCurrency)
                         .Where(e => Date((string)e["Date"]) >= from && Date((string)e["Date"]) <= to)
-                        .OrderBy(e => (string)e["Date"] + " " + (string)e["Time"])
+                        .OrderByDescending(e => (string)e["Date"] + " " + (string)e["Time"])
                         .Select(e => (JsonNode)ShowExpense(store, e));
                     return Store.Ok("Expenses", new JsonArray(list.ToArray()));
                 }
