@@ -142,6 +142,7 @@ namespace Phone
             {
                 case Button b: return b.Text ?? Screen.Source(b.ImageSource);
                 case ImageButton ib: return Screen.Source(ib.Source);
+                case Image im: return Screen.Source(im.Source);
                 case RadioButton rb: return rb.Content?.ToString();
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;

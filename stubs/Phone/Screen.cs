@@ -214,6 +214,8 @@ namespace Phone
                 case ActivityIndicator ai:
                     return ai.IsRunning ? "[busy]" : null;
                 case Image img:
+                    if (Name(img) == null && img.Source != null && img.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                        return "[" + Source(img.Source) + "]";
                     return Name(img) != null && img.Source != null ? "[image " + Name(img) + ": " + Source(img.Source) + "]" : null;
                 case ListView lv:
                     return "[list" + NameSuffix(lv) + "]";
