@@ -34,7 +34,7 @@ namespace GEOS.Views.HRM.Expenses.Reports {
 
 			// Daily view
 			var dailyBars = new Charts.BarSeries {
-				Data = CreateAdapter(nameof(EditReportViewModel.DaysControlBudget), "Date", "Expenses")
+				Data = CreateAdapter(nameof(EditReportViewModel.DaysControlBudget), "Date", "TotalExpenses_float")
 			};
 			dailyBars.SetBinding(Charts.BarSeries.PointColorizerProperty, nameof(EditReportViewModel.ColorizerDailyBudget));
 			var dailyBudgetLine = new Charts.LineSeries {
@@ -66,7 +66,7 @@ namespace GEOS.Views.HRM.Expenses.Reports {
 
 			// Weekly view
 			var weeklyBars = new Charts.BarSeries {
-				Data = CreateAdapter(nameof(EditReportViewModel.WeeksControlBudget), "WeekNumber", "TotalSpent")
+				Data = CreateAdapter(nameof(EditReportViewModel.WeeksControlBudget), "WeekNumber", "WeekTotalExpenses_float")
 			};
 			var averageLine = new Charts.ConstantLine();
 			averageLine.SetBinding(Charts.ConstantLine.AxisValueProperty, nameof(EditReportViewModel.WeeksAverageValue));
@@ -76,7 +76,7 @@ namespace GEOS.Views.HRM.Expenses.Reports {
 			var weeklyAxisY = new Charts.NumericAxisY();
 			weeklyAxisY.ConstantLines.Add(averageLine);
 			var weeklyBudgetLine = new Charts.LineSeries {
-				Data = CreateAdapter(nameof(EditReportViewModel.WeeksControlBudget), "WeekNumber", "Budget")
+				Data = CreateAdapter(nameof(EditReportViewModel.WeeksControlBudget), "WeekNumber", "WeekBudget_float")
 			};
 			var weeklyChart = new Charts.ChartView { HeightRequest = 250, AxisY = weeklyAxisY };
 			weeklyChart.Series.Add(weeklyBars);

@@ -64,7 +64,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             var topSeparator = new BoxView
             {
                 HeightRequest = 0.75,
-                Background = (Brush)Application.Current.Resources["Primary"],
+                Background = (Color)Application.Current.Resources["Primary"],
                 CornerRadius = 10
             };
 
@@ -126,7 +126,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             var middleSeparator = new BoxView
             {
                 HeightRequest = 0.75,
-                Background = (Brush)Application.Current.Resources["Primary"],
+                Background = (Color)Application.Current.Resources["Primary"],
                 CornerRadius = 10
             };
 
@@ -140,7 +140,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             var bottomSeparator = new BoxView
             {
                 HeightRequest = 0.75,
-                Background = (Brush)Application.Current.Resources["Primary"],
+                Background = (Color)Application.Current.Resources["Primary"],
                 CornerRadius = 10
             };
 
