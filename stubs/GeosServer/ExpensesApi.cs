@@ -504,7 +504,7 @@ namespace GeosServer
                 ["Summary"] = (string)e["Summary"],
                 ["Amount"] = (double)e["Amount"],
                 ["Tip"] = (double)e["Tip"],
-                ["Currency"] = Store.Copy(Currency(store, (int)e["CurrencyId"])),
+                ["Currency"] = CurrencyNode(store, (int)e["CurrencyId"]),
                 ["PaymentMethod"] = new JsonObject { ["Id"] = (int)e["PaymentMethodId"], ["Name"] = (string)Value(store, 84, (int)e["PaymentMethodId"])["Name"] },
                 ["Remarks"] = (string)e["Remarks"] ?? "",
                 // No attachments or attendees come as null, not as an empty list.
@@ -573,7 +573,7 @@ namespace GeosServer
                 ["Employee"] = new JsonObject { ["Id"] = (int)r["EmployeeId"] },
                 ["Name"] = (string)r["Name"],
                 ["Reason"] = new JsonObject { ["Id"] = (int)reason["Id"], ["Name"] = (string)reason["Name"] },
-                ["Currency"] = Store.Copy(Currency(store, (int)r["CurrencyId"])),
+                ["Currency"] = CurrencyNode(store, (int)r["CurrencyId"]),
                 ["StartDate"] = (string)r["StartDate"],
                 ["EndDate"] = (string)r["EndDate"],
                 ["Advances"] = (double?)r["Advances"] ?? 0,
@@ -593,6 +593,14 @@ namespace GeosServer
             ["FullName"] = (string)user["FirstName"] + " " + (string)user["LastName"],
             ["Email"] = (string)user["Email"]
         };
+
+        // A currency inside an expense or a report goes by its code (Name holds the code, as the
+        // app reads it for flags and rates).
+        static JsonObject CurrencyNode(Store store, int id)
+        {
+            var currency = Currency(store, id);
+            return new JsonObject { ["Id"] = id, ["Name"] = (string)currency["Code"], ["Code"] = (string)currency["Code"], ["Symbol"] = (string)currency["Symbol"] };
+        }
 
         static JsonObject CategoryNode(Store store, int typeId)
         {
