@@ -1,3 +1,5 @@
+using GEOS.Resources;
+using GEOS.ViewModels.HRM.Expenses.Reports;
 using SignaturePad.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -40,6 +42,10 @@ namespace GEOS.Views.HRM.Expenses.Reports
 
 			var employeesToSend = new CollectionView ();
 			employeesToSend.SetBinding (ItemsView.ItemsSourceProperty, "EmployeesToSend");
+			employeesToSend.ItemTemplate = EmployeeTemplate ("RemoveEmployee");
+
+			var addEmployeeButton = new Button { Text = AppResources.AddEmployee };
+			addEmployeeButton.SetBinding (Button.CommandProperty, "ShowEmployees");
 
 			var openSignatureButton = new Button { Text = "Sign" };
 			openSignatureButton.SetBinding (Button.CommandProperty, "OpenPopSignature");
@@ -50,6 +56,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
 
 			var languagePicker = new Picker ();
 			languagePicker.SetBinding (Picker.ItemsSourceProperty, "SupportedLanguages");
+			languagePicker.ItemDisplayBinding = new Binding ("Name");
 			languagePicker.SetBinding (Picker.SelectedItemProperty, "SelectedLanguage", BindingMode.TwoWay);
 
 			var finishButton = new Button { Text = "Send" };
@@ -62,6 +69,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
 					Children = {
 						impersonateRow,
 						employeesToSend,
+						addEmployeeButton,
 						openSignatureButton,
 						signatureImage,
 						languagePicker,
@@ -96,10 +104,15 @@ namespace GEOS.Views.HRM.Expenses.Reports
 
 			var companyPicker = new Picker ();
 			companyPicker.SetBinding (Picker.ItemsSourceProperty, "CompanysList");
+			companyPicker.ItemDisplayBinding = new Binding ("Abbreviation");
+
+			var searchBar = new SearchBar { Placeholder = AppResources.SearchName };
+			searchBar.TextChanged += SearchBar_TextChanged;
 			companyPicker.SetBinding (Picker.SelectedItemProperty, "SelectedCompany", BindingMode.TwoWay);
 
 			var employeesToDisplay = new CollectionView ();
 			employeesToDisplay.SetBinding (ItemsView.ItemsSourceProperty, "EmployeesToDisplay");
+			employeesToDisplay.ItemTemplate = EmployeeTemplate ("AddEmployee");
 
 			var closeEmployeesButton = new Button { Text = "OK" };
 			closeEmployeesButton.SetBinding (Button.CommandProperty, "ClosePopEmployees");
@@ -111,7 +124,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
 						BackgroundColor = Color.White,
 						Padding = new Thickness (10),
 						Margin = new Thickness (20),
-						Children = { companyPicker, employeesToDisplay, closeEmployeesButton }
+						Children = { companyPicker, searchBar, employeesToDisplay, closeEmployeesButton }
 					}
 				}
 			};
@@ -123,6 +136,20 @@ namespace GEOS.Views.HRM.Expenses.Reports
 			Content = new Grid {
 				Children = { mainContent, signaturePopup, employeesPopup }
 			};
+		}
+
+		// An employee's name; a tap runs the view model's command with the employee.
+		static DataTemplate EmployeeTemplate (string command)
+		{
+			return new DataTemplate (() => {
+				var name = new Label ();
+				name.SetBinding (Label.TextProperty, "Name");
+				var tap = new TapGestureRecognizer ();
+				tap.SetBinding (TapGestureRecognizer.CommandProperty, new Binding (command, source: new RelativeBindingSource (RelativeBindingSourceMode.FindAncestorBindingContext, typeof (SendReportViewModel))));
+				tap.SetBinding (TapGestureRecognizer.CommandParameterProperty, ".");
+				name.GestureRecognizers.Add (tap);
+				return name;
+			});
 		}
 	}
 }
