@@ -54,7 +54,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
 			signatureImage.SetBinding (VisualElement.IsVisibleProperty, "HaveSign");
 			signatureImage.SetBinding (Image.SourceProperty, "SignatureImage");
 
-			var languagePicker = new Picker ();
+			var languagePicker = new Picker { Title = AppResources.Language };
 			languagePicker.SetBinding (Picker.ItemsSourceProperty, "SupportedLanguages");
 			languagePicker.ItemDisplayBinding = new Binding ("Name");
 			languagePicker.SetBinding (Picker.SelectedItemProperty, "SelectedLanguage", BindingMode.TwoWay);
