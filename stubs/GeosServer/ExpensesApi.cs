@@ -6,7 +6,8 @@
 // with those ids looked up in the seed; expenses come newest first. Seed dates are given in days
 // before today (DaysAgo ...), so the made-up data stays recent. A receipt's text is read from the
 // picture's PNG text chunks (this stand-in has no character recognition); the mails the backend
-// would send are kept in the "mails" collection.
+// would send are kept in the "mails" collection, which ExpenseReports/Mails shows (the app never
+// asks for it: it is there to check what was sent).
 using System.Globalization;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -406,6 +407,13 @@ namespace GeosServer
                     }
                     return Store.Ok();
                 }
+            });
+
+            // The mails sent for a report.
+            api.MapGet("/Accounting/Employees/ExpenseReports/Mails", (int idExpenseReport) =>
+            {
+                lock (store.Lock)
+                    return Store.Ok("Mails", Store.Array(store.All("mails").Where(m => (int?)m["IdExpenseReport"] == idExpenseReport)));
             });
 
             #endregion
