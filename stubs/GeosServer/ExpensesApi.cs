@@ -181,7 +181,7 @@ namespace GeosServer
                         ["Id"] = id,
                         ["FileName"] = file.FileName,
                         ["TypeId"] = int.TryParse(form["TypeId"], out var type) ? type : 1570,
-                        ["ContentType"] = ContentType(file.FileName),
+                        ["ContentType"] = ContentType(bytes.ToArray()),
                         ["Content"] = Convert.ToBase64String(bytes.ToArray()),
                         ["CreationDate"] = (string)form["CreationDate"],
                         ["CreatorId"] = (string)form["CreatorId"]
@@ -650,7 +650,7 @@ namespace GeosServer
             if (Value(store, 84, (int?)body["PaymentMethodId"] ?? 0) == null)
                 return Store.Fail(400, "Unknown payment method " + body["PaymentMethodId"]);
             var countryId = (int?)body["Location"]?["CountryId"];
-            if (countryId != null && !store.All("countries").Any(c => (int)c["Id"] == countryId))
+            if (countryId > 0 && !store.All("countries").Any(c => (int)c["Id"] == countryId))
                 return Store.Fail(400, "Unknown country " + countryId);
             return null;
         }
@@ -666,9 +666,13 @@ namespace GeosServer
             expense["CurrencyId"] = (int)body["CurrencyId"];
             expense["PaymentMethodId"] = (int)body["PaymentMethodId"];
             expense["Remarks"] = (string)body["Remarks"] ?? "";
-            // An expense without a location keeps an empty one.
+            // No location leaves the one the expense has (a new one gets an empty location); an
+            // empty address clears it.
             var location = body["Location"] as JsonObject;
-            expense["Location"] = location == null ? new JsonObject { ["Address"] = "", ["City"] = "", ["CountryId"] = null, ["Latitude"] = 0, ["Longitude"] = 0 } : (JsonObject)Store.Copy(location);
+            if (location != null && !string.IsNullOrEmpty((string)location["Address"]))
+                expense["Location"] = Store.Copy(location);
+            else if (location != null || expense["Location"] == null)
+                expense["Location"] = new JsonObject { ["Address"] = "", ["City"] = "", ["CountryId"] = null, ["Latitude"] = 0.0, ["Longitude"] = 0.0 };
         }
 
         // An expense of a report that is no longer open cannot change.
@@ -893,16 +897,19 @@ namespace GeosServer
 
         static List<int> Ids(JsonNode list) => list?.AsArray().Select(n => (int)n).ToList() ?? new List<int>();
 
-        static string ContentType(string fileName)
+        // The kind of a file, from its first bytes.
+        static string ContentType(byte[] file)
         {
-            switch (Path.GetExtension(fileName ?? "").ToLowerInvariant())
-            {
-                case ".pdf": return "application/pdf";
-                case ".png": return "image/png";
-                case ".gif": return "image/gif";
-                case ".bmp": return "image/bmp";
-                default: return "image/jpeg";
-            }
+            string Start(int count) => Encoding.Latin1.GetString(file, 0, Math.Min(count, file.Length));
+            if (Start(4) == "%PDF")
+                return "application/pdf";
+            if (Start(4) == "\u0089PNG")
+                return "image/png";
+            if (Start(3) == "GIF")
+                return "image/gif";
+            if (Start(2) == "BM")
+                return "image/bmp";
+            return "image/jpeg";
         }
 
         static async Task<JsonObject> Body(HttpRequest request)
