@@ -174,7 +174,6 @@ namespace Phone
                 case Button b: return b.Text ?? Screen.Source(b.ImageSource);
                 case ImageButton ib: return Screen.Source(ib.Source);
                 case Image img: return Screen.TakesTap(img) ? Screen.Source(img.Source) : null;
-                case RadioButton rb: return rb.Content?.ToString();
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
