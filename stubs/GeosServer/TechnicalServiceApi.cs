@@ -585,7 +585,6 @@ namespace GeosServer
                 }
             });
             #endregion
-
         }
 
         #region Jobs as the app reads them

@@ -31,6 +31,7 @@ namespace Phone
             PhonePlatform.Init();
             // A new start: nothing that a run before it left waiting stays on the phone.
             Acr.UserDialogs.UserDialogs.Phone.HideLoading();
+            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             if (Plugin.Fingerprint.CrossFingerprint.Phone.Pending != null)
                 Plugin.Fingerprint.CrossFingerprint.Phone.Answer(false);
             DeviceServices.Register();
