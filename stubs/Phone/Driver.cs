@@ -103,14 +103,12 @@ namespace Phone
             return true;
         }
 
+        // Runs the app until it is idle and the page in view has had its Appearing.
         public void Settle()
         {
-            for (var i = 0; i < 3; i++)
-            {
-                Loop.RunUntilIdle();
-                Screen.Refresh();
-            }
             Loop.RunUntilIdle();
+            for (var i = 0; i < 5 && Screen.Refresh(); i++)
+                Loop.RunUntilIdle();
         }
 
         static (string, string) Split(string rest)

@@ -55,12 +55,13 @@ namespace Phone
         public Element Top => (Element)TopPopup ?? CurrentPage;
 
         // Sends Appearing to a page that came into view and enables the platform on it.
-        public void Refresh()
+        // Returns whether another page came into view.
+        public bool Refresh()
         {
             Watch();
             var main = App?.MainPage;
             if (main == null)
-                return;
+                return false;
             Enable(main);
             foreach (var modal in main.Navigation.ModalStack)
                 Enable(modal);
@@ -73,7 +74,9 @@ namespace Phone
                 if (old != null && !IsInTree(old))
                     ((IPageController)old).SendDisappearing();
                 ((IPageController)page).SendAppearing();
+                return true;
             }
+            return false;
         }
 
         bool IsInTree(Page page)

@@ -150,7 +150,7 @@ namespace Phone
                     || (Volatile.Read(ref pendingOperations) > 0 && !IsWaitingForUser());
                 // Work the app runs off the UI thread shows only as its loading dialog: while that
                 // is up, the phone waits longer for the next thing to happen.
-                var patience = IsShowingProgress() && !IsWaitingForUser() ? 2000 : 30;
+                var patience = IsShowingProgress() && !IsWaitingForUser() ? 300 : 30;
                 if (!busy && quiet.ElapsedMilliseconds >= patience)
                     return;
                 posted.WaitOne(10);
