@@ -33,9 +33,22 @@ namespace Phone
             DeviceServices.AppClosed = false;
             var driver = new Driver();
             PhonePlatform.Loop.Bind();
+            // A phone started again in one process (the tests) starts clean: the timers, queued
+            // work, push listeners, dialogs and popups of the app that ran before go, and with
+            // them what only that app held, so its view models no longer answer the messages
+            // (MessagingCenter holds its subscribers weakly) of the app that runs now.
+            PhonePlatform.Loop.Forget();
+            Plugin.FirebasePushNotification.CrossFirebasePushNotification.Phone.Forget();
+            Acr.UserDialogs.UserDialogs.Phone.Forget();
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.PopupStack)
+                Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(popup);
+            PhonePlatform.Loop.RunUntilIdle();
             var app = createApp();
             Screen.AppAssembly = app.GetType().Assembly;
             Application.Current = app;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
             app.SendStart();
             driver.Settle();
             return driver;

@@ -102,6 +102,15 @@ namespace Phone
             clock = end;
         }
 
+        // Drops the timers and queued work of an app that ran before (the phone starts again).
+        public void Forget()
+        {
+            lock (timers)
+                timers.Clear();
+            lock (queue)
+                queue.Clear();
+        }
+
         public override void OperationStarted() => Interlocked.Increment(ref pendingOperations);
 
         public override void OperationCompleted() => Interlocked.Decrement(ref pendingOperations);

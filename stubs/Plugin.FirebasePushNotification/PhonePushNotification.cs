@@ -45,6 +45,15 @@ namespace Plugin.FirebasePushNotification
         }
 
         /// <summary>
+        /// The app that listened has gone (the phone starts an app again): nobody listens.
+        /// </summary>
+        public void Forget()
+        {
+            OnNotificationReceived = null;
+            OnNotificationOpened = null;
+        }
+
+        /// <summary>
         /// A notification arrives while the app runs: OnNotificationReceived gets its data, with
         /// "title" and "body".
         /// </summary>

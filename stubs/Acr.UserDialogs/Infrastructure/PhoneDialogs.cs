@@ -58,6 +58,21 @@ namespace Acr.UserDialogs.Infrastructure
         }
 
         /// <summary>
+        /// The app that showed them has gone (the phone starts an app again): no dialog, no
+        /// loading, no toast is left.
+        /// </summary>
+        public void Forget()
+        {
+            lock (gate)
+            {
+                pending.Clear();
+                toasts.Clear();
+                isLoading = false;
+                loadingText = null;
+            }
+        }
+
+        /// <summary>
         /// Answers the dialog on top with the choice whose text is TEXT (case and surrounding
         /// blanks ignored) and runs what the app gave for it. False when no dialog waits or none
         /// of its choices is TEXT.
