@@ -1,6 +1,7 @@
 // Stand-in for the Android phone: how the user sees and touches the DevExpress controls (their
 // stand-ins in stubs/DevExpress.XamarinForms.*): an editor is one line with its label and value,
-// a grid or collection view lists its items, a grid row is picked by a double tap.
+// a grid or collection view lists its items, a grid row is picked by a double tap, a month view
+// is swiped to a month by typing a date into it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using System.Linq;
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.DataGrid;
 using DevExpress.XamarinForms.Editors;
+using DevExpress.XamarinForms.Scheduler;
 using Xamarin.Forms;
 
 namespace Phone
@@ -121,7 +123,7 @@ namespace Phone
 
         partial void TypableDx(Element e, ref bool yes)
         {
-            yes = e is TextEditBase || e is AutoCompleteEdit || e is NumericEdit || e is DateEdit || e is TimeEdit;
+            yes = e is TextEditBase || e is AutoCompleteEdit || e is NumericEdit || e is DateEdit || e is TimeEdit || e is MonthView;
         }
 
         partial void TypeDx(Element e, string text)
@@ -139,6 +141,10 @@ namespace Phone
                     break;
                 case DateEdit date:
                     date.Date = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                // The user swipes the month view to the month of the date.
+                case MonthView month:
+                    month.Start = DateTime.Parse(text, CultureInfo.InvariantCulture);
                     break;
                 case TimeEdit time:
                     time.Time = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Today.Add(TimeSpan.Parse(text, CultureInfo.InvariantCulture));

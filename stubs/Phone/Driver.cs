@@ -20,6 +20,7 @@ namespace Phone
         public Driver()
         {
             Loop.IsWaitingForUser = () => Screen.Dialogs.Waiting;
+            Loop.IsShowingProgress = () => Screen.Dialogs.Loading;
         }
 
         // Runs one command line; returns false for `quit`.
@@ -28,8 +29,9 @@ namespace Phone
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
                 return true;
-            // The user takes a few seconds between two actions.
+            // The user takes a few seconds between two actions; the flyout closes at the next one.
             Loop.AdvanceClock(ThinkTime);
+            Screen.FlyoutOpen = false;
             var space = line.IndexOf(' ');
             var verb = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
@@ -50,18 +52,31 @@ namespace Phone
                 case "longpress":
                     LongPress(rest);
                     break;
+                case "check":
+                    var box = ToggleBeside(rest);
+                    if (box == null)
+                        Say("no check box beside: " + rest);
+                    else
+                        TapElement(box);
+                    break;
                 case "select":
                     var (field, item) = Split(rest);
                     Select(field, item);
                     break;
                 case "flyout":
-                    Console.Write(Screen.RenderFlyout());
+                    if (FlyoutEnabled())
+                        Screen.FlyoutOpen = true;
+                    else
+                        Say("this page has no flyout");
                     break;
                 case "go":
                     Shell.Current.GoToAsync(rest);
                     break;
                 case "back":
                     Back();
+                    break;
+                case "up":
+                    Up();
                     break;
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
@@ -126,13 +141,59 @@ namespace Phone
                     yield return e;
         }
 
+        // The element named KEY, else the one whose text is KEY, else the one whose text holds
+        // KEY; "KEY#N" takes the N-th of them on the screen (the second of two copy icons).
         Element Find(string key, Func<Element, bool> filter = null)
         {
+            var nth = 1;
+            var hash = key.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(key.Substring(hash + 1), out var n) && n > 0)
+            {
+                nth = n;
+                key = key.Substring(0, hash);
+            }
             var all = Visible().Where(e => filter == null || filter(e)).ToList();
-            return all.FirstOrDefault(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
+            var named = all.Where(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase)).ToList();
+            var same = all.Where(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase)).ToList();
+            var holding = all.Where(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            var matches = named.Count > 0 ? named : same.Count > 0 ? same : holding;
+            return matches.Skip(nth - 1).FirstOrDefault();
         }
+
+        // The first element that passes the filter in the list item whose text holds key (the
+        // quantity field of a row).
+        Element InItem(string key, Func<Element, bool> filter)
+        {
+            foreach (var list in Visible().Where(e => Screen.Items(e).Any()).ToList())
+                foreach (var item in Screen.Items(list))
+                    if (Screen.ItemText(list, item).IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        var view = Screen.ItemView(list, item);
+                        var found = view == null ? null : Visible(view).FirstOrDefault(filter);
+                        if (found != null)
+                            return found;
+                    }
+            return null;
+        }
+
+        // What a caption belongs to: the first thing that takes a tap in the nearest container of
+        // the label whose text is key (a file's icon above its name).
+        Element Captioned(string key)
+        {
+            var label = Visible().OfType<Label>().FirstOrDefault(l => string.Equals(Text(l)?.Trim(), key, StringComparison.OrdinalIgnoreCase));
+            for (var p = label?.Parent; p != null && !(p is Page); p = p.Parent)
+            {
+                var found = Visible(p).FirstOrDefault(x => x != label && Tappable(x));
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        // The first element that passes the filter after the label whose text is key (a field
+        // with its caption in a label beside it).
+        Element AfterLabel(string key, Func<Element, bool> filter) =>
+            Visible().SkipWhile(e => !(e is Label l && string.Equals(Text(l)?.Trim(), key, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(filter);
 
         string Text(Element e)
         {
@@ -140,27 +201,15 @@ namespace Phone
             {
                 case Button b: return b.Text ?? Screen.Source(b.ImageSource);
                 case ImageButton ib: return Screen.Source(ib.Source);
-                case Image img: return Screen.TakesTap(img) ? Screen.Source(img.Source) : null;
+                case Image img: return TapTarget(img) != null ? Screen.Source(img.Source) : null;
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
                 case SearchBar sb: return sb.Placeholder;
                 case Picker p: return p.Title;
-                case CheckBox _:
-                case Switch _:
-                    return Screen.Name(e) == null ? SideLabel((View)e) : null;
+                case RadioButton rb: return rb.Content?.ToString();
             }
             return CustomText(e);
-        }
-
-        // A box or switch without a name goes by the label beside it (the next one, else the one before).
-        static string SideLabel(View view)
-        {
-            if (!(view.Parent is Layout<View> layout))
-                return null;
-            var index = layout.Children.IndexOf(view);
-            var label = layout.Children.Skip(index + 1).Take(1).Concat(layout.Children.Take(index).Reverse().Take(1)).OfType<Label>().FirstOrDefault();
-            return label?.Text;
         }
 
         public void Tap(string key)
@@ -178,9 +227,36 @@ namespace Phone
                 TapElement(e);
                 return;
             }
-            if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && TapFlyout(shell, key))
+            if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && FlyoutEnabled() && TapFlyout(shell, key))
                 return;
+            var toggle = ToggleBeside(key) ?? Captioned(key);
+            if (toggle != null)
+            {
+                TapElement(toggle);
+                return;
+            }
             Say("nothing to tap: " + key);
+        }
+
+        // The one switch or check box in the row of a label that holds the text: a tap on the
+        // row's text toggles it.
+        Element ToggleBeside(string key)
+        {
+            var labels = Visible().OfType<Label>().ToList();
+            var candidates = labels.Where(l => string.Equals(Text(l), key, StringComparison.OrdinalIgnoreCase))
+                .Concat(labels.Where(l => Text(l)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0));
+            foreach (var label in candidates)
+            {
+                for (var row = label.Parent; row != null && !(row is Page); row = row.Parent)
+                {
+                    var toggles = Visible(row).Where(e => e is Switch || e is CheckBox).ToList();
+                    if (toggles.Count == 1)
+                        return toggles[0];
+                    if (toggles.Count > 1)
+                        break;
+                }
+            }
+            return null;
         }
 
         // A long press: the nearest view that holds a long-press command (TouchEffect) runs it.
@@ -253,6 +329,18 @@ namespace Phone
                 g.SendTapped(target);
         }
 
+        // Whether the page shown lets the user open the flyout (Shell.FlyoutBehavior on the page or
+        // the shell items above it).
+        bool FlyoutEnabled()
+        {
+            if (!(Screen.App.MainPage is Shell) || Screen.App.MainPage.Navigation.ModalStack.Count > 0)
+                return false;
+            for (Element e = Screen.CurrentPage; e != null; e = e.Parent)
+                if (e.IsSet(Shell.FlyoutBehaviorProperty))
+                    return Shell.GetFlyoutBehavior(e) == FlyoutBehavior.Flyout;
+            return true;
+        }
+
         bool TapFlyout(Shell shell, string key)
         {
             foreach (var item in shell.Items)
@@ -277,7 +365,8 @@ namespace Phone
 
         public void Type(string key, string text)
         {
-            var e = Find(key, x => x is InputView || x is SearchBar || CustomTypable(x));
+            Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
+            var e = Find(key, typable) ?? InItem(key, typable) ?? AfterLabel(key, typable);
             switch (e)
             {
                 case null:
@@ -394,6 +483,16 @@ namespace Phone
             }
             if (!main.SendBackButtonPressed())
                 Say("back at the first page: the app goes to the background");
+        }
+
+        // The back arrow of the title bar: the page's back button behaviour, else one page back.
+        public void Up()
+        {
+            var behavior = Shell.GetBackButtonBehavior(Screen.CurrentPage);
+            if (behavior?.Command == null)
+                Shell.Current?.GoToAsync("..");
+            else if (behavior.Command.CanExecute(behavior.CommandParameter))
+                behavior.Command.Execute(behavior.CommandParameter);
         }
 
         void BackOnPopup(Page popup) => BackOnPopupMisc(popup);
