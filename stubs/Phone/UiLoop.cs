@@ -105,15 +105,6 @@ namespace Phone
             clock = end;
         }
 
-        // Drops the timers and queued work of an app that ran before (the phone starts again).
-        public void Forget()
-        {
-            lock (timers)
-                timers.Clear();
-            lock (queue)
-                queue.Clear();
-        }
-
         public override void OperationStarted() => Interlocked.Increment(ref pendingOperations);
 
         public override void OperationCompleted() => Interlocked.Decrement(ref pendingOperations);
@@ -181,9 +172,11 @@ namespace Phone
 
         sealed class HttpCounter : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
         {
-            readonly UiLoop loop;
+            // Held weakly: the listeners outlive a loop the phone has left, which must not keep
+            // that loop's app alive.
+            readonly WeakReference<UiLoop> loop;
 
-            public HttpCounter(UiLoop loop) => this.loop = loop;
+            public HttpCounter(UiLoop loop) => this.loop = new WeakReference<UiLoop>(loop);
 
             public void OnNext(DiagnosticListener listener)
             {
@@ -193,10 +186,12 @@ namespace Phone
 
             public void OnNext(KeyValuePair<string, object> e)
             {
+                if (!loop.TryGetTarget(out var target))
+                    return;
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start")
-                    Interlocked.Increment(ref loop.httpInFlight);
+                    Interlocked.Increment(ref target.httpInFlight);
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-                    Interlocked.Decrement(ref loop.httpInFlight);
+                    Interlocked.Decrement(ref target.httpInFlight);
             }
 
             public void OnCompleted() { }
