@@ -190,10 +190,15 @@ namespace Phone
             return null;
         }
 
-        // The first element that passes the filter after the label whose text is key (a field
-        // with its caption in a label beside it).
-        Element AfterLabel(string key, Func<Element, bool> filter) =>
-            Visible().SkipWhile(e => !(e is Label l && string.Equals(Text(l)?.Trim(), key, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(filter);
+        // A field named by the label shown just before it (a caption above an unnamed field).
+        Element AfterLabel(string key, Func<Element, bool> filter)
+        {
+            var all = Visible().ToList();
+            var label = all.FindIndex(e => e is Label && string.Equals(Text(e)?.Trim(), key, StringComparison.OrdinalIgnoreCase));
+            if (label < 0)
+                label = all.FindIndex(e => e is Label && Text(e)?.Trim().StartsWith(key, StringComparison.OrdinalIgnoreCase) == true);
+            return label < 0 ? null : all.Skip(label + 1).FirstOrDefault(filter);
+        }
 
         string Text(Element e)
         {
@@ -401,6 +406,17 @@ namespace Phone
                     return;
                 }
             }
+            // A layout filled from a list (BindableLayout) reads as a list too.
+            foreach (var layout in Visible().OfType<Layout<View>>().Where(l => BindableLayout.GetItemsSource(l) != null).Reverse().ToList())
+            {
+                foreach (var view in layout.Children.Where(Screen.Visible).ToList())
+                {
+                    if (string.Join(" | ", Screen.Texts(view)).IndexOf(key, StringComparison.OrdinalIgnoreCase) < 0)
+                        continue;
+                    PickItem(layout, view.BindingContext, view);
+                    return;
+                }
+            }
             Say("no item: " + key);
         }
 
@@ -429,8 +445,9 @@ namespace Phone
                     }
                     break;
             }
-            // The item's own tap: the first view inside it that takes a tap.
-            var tappable = view == null ? null : Visible(view).FirstOrDefault(e => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || e is Button);
+            // The item's own tap: the first view inside it that takes a tap (a row's check box
+            // when it shows one, as in multi-selection).
+            var tappable = view == null ? null : Visible(view).FirstOrDefault(e => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || e is Button || e is CheckBox);
             if (tappable != null && !(list is ListView))
                 TapElement(tappable);
         }
@@ -449,7 +466,8 @@ namespace Phone
 
         public void Select(string key, string itemText)
         {
-            var e = Find(key, x => x is Picker || CustomSelectable(x));
+            Func<Element, bool> selectable = x => x is Picker || CustomSelectable(x);
+            var e = Find(key, selectable) ?? AfterLabel(key, selectable);
             if (e is Picker p)
             {
                 var index = p.Items.ToList().FindIndex(i => string.Equals(i, itemText, StringComparison.OrdinalIgnoreCase));
