@@ -40,9 +40,18 @@ namespace Phone
             Plugin.Fingerprint.CrossFingerprint.Phone.IsAvailable = true;
             var driver = new Driver();
             PhonePlatform.Loop.Bind();
+            // A phone started again in one process (the tests) starts clean: the push listeners
+            // and dialogs of the app that ran before go, and with them what only that app held,
+            // so its view models no longer answer the messages (MessagingCenter holds its
+            // subscribers weakly) of the app that runs now.
+            Plugin.FirebasePushNotification.CrossFirebasePushNotification.Phone.Forget();
+            Acr.UserDialogs.UserDialogs.Phone.Forget();
             var app = createApp();
             Screen.AppAssembly = app.GetType().Assembly;
             Application.Current = app;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
             app.SendStart();
             driver.Settle();
             return driver;
