@@ -140,7 +140,7 @@ namespace Phone
         public void Tap(string key)
         {
             var page = Screen.CurrentPage;
-            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase));
+            var toolbar = Screen.Popups().Any() ? null : page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text ?? Screen.Source(t.IconImageSource), key, StringComparison.OrdinalIgnoreCase));
             if (toolbar != null)
             {
                 ((IMenuItemController)toolbar).Activate();
