@@ -17,12 +17,12 @@ namespace GeosServer
             #region Sales and Common
 
             // TEMP until ExpensesApi lands
-            api.MapGet("/Sales/Contacts/List", (string plants) => Store.Ok("Contacts", Store.Array(store.All("salesContacts").Select(c => { var x = (JsonObject)Store.Copy(c); x.Remove("Photo"); return (JsonNode)x; }))));
+            api.MapGet("/Sales/Contacts/List", (string plants) => Store.Ok("Contacts", Store.Array(store.All("contacts").Select(c => { var x = (JsonObject)Store.Copy(c); x.Remove("Photo"); return (JsonNode)x; }))));
             api.MapGet("/Common/Workflows/List", (int idWorkflow) => Store.Ok("Workflows", Store.Array(store.All("workflows").Where(w => (int)w["Id"] == idWorkflow))));
-            api.MapGet("/Warehouse/Articles/Photo", (int idArticle) => CommonApi.Photo(store.All("warehouseArticles").FirstOrDefault(c => (int)c["Id"] == idArticle)));
+            api.MapGet("/Warehouse/Articles/Photo", (int idArticle) => CommonApi.Photo(store.All("articles").Where(a => a["Stock"] != null).FirstOrDefault(c => (int)c["Id"] == idArticle)));
 
             api.MapGet("/Sales/Contacts/Photo", (int idContact) =>
-                CommonApi.Photo(store.All("salesContacts").FirstOrDefault(c => (int)c["Id"] == idContact)));
+                CommonApi.Photo(store.All("contacts").FirstOrDefault(c => (int)c["Id"] == idContact)));
 
             api.MapGet("/Sales/Customers/List", () => Store.Ok("Customers", Store.Array(store["customerSites"])));
 
@@ -205,18 +205,19 @@ namespace GeosServer
 
             api.MapGet("/Warehouse/Categories/List", () => Store.Ok("Categories", Store.Array(store["warehouseCategories"])));
 
+            // Articles with a Stock are the warehouse's; WarehouseCategory is their category there.
             // Stock of a warehouse: the articles of a category (and its subcategories) or those
             // whose reference holds the text.
             api.MapGet("/Warehouse/Inventory/List", (string warehouse, int? idCategory, string reference) =>
             {
                 var categories = idCategory == null ? null : CategoryAndBelow(store["warehouseCategories"], idCategory.Value, false);
                 var result = new JsonArray();
-                foreach (var article in store.All("warehouseArticles"))
+                foreach (var article in store.All("articles").Where(a => a["Stock"] != null))
                 {
                     var stock = article["Stock"]?[warehouse ?? ""];
                     if (stock == null)
                         continue;
-                    if (categories != null && !categories.Contains((int)article["Category"]["Id"]))
+                    if (categories != null && !categories.Contains((int)article["WarehouseCategory"]["Id"]))
                         continue;
                     if (reference != null && ((string)article["Reference"]).IndexOf(reference.Trim(), StringComparison.OrdinalIgnoreCase) < 0)
                         continue;
@@ -227,7 +228,7 @@ namespace GeosServer
                         ["Id"] = (int)article["Id"],
                         ["Reference"] = (string)article["Reference"],
                         ["Description"] = (string)article["Name"],
-                        ["Category"] = Store.Copy(article["Category"]),
+                        ["Category"] = Store.Copy(article["WarehouseCategory"]),
                         ["Type"] = (string)article["Type"]["NameI18N"]["en"],
                         ["IsObsolete"] = (int)article["IsObsolete"],
                         ["Quantity"] = (int)stock["Quantity"],
@@ -243,12 +244,14 @@ namespace GeosServer
             // One article by its exact reference, with its stock in the warehouse.
             api.MapGet("/Warehouse/Articles/Find", (string warehouse, string reference) =>
             {
-                var article = store.All("warehouseArticles").FirstOrDefault(a => string.Equals((string)a["Reference"], reference?.Trim(), StringComparison.OrdinalIgnoreCase));
+                var article = store.All("articles").Where(a => a["Stock"] != null).FirstOrDefault(a => string.Equals((string)a["Reference"], reference?.Trim(), StringComparison.OrdinalIgnoreCase));
                 if (article == null)
                     return Store.Fail(742, "There are no articles to show");
                 var found = (JsonObject)Store.Copy(article);
                 found.Remove("Stock");
                 found.Remove("Photo");
+                found.Remove("WarehouseCategory");
+                found["Category"] = Store.Copy(article["WarehouseCategory"]);
                 var stock = article["Stock"]?[warehouse ?? ""];
                 foreach (var field in new[] { "Quantity", "MinQuantity", "MaxQuantity", "LockedQuantity" })
                     found[field] = stock == null ? 0 : (int)stock[field];
