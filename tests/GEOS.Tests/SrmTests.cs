@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace GEOS.Tests
+{
+    // SRM: open purchase orders, their signature, workflow, PDF and comments.
+    public class SrmTests
+    {
+        // The order as the server now serves it.
+        static JsonNode Order(string plant, string code)
+        {
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Add("Authorization", "Basic dGVzdA==");
+            var url = Environment.GetEnvironmentVariable("GEOS_API_URL") + "Purchasing/Orders/Find?Plant=" + plant + "&Code=" + code;
+            return JsonNode.Parse(client.GetStringAsync(url).GetAwaiter().GetResult())["Orders"][0];
+        }
+
+        [Fact]
+        public void OpenOrdersAreGroupedByStatusAndFilteredByWarehouse()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            var screen = phone.Do("pick SRM", "tap Open Orders");
+            Assert.Contains("Pending approval | PO25-EARO-0042", screen);
+            Assert.Contains("Pending approval | PO25-EAES-0101 | Cables Norte S.A. | 06/02/2025 | 476€", screen);
+            Assert.DoesNotContain("PO25-EAES-0099", screen);
+
+            screen = phone.Do("tap Approved");
+            Assert.Contains("Count: 3", screen);
+            screen = phone.Do("select Warehouse EWHQ");
+            Assert.Contains("PO25-EAES-0102", screen);
+            Assert.DoesNotContain("PO25-EARO-0041", screen);
+            Assert.Contains("Count: 1", screen);
+        }
+
+        // Users 21 and 303 see their plants' orders pending or approved only.
+        [Fact]
+        public void PurchasingUser303SeesOnlyPendingAndApprovedOrdersOfItsPlants()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn("jmeyer", "Julia2026");
+            var screen = phone.Do("pick SRM", "tap Open Orders");
+            Assert.Contains("Pending approval", screen);
+            Assert.DoesNotContain("Signed", screen);
+            Assert.DoesNotContain("Rejected", screen);
+            Assert.DoesNotContain("PO25-ETHQ", screen);
+        }
+
+        [Fact]
+        public void ApprovedOrderIsSignedSentToTheSupplierAndItsPdfOpens()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            phone.Do("pick SRM", "tap Open Orders", "tap Approved", "pick PO25-EAES-0102", "tap ic_plus_white", "answer Sign", "sign", "tap Save");
+            var screen = phone.Do("answer Ok");
+            Assert.Contains("Signed", screen);
+            var order = Order("EAES", "PO25-EAES-0102");
+            Assert.Equal(44, (int)order["Status"]["Id"]);
+
+            screen = phone.Do("tap ic_plus_white", "answer Send to supplier");
+            Assert.Contains("Sent to supplier", screen);
+            Assert.Equal(5, (int)Order("EAES", "PO25-EAES-0102")["Status"]["Id"]);
+
+            phone.Do("tap PDF");
+            var pdf = File.ReadAllText(Path.Combine(phone.Home, "documents", "PO25-EAES-0102.pdf"));
+            Assert.StartsWith("%PDF", pdf);
+            Assert.Contains("(TRM-RING-M6  1200 x 0.18 = 216)", pdf);
+            Assert.Contains("Signed by Laura Vidal", pdf);
+
+            // Back in the list the order has moved from its group to a new one.
+            screen = phone.Do("back");
+            Assert.Contains("Sent to supplier", screen);
+            Assert.DoesNotContain("PO25-EAES-0102", phone.Do("tap Approved"));
+        }
+
+        // An order that was never exported has no PDF; the transition from pending is the
+        // workflow's and the list follows it.
+        [Fact]
+        public void PendingOrderHasNoPdfAndApprovalMovesItToApproved()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            phone.Do("pick SRM", "tap Open Orders", "pick PO25-EAES-0101");
+            var screen = phone.Do("tap PDF");
+            Assert.Contains("[alert] No pdf", screen);
+            Assert.False(File.Exists(Path.Combine(phone.Home, "documents", "PO25-EAES-0101.pdf")));
+
+            screen = phone.Do("answer Ok", "tap ic_plus_white");
+            Assert.Contains("[Approve][Reject]", screen);
+            Assert.DoesNotContain("Sign]", screen);
+            screen = phone.Do("answer Approve");
+            Assert.Contains("Approved", screen);
+            Assert.Equal(4, (int)Order("EAES", "PO25-EAES-0101")["Status"]["Id"]);
+            Assert.Contains("PO25-EAES-0101", phone.Do("back", "tap Approved"));
+        }
+
+        // An order in another currency shows its lines and total converted to the user's.
+        [Fact]
+        public void OrderDetailConvertsToThePreferredCurrencyAndShowsTheProduct()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            var screen = phone.Do("pick SRM", "tap Open Orders", "tap Approved", "pick PO25-EAES-0103");
+            Assert.Contains("463.80 $", screen);
+            screen = phone.Do("tap Show conversion");
+            Assert.Contains("280.80$ | 258.34 EUR", screen);
+            Assert.Contains("426.70 EUR", screen);
+
+            screen = phone.Do("pick HSG-4W-SL");
+            Assert.Contains("== popup PopUpShowProduct", screen);
+            Assert.DoesNotContain("PopUpShowProduct", phone.Do("back"));
+        }
+    }
+}
