@@ -1,6 +1,7 @@
 // Stand-in for the Android phone: how the user sees and touches the DevExpress controls (their
 // stand-ins in stubs/DevExpress.XamarinForms.*): an editor is one line with its label and value,
-// a grid or collection view lists its items, a grid row is picked by a double tap.
+// a grid or collection view lists its items, a grid row is picked by a double tap, a month view
+// is swiped to a month by typing a date into it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using System.Linq;
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.DataGrid;
 using DevExpress.XamarinForms.Editors;
+using DevExpress.XamarinForms.Scheduler;
 using Xamarin.Forms;
 
 namespace Phone
@@ -23,6 +25,8 @@ namespace Phone
                     var kind = edit is ComboBoxEdit ? "combo" : edit is DateEdit ? "date" : edit is TimeEdit ? "time"
                         : edit is NumericEdit ? "number" : edit is PasswordEdit ? "password" : edit is AutoCompleteEdit ? "search" : "edit";
                     var value = edit is PasswordEdit && !string.IsNullOrEmpty(edit.DisplayText) ? new string('*', edit.DisplayText.Length) : edit.DisplayText;
+                    if (edit is ComboBoxEdit shown && shown.SelectedItem != null)
+                        value = ItemShown(shown, shown.SelectedItem, true);
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
                         + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
@@ -34,6 +38,22 @@ namespace Phone
                     line = "[list" + NameSuffix(list) + "]";
                     break;
             }
+        }
+
+        // An item of a combo as it shows: through its template (the drop-down's item template;
+        // for the selected item, the template the combo applies to it), else its display member.
+        public string ItemShown(ItemsEditBase edit, object item, bool selected = false)
+        {
+            var combo = edit as ComboBoxEdit;
+            var shownTemplate = !selected ? edit.ItemTemplate
+                : combo?.SelectedItemTemplate ?? (combo != null && combo.ApplyItemTemplateToSelectedItem ? edit.ItemTemplate : null);
+            if (shownTemplate == null)
+                return edit.GetItemDisplayText(item);
+            var template = shownTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, edit) : shownTemplate;
+            if (!(template.CreateContent() is View view))
+                return edit.GetItemDisplayText(item);
+            view.BindingContext = item;
+            return string.Join(" ", Texts(view));
         }
 
         partial void ChildrenDx(Element e, ref IEnumerable<Element> children)
@@ -55,6 +75,8 @@ namespace Phone
         {
             if (e is DXCollectionView list && list.Content is Layout<View> layout)
                 view = layout.Children.FirstOrDefault(v => ReferenceEquals(v.BindingContext, item));
+            else if (e is DataGridView grid && grid.Content is Layout<View> rows)
+                view = rows.Children.FirstOrDefault(v => ReferenceEquals(v.BindingContext, item));
         }
 
         // A grid row reads as its cells' texts.
@@ -72,8 +94,10 @@ namespace Phone
     {
         partial void TextDx(Element e, ref string text)
         {
+            // An editor without a label or placeholder goes by the value it shows.
             if (e is EditBase edit)
-                text = edit.LabelText ?? edit.PlaceholderText;
+                text = edit.LabelText ?? edit.PlaceholderText
+                    ?? (edit is ComboBoxEdit combo && combo.SelectedItem != null ? Screen.ItemShown(combo, combo.SelectedItem, true) : edit.DisplayText);
         }
 
         partial void TappableDx(Element e, ref bool yes)
@@ -99,7 +123,7 @@ namespace Phone
 
         partial void TypableDx(Element e, ref bool yes)
         {
-            yes = e is TextEditBase || e is AutoCompleteEdit || e is NumericEdit || e is DateEdit || e is TimeEdit;
+            yes = e is TextEditBase || e is AutoCompleteEdit || e is NumericEdit || e is DateEdit || e is TimeEdit || e is MonthView;
         }
 
         partial void TypeDx(Element e, string text)
@@ -118,18 +142,40 @@ namespace Phone
                 case DateEdit date:
                     date.Date = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Parse(text, CultureInfo.InvariantCulture);
                     break;
+                // The user swipes the month view to the month of the date.
+                case MonthView month:
+                    month.Start = DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    break;
                 case TimeEdit time:
                     time.Time = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Today.Add(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
                     break;
             }
         }
 
-        // A grid row is opened by a double tap on its first cell.
+        // A grid row is touched where one of its cells takes a tap (a link, an icon), else it is
+        // opened by a double tap on its first cell.
         partial void PickDx(Element list, object item, View view, ref bool done)
         {
             if (list is DataGridView grid && grid.ItemsSource is IEnumerable source)
             {
-                grid.DoubleTapCell(source.Cast<object>().ToList().IndexOf(item), grid.Columns.FirstOrDefault(c => !c.IsGrouped)?.FieldName);
+                var cell = view == null ? null : Visible(view).OfType<View>().FirstOrDefault(v => v != view && Screen.TakesTap(v));
+                if (cell != null)
+                {
+                    foreach (var tap in cell.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == 1).ToList())
+                        tap.SendTapped(cell);
+                }
+                else
+                    grid.DoubleTapCell(source.Cast<object>().ToList().IndexOf(item), grid.Columns.FirstOrDefault(c => !c.IsGrouped)?.FieldName);
+                done = true;
+            }
+        }
+
+        // A collection view at its end asks for more items while it may load more.
+        partial void ScrollDx(ref bool done)
+        {
+            foreach (var list in Visible().OfType<DXCollectionView>().Where(l => l.IsLoadMoreEnabled).ToList())
+            {
+                list.LoadMore();
                 done = true;
             }
         }
@@ -144,7 +190,7 @@ namespace Phone
             switch (e)
             {
                 case ComboBoxEdit combo:
-                    var item = Match(combo.ItemsSource, combo.GetItemDisplayText, itemText);
+                    var item = Match(combo.ItemsSource, i => Screen.ItemShown(combo, i), itemText);
                     if (item != null)
                     {
                         combo.SelectedItem = item;

@@ -35,8 +35,26 @@ namespace Phone
                 case ZXingScannerView scanner:
                     line = "[camera" + NameSuffix(scanner) + "] " + (scanner.IsScanning ? "scanning" : "off");
                     break;
+                // A web view shows its page's text, or its address.
+                case WebView web when web.Source is HtmlWebViewSource html:
+                    line = "[web] " + System.Text.RegularExpressions.Regex.Replace(html.Html ?? "", "<[^>]*>", " ").Trim();
+                    break;
+                case WebView web when web.Source is UrlWebViewSource url:
+                    line = "[web] " + url.Url;
+                    break;
+                // A picture that takes a tap (an icon, a photo to open) shows by its source.
+                case Image img when Name(img) == null && TakesTap(img) && img.Source != null:
+                    line = "[image " + Source(img.Source) + "]";
+                    break;
             }
         }
+    }
+
+    public partial class Screen
+    {
+        // The view itself takes a single tap.
+        public static bool TakesTap(View view) =>
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.NumberOfTapsRequired == 1);
     }
 
     public partial class Dialogs
@@ -46,6 +64,11 @@ namespace Phone
         partial void WaitingMisc(ref bool waiting)
         {
             waiting = UserDialogs.Phone.Top != null || CrossFingerprint.Phone.Pending != null;
+        }
+
+        partial void LoadingMisc(ref bool loading)
+        {
+            loading = UserDialogs.Phone.IsLoading;
         }
 
         partial void DescribeMisc(List<string> lines)

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 
 namespace Phone
@@ -19,6 +20,7 @@ namespace Phone
         public Driver()
         {
             Loop.IsWaitingForUser = () => Screen.Dialogs.Waiting;
+            Loop.IsShowingProgress = () => Screen.Dialogs.Loading;
         }
 
         // Runs one command line; returns false for `quit`.
@@ -27,8 +29,9 @@ namespace Phone
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
                 return true;
-            // The user takes a few seconds between two actions.
+            // The user takes a few seconds between two actions; the flyout closes at the next one.
             Loop.AdvanceClock(ThinkTime);
+            Screen.FlyoutOpen = false;
             var space = line.IndexOf(' ');
             var verb = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
@@ -46,12 +49,18 @@ namespace Phone
                 case "pick":
                     Pick(rest);
                     break;
+                case "longpress":
+                    LongPress(rest);
+                    break;
                 case "select":
                     var (field, item) = Split(rest);
                     Select(field, item);
                     break;
                 case "flyout":
-                    Console.Write(Screen.RenderFlyout());
+                    if (FlyoutEnabled())
+                        Screen.FlyoutOpen = true;
+                    else
+                        Say("this page has no flyout");
                     break;
                 case "go":
                     Shell.Current.GoToAsync(rest);
@@ -62,6 +71,13 @@ namespace Phone
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
+                    break;
+                case "scroll":
+                    // The user scrolls the lists to their end.
+                    var scrolled = false;
+                    ScrollDx(ref scrolled);
+                    if (!scrolled)
+                        Say("no list loads more");
                     break;
                 case "wait":
                     Loop.RunFor(int.TryParse(rest, out var ms) ? ms : 500);
@@ -115,19 +131,32 @@ namespace Phone
                     yield return e;
         }
 
+        // The element named KEY, else the one whose text is KEY, else the one whose text holds
+        // KEY; "KEY#N" takes the N-th of them on the screen (the second of two copy icons).
         Element Find(string key, Func<Element, bool> filter = null)
         {
+            var nth = 1;
+            var hash = key.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(key.Substring(hash + 1), out var n) && n > 0)
+            {
+                nth = n;
+                key = key.Substring(0, hash);
+            }
             var all = Visible().Where(e => filter == null || filter(e)).ToList();
-            return all.FirstOrDefault(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
+            var named = all.Where(e => string.Equals(Screen.Name(e), key, StringComparison.OrdinalIgnoreCase)).ToList();
+            var same = all.Where(e => string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase)).ToList();
+            var holding = all.Where(e => Text(e)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            var matches = named.Count > 0 ? named : same.Count > 0 ? same : holding;
+            return matches.Skip(nth - 1).FirstOrDefault();
         }
 
         string Text(Element e)
         {
             switch (e)
             {
-                case Button b: return b.Text;
+                case Button b: return b.Text ?? Screen.Source(b.ImageSource);
+                case ImageButton ib: return Screen.Source(ib.Source);
+                case Image img: return Screen.TakesTap(img) ? Screen.Source(img.Source) : null;
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
@@ -152,9 +181,52 @@ namespace Phone
                 TapElement(e);
                 return;
             }
-            if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && TapFlyout(shell, key))
+            if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && FlyoutEnabled() && TapFlyout(shell, key))
                 return;
+            var toggle = ToggleBeside(key);
+            if (toggle != null)
+            {
+                TapElement(toggle);
+                return;
+            }
             Say("nothing to tap: " + key);
+        }
+
+        // The one switch or check box in the row of a label that holds the text: a tap on the
+        // row's text toggles it.
+        Element ToggleBeside(string key)
+        {
+            var labels = Visible().OfType<Label>().ToList();
+            var candidates = labels.Where(l => string.Equals(Text(l), key, StringComparison.OrdinalIgnoreCase))
+                .Concat(labels.Where(l => Text(l)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0));
+            foreach (var label in candidates)
+            {
+                for (var row = label.Parent; row != null && !(row is Page); row = row.Parent)
+                {
+                    var toggles = Visible(row).Where(e => e is Switch || e is CheckBox).ToList();
+                    if (toggles.Count == 1)
+                        return toggles[0];
+                    if (toggles.Count > 1)
+                        break;
+                }
+            }
+            return null;
+        }
+
+        // A long press: the nearest view that holds a long-press command (TouchEffect) runs it.
+        public void LongPress(string key)
+        {
+            for (var p = Find(key); p != null && !(p is Page); p = p.Parent)
+            {
+                var command = TouchEffect.GetLongPressCommand(p);
+                if (command == null)
+                    continue;
+                var parameter = TouchEffect.GetLongPressCommandParameter(p);
+                if (command.CanExecute(parameter))
+                    command.Execute(parameter);
+                return;
+            }
+            Say("nothing to press long: " + key);
         }
 
         bool Tappable(Element e)
@@ -209,6 +281,18 @@ namespace Phone
             }
             foreach (var g in target.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                 g.SendTapped(target);
+        }
+
+        // Whether the page shown lets the user open the flyout (Shell.FlyoutBehavior on the page or
+        // the shell items above it).
+        bool FlyoutEnabled()
+        {
+            if (!(Screen.App.MainPage is Shell) || Screen.App.MainPage.Navigation.ModalStack.Count > 0)
+                return false;
+            for (Element e = Screen.CurrentPage; e != null; e = e.Parent)
+                if (e.IsSet(Shell.FlyoutBehaviorProperty))
+                    return Shell.GetFlyoutBehavior(e) == FlyoutBehavior.Flyout;
+            return true;
         }
 
         bool TapFlyout(Shell shell, string key)
@@ -368,6 +452,7 @@ namespace Phone
         partial void SelectableDx(Element e, ref bool yes);
         partial void SelectDx(Element e, string itemText, ref bool done);
         partial void DeviceMisc(string verb, string rest, ref bool done);
+        partial void ScrollDx(ref bool done);
 
         string CustomText(Element e) { string t = null; TextDx(e, ref t); return t; }
         bool CustomTappable(Element e) { var y = false; TappableDx(e, ref y); return y; }
