@@ -19,7 +19,6 @@ namespace GeosServer
             // TEMP until ExpensesApi lands
             api.MapGet("/Sales/Contacts/List", (string plants) => Store.Ok("Contacts", Store.Array(store.All("contacts").Select(c => { var x = (JsonObject)Store.Copy(c); x.Remove("Photo"); return (JsonNode)x; }))));
             api.MapGet("/Common/Workflows/List", (int idWorkflow) => Store.Ok("Workflows", Store.Array(store.All("workflows").Where(w => (int)w["Id"] == idWorkflow))));
-            api.MapGet("/Warehouse/Articles/Photo", (int idArticle) => CommonApi.Photo(store.All("articles").Where(a => a["Stock"] != null).FirstOrDefault(c => (int)c["Id"] == idArticle)));
 
             api.MapGet("/Sales/Contacts/Photo", (int idContact) =>
                 CommonApi.Photo(store.All("contacts").FirstOrDefault(c => (int)c["Id"] == idContact)));

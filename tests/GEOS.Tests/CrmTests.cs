@@ -28,6 +28,8 @@ namespace GEOS.Tests
             phone.Do("tap +34 983 100 200", "answer Yes", "tap carmen.ortega@autovia.example");
             Assert.Contains("[dialer] +34 983 100 200", PhoneLog.Opened);
             Assert.Contains("[launcher] mailto:carmen.ortega@autovia.example", PhoneLog.Opened);
+            Assert.Contains("[toast] Copied", phone.Do("tap ic_copy#2"));
+            Assert.Equal("carmen.ortega@autovia.example", Clipboard.GetTextAsync().Result);
         }
 
         [Fact]

@@ -9,14 +9,15 @@ namespace GEOS.Tests
     // SRM: open purchase orders, their signature, workflow, PDF and comments.
     public class SrmTests
     {
-        // The order as the server now serves it.
-        static JsonNode Order(string plant, string code)
+        // What the server now serves at the path.
+        internal static JsonNode Get(string path)
         {
             using var client = new HttpClient();
             client.DefaultRequestHeaders.Add("Authorization", "Basic dGVzdA==");
-            var url = Environment.GetEnvironmentVariable("GEOS_API_URL") + "Purchasing/Orders/Find?Plant=" + plant + "&Code=" + code;
-            return JsonNode.Parse(client.GetStringAsync(url).GetAwaiter().GetResult())["Orders"][0];
+            return JsonNode.Parse(client.GetStringAsync(Environment.GetEnvironmentVariable("GEOS_API_URL") + path).GetAwaiter().GetResult());
         }
+
+        static JsonNode Order(string plant, string code) => Get("Purchasing/Orders/Find?Plant=" + plant + "&Code=" + code)["Orders"][0];
 
         [Fact]
         public void OpenOrdersAreGroupedByStatusAndFilteredByWarehouse()
@@ -34,6 +35,57 @@ namespace GEOS.Tests
             Assert.Contains("PO25-EAES-0102", screen);
             Assert.DoesNotContain("PO25-EARO-0041", screen);
             Assert.Contains("Count: 1", screen);
+
+            // Amounts are compared in each order's own currency.
+            screen = phone.Do("select Warehouse All", "tap ic_adjustBlue.png", "type Minimum 300", "tap Apply filter");
+            Assert.Contains("Minimum: 300", screen);
+            Assert.Contains("PO25-EAES-0103", screen);
+            Assert.DoesNotContain("PO25-EAES-0102", screen);
+            Assert.Contains("Count: 3", phone.Do("tap ic_closeWhite.png"));
+        }
+
+        // Only approved orders take a long press; the signature goes to the server once a plant.
+        [Fact]
+        public void ApprovedOrdersAreSignedTogether()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            var screen = phone.Do("pick SRM", "tap Open Orders", "longpress PO25-EAES-0101");
+            Assert.DoesNotContain("ic_sign.png", screen);
+
+            phone.Do("tap Approved", "longpress PO25-EAES-0102", "answer Ok", "tap All", "tap ic_sign.png");
+            screen = phone.Do("sign", "tap Save");
+            Assert.Contains("[alert] Success", screen);
+            foreach (var (plant, code) in new[] { ("EAES", "PO25-EAES-0102"), ("EAES", "PO25-EAES-0103"), ("EARO", "PO25-EARO-0041") })
+                Assert.Equal(44, (int)Order(plant, code)["Status"]["Id"]);
+            screen = phone.Do("answer Ok", "tap Signed");
+            Assert.Contains("Count: 4", screen);
+            Assert.DoesNotContain("Approved |", screen);
+        }
+
+        // A rejection needs remarks; comments are kept by the server and shown again.
+        [Fact]
+        public void RejectionNeedsRemarksAndCommentsAreKept()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            phone.Do("pick SRM", "tap Open Orders", "pick PO25-EAES-0101", "tap ic_plus_white", "answer Reject");
+            var screen = phone.Do("tap Send");
+            Assert.Contains("(! Remarks are required", screen);
+            Assert.Equal(3, (int)Order("EAES", "PO25-EAES-0101")["Status"]["Id"]);
+            screen = phone.Do("type Remarks#2 Prices too high", "tap Send");
+            Assert.Contains("Rejected", screen);
+            Assert.Equal(6, (int)Order("EAES", "PO25-EAES-0101")["Status"]["Id"]);
+
+            phone.Do("tap Comments", "type Write Please quote again", "tap ic_sendBlue.png");
+            var comments = Order("EAES", "PO25-EAES-0101")["UserComments"].AsArray();
+            Assert.Equal(2, comments.Count);
+            Assert.Equal("Please quote again", (string)comments[1]["Contents"]);
+            Assert.Equal("Laura Vidal", (string)comments[1]["Creator"]["FullName"]);
+            screen = phone.Do("back", "back", "tap Rejected", "pick PO25-EAES-0101", "tap Comments");
+            Assert.Contains("Price checked against the last order.", screen);
+            Assert.Contains("Please quote again", screen);
+            phone.Do("back");
         }
 
         // Users 21 and 303 see their plants' orders pending or approved only.

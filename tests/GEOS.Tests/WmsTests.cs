@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace GEOS.Tests
@@ -20,8 +22,12 @@ namespace GEOS.Tests
             Assert.Contains("== WMS_ArticlesDrawerPage: TRM-0640-CR", screen);
             Assert.Contains("Min: 5000", screen);
             Assert.Contains("Current: 18500", screen);
+            screen = phone.Do("tap ic_menuCCM", "tap Locations");
+            Assert.Contains("A-01-04 | 6500", screen);
 
-            screen = phone.Do("back", "tap Reference", "scan HSG");
+            screen = phone.Do("back", "type Reference box", "tap ic_searchblue");
+            Assert.Contains("BOX-CARD-60 | Cardboard box 60x40x40 | 140", screen);
+            screen = phone.Do("tap Reference", "scan HSG");
             Assert.Contains("HSG-2W-SL | Sealed housing 2 ways | 2400", screen);
             Assert.Contains("Count: 3", screen);
 
@@ -47,6 +53,31 @@ namespace GEOS.Tests
             screen = phone.Do("pick BX25-0002");
             Assert.Contains("== BoxDrawerManager: Box BX25-0002", screen);
             Assert.Contains("Net /Weight: 82.5 Kg", screen);
+        }
+
+        // The photo goes to the server, which hands it back with the box.
+        [Fact]
+        public void BoxContentsAreSearchedAndAPhotoFromTheGalleryIsAdded()
+        {
+            using var phone = new PhoneSession();
+            Directory.CreateDirectory(Path.Combine(phone.Home, "media"));
+            File.WriteAllBytes(Path.Combine(phone.Home, "media", "box.png"), System.Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFklEQVR4nGM4URFFEmIY1TCqYfhqAABl3JoQTq7AsgAAAABJRU5ErkJggg=="));
+            phone.LogIn();
+            phone.Do("pick WMS", "tap Boxes in progress", "pick BX25-0001", "tap ic_menuCCM", "tap Contents");
+            var screen = phone.Do("tap OT-25-1001");
+            Assert.Contains("1. | TRM-0640-CR | 3000 | 2. | HSG-2W-SL | 150", screen);
+            screen = phone.Do("type searchBar hsg");
+            Assert.Contains("OT-25-1001 | 1", screen);
+
+            screen = phone.Do("tap ic_menuCCM", "tap Photos", "tap New", "tap ic_action_gallery", "answer Ok", "tap Add");
+            Assert.DoesNotContain("There are no photos", screen);
+            var box = SrmTests.Get("Warehouse/Boxes/List?Warehouse=EWHQ")["Boxes"].AsArray().First(b => (int)b["Id"] == 9001);
+            Assert.Single(box["Attachments"].AsArray());
+            Assert.EndsWith(".png", (string)box["Attachments"][0]["FileName"]);
+
+            screen = phone.Do("back", "pick BX25-0001", "tap ic_menuCCM", "tap Photos");
+            Assert.Contains("PackingBoxes/18/9001/" + (string)box["Attachments"][0]["FileName"], screen);
         }
 
         // WMS opens only for whitelisted employees.
