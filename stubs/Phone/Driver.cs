@@ -52,6 +52,13 @@ namespace Phone
                 case "longpress":
                     LongPress(rest);
                     break;
+                case "check":
+                    var box = ToggleBeside(rest);
+                    if (box == null)
+                        Say("no check box beside: " + rest);
+                    else
+                        TapElement(box);
+                    break;
                 case "select":
                     var (field, item) = Split(rest);
                     Select(field, item);
@@ -162,6 +169,7 @@ namespace Phone
                 case Editor ed: return ed.Placeholder;
                 case SearchBar sb: return sb.Placeholder;
                 case Picker p: return p.Title;
+                case RadioButton rb: return rb.Content?.ToString();
             }
             return CustomText(e);
         }
