@@ -80,6 +80,21 @@ namespace GEOS.Tests
             Assert.Contains("PackingBoxes/18/9001/" + (string)box["Attachments"][0]["FileName"], screen);
         }
 
+        // The chosen warehouse gives the stock and the boxes, and is kept for the next visit.
+        [Fact]
+        public void ChosenWarehouseGivesItsStockAndBoxesAndIsKept()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            Assert.Contains("[combo] EWHQ", phone.Do("pick WMS"));
+            phone.Do("select EWHQ EWRO", "tap Articles", "tap ic_list_header");
+            Assert.Contains("BOX-CARD-60 | Cardboard box 60x40x40 | 60", phone.Do("tap Packaging"));
+            var screen = phone.Do("back", "tap Boxes in progress");
+            Assert.Contains("BX25-0101", screen);
+            Assert.DoesNotContain("BX25-0001", screen);
+            Assert.Contains("[combo] EWRO", phone.Do("back", "back", "pick WMS"));
+        }
+
         // WMS opens only for whitelisted employees.
         [Fact]
         public void WmsTileIsForWhitelistedEmployees()
