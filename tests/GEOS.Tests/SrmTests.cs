@@ -17,6 +17,14 @@ namespace GEOS.Tests
             return JsonNode.Parse(client.GetStringAsync(Environment.GetEnvironmentVariable("GEOS_API_URL") + path).GetAwaiter().GetResult());
         }
 
+        // Another user moves the order meanwhile.
+        static void Put(string path)
+        {
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Add("Authorization", "Basic dGVzdA==");
+            client.PutAsync(Environment.GetEnvironmentVariable("GEOS_API_URL") + path, new StringContent("{}")).GetAwaiter().GetResult();
+        }
+
         static JsonNode Order(string plant, string code) => Get("Purchasing/Orders/Find?Plant=" + plant + "&Code=" + code)["Orders"][0];
 
         [Fact]
@@ -147,6 +155,22 @@ namespace GEOS.Tests
             Assert.Contains("Approved", screen);
             Assert.Equal(4, (int)Order("EAES", "PO25-EAES-0101")["Status"]["Id"]);
             Assert.Contains("PO25-EAES-0101", phone.Do("back", "tap Approved"));
+        }
+
+        // The server refuses a transition from a status the order has left: the page says why
+        // and keeps what it showed.
+        [Fact]
+        public void TransitionRefusedByTheServerChangesNothing()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            phone.Do("pick SRM", "tap Open Orders", "pick PO25-EAES-0101");
+            Put("Purchasing/Orders/Transition?IdPO=5001&IdTransition=4&PlantOwner=EAES");
+            var screen = phone.Do("tap ic_plus_white", "answer Approve");
+            Assert.Contains("[alert] Error: Transition Approve is not allowed from status Approved", screen);
+            screen = phone.Do("answer Ok");
+            Assert.Contains("Pending approval", screen);
+            Assert.Equal(4, (int)Order("EAES", "PO25-EAES-0101")["Status"]["Id"]);
         }
 
         // An order in another currency shows its lines and total converted to the user's.
