@@ -75,6 +75,9 @@ namespace Phone
                 case "back":
                     Back();
                     break;
+                case "up":
+                    Up();
+                    break;
                 case "answer":
                     if (!Screen.Dialogs.Answer(rest))
                         Say("nothing to answer");
@@ -157,13 +160,48 @@ namespace Phone
             return matches.Skip(nth - 1).FirstOrDefault();
         }
 
+        // The first element that passes the filter in the list item whose text holds key (the
+        // quantity field of a row).
+        Element InItem(string key, Func<Element, bool> filter)
+        {
+            foreach (var list in Visible().Where(e => Screen.Items(e).Any()).ToList())
+                foreach (var item in Screen.Items(list))
+                    if (Screen.ItemText(list, item).IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        var view = Screen.ItemView(list, item);
+                        var found = view == null ? null : Visible(view).FirstOrDefault(filter);
+                        if (found != null)
+                            return found;
+                    }
+            return null;
+        }
+
+        // What a caption belongs to: the first thing that takes a tap in the nearest container of
+        // the label whose text is key (a file's icon above its name).
+        Element Captioned(string key)
+        {
+            var label = Visible().OfType<Label>().FirstOrDefault(l => string.Equals(Text(l)?.Trim(), key, StringComparison.OrdinalIgnoreCase));
+            for (var p = label?.Parent; p != null && !(p is Page); p = p.Parent)
+            {
+                var found = Visible(p).FirstOrDefault(x => x != label && Tappable(x));
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        // The first element that passes the filter after the label whose text is key (a field
+        // with its caption in a label beside it).
+        Element AfterLabel(string key, Func<Element, bool> filter) =>
+            Visible().SkipWhile(e => !(e is Label l && string.Equals(Text(l)?.Trim(), key, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(filter);
+
         string Text(Element e)
         {
             switch (e)
             {
                 case Button b: return b.Text ?? Screen.Source(b.ImageSource);
                 case ImageButton ib: return Screen.Source(ib.Source);
-                case Image img: return Screen.TakesTap(img) ? Screen.Source(img.Source) : null;
+                case Image img: return TapTarget(img) != null ? Screen.Source(img.Source) : null;
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Entry en: return en.Placeholder;
                 case Editor ed: return ed.Placeholder;
@@ -191,7 +229,7 @@ namespace Phone
             }
             if (Screen.App.MainPage is Shell shell && !Screen.Popups().Any() && FlyoutEnabled() && TapFlyout(shell, key))
                 return;
-            var toggle = ToggleBeside(key);
+            var toggle = ToggleBeside(key) ?? Captioned(key);
             if (toggle != null)
             {
                 TapElement(toggle);
@@ -327,7 +365,8 @@ namespace Phone
 
         public void Type(string key, string text)
         {
-            var e = Find(key, x => x is InputView || x is SearchBar || CustomTypable(x));
+            Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
+            var e = Find(key, typable) ?? InItem(key, typable) ?? AfterLabel(key, typable);
             switch (e)
             {
                 case null:
@@ -444,6 +483,16 @@ namespace Phone
             }
             if (!main.SendBackButtonPressed())
                 Say("back at the first page: the app goes to the background");
+        }
+
+        // The back arrow of the title bar: the page's back button behaviour, else one page back.
+        public void Up()
+        {
+            var behavior = Shell.GetBackButtonBehavior(Screen.CurrentPage);
+            if (behavior?.Command == null)
+                Shell.Current?.GoToAsync("..");
+            else if (behavior.Command.CanExecute(behavior.CommandParameter))
+                behavior.Command.Execute(behavior.CommandParameter);
         }
 
         void BackOnPopup(Page popup) => BackOnPopupMisc(popup);
