@@ -16,28 +16,6 @@ namespace GeosServer
         {
             #region Sales and Common
 
-            // Customer contacts and workflows: ExpensesApi's (part HRM expenses) paths, served
-            // here while that part has not landed. Remove both when it does: a path mapped twice
-            // stops the server at start.
-            api.MapGet("/Sales/Contacts/List", (string plants) =>
-            {
-                var wanted = HumanResourcesApi.List(plants);
-                return Store.Ok("Contacts", new JsonArray(store.All("contacts").Where(c => wanted.Count == 0 || wanted.Contains((string)c["Plant"])).Select(c =>
-                {
-                    var copy = (JsonObject)Store.Copy(c);
-                    copy.Remove("Photo");
-                    return (JsonNode)copy;
-                }).ToArray()));
-            });
-
-            api.MapGet("/Common/Workflows/List", (int idWorkflow) =>
-            {
-                var list = store.All("workflows").Where(w => (int)w["Id"] == idWorkflow).ToList();
-                if (list.Count == 0)
-                    return Store.Fail(404, "Unknown workflow " + idWorkflow);
-                return Store.Ok("Workflows", Store.Array(list));
-            });
-
             api.MapGet("/Sales/Contacts/Photo", (int idContact) =>
                 CommonApi.Photo(store.All("contacts").FirstOrDefault(c => (int)c["Id"] == idContact)));
 

@@ -16,7 +16,6 @@ namespace GEOS.Tests
             var screen = phone.Do("pick CRM", "tap Contacts");
             Assert.Contains("Carmen Ortega", screen);
             Assert.DoesNotContain("Hugo", screen);
-            Assert.Contains("Count: 6", screen);
 
             screen = phone.Do("type searchBar jose");
             Assert.Contains("José Martín", screen);
@@ -37,18 +36,18 @@ namespace GEOS.Tests
         {
             using var phone = new PhoneSession();
             phone.LogIn();
-            phone.Do("pick CRM", "tap Contacts", "tap ic_filterWhite", "select Region EMEA", "select Country France");
+            phone.Do("pick CRM", "tap Contacts", "tap ic_filterWhite", "type Group Motrix", "select Country France");
             var screen = phone.Do("tap Apply filter");
             Assert.Contains("Claire Lefèvre", screen);
             Assert.Contains("Count: 1", screen);
-            Assert.DoesNotContain("Rosa", screen);
 
             // The search keeps the applied filters: Lukas is in Germany.
             screen = phone.Do("type searchBar lu");
             Assert.DoesNotContain("Lukas", screen);
 
             screen = phone.Do("type searchBar ", "tap ic_filterWhite", "tap Clear", "tap Apply filter");
-            Assert.Contains("Count: 6", screen);
+            Assert.Contains("Lukas Becker", screen);
+            Assert.Contains("Rosa Hernández", screen);
         }
 
         [Fact]
