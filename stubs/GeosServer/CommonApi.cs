@@ -49,7 +49,7 @@ namespace GeosServer
 
             api.MapGet("/Common/Enumerated/Photo", (int idValue) =>
                 Photo(store.All("enumerated").SelectMany(e => e["Values"].AsArray().Select(v => v.AsObject()))
-                    .FirstOrDefault(v => (int)v["Id"] == idValue)));
+                    .FirstOrDefault(v => (int)v["Id"] == idValue && v.ContainsKey("Photo"))));
 
             api.MapGet("/Common/Enumerated/List", (int idEnumerated) =>
             {

@@ -13,10 +13,18 @@ namespace GEOS.Tests
         [Fact]
         public void ProfileShowsTheUser()
         {
-            using var phone = new PhoneSession();
-            phone.LogIn("atorres", "Ana2026");
-            var screen = phone.Do("tap Profile");
-            Assert.Contains("[image 16x16 picture]\n  Ana Torres\n  Username\n  atorres\n  E-mail\n  ana.torres@geos.example\n  Location\n  GMX", screen);
+            using (var phone = new PhoneSession())
+            {
+                phone.LogIn("atorres", "Ana2026");
+                var screen = phone.Do("tap Profile");
+                Assert.Contains("[image 16x16 picture]\n  Ana Torres\n  Username\n  atorres\n  E-mail\n  ana.torres@geos.example\n  Location\n  GMX", screen);
+            }
+            // Without a photo of their own, the gender's default photo.
+            using (var phone = new PhoneSession())
+            {
+                phone.LogIn("mdubois", "Marc2026");
+                Assert.Contains("[image 16x16 picture]\n  Marc Dubois", phone.Do("tap Profile"));
+            }
         }
 
         [Fact]

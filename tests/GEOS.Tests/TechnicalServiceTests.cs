@@ -74,8 +74,8 @@ namespace GEOS.Tests
         {
             using var phone = new PhoneSession();
             var screen = Jobs(phone);
-            Assert.Contains("OF26-0390 | Stellantis - Vigo | To do | 12/18/2026", screen);
-            Assert.Contains("OF26-0421 | Seat - Martorell | Done | 11/20/2026", screen);
+            Assert.Contains("OF26-0390 | Autovia - Vigo | To do | 12/18/2026", screen);
+            Assert.Contains("OF26-0421 | Ibercar - Martorell | Done | 11/20/2026", screen);
             Assert.DoesNotContain("OF26-0455", screen);
             Assert.DoesNotContain("OF25-0102", screen);
             Assert.Contains("Count: 6", screen);
@@ -96,7 +96,7 @@ namespace GEOS.Tests
             var job = ServedJob("OT26-0412-01");
             Assert.Equal(74, (int)job["Status"]["Id"]);
             Assert.Equal("Status changed from To do to In progress", (string)job["Changelog"].AsArray().Last()["Contents"]);
-            Assert.Contains("OF26-0390 | Stellantis - Vigo | In progress | 12/18/2026", phone.Do("up"));
+            Assert.Contains("OF26-0390 | Autovia - Vigo | In progress | 12/18/2026", phone.Do("up"));
         }
 
         [Fact]
@@ -174,7 +174,7 @@ namespace GEOS.Tests
             Jobs(phone);
             phone.Do("tap sendReport.png", "answer Ok", "answer Ok", "check 12/10/2026", "check 12/11/2026");
             var screen = phone.Do("tap sendReport.png");
-            Assert.Contains("[combo] Customer: Stellantis - Vigo", screen);
+            Assert.Contains("[combo] Customer: Autovia - Vigo", screen);
             Assert.Contains("Please select the requester first", phone.Do("tap Save"));
             screen = phone.Do("answer Ok", "select Requester Diego", "select Contacts Elena", "type Remarks Calibration and training done.", "tap Save");
             Assert.Contains("Report successfully created", screen);
@@ -192,8 +192,8 @@ namespace GEOS.Tests
         {
             using var phone = new PhoneSession();
             var screen = Reports(phone);
-            Assert.Contains("Completed | OF26-0390 | Stellantis - Vigo | 1 Service", screen);
-            Assert.Contains("Draft | OF26-0421 | Seat - Martorell | 1 Service", screen);
+            Assert.Contains("Completed | OF26-0390 | Autovia - Vigo | 1 Service", screen);
+            Assert.Contains("Draft | OF26-0421 | Ibercar - Martorell | 1 Service", screen);
             Assert.Contains("Count: 2", screen);
         }
 
