@@ -60,7 +60,7 @@ namespace GeosServer
             {
                 foreach (var connector in store.All("connectors"))
                     foreach (var document in Items(connector, "Documents").Where(d => (int)d["Id"] == idAttachment))
-                        return Pdf((string)document["Name"], (string)document["Name"], "Connector: " + connector["Reference"],
+                        return PdfFile((string)document["Name"], (string)document["Name"], "Connector: " + connector["Reference"],
                             "Category: " + document["Type"]?["Name"], "Owner: " + document["Owner"]?["Name"]);
                 return NotFound("Unknown attachment " + idAttachment);
             });
@@ -133,7 +133,7 @@ namespace GeosServer
             {
                 foreach (var article in store.All("articles"))
                     foreach (var attachment in Items(article, "Attachments").Where(d => (int)d["Id"] == idAttachment))
-                        return Pdf((string)attachment["DisplayFileName"], (string)attachment["DisplayFileName"], "Article: " + article["Reference"] + " " + article["Name"],
+                        return PdfFile((string)attachment["DisplayFileName"], (string)attachment["DisplayFileName"], "Article: " + article["Reference"] + " " + article["Name"],
                             "Type: " + attachment["Type"], (string)attachment["Description"]);
                 return NotFound("Unknown attachment " + idAttachment);
             });
@@ -154,7 +154,7 @@ namespace GeosServer
             {
                 foreach (var owner in store.All("modules").Concat(store.All("detections")))
                     foreach (var attachment in Items(owner, "Attachments").Where(d => (int)d["Id"] == idAttachment))
-                        return Pdf((string)attachment["FileName"], (string)attachment["FileName"], (string)(owner["Code"] ?? owner["Abbreviation"]) + " " + owner["Name"],
+                        return PdfFile((string)attachment["FileName"], (string)attachment["FileName"], (string)(owner["Code"] ?? owner["Abbreviation"]) + " " + owner["Name"],
                             (string)attachment["Description"]);
                 return NotFound("Unknown attachment " + idAttachment);
             });
@@ -225,44 +225,10 @@ namespace GeosServer
             return Store.Ok("SalePrices", salePrices);
         }
 
-        static IResult NotFound(string info) =>
-            Results.Text(new JsonObject
-            {
-                ["success"] = false,
-                ["company"] = "GEOS",
-                ["terms"] = "",
-                ["error"] = new JsonObject { ["code"] = 404, ["info"] = info }
-            }.ToJsonString(), "application/json", statusCode: 404);
+        static IResult NotFound(string info) => Store.Fail(404, info, 404);
 
-        // A one-page PDF with a title and lines of text, built by hand.
-        static IResult Pdf(string fileName, string title, params string[] lines)
-        {
-            static string Escape(string s) => (s ?? "").Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
-            var text = new StringBuilder("BT /F1 18 Tf 50 780 Td (" + Escape(title) + ") Tj /F1 12 Tf");
-            foreach (var line in lines)
-                text.Append(" 0 -24 Td (" + Escape(line) + ") Tj");
-            text.Append(" ET");
-            var objects = new[]
-            {
-                "<< /Type /Catalog /Pages 2 0 R >>",
-                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
-                "<< /Length " + Encoding.Latin1.GetByteCount(text.ToString()) + " >>\nstream\n" + text + "\nendstream"
-            };
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var offsets = new List<int>();
-            for (var i = 0; i < objects.Length; i++)
-            {
-                offsets.Add(Encoding.Latin1.GetByteCount(pdf.ToString()));
-                pdf.Append(i + 1).Append(" 0 obj\n").Append(objects[i]).Append("\nendobj\n");
-            }
-            var xref = Encoding.Latin1.GetByteCount(pdf.ToString());
-            pdf.Append("xref\n0 ").Append(objects.Length + 1).Append("\n0000000000 65535 f \n");
-            foreach (var offset in offsets)
-                pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
-            pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-            return Results.File(Encoding.Latin1.GetBytes(pdf.ToString()), "application/pdf", fileName);
-        }
+        // A document as a one-page PDF: its title, then its lines.
+        static IResult PdfFile(string fileName, string title, params string[] lines) =>
+            Results.File(Pdf.Build(lines.Prepend(title)), "application/pdf", fileName);
     }
 }

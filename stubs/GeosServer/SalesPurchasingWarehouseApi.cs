@@ -146,13 +146,7 @@ namespace GeosServer
                 {
                     var order = FindOrder(store, idPO.ToString(), plantOwner);
                     if (order == null || (bool?)order["Exported"] != true)
-                        return Results.Text(new JsonObject
-                        {
-                            ["success"] = false,
-                            ["company"] = "GEOS",
-                            ["terms"] = "",
-                            ["error"] = new JsonObject { ["code"] = 500, ["info"] = "The PDF of the purchase order does not exist" }
-                        }.ToJsonString(), "application/json", statusCode: 400);
+                        return Store.Fail(500, "The PDF of the purchase order does not exist", 400);
                     return Results.File(OrderPdf(order), "application/pdf", order["Code"] + ".pdf");
                 }
             });
@@ -374,37 +368,7 @@ namespace GeosServer
             lines.Add("Total: " + ((double)order["Amount"]).ToString(CultureInfo.InvariantCulture) + " " + order["Currency"]);
             if (order["Signature"] != null)
                 lines.Add((spanish ? "Firmado por " : "Signed by ") + order["Signature"]["FullName"] + " " + order["Signature"]["DateTime"]);
-            return Pdf(lines);
-        }
-
-        public static byte[] Pdf(IEnumerable<string> lines)
-        {
-            var text = new StringBuilder("BT /F1 11 Tf 50 800 Td 14 TL\n");
-            foreach (var line in lines)
-                text.Append('(').Append(line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") '\n");
-            text.Append("ET");
-            var stream = text.ToString();
-            var objects = new[]
-            {
-                "<< /Type /Catalog /Pages 2 0 R >>",
-                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
-                "<< /Length " + Encoding.Latin1.GetByteCount(stream) + " >>\nstream\n" + stream + "\nendstream"
-            };
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var offsets = new List<int>();
-            for (var i = 0; i < objects.Length; i++)
-            {
-                offsets.Add(Encoding.Latin1.GetByteCount(pdf.ToString()));
-                pdf.Append(i + 1).Append(" 0 obj\n").Append(objects[i]).Append("\nendobj\n");
-            }
-            var xref = Encoding.Latin1.GetByteCount(pdf.ToString());
-            pdf.Append("xref\n0 ").Append(objects.Length + 1).Append("\n0000000000 65535 f \n");
-            foreach (var offset in offsets)
-                pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
-            pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-            return Encoding.Latin1.GetBytes(pdf.ToString());
+            return Pdf.Build(lines);
         }
 
         #endregion

@@ -40,14 +40,15 @@ namespace GeosServer
             return Results.Text(reply.ToJsonString(), "application/json");
         }
 
-        public static IResult Fail(int code, string info) =>
+        // The backend's error reply; statusCode is the HTTP status where it is not 200.
+        public static IResult Fail(int code, string info, int? statusCode = null) =>
             Results.Text(new JsonObject
             {
                 ["success"] = false,
                 ["company"] = "GEOS",
                 ["terms"] = "",
                 ["error"] = new JsonObject { ["code"] = code, ["info"] = info }
-            }.ToJsonString(), "application/json");
+            }.ToJsonString(), "application/json", statusCode: statusCode);
 
         public static JsonArray Array(IEnumerable<JsonNode> items) => new JsonArray(items.Select(Copy).ToArray());
     }

@@ -287,7 +287,7 @@ namespace GeosServer
                         .SelectMany(s => s["Item"]["Attachments"].AsArray().Select(a => a.AsObject()))
                         .FirstOrDefault(a => (string)a["FileName"] == fileName);
                     if (file == null)
-                        return Results.Text(Failure(404, "There is no file " + fileName), "application/json", statusCode: 404);
+                        return Store.Fail(404, "There is no file " + fileName, 404);
                     return FileOf(file, fileName);
                 }
             });
@@ -413,9 +413,9 @@ namespace GeosServer
                 {
                     var report = Report(store, plantOwner, idTechnicalAssistanceReport);
                     if (report == null)
-                        return Results.Text(Failure(404, "There is no report " + idTechnicalAssistanceReport), "application/json", statusCode: 404);
+                        return Store.Fail(404, "There is no report " + idTechnicalAssistanceReport, 404);
                     if (string.IsNullOrEmpty((string)report["ExportLang"]))
-                        return Results.Text(Failure(500, "The PDF of " + report["Code"] + " does not exist"), "application/json", statusCode: 400);
+                        return Store.Fail(500, "The PDF of " + report["Code"] + " does not exist", 400);
                     return Results.File(ReportPdf(store, report), "application/pdf", report["Code"] + ".pdf");
                 }
             });
@@ -553,7 +553,7 @@ namespace GeosServer
                 {
                     var doc = store.All("qualityDocuments").FirstOrDefault(d => (string)d["FilePath"] == filePath);
                     if (doc == null)
-                        return Results.Text(Failure(404, "There is no document " + filePath), "application/json", statusCode: 404);
+                        return Store.Fail(404, "There is no document " + filePath, 404);
                     return FileOf(doc, (string)doc["FileName"]);
                 }
             });
@@ -859,14 +859,6 @@ namespace GeosServer
 
         static string Now() => Time(DateTime.Now);
 
-        static string Failure(int code, string info) => new JsonObject
-        {
-            ["success"] = false,
-            ["company"] = "GEOS",
-            ["terms"] = "",
-            ["error"] = new JsonObject { ["code"] = code, ["info"] = info }
-        }.ToJsonString();
-
         static bool IsBase64(string text)
         {
             try
@@ -905,55 +897,5 @@ namespace GeosServer
 
         static string Size(int bytes) => bytes < 1024 ? bytes + " B" : (bytes / 1024.0).ToString("0.#", CultureInfo.InvariantCulture) + " KB";
         #endregion
-
-        // A one-page PDF of text lines (Helvetica), the plainest form a PDF viewer opens.
-        static class Pdf
-        {
-            public static byte[] Build(IEnumerable<string> lines)
-            {
-                var text = new StringBuilder("BT /F1 11 Tf 50 800 Td 14 TL\n");
-                foreach (var line in lines)
-                    text.Append('(').Append(Escape(line)).Append(") Tj T*\n");
-                text.Append("ET");
-                var content = Encoding.Latin1.GetBytes(text.ToString());
-                var objects = new[]
-                {
-                    "<< /Type /Catalog /Pages 2 0 R >>",
-                    "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-                    "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
-                    null,
-                    "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"
-                };
-                using var pdf = new MemoryStream();
-                void Write(string s) => pdf.Write(Encoding.Latin1.GetBytes(s));
-                Write("%PDF-1.4\n");
-                var offsets = new List<long>();
-                for (var i = 0; i < objects.Length; i++)
-                {
-                    offsets.Add(pdf.Position);
-                    Write((i + 1) + " 0 obj\n");
-                    if (objects[i] == null)
-                    {
-                        Write("<< /Length " + content.Length + " >>\nstream\n");
-                        pdf.Write(content);
-                        Write("\nendstream");
-                    }
-                    else
-                    {
-                        Write(objects[i]);
-                    }
-                    Write("\nendobj\n");
-                }
-                var xref = pdf.Position;
-                Write("xref\n0 " + (objects.Length + 1) + "\n0000000000 65535 f \n");
-                foreach (var offset in offsets)
-                    Write(offset.ToString("0000000000") + " 00000 n \n");
-                Write("trailer\n<< /Size " + (objects.Length + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
-                return pdf.ToArray();
-            }
-
-            static string Escape(string line) =>
-                new string((line ?? "").Select(c => c > 255 ? '?' : c).ToArray()).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
-        }
     }
 }
