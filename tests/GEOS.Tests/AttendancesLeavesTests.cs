@@ -302,6 +302,33 @@ namespace GEOS.Tests
             Assert.Contains("Compensatory | Backlog | 4h 30m | Regular | 0 | Total: | 4h 30m | Enjoyed | 0 | Enjoying | 0 | Remaining | 4h 30m", screen);
         }
 
+        // Laura's balance, her search page with a night shift in range, and the expense pickers
+        // in name order (the phone's select takes the first item that holds the text).
+        [Fact]
+        public void BalanceOvernightSearchAndSortedExpensePickers()
+        {
+            using var phone = Open("List attendances", "lvidal", "Laura2026");
+            var lines = phone.Screen.Split('\n').Select(l => l.Trim()).ToList();
+            TimeSpan Shown(string label)
+            {
+                var text = lines[lines.IndexOf(label) - 1];
+                var parts = text.TrimStart('-').Split(':');
+                var span = new TimeSpan(int.Parse(parts[0]), int.Parse(parts[1]), 0);
+                return text.StartsWith("-") ? -span : span;
+            }
+            Assert.Equal(Shown("Recorded") - Shown("Expected"), Shown("Balance"));
+
+            var screen = phone.Do("tap ic_search.png");
+            Assert.Contains($"Office | {Day(-11)} | 22:00 | 06:00(+1) | Draft", screen);
+            Assert.DoesNotContain("[alert]", screen);
+
+            screen = phone.Do("back", "back", "tap Expenses", "tap New", "select Payment card", "select Type n");
+            Assert.Contains("[combo] Payment: Company card", screen);
+            Assert.Contains("[combo] Type: Dinner", screen);
+            screen = phone.Do("back", "answer Yes", "pick Repsol", "select Payment card");
+            Assert.Contains("[combo] Company card", screen);
+        }
+
         [Fact]
         public void AnInvertedPeriodIsRefused()
         {

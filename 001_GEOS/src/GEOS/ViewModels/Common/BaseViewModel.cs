@@ -81,11 +81,11 @@ namespace GEOS.ViewModels.Common
 
         public string TimeSpanToString(TimeSpan timeSpan)
         {
-            // Floor keeps whole hours for negative spans. For example, -1:30 gives -2 hours with
-            // minutes shown as 30, and 1:05 gives "01:05".
-            int hours = (int)Math.Floor(timeSpan.TotalHours);
+            // The sign is written apart from the whole hours, so -1:30 gives "-01:30", -0:10 gives
+            // "-00:10" and 1:05 gives "01:05".
+            int hours = Math.Abs((int)timeSpan.TotalHours);
             int minutes = Math.Abs(timeSpan.Minutes);
-            string ts = string.Format("{0:00;-00}:{1:D2}", hours, minutes);
+            string ts = (timeSpan < TimeSpan.Zero ? "-" : "") + string.Format("{0:00}:{1:D2}", hours, minutes);
             return ts;
         }
 

@@ -572,7 +572,7 @@ namespace GEOS.ViewModels.HRM.Attendances
                 // Bounds start from the first entry so the comparisons below never run against
                 // DateTime defaults. Check-out feeds the upper hour bound and check-in the lower
                 // one.
-                DateTime maxHour = DateTime.ParseExact(AttendancesList[0].TimeCheckOut, "HH:mm", null);
+                DateTime maxHour = DateTime.ParseExact(AttendancesList[0].TimeCheckOut.Substring(0, 5), "HH:mm", null);
                 DateTime minHour = DateTime.ParseExact(AttendancesList[0].TimeCheckIn, "HH:mm", null);
 
                 // A single pass gathers the date range, the hour range and the distinct status and
@@ -593,9 +593,9 @@ namespace GEOS.ViewModels.HRM.Attendances
 
                     // "HH:mm" parses to today's date at that time, so hours compare only by time
                     // of day. For example "08:30" < "17:00" holds on any day.
-                    if (maxHour < DateTime.ParseExact(Attendance.TimeCheckOut, "HH:mm", null))
+                    if (maxHour < DateTime.ParseExact(Attendance.TimeCheckOut.Substring(0, 5), "HH:mm", null))
                     {
-                        maxHour = DateTime.ParseExact(Attendance.TimeCheckOut, "HH:mm", null);
+                        maxHour = DateTime.ParseExact(Attendance.TimeCheckOut.Substring(0, 5), "HH:mm", null);
                     }
 
                     if (minHour > DateTime.ParseExact(Attendance.TimeCheckIn, "HH:mm", null))
@@ -807,7 +807,7 @@ namespace GEOS.ViewModels.HRM.Attendances
                         // An entry passes only if it lies wholly inside the hour window. With a
                         // window of 08:00–17:00, an entry of 07:45–16:00 fails on check-in, and
                         // 09:00–17:15 fails on check-out.
-                        if (Filter.maxHour < DateTime.ParseExact(attendance.TimeCheckOut, "HH:mm", null) || Filter.minHour > DateTime.ParseExact(attendance.TimeCheckIn, "HH:mm", null))
+                        if (Filter.maxHour < DateTime.ParseExact(attendance.TimeCheckOut.Substring(0, 5), "HH:mm", null) || Filter.minHour > DateTime.ParseExact(attendance.TimeCheckIn, "HH:mm", null))
                         {
                             flag = false;
                         }

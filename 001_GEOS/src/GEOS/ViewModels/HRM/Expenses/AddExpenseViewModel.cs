@@ -727,8 +727,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     });
                 }
             }
-            // The sorted sequence is not assigned back, so payment methods keep the server order.
-            var LPaymentWays = PaymentWaysList.OrderBy(x => x.Namel18N);
+            PaymentWaysList = new ObservableCollection<EnumeratedItem>(PaymentWaysList.OrderBy(x => x.Namel18N));
 
             ExpenseTypesList = new ObservableCollection<EnumeratedItem>();
             EnumeratedItem TypeToOrderLast = new EnumeratedItem();
@@ -753,9 +752,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                 }
             }
             
-            // This sorted sequence is not assigned back either. The in-use types keep the server
-            // order.
-            var LExpenseTypes = ExpenseTypesList.OrderBy(x => x.Namel18N);
+            ExpenseTypesList = new ObservableCollection<EnumeratedItem>(ExpenseTypesList.OrderBy(x => x.Namel18N));
 
             ExpenseTypesList.Add(TypeToOrderLast);
             

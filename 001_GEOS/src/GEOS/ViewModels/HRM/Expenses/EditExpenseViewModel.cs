@@ -640,9 +640,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     });
                 }
             }
-            // OrderBy returns a new sequence and does not reorder the collection, so this list
-            // keeps the server order.
-            PaymentWaysList.OrderBy(x => x.Namel18N);
+            PaymentWaysList = new ObservableCollection<EnumeratedItem>(PaymentWaysList.OrderBy(x => x.Namel18N));
 
             ExpenseTypesList = new ObservableCollection<EnumeratedItem>();
             EnumeratedItem other = new EnumeratedItem();
@@ -666,7 +664,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     }
                 }
             }
-            ExpenseTypesList.OrderBy(x => x.Namel18N);
+            ExpenseTypesList = new ObservableCollection<EnumeratedItem>(ExpenseTypesList.OrderBy(x => x.Namel18N));
             ExpenseTypesList.Add(other);
 
             CountriesList = new ObservableCollection<Countri>();

@@ -24,6 +24,7 @@ namespace GEOS.Views.HRM.Expenses
         public EditExpense()
         {
             InitializeComponent();
+            CurrentAttachments.ItemTemplate = CreateAttachmentTemplate();
             BindingContext = _viewModel = new EditExpenseViewModel();
         }
 
