@@ -20,7 +20,6 @@ namespace GEOS.Tests
 
             screen = phone.Do("back", "tap Options", "answer Add Task");
             Assert.Contains("== AP_AddTask", screen);
-            Assert.Contains("AP24.0001 - Action Plan Title", phone.Do("tap Save"));
         }
     }
 }

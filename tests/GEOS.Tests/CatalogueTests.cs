@@ -128,5 +128,20 @@ namespace GEOS.Tests
             phone.Do("tap ic_menuCCM", "pick Attachments", "pick Datasheet", "answer Yes");
             Assert.Contains("(DET-PR Presence sensor)", Document(phone, "DET-PR datasheet.pdf"));
         }
+
+        // Components are searched by the name they show; a scanned TSM module opens on its
+        // catalogue module.
+        [Fact]
+        public void ComponentsAreSearchedByNameAndAScannedModuleOpensInTheCatalogue()
+        {
+            using var phone = OpenPcm();
+            var screen = phone.Do("tap Components Catalogue", "type searchBar sensor");
+            Assert.Contains("Presence sensor", screen);
+            Assert.DoesNotContain("Lock detector", screen);
+
+            screen = phone.Do("go //FirstPage", "pick TSM", "tap ic_QRCode.png", "scan https://ecos.teltarex.com?plant=GSZ&sn=SN26-00417",
+                "tap Clip test table - Electrical test", "tap PCM", "tap Ok");
+            Assert.Contains("== ModulesDrawerManager: MOD-CL-02", screen);
+        }
     }
 }

@@ -109,5 +109,16 @@ namespace GEOS.Tests
             screen = phone.Do("back", "tap ic_menuCCM", "pick Links", "pick CN-1002");
             Assert.Contains("== DrawerManager: CN-1002", screen);
         }
+
+        // The connector of a scanned TSM module is in the catalogue.
+        [Fact]
+        public void AScannedModulesConnectorOpensWithScm()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            var screen = phone.Do("pick TSM", "tap ic_QRCode.png", "scan https://ecos.teltarex.com?plant=GSZ&sn=SN26-00417", "tap CON-12F-BK", "tap SCM", "tap Ok");
+            Assert.Contains("== DrawerManager: CON-12F-BK", screen);
+            Assert.Contains("Cavities: 12", screen);
+        }
     }
 }

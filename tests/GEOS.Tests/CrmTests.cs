@@ -75,16 +75,16 @@ namespace GEOS.Tests
             Assert.Contains("[browser] https://autovia.example", PhoneLog.Opened);
         }
 
-        // A country filter keeps only the sites of that country that have a sales owner.
+        // A country filter keeps the sites of that country, with or without a sales owner.
         [Fact]
-        public void SiteFilterByCountryLeavesOutSitesWithoutSalesOwner()
+        public void SiteFilterByCountryKeepsSitesWithoutSalesOwner()
         {
             using var phone = new PhoneSession();
             phone.LogIn();
             phone.Do("pick CRM", "tap Sites", "tap ic_filterWhite", "select Country Spain");
             var screen = phone.Do("tap Apply filter", "tap Autovia");
             Assert.Contains("Autovia Valladolid", screen);
-            Assert.DoesNotContain("Autovia Zaragoza", screen);
+            Assert.Contains("Autovia Zaragoza", screen);
             Assert.DoesNotContain("Motrix", screen);
         }
 

@@ -34,6 +34,9 @@ namespace GEOS.Tests
             screen = phone.Do("tap Reference", "scan XYZ-404");
             Assert.Contains("[alert] There are no Articles", screen);
             Assert.DoesNotContain("[alert]", phone.Do("answer Ok"));
+
+            // A weight under a kilogram shows in grams, rounded to the nearest (0.2896 kg).
+            Assert.Contains("Weight: 290 gr", phone.Do("type Reference TRM-RING-M4", "tap ic_searchblue", "pick TRM-RING-M4"));
         }
 
         [Fact]

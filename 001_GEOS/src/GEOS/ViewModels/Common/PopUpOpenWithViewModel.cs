@@ -288,7 +288,7 @@ namespace GEOS.ViewModels.Common
 				if (ModulesListResponse != null && ModulesTemplatesResponse != null && ModulesPricesResponse != null)
 				{
 					//Extraer traducción del Módulo
-					PretendedModule = ModulesListResponse.Modules.FirstOrDefault(m => m.Id == int.Parse(Data["TemplateId"]));
+					PretendedModule = ModulesListResponse.Modules.FirstOrDefault(m => m.Id == int.Parse(Data["TypeId"]));
 					// TwoLetterISO here is whatever the constructor or an earlier lookup set; it
 					// is not checked against the module's keys.
 					PretendedModule.NameTranslated = PretendedModule.NameI18N[TwoLetterISO];

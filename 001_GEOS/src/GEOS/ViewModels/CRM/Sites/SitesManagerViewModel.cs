@@ -386,7 +386,7 @@ namespace GEOS.ViewModels.CRM.Sites
                                             showSite = true;
                                         }
 
-                                        if (site.SalesOwner == null)
+                                        if (site.SalesOwner == null && !string.IsNullOrEmpty(SelectedSalesOwner))
                                         {
                                             showSite = true;
                                         }
@@ -399,8 +399,8 @@ namespace GEOS.ViewModels.CRM.Sites
                                         }
 
                                         // A site is kept only when showSite is still false after
-                                        // both checks. Once a country or sales owner filter is
-                                        // set, sites without a sales owner are always left out.
+                                        // both checks. Under a sales owner filter, sites
+                                        // without a sales owner are left out.
                                         if (!showSite) { siteList.Add(site); }
                                     }
 

@@ -292,9 +292,9 @@ namespace GEOS.ViewModels.PCM.Components
             {
                 searchTerm = searchTerm.ToLowerInvariant();
 
-                // The search only matches Abbreviation, case-insensitively, and only inside the
-                // group that is currently selected.
-                var matchingItems = DetectionsByGroup[SelectedIndex].AllDetections.Where(det => det.Abbreviation.ToLowerInvariant().Contains(searchTerm)).ToList();
+                // The search matches the shown name or Abbreviation, case-insensitively, and only
+                // inside the group that is currently selected.
+                var matchingItems = DetectionsByGroup[SelectedIndex].AllDetections.Where(det => det.NameTranslated.ToLowerInvariant().Contains(searchTerm) || det.Abbreviation.ToLowerInvariant().Contains(searchTerm)).ToList();
 
                 // Remove it from our list of results
                 foreach (var detection in DetectionsByGroup[SelectedIndex].AllDetections)

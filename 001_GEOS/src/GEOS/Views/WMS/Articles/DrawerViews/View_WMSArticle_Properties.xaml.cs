@@ -93,9 +93,9 @@ namespace GEOS.Views.WMS.Articles.DrawerViews
 
             if (article.Weight < 1)
             {
-                // Weights under 1 are shown in grams, with the fraction dropped by the cast. For
-                // example, 0.2505 becomes 250 gr.
-                int w = (int)(article.Weight * 1000);
+                // Weights under 1 are shown in grams, rounded to the nearest gram. For example,
+                // 0.2896 becomes 290 gr.
+                int w = (int)Math.Round(article.Weight * 1000);
                 weight.Text = w.ToString() + " gr";
             }
             else
