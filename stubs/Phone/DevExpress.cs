@@ -29,7 +29,7 @@ namespace Phone
                         value = ItemShown(shown, shown.SelectedItem, true);
                     var label = edit.LabelText ?? edit.PlaceholderText;
                     line = "[" + kind + NameSuffix(edit) + "] " + (string.IsNullOrEmpty(label) ? "" : label + ": ") + value
-                        + (edit.HasError && !string.IsNullOrEmpty(edit.ErrorText) ? "  (! " + edit.ErrorText + ")" : "");
+                        + (edit.HasError ? "  (!" + (string.IsNullOrEmpty(edit.ErrorText) ? "" : " " + edit.ErrorText) + ")" : "");
                     break;
                 case DataGridView grid:
                     line = "[grid" + NameSuffix(grid) + "] " + string.Join(" | ", grid.Columns.Where(c => !c.IsGrouped).Select(c => c.Caption ?? c.FieldName));
@@ -137,18 +137,39 @@ namespace Phone
                     auto.Text = text;
                     break;
                 case NumericEdit number:
-                    number.Value = string.IsNullOrEmpty(text) ? (decimal?)null : decimal.Parse(text, CultureInfo.InvariantCulture);
+                    if (Value(text, s => decimal.Parse(s, CultureInfo.InvariantCulture), out var amount))
+                        number.Value = amount;
                     break;
                 case DateEdit date:
-                    date.Date = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    if (Value(text, s => DateTime.Parse(s, CultureInfo.InvariantCulture), out var day))
+                        date.Date = day;
                     break;
                 // The user swipes the month view to the month of the date.
                 case MonthView month:
-                    month.Start = DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    if (Value(text, s => DateTime.Parse(s, CultureInfo.InvariantCulture), out var start) && start != null)
+                        month.Start = start.Value;
                     break;
                 case TimeEdit time:
-                    time.Time = string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.Today.Add(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
+                    if (Value(text, s => DateTime.Today.Add(TimeSpan.Parse(s, CultureInfo.InvariantCulture)), out var clock))
+                        time.Time = clock;
                     break;
+            }
+        }
+
+        // The value typed (none when the text is empty); a text the field cannot take is said.
+        static bool Value<T>(string text, Func<string, T> parse, out T? value) where T : struct
+        {
+            value = null;
+            try
+            {
+                if (!string.IsNullOrEmpty(text))
+                    value = parse(text);
+                return true;
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                Say("the field takes no such value: " + text);
+                return false;
             }
         }
 

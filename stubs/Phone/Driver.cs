@@ -15,6 +15,9 @@ namespace Phone
 
         public static readonly TimeSpan ThinkTime = TimeSpan.FromSeconds(3);
 
+        // The commands that act on the page (or the flyout, or the camera) under the dialogs.
+        static readonly string[] Behind = { "tap", "type", "pick", "longpress", "check", "select", "flyout", "go", "up", "scroll", "scan", "sign" };
+
         public UiLoop Loop => PhonePlatform.Loop;
 
         public Driver()
@@ -35,6 +38,14 @@ namespace Phone
             var space = line.IndexOf(' ');
             var verb = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            // A dialog or the loading dialog covers the page: the page behind takes no touch
+            // until the dialog is answered or closes.
+            if ((Screen.Dialogs.Waiting || Screen.Dialogs.Loading) && Behind.Contains(verb))
+            {
+                Say("a dialog is up: " + verb + " does not reach the page behind it (answer the dialog first)");
+                Settle();
+                return true;
+            }
             switch (verb)
             {
                 case "show":
@@ -43,7 +54,7 @@ namespace Phone
                     Tap(rest);
                     break;
                 case "type":
-                    var (name, text) = Split(rest);
+                    var (name, text) = Split(rest, n => TypeField(n) != null);
                     Type(name, text);
                     break;
                 case "pick":
@@ -60,7 +71,7 @@ namespace Phone
                         TapElement(box);
                     break;
                 case "select":
-                    var (field, item) = Split(rest);
+                    var (field, item) = Split(rest, n => SelectField(n) != null);
                     Select(field, item);
                     break;
                 case "flyout":
@@ -115,6 +126,16 @@ namespace Phone
         {
             var space = rest.IndexOf(' ');
             return space < 0 ? (rest, "") : (rest.Substring(0, space), rest.Substring(space + 1));
+        }
+
+        // A field's name may have several words: the longest start of the line that names a
+        // field is the name, the rest the text.
+        static (string, string) Split(string rest, Func<string, bool> names)
+        {
+            for (var space = rest.LastIndexOf(' '); space > 0; space = rest.LastIndexOf(' ', space - 1))
+                if (names(rest.Substring(0, space)))
+                    return (rest.Substring(0, space), rest.Substring(space + 1));
+            return Split(rest);
         }
 
         public static void Say(string text) => Console.WriteLine("[phone] " + text);
@@ -366,10 +387,15 @@ namespace Phone
             return true;
         }
 
-        public void Type(string key, string text)
+        Element TypeField(string key)
         {
             Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
-            var e = Find(key, typable) ?? InItem(key, typable) ?? AfterLabel(key, typable);
+            return Find(key, typable) ?? InItem(key, typable) ?? AfterLabel(key, typable);
+        }
+
+        public void Type(string key, string text)
+        {
+            var e = TypeField(key);
             switch (e)
             {
                 case null:
@@ -462,10 +488,15 @@ namespace Phone
             return -1;
         }
 
-        public void Select(string key, string itemText)
+        Element SelectField(string key)
         {
             Func<Element, bool> selectable = x => x is Picker || CustomSelectable(x);
-            var e = Find(key, selectable) ?? AfterLabel(key, selectable);
+            return Find(key, selectable) ?? AfterLabel(key, selectable);
+        }
+
+        public void Select(string key, string itemText)
+        {
+            var e = SelectField(key);
             if (e is Picker p)
             {
                 var index = p.Items.ToList().FindIndex(i => string.Equals(i, itemText, StringComparison.OrdinalIgnoreCase));
