@@ -368,7 +368,7 @@ namespace Phone
 
         public void Type(string key, string text)
         {
-            Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
+            Func<Element, bool> typable = x => x is InputView || x is SearchBar || x is DatePicker || CustomTypable(x);
             var e = Find(key, typable) ?? InItem(key, typable) ?? AfterLabel(key, typable);
             switch (e)
             {
@@ -386,6 +386,9 @@ namespace Phone
                 case SearchBar sb:
                     ((IElementController)sb).SetValueFromRenderer(SearchBar.TextProperty, text);
                     ((ISearchBarController)sb).OnSearchButtonPressed();
+                    return;
+                case DatePicker dp:
+                    ((IElementController)dp).SetValueFromRenderer(DatePicker.DateProperty, DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture));
                     return;
             }
             TypeCustom(e, text);
