@@ -78,7 +78,7 @@ namespace GEOS.Tests
             Assert.Contains("OF26-0421 | Ibercar - Martorell | Done | 11/20/2026", screen);
             Assert.DoesNotContain("OF26-0455", screen);
             Assert.DoesNotContain("OF25-0102", screen);
-            Assert.Contains("Count: 6", screen);
+            Assert.Contains("Count: 7", screen);
             screen = phone.Do("select Sites GSB");
             Assert.Contains("Count: 1", screen);
             Assert.DoesNotContain("OF26-0390", screen);
@@ -287,6 +287,31 @@ namespace GEOS.Tests
             var screen = phone.Do("tap Drawing", "tap Components", "tap Nest", "tap PCM", "tap Ok");
             Assert.Contains("== ComponentDrawerManager: DET-PR ==", screen);
             Assert.Contains("Presence sensor", screen);
+        }
+
+        // The search box keeps the list's inclusive dates and customer country, a report of the
+        // last day stays, a card counts the work-log creators past three, a filter keeps a posted
+        // comment and leaves out a removed one, and a part just added is edited by its own id.
+        [Fact]
+        public void NarrowedListsAndNewEntriesAgreeWithTheServer()
+        {
+            using var phone = new PhoneSession();
+            Assert.Contains("10 Days | [list] | +1 |", Reports(phone));
+            var screen = phone.Do("type End 12/10/2026");
+            Assert.Contains("Completed | OF26-0390", screen);
+            Assert.Contains("Count: 2", screen);
+            phone.Do("back", "tap Services", "tap Search", "type Start 12/10/2026", "type End 12/18/2026");
+            screen = phone.Do("tap ic_filterWhite", "select Country Spain", "tap Apply filter", "type searchBar OF26");
+            Assert.Contains("Done | 12/10/2026", screen);
+            Assert.Contains("To do | 12/18/2026", screen);
+            Assert.DoesNotContain("Lusomotor", screen);
+            phone.Do("pick Done | 12/10/2026", "tap ic_menuCCM", "pick Comments", "type Write Bench moved.", "tap ic_sendBlue.png", "longpress Probe block 3", "answer Remove");
+            screen = phone.Do("tap ic_adjustBlue.png", "select User Laura", "tap Apply filter");
+            Assert.Contains("| Bench moved.", screen);
+            Assert.DoesNotContain("Probe block 3", screen);
+            phone.Do("tap ic_menuCCM", "pick Parts", "tap New", "type Reference SPR-2002", "tap ic_searchblue", "check SPR-2002", "type SPR-2002 3", "tap Save", "answer Ok");
+            Assert.Contains("SPR-2002 | Spring probe 2.5 mm | 5", phone.Do("pick SPR-2002", "type Quantity 5", "tap Save"));
+            Assert.Equal(5, (int)ServedJob("OT26-0412-02")["Parts"].AsArray().Single(p => (string)p["Reference"] == "SPR-2002")["Quantity"]);
         }
 
         #region Rules and error paths

@@ -411,6 +411,7 @@ namespace GEOS.ViewModels.TSM.Reports
                 {
                     int worklogsCount = 0;
                     List<EnumeratedItem> worklogCreatorsList = new List<EnumeratedItem>();
+                    HashSet<int> worklogCreatorIds = new HashSet<int>();
                     if (report.Items != null)
                     {
                         foreach (var item in report.Items)
@@ -421,7 +422,7 @@ namespace GEOS.ViewModels.TSM.Reports
                                 {
                                     if (worklog.Creator != null)
                                     {
-                                        if (!worklogCreatorsList.Any(w => w.Id == worklog.Creator.LinkedEmployee.Id))
+                                        if (worklogCreatorIds.Add(worklog.Creator.LinkedEmployee.Id))
                                         {
                                             if (worklogsCount < 3)
                                             {
@@ -434,9 +435,9 @@ namespace GEOS.ViewModels.TSM.Reports
                                                         CacheValidity = new TimeSpan(0, 30, 0)
                                                     }
                                                 });
-
-                                                worklogsCount++;
                                             }
+
+                                            worklogsCount++;
                                         }
                                     }
                                 }
@@ -466,8 +467,8 @@ namespace GEOS.ViewModels.TSM.Reports
                         DateToDisplay = DateTime.ParseExact(report.CreationDate, "yyyy-MM-dd HH:mm:ss", null).ToShortDateString(),
                         Date = report.CreationDate,
                         WorkLogsImages = worklogCreatorsList,
-                        MoreThan3WorklogCreators = (worklogsCount >= 3) ? true : false,
-                        WorkLogCountString = (worklogsCount >= 3) ? string.Format("+{0}", worklogsCount - 3) : "",
+                        MoreThan3WorklogCreators = (worklogsCount > 3) ? true : false,
+                        WorkLogCountString = (worklogsCount > 3) ? string.Format("+{0}", worklogsCount - 3) : "",
                         Services = string.Format("{0} {1}", report.Items.Count, report.Items.Count > 1 ? AppResources.Services : AppResources.Service),
                         NumberDays = numberDays == 1 ? string.Format("{0} {1}", numberDays, AppResources.Day) : string.Format("{0} {1}", numberDays, AppResources.Days)
                     });
@@ -539,7 +540,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
                 foreach (var report in AllReportsList)
                 {
-                    DateTime date = DateTime.ParseExact(report.Date, "yyyy-MM-dd HH:mm:ss", null);
+                    DateTime date = DateTime.ParseExact(report.Date, "yyyy-MM-dd HH:mm:ss", null).Date;
 
                     if (date >= StartDate && date <= EndDate)
                     {

@@ -959,25 +959,26 @@ namespace GEOS.ViewModels.TSM.Services
                 searchTerm = searchTerm.ToLowerInvariant();
 
                 // The text search matches only the offer, case-insensitively. The dates are
-                // compared strictly and only when the user moved them off the loaded window. The
-                // customer-country filter is not part of this query.
+                // compared, both ends included, only when the user moved them off the loaded
+                // window.
                 var jobsFiltered = ALLJobs.Where(
                     job => job.Offer.ToLowerInvariant().Contains(searchTerm)
                     &&
                         (SelectedTeltarexSite.Namel18N.Equals(AppResources.All) || job.TeltarexSite.Equals(SelectedTeltarexSite.Namel18N))
                     &&
                     (
-                        StartDate == MinDateLoaded || StartDate < DateTime.ParseExact(job.Date, "yyyy-MM-dd", null))
+                        StartDate == MinDateLoaded || StartDate <= DateTime.ParseExact(job.Date, "yyyy-MM-dd", null))
                     &&
                     (
-                        EndDate == MaxDateLoaded || EndDate > DateTime.ParseExact(job.Date, "yyyy-MM-dd", null))
+                        EndDate == MaxDateLoaded || EndDate >= DateTime.ParseExact(job.Date, "yyyy-MM-dd", null))
                     &&
                     (
                         FiltersList.Count == 0 || (
                         (SelectedCompany == null || job.Plant.Equals(SelectedCompany.Plant)) &&
                         (SelectedJobType == null || job.Title.Equals(SelectedJobType.Namel18N)) &&
                         (SelectedCustomer == null || job.Group.Equals(SelectedCustomer.Namel18N)) &&
-                        (SelectedStatus == null || job.StatusId == SelectedStatus.Id))
+                        (SelectedStatus == null || job.StatusId == SelectedStatus.Id) &&
+                        (SelectedCustomerCountry == null || job.GroupCountry_Flag.Equals(SelectedCustomerCountry.ImagePath)))
                     )
                     ).ToList();
 

@@ -274,9 +274,8 @@ namespace GEOS.ViewModels.TSM.Services
                         }
                         finally
                         {
-                            // The new comment is added to CommentsToDisplay only and not to
-                            // AllComments, so it is lost from view the next time filters are
-                            // applied or cleared.
+                            // The new comment is added to CommentsToDisplay and to AllComments,
+                            // so it stays in view when filters are applied or cleared.
                             if (response != null && response.success)
                             {
                                 string userName = await SecureStorage.GetAsync("NameUser");
@@ -288,6 +287,7 @@ namespace GEOS.ViewModels.TSM.Services
                                         CommentID = response.Comment.ID,
                                         CreatorID = UserId,
                                         CreatorName = userName,
+                                        Date = creationTime,
                                         DateToDisplay = (DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString()),
                                         CreatorPhoto = new UriImageSource
                                         {
@@ -298,6 +298,7 @@ namespace GEOS.ViewModels.TSM.Services
                                         Comment = CommentText
                                     }
                                 );
+                                AllComments?.Add(CommentsToDisplay.Last());
 
                                 UserComments.Add
                                 (
@@ -379,6 +380,7 @@ namespace GEOS.ViewModels.TSM.Services
                         // after a successful delete from the service, both lists are expected to
                         // hold it.
                         CommentsToDisplay.Remove(CommentsToDisplay.Single(c => c.CommentID == Id));
+                        AllComments?.RemoveAll(c => c.CommentID == Id);
                         UserComments.Remove(UserComments.Single(c => c.Id == Id));
 
                         // With the last comment gone, the empty-state view is shown instead.

@@ -106,12 +106,14 @@ namespace GEOS.Views.TSM.Services.DrawerViews
             var success = true;
             try
             {
-               
+                // The job is read again for the ids the server gave the new parts, which edit and
+                // delete need.
+                List<Models.TSM.Orders.Parts_FindService> served = (await new GEOS.Services.APIServices().TS_FindService(Plant, PartNumber)).Services[0].Parts;
                 foreach (Models.TSM.Orders.SparePartsToDisplay d in parts)
                 {
                     Models.TSM.Orders.Parts_FindService p = new Models.TSM.Orders.Parts_FindService
                     {                 
-                        Id = d.ID,
+                        Id = served.FindLast(s => s.ArticleId == d.ID).Id,
                         Reference = d.Reference,
                         DescriptionTranslated = d.Description,
                         Quantity = d.Quantity,
