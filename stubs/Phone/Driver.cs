@@ -389,7 +389,7 @@ namespace Phone
 
         Element TypeField(string key)
         {
-            Func<Element, bool> typable = x => x is InputView || x is SearchBar || CustomTypable(x);
+            Func<Element, bool> typable = x => x is InputView || x is SearchBar || x is DatePicker || CustomTypable(x);
             return Find(key, typable) ?? InItem(key, typable) ?? AfterLabel(key, typable);
         }
 
@@ -412,6 +412,12 @@ namespace Phone
                 case SearchBar sb:
                     ((IElementController)sb).SetValueFromRenderer(SearchBar.TextProperty, text);
                     ((ISearchBarController)sb).OnSearchButtonPressed();
+                    return;
+                case DatePicker dp:
+                    if (DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date))
+                        ((IElementController)dp).SetValueFromRenderer(DatePicker.DateProperty, date);
+                    else
+                        Say("the field takes no such value: " + text);
                     return;
             }
             TypeCustom(e, text);
