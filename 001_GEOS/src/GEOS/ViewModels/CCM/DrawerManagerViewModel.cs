@@ -67,6 +67,10 @@ namespace GEOS.ViewModels.CCM
                 catch (Exception e)
                 {
                     Crashes.TrackError(e);
+                    UserDialogs.Instance.HideLoading();
+                    // Without a connector there is nothing to show, so the page goes back once
+                    // Shell has shown it.
+                    Device.BeginInvokeOnMainThread(async () => await Shell.Current.GoToAsync(".."));
                 }
             }
         }
@@ -123,7 +127,7 @@ namespace GEOS.ViewModels.CCM
                     if (accessorie.Image != null && accessorie.Image.Id != 0)
                     {
                         // Find the correct image
-                        var imageFound = this.ConnectorSelected.Images.Where(i => i.Id == accessorie.Image.Id).FirstOrDefault();
+                        var imageFound = this.ConnectorSelected.Images?.Where(i => i.Id == accessorie.Image.Id).FirstOrDefault();
                         if (imageFound != null)
                         {
                             accessorie.ImageURL = new UriImageSource() { Uri = new Uri("https://api.connectorhub.example/GEOS/Images.aspx?filepath=/Connector%20Visual%20Aids/Connectors/" + HttpUtility.UrlEncode(imageFound.Type + "/" + this.ConnectorSelected.Reference + "/" + imageFound.FileName)), CacheValidity = TimeSpan.FromHours(.25) };
