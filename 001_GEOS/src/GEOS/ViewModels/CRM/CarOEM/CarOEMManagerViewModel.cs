@@ -77,7 +77,7 @@ namespace GEOS.ViewModels.CRM.CarOEM
                     {
                         // Rewrites the logo host prefix to the path the images are served from.
                         // URLs without that prefix are left unchanged.
-                        carOEM.LogoUrl = carOEM.LogoUrl.Replace("old-images.example/GEOS/Images?", "images-api.example/GEOS/Images.aspx?");
+                        carOEM.LogoUrl = carOEM.LogoUrl?.Replace("old-images.example/GEOS/Images?", "images-api.example/GEOS/Images.aspx?");
                         CarOEMsList.Add(carOEM);
                     }
 
