@@ -127,13 +127,13 @@ namespace GEOS.ViewModels.CRM.Contacts
                         // Groups, regions and departments are collected from every contact,
                         // inactive ones included, so a picker value may match no displayed
                         // contact. Each name is added once, and the first occurrence fixes its
-                        // order.
-                        if (GroupList.Where(g => g.Namel18N.Equals(contact.Group)).FirstOrDefault() == null)
+                        // order. An empty or null name adds no option.
+                        if (GroupList.Where(g => g.Namel18N.Equals(contact.Group)).FirstOrDefault() == null && !string.IsNullOrEmpty(contact.Group))
                         {
                             GroupList.Add(new EnumeratedItem { Namel18N = contact.Group });
                         }
 
-                        if (RegionList.Where(r => r.Namel18N.Equals(contact.Region)).FirstOrDefault() == null)
+                        if (RegionList.Where(r => r.Namel18N.Equals(contact.Region)).FirstOrDefault() == null && !string.IsNullOrEmpty(contact.Region))
                         {
                             RegionList.Add(new EnumeratedItem { Namel18N = contact.Region });
                         }
@@ -446,12 +446,20 @@ namespace GEOS.ViewModels.CRM.Contacts
                     // Search is case- and accent-insensitive. For example, "jose" matches "José".
                     // Filters count only if they were applied, as in AdjustList. The query runs
                     // off the UI thread.
-                    var filteredItems = await Task.Run(() =>
-                    CustomersList.Where(customer => (customer.Name.ToLowerInvariant().Trim().RemoveDiacritics().Contains(searchTerm.RemoveDiacritics()))
-                    && (FiltersList.Count == 0 || ((SelectedGroup == null || SelectedGroup.Equals(customer.Group)) &&
-                        (SelectedRegion == null || SelectedRegion.Namel18N.Equals(customer.Region)) &&
-                        (SelectedDepartment == null || SelectedDepartment.Namel18N.Equals(customer.Department)) &&
-                        (SelectedCountry == null || SelectedCountry.Name.Equals(customer.Country))))).ToList(), token);
+                    List<CostumerITEM> filteredItems;
+                    try
+                    {
+                        filteredItems = await Task.Run(() =>
+                        CustomersList.Where(customer => (customer.Name.ToLowerInvariant().Trim().RemoveDiacritics().Contains(searchTerm.RemoveDiacritics()))
+                        && (FiltersList.Count == 0 || ((SelectedGroup == null || SelectedGroup.Equals(customer.Group)) &&
+                            (SelectedRegion == null || SelectedRegion.Namel18N.Equals(customer.Region)) &&
+                            (SelectedDepartment == null || SelectedDepartment.Namel18N.Equals(customer.Department)) &&
+                            (SelectedCountry == null || SelectedCountry.Name.Equals(customer.Country))))).ToList(), token);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        return;
+                    }
 
                     // The check is repeated because typing may continue while the query runs.
                     // Stale results must not overwrite newer ones.
