@@ -58,6 +58,12 @@ namespace GEOS.ViewModels.CRM.Sites
                     if (selectedIndex != UnselectedIndex)
                     {
                         SitesByRegion[selectedIndex].IsSelected = false;
+
+                        if (FiltersList.Count > 0)
+                        {
+                            SitesByRegion[selectedIndex].SitesToDisplay = new ObservableCollection<SitesOfCustomer>(SitesByRegion[selectedIndex].SitesByCustomer);
+                            SitesByRegion[selectedIndex].SitesCount = String.Format("{0}: {1}", AppResources.Count, SitesByRegion[selectedIndex].SitesToDisplay.Count());
+                        }
                     }
 
                     SetProperty(ref selectedIndex, value);
