@@ -134,6 +134,7 @@ namespace GEOS.ViewModels.Common
 				// the status code.
 				HttpResponseMessage getInfo = await api.GetClient().GetAsync(url);
 				string apiResponseJSON = await getInfo.Content.ReadAsStringAsync();
+				if (apiResponseJSON.StartsWith("%PDF", StringComparison.Ordinal)) { return; } // The file exists
 				GenericResponse dataResponse = JsonConvert.DeserializeObject<GenericResponse>(apiResponseJSON);
 				// Only an error code of 500 in the body triggers the alert; a body with no error
 				// object throws and shows the connection pop-up.
