@@ -130,7 +130,7 @@ namespace GEOS.ViewModels.Common
 				{
 					TwoLetterISO = LocalizationResourceManager.Current.CurrentCulture.TwoLetterISOLanguageName;
 					// The language is checked against the first family only; another family
-					// lacking it throws on lookup below.
+					// lacking it is left untranslated below.
 					if (!FamiliesTraslated.Families[0].NameI18N.ContainsKey(TwoLetterISO)) { TwoLetterISO = "en"; }
 
 					var connector = response.Connectors[0];
@@ -140,13 +140,13 @@ namespace GEOS.ViewModels.Common
 						FamilyTranslated family = FamiliesTraslated.Families.FirstOrDefault(f => f.Id == connector.Family.Id);
 						if (family != null)
 						{
-							connector.Family.Name = family.NameI18N[TwoLetterISO];
+							if (family.NameI18N.TryGetValue(TwoLetterISO, out string familyName)) { connector.Family.Name = familyName; }
 							if (connector.SubFamily != null && family.Subfamilies != null)//Verify if the subfamily exists on Connector and in the traslated family list
 							{
 								Subfamily subfamily = family.Subfamilies.FirstOrDefault(sf => sf.Id == connector.SubFamily.Id);
 								if (subfamily != null)
 								{
-									connector.SubFamily.Name = subfamily.NameI18N[TwoLetterISO];
+									if (subfamily.NameI18N.TryGetValue(TwoLetterISO, out string subfamilyName)) { connector.SubFamily.Name = subfamilyName; }
 								}
 							}
 						}
@@ -161,7 +161,7 @@ namespace GEOS.ViewModels.Common
 							connector.GenderProperties = new EnumeratedItem
 							{
 								Id = gender.Id,
-								Namel18N = gender.NameI18N[TwoLetterISO],
+								Namel18N = gender.NameI18N.TryGetValue(TwoLetterISO, out string genderName) ? genderName : connector.Gender.Name,
 								ImagePath = gender.Id == 1 ? "ic_connMale.png" : "ic_connFemale.png"
 							};
 						}
@@ -181,7 +181,7 @@ namespace GEOS.ViewModels.Common
 						var color = ColorsTranslated.Enumerated[0].Values.Where(c => c.Id == connector.Color.Id).FirstOrDefault();
 						if (color != null)
 						{
-							connector.Color.Name = color.NameI18N[TwoLetterISO];
+							if (color.NameI18N.TryGetValue(TwoLetterISO, out string colorName)) { connector.Color.Name = colorName; }
 							connector.Color.Id = color.Id;
 						}
 
@@ -290,7 +290,8 @@ namespace GEOS.ViewModels.Common
 					//Extraer traducción del Módulo
 					PretendedModule = ModulesListResponse.Modules.FirstOrDefault(m => m.Id == int.Parse(Data["TypeId"]));
 					// TwoLetterISO here is whatever the constructor or an earlier lookup set; it
-					// is not checked against the module's keys.
+					// is replaced by "en" when the module's name lacks it.
+					if (!PretendedModule.NameI18N.ContainsKey(TwoLetterISO)) { TwoLetterISO = "en"; }
 					PretendedModule.NameTranslated = PretendedModule.NameI18N[TwoLetterISO];
 					PretendedModule.DescriptionTranslated = PretendedModule.DescriptionI18N[TwoLetterISO];
 
@@ -314,6 +315,7 @@ namespace GEOS.ViewModels.Common
 			}
 			catch (Exception ex)
 			{
+				PretendedModule = null;
 				UserDialogs.Instance.HideLoading();
 				Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, await SendDataToAppCenter());
 
@@ -369,6 +371,7 @@ namespace GEOS.ViewModels.Common
 			}
 			catch (Exception ex)
 			{
+				PretendedComponent = null;
 				UserDialogs.Instance.HideLoading();
 				Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, await SendDataToAppCenter());
 
