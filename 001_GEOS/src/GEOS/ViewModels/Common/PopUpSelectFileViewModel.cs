@@ -353,7 +353,7 @@ namespace GEOS.ViewModels.Common
                                             StringOfPathFile = photo.FullPath;
                                             StringOfPathName = resultFullName;
                                         }
-                                    });
+                                    }, TaskScheduler.FromCurrentSynchronizationContext());
                             }
                         });
 
