@@ -49,9 +49,9 @@ namespace GEOS.ViewModels
 
 		public async void OnAppearing()
 		{
-			// Only the first appearance loads data; later ones just clear the group selection so
-			// the list is not fetched twice.
-			if (AllCompanies == null)
+			// Data loads until a load has succeeded; later appearances just clear the group
+			// selection so the list is not fetched twice.
+			if (CompaniesByContinent == null)
 			{
 				IsVisible=false;
 				await LoadCommand();
@@ -66,6 +66,8 @@ namespace GEOS.ViewModels
 					}
 				}
 			}
+			if (CompaniesByContinent == null)
+				return;
 			// Resetting the backing field first makes the setter treat 0 as a change, so group 0
 			// ("All") is marked selected again even if it was selected before.
 			selectedIndex = UnselectedIndex;
