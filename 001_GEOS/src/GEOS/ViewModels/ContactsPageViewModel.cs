@@ -142,7 +142,7 @@ namespace GEOS.ViewModels
                                 Name = string.IsNullOrEmpty(employee.DisplayName) ? (employee.FirstName + " " + employee.LastName) : employee.DisplayName,
                                 Plant = employee.JobDescription.Organization,
                                 Location = employee.Location,
-                                NameAbbreviation = (employee.FirstName.Substring(0, 1) + employee.LastName.Substring(0, 1)).ToUpper(),
+                                NameAbbreviation = ((string.IsNullOrEmpty(employee.FirstName) ? "" : employee.FirstName.Substring(0, 1)) + (string.IsNullOrEmpty(employee.LastName) ? "" : employee.LastName.Substring(0, 1))).ToUpper(),
                                 Email = employee.Email,
                                 JobTitle = employee.JobDescription.JobTitle,
                                 Department = employee.JobDescription.Department,
@@ -436,9 +436,9 @@ namespace GEOS.ViewModels
                                 // non-null selection must match as well, the same rule AdjustList
                                 // uses, so search stays within the active filters.
                                 if ((FiltersList.Count == 0) ||
-                                    (SelectedCompany == null || employee.Plant.Equals(SelectedCompany.Abbreviation))
-                                    && (SelectedJobTitle == null || employee.JobTitle.Equals(SelectedJobTitle.Namel18N))
-                                    && (SelectedDepartment == null || employee.Department.Equals(SelectedDepartment.Namel18N))
+                                    (SelectedCompany == null || string.Equals(employee.Plant, SelectedCompany.Abbreviation))
+                                    && (SelectedJobTitle == null || string.Equals(employee.JobTitle, SelectedJobTitle.Namel18N))
+                                    && (SelectedDepartment == null || string.Equals(employee.Department, SelectedDepartment.Namel18N))
                                     && (SelectedLocation == null || CheckLocation(employee.Location)))
                                 {
                                     return true;
