@@ -62,7 +62,7 @@ namespace GEOS.ViewModels
                 SetProperty(ref _username, value);
 
                 if (!ConectionError && ! String.IsNullOrEmpty(value))
-                    Task.Run(ExecuteLoadCommand);
+                    Device.BeginInvokeOnMainThread(async () => await ExecuteLoadCommand());
             }
         }
         public ObservableCollection<AuthorizedModule> ModuleList
