@@ -232,10 +232,10 @@ namespace GEOS.ViewModels.HRM.Attendances
                     {
                         AttendanceModelToSend newAttendance = new AttendanceModelToSend()
                         {
-                            CheckInDate = DateIn.ToString("yyyy-MM-dd"),
+                            CheckInDate = DateIn.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                             CheckInTime = HourIn.ToString("HH:mm", CultureInfo.InvariantCulture),
 
-                            CheckOutDate = DateOut.ToString("yyyy-MM-dd"),
+                            CheckOutDate = DateOut.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                             CheckOutTime = HourOut.ToString("HH:mm", CultureInfo.InvariantCulture),
 
                             TypeId = WorkTypeSelected.Id,
@@ -360,10 +360,10 @@ namespace GEOS.ViewModels.HRM.Attendances
             {
                 MultiAttendance.Add(new AttendanceModelToSend
                 {
-                    CheckInDate = dt.ToString("yyyy-MM-dd"),
+                    CheckInDate = dt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                     CheckInTime = HourIn.ToString("HH:mm", CultureInfo.InvariantCulture),
 
-                    CheckOutDate = dt.ToString("yyyy-MM-dd"),
+                    CheckOutDate = dt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                     CheckOutTime = HourOut.ToString("HH:mm", CultureInfo.InvariantCulture),
 
                     TypeId = WorkTypeSelected.Id,
