@@ -527,13 +527,13 @@ namespace GEOS.ViewModels.HRM.Attendances
                 // With no child selector, the user's own records are loaded.
                 int idToFetch = ChildSelected == null ? IDEmployee : ChildSelected.Id;
 
-                AttendancesResponse = await api.GetAttendancesEmployee(idToFetch, StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"));
+                AttendancesResponse = await api.GetAttendancesEmployee(idToFetch, StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
-                LeavesResponse = await api.GetLeavesEmployee(idToFetch, StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"));
+                LeavesResponse = await api.GetLeavesEmployee(idToFetch, StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
                 // Holidays come from the plant calendar (UserPlant), not from the employee, so
                 // they follow the selected person's location.
-                HolidaysResponse = await api.GetCalendar(null, StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"), UserPlant, true);
+                HolidaysResponse = await api.GetCalendar(null, StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), UserPlant, true);
             }
             catch (Exception ex)
             {
@@ -567,7 +567,13 @@ namespace GEOS.ViewModels.HRM.Attendances
                         await LoadCalendarAppointments();
                         await DisplayAttendancesList();
                     }
-                    else HaveAttendances = false;
+                    else
+                    {
+                        HaveAttendances = false;
+
+                        await LoadCalendarAppointments();
+                        await DisplayAttendancesList();
+                    }
 
                     IsReady = BtnVisible = true;
                 }
@@ -710,14 +716,11 @@ namespace GEOS.ViewModels.HRM.Attendances
                 AttendancesCount = $"{AppResources.Count}: {AttendanceToDisplay.Count()}";
                 HaveAttendances = AttendanceToDisplay.Count > 0;
 
-                if (HaveAttendances)
-                {
-                    // Balance equals recorded minus expected; for example 150:00 - 160:00 =
-                    // -10:00, shown in red. Zero counts as non-negative and is shown in green.
-                    TimeSpan balance = TotalRecordedTime.Subtract(TotalExpectedWorkTime);
-                    BalanceTime = TimeSpanToString(balance);
-                    BalanceTimeColor = balance.TotalSeconds >= 0 ? Color.Green : Color.Red;
-                }
+                // Balance equals recorded minus expected; for example 150:00 - 160:00 =
+                // -10:00, shown in red. Zero counts as non-negative and is shown in green.
+                TimeSpan balance = TotalRecordedTime.Subtract(TotalExpectedWorkTime);
+                BalanceTime = TimeSpanToString(balance);
+                BalanceTimeColor = balance.TotalSeconds >= 0 ? Color.Green : Color.Red;
             }
             catch (Exception ex)
             {
@@ -744,8 +747,12 @@ namespace GEOS.ViewModels.HRM.Attendances
                 TotalExpectedWorkTime = TimeSpan.Zero;
                 // A single shift, taken from the most recent record, is applied to the whole
                 // range, even for days worked on another shift.
-                int shiftId = AttendancesResponse.Attendance.FirstOrDefault().Shift.Id;
-                LoadExpectedTimesShift(shiftId);
+                // With no record there is no shift, so every day expects zero time.
+                var latestAttendance = AttendancesResponse.Attendance.FirstOrDefault();
+                if (latestAttendance != null)
+                    LoadExpectedTimesShift(latestAttendance.Shift.Id);
+                else
+                    ExpectedTimesShift = new ExpectedTimesShift();
 
                 for (DateTime day = StartDate.Date; day.Date <= EndDate.Date; day = day.AddDays(1))
                 {
