@@ -223,7 +223,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
                                 // Setting SelectedShift runs CheckNightShift. That sets
                                 // IsNightShift before the hours are assigned below, so the first
                                 // hour check already honours night shifts.
-                                SelectedShift = UserShifts.Single(s => s.Id == SelectedAttendance.Shift.Id);
+                                SelectedShift = UserShifts.FirstOrDefault(s => s.Id == SelectedAttendance.Shift.Id);
                             }
                         }
 
@@ -253,6 +253,8 @@ namespace GEOS.ViewModels.HRM.Attendances {
             if (GetBusyStatus() == 0) return;
 
             if (ErrorDates) { await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.FixDatesRange, AppResources.Ok); return; }
+            // The attendance's shift may no longer be among the user's shifts, so none is selected.
+            if (SelectedShift == null) { await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.NoShift_selectionError, AppResources.Ok); return; }
             // Only a night shift may end on a later date than it starts. A day shift must stay on
             // a single date.
             if (!IsNightShift && DateIn < DateOut) { await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.Attendance_OnlyEditSingleDay, AppResources.Ok); return; }
@@ -264,9 +266,9 @@ namespace GEOS.ViewModels.HRM.Attendances {
                 await Task.Delay(50);
                 try {
                     AttendanceModelToSend attendancetoSend = new AttendanceModelToSend() {
-                        CheckInDate = DateIn.ToString("yyyy-MM-dd"),
+                        CheckInDate = DateIn.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                         CheckInTime = HourIn.ToString("HH:mm", CultureInfo.InvariantCulture),
-                        CheckOutDate = DateOut.ToString("yyyy-MM-dd"),
+                        CheckOutDate = DateOut.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                         CheckOutTime = HourOut.ToString("HH:mm", CultureInfo.InvariantCulture),
                         TypeId = WorkTypeSelected.Id,
                         ShiftId = SelectedShift.Id,
@@ -340,7 +342,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
         }
 
         /// <summary>
-        /// The loading overlay is hidden only on failure. On success the page leaves after the
+        /// The loading overlay is hidden in both cases. On success the page leaves after the
         /// alert.
         /// </summary>
         private async void DeleteAttendance() {
@@ -353,6 +355,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
                 await PopupNavigation.Instance.PushAsync(new PopUpNoConnection(null, null, ex), true);
             } finally {
                 if (success) {
+                    UserDialogs.Instance.HideLoading();
                     RemovePageInStack();
                     await Application.Current.MainPage.DisplayAlert(AppResources.Success, AppResources.AttendanceDeletedSuccess, AppResources.Ok);
                     await Shell.Current.GoToAsync("..");
