@@ -560,6 +560,7 @@ namespace GEOS.ViewModels.HRM.Attendances
             try
             {
                 await DeserializeAttendances();
+                if (AllAttendancesResponse == null || AttendancesList == null) return;
 
                 AttendancesToDisplay = new ObservableCollection<AttendanceToDisplay>(AttendancesList);
                 ListStatus = new ObservableCollection<ItemToCheck>();
@@ -684,8 +685,8 @@ namespace GEOS.ViewModels.HRM.Attendances
             finally
             {
                 // Runs on both paths, so the count label and loading dialog always settle. If
-                // loading failed before AttendancesToDisplay was set, this line throws.
-                AttendancesCount = $"{AppResources.Count}: {AttendancesToDisplay.Count()}";
+                // loading failed before AttendancesToDisplay was set, the count shows 0.
+                AttendancesCount = $"{AppResources.Count}: {AttendancesToDisplay?.Count() ?? 0}";
 
                 // Keeps the loading dialog up for a moment before hiding it.
                 await Task.Delay(1000);
