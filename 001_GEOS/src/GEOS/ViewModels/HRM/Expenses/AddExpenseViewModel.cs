@@ -222,6 +222,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             if (await CheckRequirements())
             {
                 bool checkLocation = true;
+                newExpense = new AddExpenseModel();
 
                 if (SwitchLocation == true)
                 {
@@ -253,7 +254,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                             }
 
                             // The location is attached only when the location switch is on.
-                            // Otherwise newExpense keeps whatever location it had before.
+                            // Otherwise newExpense, rebuilt for each send, carries no location.
                             newExpense.Location = Location;
                         }
                         else
@@ -295,6 +296,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     newExpense.Remarks = Remarks;
                     newExpense.CreationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                     newExpense.CreatorId = UserID;
+                    PostResponse = null;
                     try
                     {
                         PostResponse = await api.PostNewExpense(newExpense, IDEmployee);
@@ -310,9 +312,8 @@ namespace GEOS.ViewModels.HRM.Expenses
                     }
                     finally
                     {
-                        // PostResponse is a field and is never cleared. After a failed post that
-                        // follows an earlier success, the old response would drive the attendee
-                        // and attachment uploads.
+                        // PostResponse is cleared before each post, so only this send's response
+                        // drives the attendee and attachment uploads.
                         if (PostResponse != null)
                         {
                             bool success = true;
@@ -385,10 +386,11 @@ namespace GEOS.ViewModels.HRM.Expenses
                                 else
                                 {
                                     // The expense itself already exists on the server here. Only
-                                    // extras failed, so the page stays open rather than resending.
+                                    // extras failed, so the page closes: a second send would post it again.
                                     UserDialogs.Instance.HideLoading();
                                     await Application.Current.MainPage.DisplayAlert(AppResources.Error,
                                         AppResources.PopConnection_ExpenseWasAdded, AppResources.Ok);
+                                    await Shell.Current.GoToAsync("..");
                                 }
                             }
                         }
@@ -722,7 +724,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     PaymentWaysList.Add(new EnumeratedItem()
                     {
                         Id = item.Id,
-                        Namel18N = item.NameI18N[TwoLetterISO],
+                        Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.Values.FirstOrDefault(),
                         ImagePath = ReturnPaymentMethod(item.Id)
                     });
                 }
@@ -740,14 +742,14 @@ namespace GEOS.ViewModels.HRM.Expenses
                 if(item.Id == (int)ExpenseTypeID.InvitationToLunch) //save 'invitation to lunch' to order it in the end 
                 {
                     TypeToOrderLast.Id = item.Id;
-                    TypeToOrderLast.Namel18N = item.NameI18N[TwoLetterISO];
+                    TypeToOrderLast.Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.Values.FirstOrDefault();
                 }
                 else if (item.InUse)
                 {
                     ExpenseTypesList.Add(new EnumeratedItem()
                     {
                         Id = item.Id,
-                        Namel18N = item.NameI18N[TwoLetterISO]
+                        Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.Values.FirstOrDefault()
                     });
                 }
             }
@@ -770,11 +772,11 @@ namespace GEOS.ViewModels.HRM.Expenses
             SummaryTXT = ExpenseSelected.Expenses[0].Summary;
 
             Amount = ExpenseSelected.Expenses[0].Amount;
-            // Single throws if the duplicated currency, type or payment method is no longer in the
-            // loaded lists. This is an async void method, so such an exception is not caught here.
-            CurrSelected = CurrencysList.Single(x => x.Id == ExpenseSelected.Expenses[0].Currency.Id);
-            ExpenseTypeSelected = ExpenseTypesList.Single(x => x.Id == ExpenseSelected.Expenses[0].Type.Id);
-            PaymentSelected = PaymentWaysList.Single(x => x.Id == ExpenseSelected.Expenses[0].PaymentMethod.Id);
+            // A duplicated currency, type or payment method no longer in the loaded lists is left
+            // empty, so it must be chosen again.
+            CurrSelected = CurrencysList.FirstOrDefault(x => x.Id == ExpenseSelected.Expenses[0].Currency.Id);
+            ExpenseTypeSelected = ExpenseTypesList.FirstOrDefault(x => x.Id == ExpenseSelected.Expenses[0].Type.Id);
+            PaymentSelected = PaymentWaysList.FirstOrDefault(x => x.Id == ExpenseSelected.Expenses[0].PaymentMethod.Id);
 
             // An empty address means the original expense had no location, so the location switch
             // stays off.
@@ -1915,8 +1917,8 @@ namespace GEOS.ViewModels.HRM.Expenses
             if (GetBusyStatus() == 0)
                 return;
             
-            // Single matches by PersonId. With two unknown attendees, both null, it throws.
-            var personToRemove = AttendeesList.Single(r => r.PersonId == person.PersonId);
+            // The tapped item itself is removed, or else the first with the same ID and type.
+            var personToRemove = AttendeesList.Contains(person) ? person : AttendeesList.First(r => r.PersonId == person.PersonId && r.TypeId == person.TypeId);
             UserDialogs.Instance.Confirm(new ConfirmConfig
             {
                 Message = AppResources.YouWant + " " + person.Name + " " + AppResources.FromExpense,
@@ -2179,10 +2181,9 @@ namespace GEOS.ViewModels.HRM.Expenses
 
                 if (ValidateOCRField(fields.Amount))
                 {
-                    // Double.Parse uses the current culture. A "12.50" from OCR is read
-                    // differently on cultures whose decimal separator is a comma. The setter
-                    // rounds to two decimals.
-                    Amount = Double.Parse(fields.Amount);
+                    // OCR amounts use a dot as decimal separator, so they are parsed with the
+                    // invariant culture. The setter rounds to two decimals.
+                    Amount = Double.Parse(fields.Amount, CultureInfo.InvariantCulture);
                 }
 
                 if (ValidateOCRField(fields.Currency))
