@@ -312,7 +312,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         {
             int count = Shell.Current.Navigation.NavigationStack.Count - 2;
             System.Type type = typeof(SearchExpensesPage);
-            if(Shell.Current.Navigation.NavigationStack[count].GetType() == type)
+            if(Shell.Current.Navigation.NavigationStack[count]?.GetType() == type)
             {
                 Page pageToRemove = Shell.Current.Navigation.NavigationStack[count];
                 Shell.Current.Navigation.RemovePage(pageToRemove);
@@ -467,12 +467,12 @@ namespace GEOS.ViewModels.HRM.Expenses
                                         BackgroundColor = Color.Transparent
                                     });
                                     break;
-                                // For customers, Person is read for PersonId without a null check,
-                                // while the Name expression does check it.
+                                // A customer without a person record gets PersonId 0, as
+                                // suppliers and unknown attendees do.
                                 case "Customer":
                                     CurrentAttendeesList.Add(new AttendeePersonInfo
                                     {
-                                        PersonId = attendee.Person.Id,
+                                        PersonId = attendee.Person != null ? attendee.Person.Id : 0,
                                         TypeId = 318,
                                         Name = attendee.Person != null
                                                 ? (!string.IsNullOrEmpty(attendee.Person.FirstName) ? attendee.Person.FirstName : string.Empty) + " " +
@@ -763,19 +763,19 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         /// <summary>
         /// Reports whether any expense field differs from the loaded values. It does not look at
-        /// attendees or attachments. Summary and Remarks are compared with Equals on the stored
-        /// value, so a stored null would throw.
+        /// attendees or attachments. Summary and Remarks are compared with string.Equals, so a
+        /// stored null is compared like any other value.
         /// </summary>
         private bool CheckIfHaveUpdates()
         {
             if (!DateSelected.Equals(DateTime.ParseExact(ExpenseSelected.Expenses[0].Date, "yyyy-MM-dd", null)) || 
                 ExpenseSelected.Expenses[0].Type.Id != ExpenseTypeSelected.Id || 
-                !ExpenseSelected.Expenses[0].Summary.Equals(SummaryTXT) || 
+                !string.Equals(ExpenseSelected.Expenses[0].Summary, SummaryTXT) || 
                 ExpenseSelected.Expenses[0].Amount != Amount || 
                 ExpenseSelected.Expenses[0].Currency.Id != CurrSelected.Id || 
                 ExpenseSelected.Expenses[0].Tip != Tip || 
                 ExpenseSelected.Expenses[0].PaymentMethod.Id != PaymentSelected.Id || 
-                !ExpenseSelected.Expenses[0].Remarks.Equals(Remarks) || !HourIsEqual() || 
+                !string.Equals(ExpenseSelected.Expenses[0].Remarks, Remarks) || !HourIsEqual() || 
                 CheckChangesInLocation())
             {
                 return true;
@@ -785,10 +785,10 @@ namespace GEOS.ViewModels.HRM.Expenses
         }
 
         /// <summary>
-        /// Saves edits in a fixed order: attendees, then removed attachments, then new attachments,
-        /// then the expense fields. Each step runs its own requests, so a failure in a later step
-        /// leaves the earlier server changes in place. success only controls whether the success
-        /// message is shown and the page closes.
+        /// Checks a changed location first, then saves edits in a fixed order: attendees, then
+        /// removed attachments, then new attachments, then the expense fields. Each step runs its
+        /// own requests, so a failure in a later step leaves the earlier server changes in place.
+        /// success only controls whether the success message is shown and the page closes.
         /// </summary>
         private async void PerformSaveButton()
         {
@@ -822,9 +822,8 @@ namespace GEOS.ViewModels.HRM.Expenses
                         }
 
                         // An unknown attendee requires non-empty Remarks, which is where the user
-                        // describes them. Remarks must not be null here, because Length is read
-                        // from it.
-                        if (CurrentAttendeesList.Any(a => a.TypeId == 1913) && Remarks.Length == 0)
+                        // describes them.
+                        if (CurrentAttendeesList.Any(a => a.TypeId == 1913) && string.IsNullOrEmpty(Remarks))
                         {
                             await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.FillUnknownAttendeeInfo, AppResources.Ok);
                             return;
@@ -845,6 +844,81 @@ namespace GEOS.ViewModels.HRM.Expenses
 
                         try
                         {
+                            if (CheckIfHaveUpdates())
+                            {
+                                if (CheckChangesInLocation())
+                                {
+                                    Error_NoCountry = false;
+                                    // Location was present and the user switched it off, so an
+                                    // empty location is sent to clear it on the server.
+                                    if (LocationOnOff == true && SwitchLocation == false)
+                                    {
+                                        Locationii location = new Locationii
+                                        {
+                                            Address = "",
+                                            City = "",
+                                            CountryId = 0,
+                                            Latitude = 0,
+                                            Longitude = 0
+                                        };
+                                        EditedExpense.Location = location;
+                                    }
+                                    else
+                                    {
+                                        if (!string.IsNullOrWhiteSpace(Adress))
+                                        {
+                                            if (CountrySelected != null)
+                                            {
+                                                // NewLocation is created in the SwitchLocation
+                                                // setter when the user turns location on. For a
+                                                // stored location that was only edited, it is
+                                                // created here.
+                                                NewLocation ??= new Locationii();
+                                                NewLocation.Address = Adress;
+                                                NewLocation.CountryId = CountrySelected.Id;
+
+                                                if (ManualLocation)
+                                                {
+                                                    // A manually typed address needs to be confirmed
+                                                    // first. Without it, checkLocation blocks the
+                                                    // expense request and the page stays open, but City
+                                                    // is still filled in.
+                                                    if (!ConfirmedLocation)
+                                                    {
+                                                        checkLocation = false;
+                                                        UserDialogs.Instance.HideLoading();
+                                                        await Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.ConfirmLocation, AppResources.Ok);
+                                                    }
+
+                                                    NewLocation.City = "no information about city";
+                                                }
+
+                                                EditedExpense.Location = NewLocation;
+                                            }
+                                            else
+                                            {
+                                                Error_NoCountry = true;
+                                                checkLocation = false;
+                                                UserDialogs.Instance.HideLoading();
+                                                await Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.FillCountry, AppResources.Ok);
+                                            }
+                                        }
+                                        else
+                                        {
+                                            checkLocation = false;
+                                            Error_NoAdress = true;
+                                            UserDialogs.Instance.HideLoading();
+                                            await Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.FillLocation, AppResources.Ok);
+                                        }
+                                    }
+                                }
+                            }
+
+                            // A location that failed validation stops the save before anything
+                            // is sent.
+                            if (!checkLocation)
+                                return;
+
                             /// Attendee List
                             if (CurrentAttendeesList.Count > 0)
                             {
@@ -971,11 +1045,8 @@ namespace GEOS.ViewModels.HRM.Expenses
                                                 if (!oldAttendee.Type.Equals("Unknown"))
                                                 {
                                                     /// person ID is equal to current person
-                                                    if (currAttendee.PersonId == oldAttendee.Person.Id)
+                                                    if (currAttendee.PersonId == (oldAttendee.Person != null ? oldAttendee.Person.Id : 0))
                                                         addCurrAttendee = false;
-
-                                                    /// remove it if it is no longer in the current list
-                                                    SearchIfHaveInNew(oldAttendee);
                                                 }
                                             }
 
@@ -1005,6 +1076,13 @@ namespace GEOS.ViewModels.HRM.Expenses
                                                 }
                                             }
                                         }
+                                    }
+
+                                    /// remove stored known attendees that are no longer in the current list
+                                    foreach (Attendee oldAttendee in ExpenseSelected.Expenses[0].Attendees)
+                                    {
+                                        if (!oldAttendee.Type.Equals("Unknown"))
+                                            SearchIfHaveInNew(oldAttendee);
                                     }
                                 }
                             }
@@ -1125,75 +1203,9 @@ namespace GEOS.ViewModels.HRM.Expenses
                             /// REALLY EDIT BUTTON
                             if (CheckIfHaveUpdates())
                             {
-                                if (CheckChangesInLocation())
-                                {
-                                    Error_NoCountry = false;
-                                    // Location was present and the user switched it off, so an
-                                    // empty location is sent to clear it on the server.
-                                    if (LocationOnOff == true && SwitchLocation == false)
-                                    {
-                                        Locationii location = new Locationii
-                                        {
-                                            Address = "",
-                                            City = "",
-                                            CountryId = 0,
-                                            Latitude = 0,
-                                            Longitude = 0
-                                        };
-                                        EditedExpense.Location = location;
-                                    }
-                                    else
-                                    {
-                                        if (!string.IsNullOrWhiteSpace(Adress))
-                                        {
-                                            if (CountrySelected != null)
-                                            {
-                                                // NewLocation is created in the SwitchLocation
-                                                // setter when the user turns location on. For a
-                                                // stored location that was only edited, the field
-                                                // may never have been created here.
-                                                NewLocation.Address = Adress;
-                                                NewLocation.CountryId = CountrySelected.Id;
-
-                                                if (ManualLocation)
-                                                {
-                                                    // A manually typed address needs to be confirmed
-                                                    // first. Without it, checkLocation blocks the
-                                                    // expense request and the page stays open, but City
-                                                    // is still filled in.
-                                                    if (!ConfirmedLocation)
-                                                    {
-                                                        checkLocation = false;
-                                                        UserDialogs.Instance.HideLoading();
-                                                        await Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.ConfirmLocation, AppResources.Ok);
-                                                    }
-
-                                                    NewLocation.City = "no information about city";
-                                                }
-
-                                                EditedExpense.Location = NewLocation;
-                                            }
-                                            else
-                                            {
-                                                Error_NoCountry = true;
-                                                checkLocation = false;
-                                                UserDialogs.Instance.HideLoading();
-                                                await Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.FillCountry, AppResources.Ok);
-                                            }
-                                        }
-                                        else
-                                        {
-                                            checkLocation = false;
-                                            Error_NoAdress = true;
-                                            UserDialogs.Instance.HideLoading();
-                                            await Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.FillLocation, AppResources.Ok);
-                                        }
-                                    }
-                                }
-
                                 // checkLocation is false whenever location validation showed an
-                                // error. The expense fields are then not sent, even though
-                                // attendee and attachment changes may already have been saved.
+                                // error. The save then stops before attendees, attachments or
+                                // expense fields are sent.
                                 if (checkLocation)
                                 {
                                     EditedExpense.Date = DateSelected.ToString("yyyy-MM-dd");
@@ -1305,8 +1317,9 @@ namespace GEOS.ViewModels.HRM.Expenses
                     {
                         if (!Customers_RecentList.Any(x => x.ID == attendee.PersonId))
                         {
-                            CostumerITEM emp = CostumersList.Single(c => c.ID == attendee.PersonId);
-                            Customers_RecentList.Add(emp);
+                            CostumerITEM emp = CostumersList.SingleOrDefault(c => c.ID == attendee.PersonId);
+                            if (emp != null)
+                                Customers_RecentList.Add(emp);
                         }
                     }
                 }
@@ -1324,7 +1337,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         {
             foreach (AttendeePersonInfo currentAttendee in CurrentAttendeesList)
             {
-                if (old.Person.Id == currentAttendee.PersonId)
+                if ((old.Person != null ? old.Person.Id : 0) == currentAttendee.PersonId)
                     return;
             }
 
