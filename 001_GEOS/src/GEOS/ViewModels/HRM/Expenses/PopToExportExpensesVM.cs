@@ -96,9 +96,9 @@ namespace GEOS.ViewModels.HRM.Expenses
 
                     LoadEditedReportModel();
 
-                    // This assigns the caller's list itself, so the ids added below also end up in
+                    // This copies the caller's list, so the ids added below do not end up in
                     // ExpensesSelected.
-                    EditedReport.ExpenseIdList = ExpensesSelected;
+                    EditedReport.ExpenseIdList = new List<int>(ExpensesSelected);
 
                     // The report's existing expense ids are appended so the edit sends the full
                     // set: new plus already attached.
@@ -226,11 +226,15 @@ namespace GEOS.ViewModels.HRM.Expenses
             set
             {
                 SetProperty(ref _rb_ExistingReport, value);
-                // This does not touch BtnSendEnable, which keeps the state last set from DateError
+                // Choosing this option sets BtnSendEnable back to the state given by DateError
                 // for the selected report.
                 if (value == true && RB_NewReport == true)
                 {
                     RB_NewReport = false;
+                }
+                if (value == true)
+                {
+                    BtnSendEnable = !DateError;
                 }
             }
         }
