@@ -96,13 +96,12 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                     // up the same hand-off.
                     SecureStorage.Remove("jsonExpenses_ToNewReport");
 
-                    if (AllExpenses != null)
+                    if (AllExpenses != null && AllExpenses.Count > 0)
                     {
                         int lastElement = AllExpenses.Count;
                         // AllExpenses is assumed to be newest-first, so the last element holds the
-                        // oldest date and becomes the start of the range. An empty list makes
-                        // lastElement - 1 equal -1, and the indexer throws here inside finally,
-                        // outside the try.
+                        // oldest date and becomes the start of the range. An empty list takes the
+                        // else branch below.
                         FromDate = DateTime.ParseExact(AllExpenses[lastElement - 1].Date, "yyyy-MM-dd", null);
                     }
                     else
