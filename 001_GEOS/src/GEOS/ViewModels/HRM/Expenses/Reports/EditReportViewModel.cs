@@ -403,8 +403,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 if (ConversionIsVisible)
                 {
                     ConversionIsVisible = false;
-                    CurrencyConversions = null;
                 }
+                CurrencyConversions = null;
 
                 // Checks run only once both dates are set. During DeserializeReport,
                 // IncludedExpensesList is still null, so loading the stored dates never triggers
@@ -422,9 +422,9 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                         {
                             // CheckDatesInCurrentExpensesList(1) has side effects: on failure it
                             // sets DisplayErrorDates and shows an alert itself. The error is
-                            // cleared here only when every included expense is on or before the
-                            // new end date.
-                            if (IncludedExpensesList != null && CheckDatesInCurrentExpensesList(1))
+                            // cleared here only when every included expense is within the new
+                            // range.
+                            if (IncludedExpensesList != null && CheckDatesInCurrentExpensesList(1) && CheckDatesInCurrentExpensesList(0))
                             {
                                 DisplayErrorDates = false;
                                 Device.BeginInvokeOnMainThread(async () =>
@@ -447,8 +447,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 if (ConversionIsVisible)
                 {
                     ConversionIsVisible = false;
-                    CurrencyConversions = null;
                 }
+                CurrencyConversions = null;
 
                 if (value != default(DateTime))
                 {
@@ -461,9 +461,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                         }
                         else
                         {
-                            // Same as for ToDate, but checks that no included expense is before
-                            // the new start date.
-                            if (IncludedExpensesList != null && CheckDatesInCurrentExpensesList(0))
+                            // Same as for ToDate, checking the new start date first.
+                            if (IncludedExpensesList != null && CheckDatesInCurrentExpensesList(0) && CheckDatesInCurrentExpensesList(1))
                             {
                                 DisplayErrorDates = false;
                                 Device.BeginInvokeOnMainThread(async () =>
@@ -1025,6 +1024,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                     {
                         UserDialogs.Instance.ShowLoading(AppResources.Editing);
                         ApplyChanges();
+                        PutResponse = null;
 
                         try
                         {
@@ -1409,9 +1409,10 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             }
             finally
             {
-                // Runs even when loading failed, so the budget state is always refreshed before
-                // Ready is set.
-                await LoadDailyBudget();
+                // Runs even when loading failed, once a company is selected, so the budget state
+                // is refreshed before Ready is set.
+                if (SelectedCompany != null)
+                    await LoadDailyBudget();
                 HeadIconImage = "sendReport.png";
                 await Task.Delay(100);
                 Ready = true;
@@ -1459,12 +1460,12 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                     if (BudgetPerEmployee[0].Currency.Id != SelectedCurrency.Id)
                     {
                         // Only FromDate's rate is requested, so the budget uses a single rate for
-                        // the whole report. This also replaces CurrencyConversions, which the
-                        // conversion command reuses while it is not null.
-                        CurrencyConversions = await api.GetCurrenciesConversions(FromDate, FromDate); //Buscar sempre a mais actual
+                        // the whole report. These rates are kept apart from CurrencyConversions,
+                        // which the conversion command reuses while it is not null.
+                        var budgetConversions = await api.GetCurrenciesConversions(FromDate, FromDate); //Buscar sempre a mais actual
                         // Matches the rate on the date string in yyyy-MM-dd form plus the currency
                         // pair. If no rate matches, the budget stays in its own currency.
-                        CurrenciesRate currency = CurrencyConversions.CurrenciesRate.SingleOrDefault(x => x.ConversionDate.Equals(FromDate.ToString("yyyy-MM-dd")) && x.CurrencyFrom.Equals(BudgetPerEmployee[0].Currency.Name) && x.CurrencyTo.Equals(SelectedCurrency.Code));
+                        CurrenciesRate currency = budgetConversions.CurrenciesRate.SingleOrDefault(x => x.ConversionDate.Equals(FromDate.ToString("yyyy-MM-dd")) && x.CurrencyFrom.Equals(BudgetPerEmployee[0].Currency.Name) && x.CurrencyTo.Equals(SelectedCurrency.Code));
                         if (currency != null)
                         {
                             // Converts the budget into the report currency and rounds to a whole
@@ -1598,6 +1599,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Editing);
                 ApplyChanges();
+                PutResponse = null;
 
                 try
                 {
@@ -1912,6 +1914,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             // FromDate has changed. A ToDate change is handled by the filtering below.
             if (AllExpenses == null || LastFromDateSearchInExpenses != FromDate)
             {
+                foreach (var oldExpense in ExpensesWithoutLinkedReport)
+                    NotIncludedExpensesList.Remove(oldExpense);
                 ExpensesWithoutLinkedReport.Clear();
                 success = await LoadExpensesOfUser();
             }
