@@ -87,9 +87,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         }
 
         /// <summary>
-        /// The date range of the last fetch that returned at least one report. They are only
-        /// updated when the server returns reports, so after an empty fetch they keep their earlier
-        /// values.
+        /// The date range of the last successful fetch, including fetches that returned no
+        /// reports.
         /// </summary>
         DateTime MinDateLoaded;
         DateTime MaxDateLoaded;
@@ -440,6 +439,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async Task LoadReports()
         {
+            bool fetched = false;
             try
             {
                 // Cleared up front, so a failed fetch leaves nothing stale to display.
@@ -448,6 +448,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 AllReports = report;
                 Currencys = await api.GetAllCurrencys();
                 WorkflowsResponse = await api.GetWorkFlows(5);
+                fetched = true;
             }
             catch (Exception ex)
             {
@@ -458,19 +459,18 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             finally
             {
                 // The finally block also runs after a caught error. It only builds the screen when
-                // all three responses arrived. Otherwise it navigates back, which means a failure
-                // on the first visit leaves the page.
-                if (AllReports != null && Currencys != null && WorkflowsResponse != null)
+                // this fetch brought all three responses. Otherwise it navigates back, so a failed
+                // fetch leaves the page.
+                if (fetched && AllReports != null && Currencys != null && WorkflowsResponse != null)
                 {
                     // Must be set before Get2LettersISO and the status lookups below, because both
                     // read WorkFlow5.
                     WorkFlow5 = WorkflowsResponse.Workflows[0];
                     Get2LettersISO();
+                    MinDateLoaded = StartDate;
+                    MaxDateLoaded = EndDate;
                     if (AllReports.ExpenseReports.Count > 0)
                     {
-                        MinDateLoaded = StartDate;
-                        MaxDateLoaded = EndDate;
-
                         foreach (ReportModel rep in AllReports.ExpenseReports)
                         {
                             // CreationDate is expected as "yyyy-MM-dd HH:mm". Any other format
