@@ -549,12 +549,12 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         {
             try
             {
-                if (AllReports != null)
+                if (AllReports != null && AllReports.Count > 0)
                 {
                     double maxAmount = 0;
                     // Seeds both date bounds from the first report so the loop only widens them;
-                    // an empty list throws here, and the finally block still updates the count and
-                    // hides the loading dialog.
+                    // an empty list skips this block, and the finally block still updates the count
+                    // and hides the loading dialog.
                     var minDate = DateTime.ParseExact(AllReports[0].StartDate, "yyyy-MM-dd", null);
                     var maxDate = DateTime.ParseExact(AllReports[0].StartDate, "yyyy-MM-dd", null);
                     foreach (ReportModel report in AllReports)
