@@ -93,11 +93,15 @@ namespace GEOS.ViewModels.HRM
                 bool condition3 = !string.IsNullOrEmpty(region) && region.Equals("NAFTA");
                 bool condition4 = !string.IsNullOrEmpty(country) && country.Equals("MOROCCO");
                 // && binds tighter than ||, so this means EBTR plant OR (SPR/SPL job code AND
-                // (NAFTA region OR Morocco)). TemporaryVisibles is only ever set to true here,
-                // never reset to false.
+                // (NAFTA region OR Morocco)). TemporaryVisibles is set to false when this does
+                // not hold.
                 if (condition1 || condition2 && (condition3 || condition4))
                 {
                     TemporaryVisibles = true;
+                }
+                else
+                {
+                    TemporaryVisibles = false;
                 }
             }
 
