@@ -130,8 +130,8 @@ namespace GEOS.ViewModels.HRM.Leaves
                     // Either way the loading dialog is hidden.
                     if(LeaveTypes != null && UserShifts != null)
                     {
-                        // This must run before the loop below, because NameI18N[TwoLetterISO]
-                        // indexes the dictionary directly and needs a language key that exists.
+                        // This must run before the loop below, which takes each name for
+                        // TwoLetterISO, else the English one, else the first one.
                         Get2LettersISO();
                         var unOrderedData = new List<EnumeratedItem>();
                         foreach (var item in LeaveTypes.Enumerated[0].Values)
@@ -140,7 +140,7 @@ namespace GEOS.ViewModels.HRM.Leaves
                             {
                                 Id = item.Id,
                                 ImagePath = item.HtmlColor,
-                                Namel18N = item.NameI18N[TwoLetterISO],
+                                Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.ContainsKey("en") ? item.NameI18N["en"] : item.NameI18N.Values.FirstOrDefault(),
                             });
                         }
 
@@ -194,8 +194,8 @@ namespace GEOS.ViewModels.HRM.Leaves
                 }
                 // Only the date part is sent here. The hours travel separately in StartTime and
                 // EndTime.
-                leave.StartDate = DateIn.ToString("yyyy-MM-dd");
-                leave.EndDate = DateOut.ToString("yyyy-MM-dd");
+                leave.StartDate = DateIn.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                leave.EndDate = DateOut.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 // A whole-day leave is sent as 00:01 to 23:59 instead of the picked hours.
                 if (IsAllDayEvent) {
                     leave.StartTime = "00:01";
