@@ -373,6 +373,7 @@ namespace GEOS.ViewModels.HRM.Leaves
                 await GetUserID();
                 await GetIDEmployee();
                 await LoadFirstInfo();
+                if (LeaveTypes == null || LeaveStatus == null) return;
                 await CheckIfUserHaveChilds();
             }
 
@@ -504,9 +505,9 @@ namespace GEOS.ViewModels.HRM.Leaves
                 int IdEmployee = ChildSelected == null ? IDEmployee : ChildSelected.Id;
                 // The leave and holiday requests both send the range as yyyy-MM-dd. The list
                 // filter and appointment filter later parse dates in the same format.
-                LeavesResponse = await api.GetLeavesEmployee(IdEmployee, StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"));
+                LeavesResponse = await api.GetLeavesEmployee(IdEmployee, StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
-                HolidaysResponse = await api.GetCalendar(null, StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"), UserPlant, true);
+                HolidaysResponse = await api.GetCalendar(null, StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), UserPlant, true);
             }
             catch (Exception ex)
             {
@@ -529,8 +530,8 @@ namespace GEOS.ViewModels.HRM.Leaves
                     // looked up by TwoLetterISO.
                     Get2LettersISO();
 
-                    // With no leaves, the old list and calendar appointments are not cleared. Only
-                    // HaveLeaves flips to false.
+                    // With no leaves, the old list is cleared, HaveLeaves flips to false and the
+                    // calendar keeps only the holidays of the range.
                     if (LeavesResponse.Leaves.Count > 0)
                     {
                         await DisplayLeavesList();
@@ -538,7 +539,10 @@ namespace GEOS.ViewModels.HRM.Leaves
                     }
                     else
                     {
+                        LeavesToDisplay.Clear();
+                        LeavesCount = $"{GEOS.Resources.AppResources.Count}: 0";
                         HaveLeaves = false;
+                        await LoadCalendarAppointments();
                     }
 
                     IsReady = true;
