@@ -175,8 +175,7 @@ namespace GEOS.ViewModels.HRM.Leaves
             {
                 string message = ex.Message;
                 // Only these codes, carried as the exception message, offer a retry; any other
-                // failure is swallowed and the screen proceeds to filtering with whatever was
-                // loaded before.
+                // failure is reported to the user and the screen proceeds with no leaves.
                 if (message == "404" || message == "401" || message == "503" || message == "1001" || message == "408")
                 {
                     bool retry = false;
@@ -289,6 +288,11 @@ namespace GEOS.ViewModels.HRM.Leaves
                         }
                     } while (retry);
                 }
+                else
+                {
+                    leavesFromDB = new ObservableCollection<Models.HRM.Leaves.LeaveToDisplay>();
+                    await App.Current.MainPage.DisplayAlert("Error", message, "OK");
+                }
             }
             FilterLeaves();
             IsRefreshing = false;
@@ -310,6 +314,7 @@ namespace GEOS.ViewModels.HRM.Leaves
                 List<Models.HRM.Leaves.LeaveToDisplay> filterByStatus = new List<Models.HRM.Leaves.LeaveToDisplay>();
                 List<Models.HRM.Leaves.LeaveToDisplay> filterForDates = new List<Models.HRM.Leaves.LeaveToDisplay>();
                 Predicate<Models.HRM.Leaves.LeaveToDisplay> condition;
+                List<Models.HRM.Leaves.LeaveToDisplay> statusSource = leavestoFilter;
 
                 #region Filters By Status
                 condition = c => c.StatusName == "Pending";
@@ -321,7 +326,7 @@ namespace GEOS.ViewModels.HRM.Leaves
                 {
                     if (leavestoFilter.Count > 0)
                     {
-                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in leavestoFilter)
+                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in statusSource)
                         {
                             if (filter.StatusName == "Pending")
                                 filterByStatus.Add(filter);
@@ -329,11 +334,9 @@ namespace GEOS.ViewModels.HRM.Leaves
 
                         if (filterByStatus.Count > 0)
                         {
-                            // Each selected status narrows the output of the previous one, so
-                            // picking two statuses normally leaves only the first one's matches,
-                            // since a leave has one status.
-                            leavestoFilter = filterByStatus;
-                            filterByStatus = new List<Models.HRM.Leaves.LeaveToDisplay>();
+                            // Each selected status adds its matches to those of the previous
+                            // ones, always taken from the list as it was before status filtering.
+                            leavestoFilter = filterByStatus.Distinct().ToList();
                         }
                     }
                 }
@@ -344,7 +347,7 @@ namespace GEOS.ViewModels.HRM.Leaves
                 {
                     if (leavestoFilter.Count > 0)
                     {
-                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in leavestoFilter)
+                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in statusSource)
                         {
                             if (filter.StatusName == "Approved")
                                 filterByStatus.Add(filter);
@@ -352,8 +355,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
                         if (filterByStatus.Count > 0)
                         {
-                            leavestoFilter = filterByStatus;
-                            filterByStatus = new List<Models.HRM.Leaves.LeaveToDisplay>();
+                            leavestoFilter = filterByStatus.Distinct().ToList();
                         }
                     }
                 }
@@ -364,7 +366,7 @@ namespace GEOS.ViewModels.HRM.Leaves
                 {
                     if (leavestoFilter.Count > 0)
                     {
-                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in leavestoFilter)
+                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in statusSource)
                         {
                             if (filter.StatusName == "Denied")
                                 filterByStatus.Add(filter);
@@ -372,30 +374,28 @@ namespace GEOS.ViewModels.HRM.Leaves
 
                         if (filterByStatus.Count > 0)
                         {
-                            leavestoFilter = filterByStatus;
-                            filterByStatus = new List<Models.HRM.Leaves.LeaveToDisplay>();
+                            leavestoFilter = filterByStatus.Distinct().ToList();
                         }
                     }
                 }
 
-                // StatusName is only ever set to Approved, Denied or Pending during load, so these
-                // in-progress names can only match if StatusName is set elsewhere.
+                // StatusName is only ever set to Approved, Denied or Pending during load, so the
+                // loaded leaves are matched against these in-progress names by their raw Status.
                 condition = c => c.StatusName == "Requested" || c.StatusName == "Sending to subordinate" || c.StatusName == "Sending to checker" || c.StatusName == "Sending to approver";
                 bool progress = ApplicationRestrictions.FiltersLeaves.Exists(condition);
                 if (progress)
                 {
                     if (leavestoFilter.Count > 0)
                     {
-                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in leavestoFilter)
+                        foreach (Models.HRM.Leaves.LeaveToDisplay filter in statusSource)
                         {
-                            if (filter.StatusName == "Requested" || filter.StatusName == "Sending to subordinate" || filter.StatusName == "Sending to checker" || filter.StatusName == "Sending to approver")
+                            if (filter.Status == "Requested" || filter.Status == "Sending to subordinate" || filter.Status == "Sending to checker" || filter.Status == "Sending to approver")
                                 filterByStatus.Add(filter);
                         }
 
                         if (filterByStatus.Count > 0)
                         {
-                            leavestoFilter = filterByStatus;
-                            filterByStatus = new List<Models.HRM.Leaves.LeaveToDisplay>();
+                            leavestoFilter = filterByStatus.Distinct().ToList();
                         }
                     }
                 }
@@ -600,10 +600,9 @@ namespace GEOS.ViewModels.HRM.Leaves
                     {
                         foreach (Models.HRM.Leaves.LeaveToDisplay filter in leavestoFilter)
                         {
-                            // A leave must lie wholly inside the range. Convert.ToDateTime uses
-                            // the current culture, unlike the invariant MM/dd/yyyy parsing during
-                            // load.
-                            if (Convert.ToDateTime(filter.Lapse.Split(' ')[0]) >= BeginDateToFilter && Convert.ToDateTime(filter.Lapse.Split(' ')[2]) <= EndDateToFilter)
+                            // A leave must lie wholly inside the range. Dates are parsed with the
+                            // same invariant MM/dd/yyyy format used during load.
+                            if (DateTime.ParseExact(filter.Lapse.Split(' ')[0], "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) >= BeginDateToFilter && DateTime.ParseExact(filter.Lapse.Split(' ')[2], "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) <= EndDateToFilter)
                                 filterForDates.Add(filter);
                         }
 
