@@ -782,20 +782,30 @@ namespace GEOS.ViewModels.HRM.Leaves
             }
             finally
             {
-                if (AllLeaves != null && AllLeaves.Count > 0 && LeaveTypes != null && LeaveStatus != null)
+                try
                 {
-                    // The language code has to be set before DisplayLeaves, because the name
-                    // lookups index NameI18N by TwoLetterISO.
-                    Get2LettersISO();
-                    await DisplayLeaves();
-                    await DisplayFilters();
-                    
-                    IsReady = true;
-                    await Task.Delay(500);
+                    if (AllLeaves != null && AllLeaves.Count > 0 && LeaveTypes != null && LeaveStatus != null)
+                    {
+                        // The language code has to be set before DisplayLeaves, because the name
+                        // lookups index NameI18N by TwoLetterISO.
+                        Get2LettersISO();
+                        await DisplayLeaves();
+                        await DisplayFilters();
+                        
+                        IsReady = true;
+                        await Task.Delay(500);
+                    }
+                    else
+                    {
+                        await Shell.Current.GoToAsync("..");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await Shell.Current.GoToAsync("..");
+                    UserDialogs.Instance.HideLoading();
+                    Crashes.TrackError(ex, await SendDataToAppCenter());
+                    await Application.Current.MainPage.DisplayAlert(AppResources.Ok, AppResources.Error_TryAgainOrContactSupport, AppResources.Ok);
+                    await Shell.Current.GoToAsync(".."); // Go back
                 }
 
                 UserDialogs.Instance.HideLoading();
