@@ -132,6 +132,10 @@ namespace GEOS.ViewModels.HRM.Leaves.Summary
 
                 await LoadInfo();
             }
+            else
+            {
+                UserDialogs.Instance.HideLoading();
+            }
         }
 
         /// <summary>
