@@ -190,6 +190,8 @@ namespace GEOS.ViewModels
                     }
                 }
 
+                APIResponse = null;
+
                 try
                 {
                     // The password is sent Base64-encoded; the username goes as is.
