@@ -93,6 +93,9 @@ namespace GEOS.ViewModels.PCM.Components
                     // too or the spinner would stay up after a failure.
                     Application.Current.MainPage.DisplayAlert(AppResources.Error, "Error founded in deserialization, please contact support.", AppResources.Ok);
                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                    // Without a component there is nothing to show, so the drawer goes back once
+                    // Shell has shown it.
+                    Device.BeginInvokeOnMainThread(async () => await Shell.Current.GoToAsync(".."));
 
                     Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
                 }
