@@ -101,11 +101,13 @@ namespace GEOS.ViewModels.PCM.Components
             await Task.Delay(50);
 
             // The image source is cleared before serializing so that it is not put into the
-            // navigation string; the drawer rebuilds its images from Images. This also changes the
-            // shared list item.
+            // navigation string; the drawer rebuilds its images from Images. The shared list item
+            // gets its image back right after.
+            var mainImageToDisplay = component.MainImageToDisplay;
             component.MainImageToDisplay = null;
 
             string serializedObject = JsonConvert.SerializeObject(component, Formatting.Indented);
+            component.MainImageToDisplay = mainImageToDisplay;
             // The drawer applies the matching ReplaceSpecialCharactersToDeserialize to undo this
             // escaping.
             serializedObject = ReplaceSpecialCharactersToSerialize(serializedObject);
@@ -165,11 +167,11 @@ namespace GEOS.ViewModels.PCM.Components
                         if (component.Group != null)
                         {
                             // TwoLetterISO was only checked against the first detection's names,
-                            // so every other dictionary must hold the same language keys or this
-                            // lookup throws.
-                            component.NameTranslated = component.NameI18N[TwoLetterISO];
-                            component.GroupTranslated = component.Group.NameI18N[TwoLetterISO];
-                            component.DescriptionTranslated = component.DescriptionI18N[TwoLetterISO];
+                            // so a dictionary without that language falls back to English, then
+                            // to an empty text.
+                            component.NameTranslated = Translate(component.NameI18N, TwoLetterISO);
+                            component.GroupTranslated = Translate(component.Group.NameI18N, TwoLetterISO);
+                            component.DescriptionTranslated = Translate(component.DescriptionI18N, TwoLetterISO);
 
                             component.Price = ReturnComponentPrice(component.Id);
 
@@ -248,6 +250,14 @@ namespace GEOS.ViewModels.PCM.Components
                 // "-" is shown when there is no price for this detection.
                 return "-";
             }
+        }
+
+        private static string Translate(IDictionary<string, string> names, string iso)
+        {
+            if (names.TryGetValue(iso, out var text) || names.TryGetValue("en", out text))
+                return text;
+
+            return string.Empty;
         }
 
         private void GetTwoLetterISO()
