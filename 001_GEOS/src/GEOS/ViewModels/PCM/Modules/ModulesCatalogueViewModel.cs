@@ -217,7 +217,7 @@ namespace GEOS.ViewModels.PCM.Modules
 
             // If the first module has no name in the device language, English is used for every
             // module.
-            if (!ModulesListResponse.Modules[0].NameI18N.ContainsKey(TwoLetterISO))
+            if (!ModulesListResponse.Modules.Any() || !ModulesListResponse.Modules[0].NameI18N.ContainsKey(TwoLetterISO))
                 TwoLetterISO = "en"; //If device set in an not supported language, we force english.
         }
 
