@@ -54,6 +54,10 @@ namespace GEOS.ViewModels.PCM.Modules
                 catch (Exception ex)
                 {
                     Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+
+                    // Without a module the page goes back once Shell has shown it.
+                    if (ModuleSelected == null)
+                        Device.BeginInvokeOnMainThread(BuildViews);
                 }
             }
         }
