@@ -95,8 +95,8 @@ namespace GEOS.ViewModels.PCM
             }
             finally
             {
-                // HideLoading is only called inside this branch, so after a failure or an empty
-                // company list the loading dialog stays on screen.
+                // HideLoading is called after this branch, so the loading dialog is also hidden
+                // after a failure or an empty company list.
                 if(AllCompanies != null && AllCompanies.Companies.Count>0)
                 {
                     //only the °approved" plants have the general catalogue
@@ -115,13 +115,13 @@ namespace GEOS.ViewModels.PCM
                         }
                     }
 
-                    // Single throws when no plant, or more than one, has the stored abbreviation
-                    // (default "EAES"), for example when the saved plant is not among the filtered
-                    // ones.
-                    SelectedPlant = PlantsList.Single(w => w.Abbreviation.Equals(Preferences.Get("PreferedPlant_PCM", "EAES")));
-                    await Task.Delay(50);
-                    UserDialogs.Instance.HideLoading();
+                    // No plant is selected when none has the stored abbreviation (default "EAES"),
+                    // for example when the saved plant is not among the filtered ones; if several
+                    // match, the first is taken.
+                    SelectedPlant = PlantsList.FirstOrDefault(w => w.Abbreviation.Equals(Preferences.Get("PreferedPlant_PCM", "EAES")));
                 }
+                await Task.Delay(50);
+                UserDialogs.Instance.HideLoading();
             }
         }
 
