@@ -112,10 +112,10 @@ namespace GEOS.ViewModels.PCM.Structures
                     {
                         if (art.Template.Id == 24)
                         {
-                            // The indexer throws when a module lacks the chosen language key; only
-                            // the first module was checked.
-                            art.NameTranslated = art.NameI18N[TwoLetterISO];
-                            art.DescriptionTranslated = art.DescriptionI18N[TwoLetterISO];
+                            // A module without the chosen language key uses its first available
+                            // translation; only the first module was checked.
+                            art.NameTranslated = art.NameI18N.ContainsKey(TwoLetterISO) ? art.NameI18N[TwoLetterISO] : art.NameI18N.Values.FirstOrDefault();
+                            art.DescriptionTranslated = art.DescriptionI18N.ContainsKey(TwoLetterISO) ? art.DescriptionI18N[TwoLetterISO] : art.DescriptionI18N.Values.FirstOrDefault();
                             art.TemplateTranslated = AppResources.Structures.ToUpper();
 
                             art.MainImageToDisplay = LoadMainImage(art.Images);
@@ -211,8 +211,8 @@ namespace GEOS.ViewModels.PCM.Structures
         {
             TwoLetterISO = LocalizationResourceManager.Current.CurrentCulture.TwoLetterISOLanguageName;
 
-            // This reads Modules[0], so an empty module list throws here.
-            if (!StructuresListResponse.Modules[0].NameI18N.ContainsKey(TwoLetterISO))
+            // This reads Modules[0] only when the module list is not empty.
+            if (StructuresListResponse.Modules.Any() && !StructuresListResponse.Modules[0].NameI18N.ContainsKey(TwoLetterISO))
             {
                 TwoLetterISO = "en";
             }
