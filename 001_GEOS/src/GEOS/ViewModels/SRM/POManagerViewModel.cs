@@ -691,6 +691,11 @@ namespace GEOS.ViewModels.SRM
                         }
                     }
 
+                    if (PO == null)
+                    {
+                        return;
+                    }
+
                     // Update the StatusName and Status Color by workflow order
                     Transition transition = WorkflowsResponse.Workflows[0].Transitions.FirstOrDefault(t => t.StatusStart.Id == info.IdTransition);
 
