@@ -227,10 +227,10 @@ namespace GEOS.ViewModels
 
             // Each setting is compared with its stored value and nothing happens unless one
             // differs; the topic text alone does not count as a change.
-            if (!CurrentISO.Equals(SelectedLanguage.ISO2) || !Preferences.Get("PrefCurrency", "EUR").Equals(CurrencySelected.Code) || Preferences.Get("BiometricData", false) != BiometricAuthSwitch || CounterItemsInPages != Preferences.Get("CounterItemsInPages", 100) || Preferences.Get("NotificationPermission", false) != NotificationPermissionSwitch)
+            if (!CurrentISO.Equals(SelectedLanguage.ISO2) || (CurrencySelected != null && !Preferences.Get("PrefCurrency", "EUR").Equals(CurrencySelected.Code)) || Preferences.Get("BiometricData", false) != BiometricAuthSwitch || CounterItemsInPages != Preferences.Get("CounterItemsInPages", 100) || Preferences.Get("NotificationPermission", false) != NotificationPermissionSwitch)
             {
                 //change pref of currency if needed
-                if (!Preferences.Get("PrefCurrency", "EUR").Equals(CurrencySelected.Code))
+                if (CurrencySelected != null && !Preferences.Get("PrefCurrency", "EUR").Equals(CurrencySelected.Code))
                 {
                     //change preference currency
                     Preferences.Set("PrefCurrency", CurrencySelected.Code);
