@@ -362,7 +362,7 @@ namespace GEOS.ViewModels.TSM.QRModule
                 {
                     foreach (var doc in QualityDocumentsResponse.Documents)
                     {
-                        if (!string.IsNullOrEmpty(doc.Type))
+                        if (!string.IsNullOrEmpty(doc.Type) && DocumentsToDisplay.Any(x => x.Type == doc.Type))
                         {
                             var qualityTypeToModify = DocumentsToDisplay.FirstOrDefault(x => x.Type == doc.Type);
 
@@ -533,9 +533,11 @@ namespace GEOS.ViewModels.TSM.QRModule
 
                 if (module.Trackings != null)
                 {
-                    DateTime minDate = DateTime.ParseExact(module.Trackings.Where(t => t.StartDate != string.Empty).Select(t => t.StartDate).FirstOrDefault(), "yyyy-MM-dd HH:mm:ss", null);
+                    string firstStartDate = module.Trackings.Where(t => !string.IsNullOrEmpty(t.StartDate)).Select(t => t.StartDate).FirstOrDefault();
+                    DateTime minDate = firstStartDate != null ? DateTime.ParseExact(firstStartDate, "yyyy-MM-dd HH:mm:ss", null) : DateTime.MinValue;
 
-                    DateTime maxDate = DateTime.ParseExact(module.Trackings.Where(t => t.CloseDate != string.Empty).Select(t => t.CloseDate).FirstOrDefault(), "yyyy-MM-dd HH:mm:ss", null);
+                    string firstCloseDate = module.Trackings.Where(t => !string.IsNullOrEmpty(t.CloseDate)).Select(t => t.CloseDate).FirstOrDefault();
+                    DateTime maxDate = firstCloseDate != null ? DateTime.ParseExact(firstCloseDate, "yyyy-MM-dd HH:mm:ss", null) : DateTime.MinValue;
 
                     foreach (var t in module.Trackings)
                     {
@@ -672,9 +674,9 @@ namespace GEOS.ViewModels.TSM.QRModule
                     this.POReceptionCode = module.Order.PO[0].Code;
 
 
-                    this.ProductionStartDate = minDate.ToShortDateString();
+                    this.ProductionStartDate = minDate.Year > 2000 ? minDate.ToShortDateString() : "";
 
-                    this.ProductionEndDate = maxDate.ToShortDateString();
+                    this.ProductionEndDate = maxDate.Year > 2000 ? maxDate.ToShortDateString() : "";
 
 
                 }
