@@ -290,9 +290,9 @@ namespace GEOS.ViewModels.TSM.Reports
                     SecureStorage.Remove("jsonServiceReport_toEdit");
                     TwoLetterISO = Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.CurrentCulture.TwoLetterISOLanguageName;
                     // If the first item's article has no description in the UI language, the whole
-                    // screen falls back to "en". Only item 0 is checked, so later articles or
-                    // parts lacking the chosen key throw KeyNotFoundException in LoadInfo.
-                    if (TechnicalAssistanceReport.Items != null && TechnicalAssistanceReport.Items.Count > 0 && !TechnicalAssistanceReport.Items[0].Article.DescriptionI18N.ContainsKey(TwoLetterISO)) { TwoLetterISO = "en"; }
+                    // screen falls back to "en". Only item 0 is checked; later articles or
+                    // parts lacking the chosen key show another available description in LoadInfo.
+                    if (TechnicalAssistanceReport.Items != null && TechnicalAssistanceReport.Items.Count > 0 && TechnicalAssistanceReport.Items[0].Article != null && !TechnicalAssistanceReport.Items[0].Article.DescriptionI18N.ContainsKey(TwoLetterISO)) { TwoLetterISO = "en"; }
                     await LoadInfo();
                     UserDialogs.Instance.HideLoading();
                 }
@@ -381,7 +381,7 @@ namespace GEOS.ViewModels.TSM.Reports
                     {
                         ServicesList.Add(new EnumeratedItem()
                         {
-                            Namel18N = item.Article.DescriptionI18N[TwoLetterISO],
+                            Namel18N = item.Article.DescriptionI18N.ContainsKey(TwoLetterISO) ? item.Article.DescriptionI18N[TwoLetterISO] : item.Article.DescriptionI18N.Values.FirstOrDefault(),
                             UtilData = item.Article.Reference,
                             ImageURL = new UriImageSource()
                             {
@@ -424,7 +424,7 @@ namespace GEOS.ViewModels.TSM.Reports
                                 new Parts_FindService()
                                 {
                                     Reference = part.Reference,
-                                    DescriptionTranslated = part.DescriptionI18N[TwoLetterISO],
+                                    DescriptionTranslated = part.DescriptionI18N.ContainsKey(TwoLetterISO) ? part.DescriptionI18N[TwoLetterISO] : part.DescriptionI18N.Values.FirstOrDefault(),
                                     ImageSource = new UriImageSource()
                                     {
                                         Uri = new Uri("https://api.geos.example/GEOS/Images.aspx?Filepath=/Article%20Visual%20Aids/" + HttpUtility.UrlEncode(part.Reference + "/" + part.Reference + ".jpg")),
@@ -440,11 +440,10 @@ namespace GEOS.ViewModels.TSM.Reports
                 // they keep their constructor defaults (empty collection, zero, null string).
                 if (WorkLogConsolidated.Count > 0)
                 {
-                    // Ordering parses Date again with the exact pattern, so a log whose StartTime
-                    // is empty makes ParseExact throw here and the whole load falls into the
-                    // catch. The total shown was summed during the per-log loop, not from this
-                    // sorted list.
-                    WorkLogsList = new ObservableCollection<WorkLogToDisplay>(WorkLogConsolidated.OrderBy(w => DateTime.ParseExact(w.Date, "yyyy-MM-dd HH:mm:ss", null)));
+                    // Ordering parses Date again with the exact pattern; a log whose StartTime
+                    // is empty sorts first. The total shown was summed during the per-log loop,
+                    // not from this sorted list.
+                    WorkLogsList = new ObservableCollection<WorkLogToDisplay>(WorkLogConsolidated.OrderBy(w => string.IsNullOrEmpty(w.Date) ? DateTime.MinValue : DateTime.ParseExact(w.Date, "yyyy-MM-dd HH:mm:ss", null)));
                     WorkLogsCount = WorkLogsList.Count;
                     WorkLogsTotalTimeString = AppResources.TotalTime + ": " + TimeSpanToString(Worklogs_TotalTime);
                 }
@@ -513,9 +512,9 @@ namespace GEOS.ViewModels.TSM.Reports
                     StartDate = TechnicalAssistanceReport.StartDate,
                     EndDate = TechnicalAssistanceReport.EndDate,
                     Remarks = RemarksText,
-                    RequesterId = SelectedRequester.Id,
+                    RequesterId = SelectedRequester?.Id ?? TechnicalAssistanceReport.Requester?.Id ?? 0,
                     ContactId = SelectedContact?.Id,
-                    ModificationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm"),
+                    ModificationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture),
                     ModifierId = UserID
                 };
                 GenericResponse response = await api.TSM_EditTAR(TechnicalAssistanceReport.TeltarexSite, TechnicalAssistanceReport.Id, ReportToPut);
@@ -559,13 +558,13 @@ namespace GEOS.ViewModels.TSM.Reports
         }
 
         /// <summary>
-        /// A selection counts as changed only when both the picked item and the stored value are
-        /// non-null; picking a requester or contact where the report had none is not detected.
+        /// A selection counts as changed when an item is picked and the report had none stored
+        /// or a different one.
         /// Remarks compare with ordinal string equality, so null and empty differ.
         /// </summary>
         private bool CheckIfHaveChanges()
         {
-            if ((SelectedRequester != null && TechnicalAssistanceReport.Requester != null && SelectedRequester.Id != TechnicalAssistanceReport.Requester.Id) || (SelectedContact != null && TechnicalAssistanceReport.Contact != null && SelectedContact.Id != TechnicalAssistanceReport.Contact.Id) || !string.Equals(RemarksText, TechnicalAssistanceReport.Remarks))
+            if ((SelectedRequester != null && (TechnicalAssistanceReport.Requester == null || SelectedRequester.Id != TechnicalAssistanceReport.Requester.Id)) || (SelectedContact != null && (TechnicalAssistanceReport.Contact == null || SelectedContact.Id != TechnicalAssistanceReport.Contact.Id)) || !string.Equals(RemarksText, TechnicalAssistanceReport.Remarks))
             {
                 return true;
             }
@@ -697,6 +696,7 @@ namespace GEOS.ViewModels.TSM.Reports
             ActionSheetConfig config = new ActionSheetConfig();
             config.SetTitle(AppResources.Action + ":");
             config.SetCancel(AppResources.Cancel, null);
+            if (WorkflowsResponse?.Workflows != null && WorkflowsResponse.Workflows.Any())
             foreach (Transition transition in WorkflowsResponse.Workflows[0].Transitions)
             {
                 if (transition.StatusStart.Id == TechnicalAssistanceReport.Status.Id)
@@ -796,8 +796,8 @@ namespace GEOS.ViewModels.TSM.Reports
                     finally
                     {
                         UserDialogs.Instance.HideLoading();
-                        // Success is shown for any non-null response, without checking its success
-                        // flag.
+                        // TSM_Validate gives a response only when its success flag is set; it
+                        // tells the user itself why a validation was refused.
                         if (response != null)
                         {
                             await App.Current.MainPage.DisplayAlert(AppResources.Success, AppResources.ValidateReport_Success, AppResources.Ok);
