@@ -150,7 +150,7 @@ namespace GEOS.ViewModels.TSM.Reports
                     {
                         PerformSearchCountry();
                     }
-                    else if (StartDate > MinDateLoaded)
+                    else
                     {
                         AdjustListByDate();
                     }
@@ -173,7 +173,7 @@ namespace GEOS.ViewModels.TSM.Reports
                     {
                         PerformSearchCountry();
                     }
-                    else if (EndDate < MaxDateLoaded)
+                    else
                     {
                         AdjustListByDate();
                     }
@@ -352,7 +352,8 @@ namespace GEOS.ViewModels.TSM.Reports
                 }
                 companies.TrimEnd(',');
 
-                TS_ReportsResponse = await api.GetTSMReportsByPlants(companies.TrimEnd(','), StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"));
+                TS_ReportsResponse = null;
+                TS_ReportsResponse = await api.GetTSMReportsByPlants(companies.TrimEnd(','), StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
                 if (ReportStatusResponse == null || ReportStatusResponse.Workflows.Count == 0)
                 {
@@ -469,7 +470,7 @@ namespace GEOS.ViewModels.TSM.Reports
                         WorkLogsImages = worklogCreatorsList,
                         MoreThan3WorklogCreators = (worklogsCount > 3) ? true : false,
                         WorkLogCountString = (worklogsCount > 3) ? string.Format("+{0}", worklogsCount - 3) : "",
-                        Services = string.Format("{0} {1}", report.Items.Count, report.Items.Count > 1 ? AppResources.Services : AppResources.Service),
+                        Services = string.Format("{0} {1}", report.Items?.Count ?? 0, (report.Items?.Count ?? 0) > 1 ? AppResources.Services : AppResources.Service),
                         NumberDays = numberDays == 1 ? string.Format("{0} {1}", numberDays, AppResources.Day) : string.Format("{0} {1}", numberDays, AppResources.Days)
                     });
                 }
