@@ -269,6 +269,7 @@ namespace GEOS.ViewModels.TSM.Reports
         /// </summary>
         public async Task LoadInfo()
         {
+            bool navigatedBack = false;
             try
             {
                 // Get languages
@@ -292,13 +293,14 @@ namespace GEOS.ViewModels.TSM.Reports
             catch (Exception ex)
             {
                 // A failure here pops back to the previous page, but the finally block still runs.
-                // Because AllLanguages or CustomersResponse is then null, it takes the else branch
-                // and navigates back a second time.
+                // Because AllLanguages or CustomersResponse is then null, it takes the else branch,
+                // which then only hides the loading dialog.
                 var metadata = await SendDataToAppCenter();
                 Crashes.TrackError(ex, metadata);
 
                 PopUpNoConnection popUpAddWorkflow = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popUpAddWorkflow, true);
+                navigatedBack = true;
                 await Shell.Current.GoToAsync("..");
             }
             finally
@@ -425,7 +427,10 @@ namespace GEOS.ViewModels.TSM.Reports
                 else
                 {
                     UserDialogs.Instance.HideLoading();
-                    await Shell.Current.GoToAsync("..");
+                    if (!navigatedBack)
+                    {
+                        await Shell.Current.GoToAsync("..");
+                    }
                 }              
             }
         }
