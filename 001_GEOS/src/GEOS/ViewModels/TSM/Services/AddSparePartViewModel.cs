@@ -290,6 +290,7 @@ namespace GEOS.ViewModels.TSM.Services
                         PartsToDisplays.Clear();
                     }
 
+                    ArticlesResponse = null;
                     ArticlesResponse = await api.GetArticlesByReference(ReferenceToSearch);
                 }
                 catch (Exception ex)
@@ -330,8 +331,8 @@ namespace GEOS.ViewModels.TSM.Services
                 if (ArticlesResponse.Articles != null && ArticlesResponse.Articles.Count > 0)
                 {
                     // The language is chosen once, from the current UI culture. It falls back to
-                    // "en" when the first article has no name in that language, and later articles
-                    // are assumed to carry the same keys.
+                    // "en" when the first article has no name in that language; a later article
+                    // without a name in it shows another of its names.
                     if (string.IsNullOrEmpty(TwoLetterISO))
                     {
                         TwoLetterISO = Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.CurrentCulture.TwoLetterISOLanguageName;
@@ -344,14 +345,11 @@ namespace GEOS.ViewModels.TSM.Services
                     foreach (Article article in ArticlesResponse.Articles)
                     {
 
-                        // A missing name key throws here. The catch below then reports it and
-                        // shows the generic error, and rows added before the throw stay in the
-                        // list.
                         PartsToDisplays.Add(new SparePartsToDisplay
                         {
                             ID = article.Id,
                             Reference = article.Reference,
-                            Description = article.NameI18N[TwoLetterISO],
+                            Description = article.NameI18N.ContainsKey(TwoLetterISO) ? article.NameI18N[TwoLetterISO] : article.NameI18N.Values.FirstOrDefault(),
                             ImageSource = LoadMainImage(article.Images, article.Reference),
                             IsSelected = false
                         });
