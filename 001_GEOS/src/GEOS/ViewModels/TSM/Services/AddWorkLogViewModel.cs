@@ -195,7 +195,7 @@ namespace GEOS.ViewModels.TSM.Services
                     // Both timestamps use the selected date with only the time of day from each
                     // hour, in "yyyy-MM-dd HH:mm:ss" form. For example, 08:00 to 10:30 on the
                     // chosen day becomes two strings on that same date.
-                    var workLog = new WorkLogToPost { user_id = UserID, start_time = SelectedDate.ToString("yyyy-MM-dd") + " " + HourIn.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), end_time = SelectedDate.ToString("yyyy-MM-dd") + " " + HourOut.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) };
+                    var workLog = new WorkLogToPost { user_id = UserID, start_time = SelectedDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + " " + HourIn.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), end_time = SelectedDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + " " + HourOut.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) };
 
                     try
                     {
