@@ -217,9 +217,9 @@ namespace GEOS.ViewModels.TSM.Services
                 TransitionsFromStatus = new List<Transition>(WorkflowsResponse.Workflows[0].Transitions.Where(t => t.StatusStart.Id == FindServiceResponse.Services[0].Status.Id));
             }
 
-            // If the job's status has no outgoing transitions, the list is empty and indexing [0]
-            // throws.
-            if (TransitionsFromStatus != null)
+            // If the job's status has no outgoing transitions, the list is empty and no status
+            // item is built from it.
+            if (TransitionsFromStatus != null && TransitionsFromStatus.Count > 0)
             {
                 StatusInfo = new EnumeratedItem()
                 {
