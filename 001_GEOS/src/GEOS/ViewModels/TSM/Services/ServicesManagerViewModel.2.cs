@@ -326,7 +326,7 @@ namespace GEOS.ViewModels.TSM.Services
                     // The plants are sent as a comma-separated list of abbreviations with the
                     // trailing comma trimmed, for example "AB,CD". The dates are sent as
                     // yyyy-MM-dd.
-                    ServicesResponse = await api.GetServicesByPlants(abbreviationsList.TrimEnd(','), StartDate.ToString("yyyy-MM-dd"), EndDate.ToString("yyyy-MM-dd"));
+                    ServicesResponse = await api.GetServicesByPlants(abbreviationsList.TrimEnd(','), StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
                     // Workflow 14 is fetched once and reused for every later search.
                     if (WorkflowsResponse == null || WorkflowsResponse.Workflows.Count == 0)
@@ -347,12 +347,15 @@ namespace GEOS.ViewModels.TSM.Services
                     {
                         if (ServicesResponse.Services.Count == 0)
                         {
+                            ALLJobs.Clear();
                             IsNoJobsVisible = true;
 
                             UserDialogs.Instance.HideLoading();
                         }
                         else
                         {
+                            IsNoJobsVisible = false;
+
                             // The language code is resolved once, only after the workflows exist,
                             // because the fallback depends on the workflow's localized names.
                             if (string.IsNullOrEmpty(TwoLetterISO))
@@ -594,8 +597,8 @@ namespace GEOS.ViewModels.TSM.Services
                 CustomerCountriesList = new ObservableCollection<EnumeratedItem>(InitialCustomerCountriesList.OrderBy(cc => cc.Namel18N));
 
                 // Resetting the dates to the loaded window runs the StartDate and EndDate setters.
-                // Because the values equal MinDateLoaded and MaxDateLoaded, neither setter reloads
-                // or re-filters.
+                // Because the values equal MinDateLoaded and MaxDateLoaded, neither setter reloads;
+                // they only re-filter the loaded list locally.
                 StartDate = MinDateLoaded;
                 EndDate = MaxDateLoaded;
             }
@@ -1330,13 +1333,13 @@ namespace GEOS.ViewModels.TSM.Services
                 {
                     // Moving the start earlier than the loaded window needs new data from the
                     // server, so the whole search runs again. Moving it later only narrows the
-                    // loaded list locally. An equal value does nothing here.
+                    // loaded list locally, and moving it back to the loaded start restores it.
                     if (value < MinDateLoaded)
                     {
                         PerformSearchCountry();
                     }else
                     {
-                        if (value > MinDateLoaded)
+                        if (value >= MinDateLoaded)
                         {
                             AdjustListByDate();
                         }
@@ -1359,7 +1362,7 @@ namespace GEOS.ViewModels.TSM.Services
                         PerformSearchCountry();
                     }else
                     {
-                        if (value < MaxDateLoaded)
+                        if (value <= MaxDateLoaded)
                         {
                             AdjustListByDate();
                         }
