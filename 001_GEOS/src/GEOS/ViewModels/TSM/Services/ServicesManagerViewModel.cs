@@ -255,7 +255,7 @@ namespace GEOS.ViewModels.TSM.Services
             if (newSearch != null)
             {
                 // The list to assign has at least 1 result
-                if (services.Count > 0)
+                if (services != null && services.Count > 0)
                 {
                     if (newSearch.Length > 0)
                         searched = true;
