@@ -255,6 +255,7 @@ namespace GEOS.ViewModels.TSM.Services
             if (!HasErrorDates)
             {
                 // Eliminar los filtros anteriormente establecidos. 
+                bool hadFilters = FiltersList.Count > 0;
                 FiltersList.Clear();
 
                 // Guardar los nuevos filtros a mostrar. 
@@ -283,9 +284,9 @@ namespace GEOS.ViewModels.TSM.Services
                     });
                 }
 
-                // If no filter differs from the defaults, the list is not rebuilt. The old tags
-                // have already been cleared above, though.
-                if (FiltersList.Count > 0)  // asegurarse de que almenos se use un filtro. 
+                // If no filter differs from the defaults and none was active before, the list is
+                // not rebuilt. The old tags have already been cleared above, though.
+                if (FiltersList.Count > 0 || hadFilters)  // asegurarse de que almenos se use un filtro. 
                 {
                     // Aplicar filtros y mostrar los comentarios que coinciden. 
                     await DisplayFilteredLogs();
