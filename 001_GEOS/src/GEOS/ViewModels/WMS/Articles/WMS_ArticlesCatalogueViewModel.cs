@@ -278,6 +278,7 @@ namespace GEOS.ViewModels.WMS.Articles
                     if (ArticlesToDisplay != null)
                         ArticlesToDisplay.Clear();
 
+                    WMS_ArticlesResponse = null;
                     WMS_ArticlesResponse = await api.Get_WMSArticlesByReference(Reference);
                 }
                 catch (Exception ex)
@@ -288,8 +289,8 @@ namespace GEOS.ViewModels.WMS.Articles
                 }
                 finally
                 {
-                    // Runs even when the request failed. In that case the previous response, if
-                    // any, is rebuilt into the list that was just cleared.
+                    // Runs even when the request failed. In that case the response is null and
+                    // the list that was just cleared stays empty.
                     await MountArticlesList();
 
                     await Task.Delay(150);
@@ -506,6 +507,7 @@ namespace GEOS.ViewModels.WMS.Articles
                         if (ArticlesToDisplay != null)
                             ArticlesToDisplay.Clear();
 
+                        WMS_ArticlesResponse = null;
                         WMS_ArticlesResponse = await api.Get_WMSArticlesByCategory((category.Id));
                     }
                     catch (Exception ex)
