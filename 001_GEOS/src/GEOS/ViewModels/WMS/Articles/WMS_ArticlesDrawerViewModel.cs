@@ -99,12 +99,14 @@ namespace GEOS.ViewModels.WMS.Articles
         }
         async Task LoadArticle()
         {
+            bool failed = false;
             try
             {
                 ArticleResponse = await api.Get_WMS_FindArticle(ArticleReference);
             }
             catch (Exception ex)
             {
+                failed = true;
                 Crashes.TrackError(ex, await SendDataToAppCenter());
                 var popup = new PopUpNoConnection(null, null, ex);
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup);
@@ -112,8 +114,9 @@ namespace GEOS.ViewModels.WMS.Articles
             }
             finally
             {
-                // This runs even after the catch above has navigated back. A null response, or one
-                // with no articles, shows the error alert and navigates back again.
+                // This runs even after the catch above has navigated back; in that case it only
+                // hides the loading. Otherwise a null response, or one with no articles, shows the
+                // error alert and navigates back.
                 if (ArticleResponse != null && ArticleResponse.Articles.Count > 0)
                 {
                     // TwoLetterISO must be set before the Links tab is opened, since that tab
@@ -133,9 +136,11 @@ namespace GEOS.ViewModels.WMS.Articles
                 }
                 else
                 {
-                    await Application.Current.MainPage.DisplayAlert(AppResources.Error, "An error occurred while loading the article, please try again, if it persists contact support !", AppResources.Ok);
+                    if (!failed)
+                        await Application.Current.MainPage.DisplayAlert(AppResources.Error, "An error occurred while loading the article, please try again, if it persists contact support !", AppResources.Ok);
                     UserDialogs.Instance.HideLoading();
-                    await Shell.Current.GoToAsync("..");
+                    if (!failed)
+                        await Shell.Current.GoToAsync("..");
                 }
             }
         }
@@ -240,10 +245,11 @@ namespace GEOS.ViewModels.WMS.Articles
                             {
                                 foreach (var link in ArticleResponse.Articles[0].Links)
                                 {
-                                    // The indexer throws if a link has no description for
-                                    // TwoLetterISO; that language was only checked against the
-                                    // article NameI18N.
-                                    link.DescriptionToDisplay = link.DescriptionI18N[TwoLetterISO];
+                                    // A link with no description for TwoLetterISO gets an empty
+                                    // one; that language was only checked against the article
+                                    // NameI18N.
+                                    link.DescriptionI18N.TryGetValue(TwoLetterISO, out var description);
+                                    link.DescriptionToDisplay = description;
                                 }
                             }
 
