@@ -390,14 +390,23 @@ namespace GEOS.ViewModels.WMS.Packing
                     searchTerm = searchTerm.ToLowerInvariant();
 
                     // 🔹 Filter on background thread
-                    var filteredGroupedBoxContents = await Task.Run(() =>
-                        Grouped_BoxContents.Select(group => new WorkOrderGroup(
-                                group.WorkOrder,
-                                group.Where(item => item.Reference.ToLowerInvariant().Trim().RemoveDiacritics().Contains(searchTerm.RemoveDiacritics()))
-                            ))
-                        .Where(g => g.Any()) // Keep only groups with matches
-                        .ToList(),
-                        token); // Pass cancellation token
+                    List<WorkOrderGroup> filteredGroupedBoxContents;
+                    try
+                    {
+                        filteredGroupedBoxContents = await Task.Run(() =>
+                            Grouped_BoxContents.Select(group => new WorkOrderGroup(
+                                    group.WorkOrder,
+                                    group.Where(item => item.Reference.ToLowerInvariant().Trim().RemoveDiacritics().Contains(searchTerm.RemoveDiacritics()))
+                                ))
+                            .Where(g => g.Any()) // Keep only groups with matches
+                            .ToList(),
+                            token); // Pass cancellation token
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        UserDialogs.Instance.HideLoading();
+                        return;
+                    }
 
                     // A newer keystroke may have cancelled this search while the background filter
                     // was running. In that case its result is thrown away so it can't overwrite
