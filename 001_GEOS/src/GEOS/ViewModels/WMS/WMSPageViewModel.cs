@@ -118,9 +118,9 @@ namespace GEOS.ViewModels.WMS
                     {
                         WarehousesList = new ObservableCollection<CompaniesItem>(companiesAux);
 
-                        // Single throws if the preferred abbreviation, EWHQ by default, matches no
-                        // listed warehouse or matches more than one.
-                        SelectedWarehouse = WarehousesList.Single(w => w.Abbreviation.Equals(Preferences.Get("PreferedWarehouse_WMS", "EWHQ")));
+                        // No warehouse is selected if the preferred abbreviation, EWHQ by default,
+                        // matches no listed warehouse; the first match is taken if several match.
+                        SelectedWarehouse = WarehousesList.FirstOrDefault(w => w.Abbreviation.Equals(Preferences.Get("PreferedWarehouse_WMS", "EWHQ")));
                     }
                     else if (UserInfo.JobDescription.Organization.Equals("EWRO"))
                     {
