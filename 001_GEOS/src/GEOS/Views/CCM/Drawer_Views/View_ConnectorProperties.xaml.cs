@@ -160,16 +160,19 @@ namespace GEOS.Views.CCM.Drawer_Views
                 if (connectorInfo != null && connectorInfo.Connectors.Count > 0)
                 {
                     //Family Translated
-                    if (FamiliesTraslated != null && connectorInfo.Connectors[0].Family != null)
+                    if (FamiliesTraslated != null && TwoLetterISO != null && connectorInfo.Connectors[0].Family != null)
                     {
                         foreach (FamilyTranslated familyTranslated in FamiliesTraslated.Families)
                         {
                             if (familyTranslated.Id == connectorInfo.Connectors[0].Family.Id)
                             {
-                                // NameI18N is indexed directly, so a family that lacks the chosen
-                                // language key throws. The "en" fallback below is checked only
-                                // against the first family.
-                                connectorInfo.Connectors[0].Family.Name = familyTranslated.NameI18N[TwoLetterISO];
+                                // A family that lacks the chosen language key keeps its server
+                                // name. The "en" fallback below is checked only against the first
+                                // family.
+                                if (familyTranslated.NameI18N.ContainsKey(TwoLetterISO))
+                                {
+                                    connectorInfo.Connectors[0].Family.Name = familyTranslated.NameI18N[TwoLetterISO];
+                                }
 
                                 // When there is no subfamily, or the family lists none, the
                                 // subfamily keeps its server name.
@@ -179,7 +182,7 @@ namespace GEOS.Views.CCM.Drawer_Views
                                 }
                                 foreach (Subfamily subfamilyTranslated in familyTranslated.Subfamilies)
                                 {
-                                    if (subfamilyTranslated.Id == connectorInfo.Connectors[0].SubFamily.Id)
+                                    if (subfamilyTranslated.Id == connectorInfo.Connectors[0].SubFamily.Id && subfamilyTranslated.NameI18N.ContainsKey(TwoLetterISO))
                                     {
                                         connectorInfo.Connectors[0].SubFamily.Name = subfamilyTranslated.NameI18N[TwoLetterISO];
                                         break;
@@ -195,11 +198,10 @@ namespace GEOS.Views.CCM.Drawer_Views
                     //Gender Properties
                     if (connectorInfo.Connectors[0].Gender != null)
                     {
-                        // If no translation has been loaded, GendersTranslated is null and this
-                        // line throws inside finally. Only the first enumerated set is searched,
-                        // and the id 1 maps to the male icon while every other id gets the female
-                        // icon.
-                        Value value = GendersTranslated.Enumerated[0].Values.Where(g => g.Id == connectorInfo.Connectors[0].Gender.Id).FirstOrDefault();
+                        // If no translation has been loaded, no gender properties are set. Only
+                        // the first enumerated set is searched, and the id 1 maps to the male icon
+                        // while every other id gets the female icon.
+                        Value value = GendersTranslated != null && TwoLetterISO != null ? GendersTranslated.Enumerated[0].Values.Where(g => g.Id == connectorInfo.Connectors[0].Gender.Id).FirstOrDefault() : null;
                         if (value != null)
                         {
                             connectorInfo.Connectors[0].GenderProperties = new EnumeratedItem() { Id = value.Id, Namel18N = value.NameI18N[TwoLetterISO], ImagePath = value.Id == 1 ? "ic_connMale.png" : "ic_connFemale.png" };
@@ -217,7 +219,7 @@ namespace GEOS.Views.CCM.Drawer_Views
                         // The ColorsTranslated lookup carries the same null case as the gender
                         // lookup. An unmatched id keeps the server name but still goes through the
                         // icon check below.
-                        Value value = ColorsTranslated.Enumerated[0].Values.Where(c => c.Id == connectorInfo.Connectors[0].Color.Id).FirstOrDefault();
+                        Value value = ColorsTranslated != null && TwoLetterISO != null ? ColorsTranslated.Enumerated[0].Values.Where(c => c.Id == connectorInfo.Connectors[0].Color.Id).FirstOrDefault() : null;
                         if (value != null)
                         {
                             connectorInfo.Connectors[0].Color.Name = value.NameI18N[TwoLetterISO];
