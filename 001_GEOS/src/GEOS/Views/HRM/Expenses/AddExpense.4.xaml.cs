@@ -119,11 +119,14 @@ namespace GEOS.Views.HRM.Expenses
 					DocumentDate.IsEnabled = false;
 					EmployeeButton.IsVisible = false;
 
-					// These casts throw if DocumentDate is null; the surrounding catch then shows
-					// the message as a toast and the rest of the setup is skipped.
-					DocumentDate.Date = (DateTime)Expense.DocumentDate;
-					DocumentDate.MinimumDate = (DateTime)Expense.DocumentDate;
-					DocumentDate.MaximumDate = (DateTime)Expense.DocumentDate;
+					// The item's date is applied only when one is set; otherwise the picker keeps
+					// its default date.
+					if (Expense.DocumentDate != null)
+					{
+						DocumentDate.Date = (DateTime)Expense.DocumentDate;
+						DocumentDate.MinimumDate = (DateTime)Expense.DocumentDate;
+						DocumentDate.MaximumDate = (DateTime)Expense.DocumentDate;
+					}
 					// This later assignment replaces the minimum set just above, so the date range
 					// runs from 1 January 2020 up to the item's date.
 					DocumentDate.MinimumDate = DateTime.ParseExact("01.01.2020", "dd.MM.yyyy", null);
