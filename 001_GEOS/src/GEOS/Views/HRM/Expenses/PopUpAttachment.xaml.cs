@@ -212,6 +212,7 @@ namespace GEOS.Views.HRM.Expenses
                     // extension.
                     string path = Path.Combine(FileSystem.CacheDirectory, Path.GetFileName(name + ext));
                     FileStream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                    stream.Dispose();
 
                     // The returned bytes come straight from the response content; the cache file
                     // opened above is not written here.
