@@ -67,12 +67,15 @@ namespace GEOS.Views.HRM.Expenses
         }
 
         /// <summary>
-        /// Removes a swiped entry from the display and from the stored recents. When the last entry
-        /// goes, the preference is set to null instead of storing an empty JSON array.
+        /// Removes a swiped entry from the display and, when a recents list is held, from the stored
+        /// recents. When the last entry goes, the preference is set to null instead of storing an
+        /// empty JSON array.
         /// </summary>
         private void PerformSwipeCommand(CostumerITEM supplier)
         {
             SuppliersToDisplay.Remove(supplier);
+            if (RecentsList == null)
+                return;
             RecentsList.Remove(supplier);
             if (RecentsList.Count == 0)
             {
