@@ -114,11 +114,11 @@ namespace GEOS.Views.HRM.Expenses
                     VerticalOptions = LayoutOptions.Center
                 };
                 statusLabel.SetBinding(Label.TextProperty, "StatusName");
-                // The status text color is derived from the row's HtmlColor, the same value that
-                // fills the type icon circle, not from HtmlStatusColor behind the badge itself. If
+                // The status text color is derived from HtmlStatusColor, the same value that
+                // fills the badge behind it. If
                 // the converter resource is missing the binding gets no converter.
                 statusLabel.SetBinding(Label.TextColorProperty,
-                    new Binding("HtmlColor", converter: FindResource("ColorContrastConverter") as IValueConverter));
+                    new Binding("HtmlStatusColor", converter: FindResource("ColorContrastConverter") as IValueConverter));
                 statusGrid.Children.Add(statusLabel);
                 headerGrid.Children.Add(statusGrid);
                 rowGrid.Children.Add(headerGrid);
