@@ -173,25 +173,29 @@ namespace GEOS.Views.HRM.Leaves
 
             int tagIndex = (BindingContext as LeavesManagerVM).ContextTagToDisplayIndex;
 
-            // When IsOperationCierta is true, each entry in ctm_FilterList clears and replaces the
-            // target list's descriptors. The last entry's filterDescriptors therefore win, and an
-            // empty list leaves the current filters untouched.
+            // When IsOperationCierta is true, the target list's descriptors are cleared at the
+            // first entry of ctm_FilterList and every entry's filterDescriptors are then added, and
+            // an empty list leaves the current filters untouched.
             if ((BindingContext as LeavesManagerVM).IsOperationCierta)
             {
+                bool isFirstFilter = true;
                 (BindingContext as LeavesManagerVM).ctm_FilterList.ForEach(filter =>
                 {
                     // Tag 0 maps to the all-leaves list and tag 1 to the personal list. Any other
                     // tag, including 2, applies no filter.
                     if (tagIndex == 0)
                     {
-                        FastListView_AllLeaveToDisplay.FilterDescriptors.Clear();
+                        if (isFirstFilter)
+                            FastListView_AllLeaveToDisplay.FilterDescriptors.Clear();
                         FastListView_AllLeaveToDisplay.FilterDescriptors.AddRange(filter.filterDescriptors);
                     }
                     else if (tagIndex == 1)
                     {
-                        FastListView_MyLeaveToDisplay.FilterDescriptors.Clear();
+                        if (isFirstFilter)
+                            FastListView_MyLeaveToDisplay.FilterDescriptors.Clear();
                         FastListView_MyLeaveToDisplay.FilterDescriptors.AddRange(filter.filterDescriptors);
                     }
+                    isFirstFilter = false;
 
                 });
             }
