@@ -5,6 +5,7 @@ using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
@@ -48,13 +49,13 @@ namespace GEOS.Views.SRM
                 foreach (UserComments item in comments)
                 {
                     // CreationTime must match "yyyy-MM-dd HH:mm" exactly. Any other shape makes
-                    // ParseExact throw out of the constructor. With a null provider, the current
-                    // culture is used, both for parsing and for the short date/time text.
+                    // ParseExact throw out of the constructor. Parsing uses the invariant culture;
+                    // the short date/time text uses the current culture.
                     CommentsToDisplay.Add(new CommentToDisplay
                     {
                         CreatorName = item.Creator.FullName,
                         Comment = item.Contents,
-                        DateToDisplay = DateTime.ParseExact(item.CreationTime, "yyyy-MM-dd HH:mm", null).ToShortDateString() + " " + DateTime.ParseExact(item.CreationTime, "yyyy-MM-dd HH:mm", null).ToShortTimeString(),
+                        DateToDisplay = DateTime.ParseExact(item.CreationTime, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture).ToShortDateString() + " " + DateTime.ParseExact(item.CreationTime, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture).ToShortTimeString(),
                         CreatorPhoto = new UriImageSource
                         {
                             Uri = new Uri("https://api.photos.example/GEOS/Images.aspx?filepath=/Images/Employees/Rounded/" + item.Creator.LinkedEmployee.Code + ".png"),
@@ -91,7 +92,7 @@ namespace GEOS.Views.SRM
                 // The timestamp is taken once and reused, so the server body and the local entry
                 // carry the same value. It includes seconds, which is why line 249 parses with a
                 // different format than the constructor.
-                string dateAndTime1 = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                string dateAndTime1 = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                 GenericResponse response = null;
                 try
                 {
@@ -152,7 +153,7 @@ namespace GEOS.Views.SRM
                             {
                                 CreatorName = nameOfUser,
                                 Comment = CommentText,
-                                DateToDisplay = DateTime.ParseExact(dateAndTime1, "yyyy-MM-dd HH:mm:ss", null).ToShortDateString() + " " + DateTime.ParseExact(dateAndTime1, "yyyy-MM-dd HH:mm:ss", null).ToShortTimeString(),
+                                DateToDisplay = DateTime.ParseExact(dateAndTime1, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture).ToShortDateString() + " " + DateTime.ParseExact(dateAndTime1, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture).ToShortTimeString(),
                                 CreatorPhoto = new UriImageSource
                                 {
                                     Uri = new Uri("https://api.photos.example/GEOS/Images.aspx?filepath=/Images/Employees/Rounded/" + UserCode + ".png"),
