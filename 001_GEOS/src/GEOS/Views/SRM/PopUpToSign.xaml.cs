@@ -161,7 +161,7 @@ namespace GEOS.Views.SRM
 
                     // The pop-up closes before the refresh messages are sent, so their receivers
                     // see the pop-up already gone.
-                    await PopupNavigation.Instance.PopAsync();
+                    await PopupNavigation.Instance.RemovePageAsync(this);
 
                     UserDialogs.Instance.HideLoading();
 
