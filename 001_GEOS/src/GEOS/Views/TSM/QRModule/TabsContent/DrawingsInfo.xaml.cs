@@ -77,7 +77,7 @@ namespace GEOS.Views.TSM.QRModule.TabsContent
                         ViewModel.DrawingParts_toDisplay = new ObservableCollection<GEOS.Models.TSM.Drawing_Part>(ViewModel.Module.Drawing.Parts);
                     }
                 }
-                else
+                else if (ViewModel.Module.Drawing != null && ViewModel.Module.Drawing.Parts != null)
                 {
                     foreach (var part in ViewModel.Module.Drawing.Parts)
                     {
