@@ -200,10 +200,10 @@ namespace GEOS.Views.TSM.Services.DrawerViews
                 // Parts with zero or negative quantity stay in Parts but are never shown.
                 if (part.Quantity > 0)
                 {
-                    // Takes the translation keyed by the two-letter language code. The indexer
-                    // throws if that code is missing from DescriptionI18N; with no I18N map, the
-                    // existing translated text is kept.
-                    part.DescriptionTranslated = part.DescriptionI18N != null ? part.DescriptionI18N[TwoLetterISO] : part.DescriptionTranslated;
+                    // Takes the translation keyed by the two-letter language code. If that code is
+                    // missing from DescriptionI18N, or there is no I18N map, the existing
+                    // translated text is kept.
+                    part.DescriptionTranslated = part.DescriptionI18N != null && part.DescriptionI18N.ContainsKey(TwoLetterISO) ? part.DescriptionI18N[TwoLetterISO] : part.DescriptionTranslated;
                     // Runs only when the part has no image yet, so a source that is already set is
                     // kept. Reference and image name are joined with "/" and encoded together, so
                     // that slash reaches the server as %2F. The one-hour CacheValidity lets
