@@ -40,9 +40,9 @@ namespace GEOS.Views.TSM.Services
             }
             catch (Exception ex)
             {
-                // DeclaringType is null for a top-level class, so building this name can itself
-                // throw inside the handler.
-                var PageName = $"{this.GetType().DeclaringType.Name}.xaml.cs";
+                // DeclaringType is null for a top-level class, so the page's own type supplies
+                // the name in that case.
+                var PageName = $"{(this.GetType().DeclaringType ?? this.GetType()).Name}.xaml.cs";
 
                 // Blocking on Result keeps the constructor synchronous; the insert runs on a pool
                 // thread so the wait does not need the UI thread to complete it.
