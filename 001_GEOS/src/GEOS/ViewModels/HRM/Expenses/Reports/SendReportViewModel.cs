@@ -162,6 +162,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         public async Task LoadInfo()
         {
+            bool navigatedBack = false;
             try
             {
                 AllLanguages = (await api.GetLanguages());
@@ -172,6 +173,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 PopUpNoConnection popUp = new PopUpNoConnection(null, null, ex);
                 await PopupNavigation.Instance.PushAsync(popUp);
                 await Shell.Current.GoToAsync("..");
+                navigatedBack = true;
             }
             finally
             {
@@ -209,7 +211,8 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 }
                 else
                 {
-                    await Shell.Current.GoToAsync("..");
+                    if (!navigatedBack)
+                        await Shell.Current.GoToAsync("..");
                     UserDialogs.Instance.HideLoading();
                 }
             }
