@@ -213,7 +213,8 @@ namespace GEOS.ViewModels.WMS.Packing
         }
 
         private async Task DisplayFilteredBoxes() {
-            if (GetBusyStatus() == 0)
+            // A group without a box list (no boxes fetched) keeps its "no boxes" text.
+            if (GetBusyStatus() == 0 || GroupedBoxesByStatus[SelectedIndex].Boxes == null)
                 return;
             
             try {
@@ -270,15 +271,15 @@ namespace GEOS.ViewModels.WMS.Packing
                 return true;
             
             // Verificar comprimento
-            if (!IsWithinRange(box.SizeInCm.Length, MinLength, MaxLength))
+            if (box.SizeInCm != null && !IsWithinRange(box.SizeInCm.Length, MinLength, MaxLength))
                 return true;
 
             // Verificar altura
-            if (!IsWithinRange(box.SizeInCm.Height, MinHeight, MaxHeight))
+            if (box.SizeInCm != null && !IsWithinRange(box.SizeInCm.Height, MinHeight, MaxHeight))
                 return true;
 
             // Verificar largura
-            if (!IsWithinRange(box.SizeInCm.Width, MinWidth, MaxWidth))
+            if (box.SizeInCm != null && !IsWithinRange(box.SizeInCm.Width, MinWidth, MaxWidth))
                 return true;
 
             return false;
@@ -304,8 +305,8 @@ namespace GEOS.ViewModels.WMS.Packing
             if (FiltersList.Count >0 )
                 FiltersList.Clear();
             
-            // When no value is set, the balloons are cleared but the displayed boxes are not
-            // refreshed here.
+            // When no value is set, the balloons are cleared and the displayed boxes are
+            // refreshed without filters.
             if (CustomerSelected != null || SelectedStackable != null || MinWeight != null || MaxWeight != null || MinLength != null || MaxLength != null || MinHeight != null || MaxHeight != null || MinWidth != null || MaxWidth != null) {
                 if (CustomerSelected != null)
                     FiltersList.Add(new FilterBallon { ValueToDisplay = CustomerSelected.Namel18N, Type = "customer" });
@@ -321,9 +322,9 @@ namespace GEOS.ViewModels.WMS.Packing
                     FiltersList.Add(new FilterBallon { Type = "height", ValueToDisplay = $"{AppResources.Height}: {MinHeight} < {MaxHeight}" });
                 if (MinWidth != null || MaxWidth != null)
                     FiltersList.Add(new FilterBallon { Type = "width", ValueToDisplay = $"{AppResources.Height}: {MinWidth} < {MaxWidth}" });
-
-                await DisplayFilteredBoxes();
             }
+
+            await DisplayFilteredBoxes();
         }
 
         private async void PerformRemoveFromFilter(FilterBallon filter) {
