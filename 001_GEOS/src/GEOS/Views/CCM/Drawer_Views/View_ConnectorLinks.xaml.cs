@@ -88,15 +88,16 @@ namespace GEOS.Views.CCM.Drawer_Views
                 clicked = false;
                 if (connectorInfo != null && connectorInfo.Connectors.Count > 0)
                 {
-                    if (FamiliesTraslated != null && connectorInfo.Connectors[0].Family != null)
+                    if (FamiliesTraslated != null && TwoLetterISO != null && connectorInfo.Connectors[0].Family != null)
                     {
                         foreach (FamilyTranslated family in FamiliesTraslated.Families)
                         {
                             if (family.Id == connectorInfo.Connectors[0].Family.Id)
                             {
-                                // The indexer throws if NameI18N lacks TwoLetterISO; the language
-                                // check in GetTranslations looks only at the first family.
-                                connectorInfo.Connectors[0].Family.Name = family.NameI18N[TwoLetterISO];
+                                // A family without TwoLetterISO keeps its server name, since the
+                                // language check in GetTranslations looks only at the first family.
+                                if (family.NameI18N.ContainsKey(TwoLetterISO))
+                                    connectorInfo.Connectors[0].Family.Name = family.NameI18N[TwoLetterISO];
                                 // Si la subfamilia no es null y la familia proveniente de la traducción no es nula (la familia no tiene subfamilias)
                                 if (connectorInfo.Connectors[0].SubFamily != null && family.Subfamilies != null)
                                 {
@@ -104,7 +105,8 @@ namespace GEOS.Views.CCM.Drawer_Views
                                     {
                                         if (subfamily.Id == connectorInfo.Connectors[0].SubFamily.Id)
                                         {
-                                            connectorInfo.Connectors[0].SubFamily.Name = subfamily.NameI18N[TwoLetterISO];
+                                            if (subfamily.NameI18N.ContainsKey(TwoLetterISO))
+                                                connectorInfo.Connectors[0].SubFamily.Name = subfamily.NameI18N[TwoLetterISO];
                                             break;
                                         }
                                     }
@@ -118,7 +120,7 @@ namespace GEOS.Views.CCM.Drawer_Views
                     {
                         // Genders and colours come back as one enumeration, so only Enumerated[0]
                         // is searched. An unknown id leaves GenderProperties unset.
-                        Value gender = GendersTranslated.Enumerated[0].Values.Where(g => g.Id == connectorInfo.Connectors[0].Gender.Id).FirstOrDefault();
+                        Value gender = TwoLetterISO == null ? null : GendersTranslated.Enumerated[0].Values.Where(g => g.Id == connectorInfo.Connectors[0].Gender.Id).FirstOrDefault();
                         if (gender != null)
                             connectorInfo.Connectors[0].GenderProperties = new EnumeratedItem() { Id = gender.Id, Namel18N = gender.NameI18N[TwoLetterISO], ImagePath = gender.Id == 1 ? "ic_connMale.png" : "ic_connFemale.png" };
                     }
@@ -127,7 +129,7 @@ namespace GEOS.Views.CCM.Drawer_Views
 
                     if (connectorInfo.Connectors[0].Color != null)
                     {
-                        Value color = ColorsTranslated.Enumerated[0].Values.Where(c => c.Id == connectorInfo.Connectors[0].Color.Id).FirstOrDefault();
+                        Value color = TwoLetterISO == null ? null : ColorsTranslated.Enumerated[0].Values.Where(c => c.Id == connectorInfo.Connectors[0].Color.Id).FirstOrDefault();
                         if (color != null)
                         {
                             connectorInfo.Connectors[0].Color.Name = color.NameI18N[TwoLetterISO];
