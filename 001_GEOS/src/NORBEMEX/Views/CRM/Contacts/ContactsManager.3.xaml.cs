@@ -76,6 +76,7 @@ namespace NORBEMEX.Views.CRM.Contacts
                 Data.BindingContext = this;
                 // This single row is built from the selected customer so the grid is not empty
                 // while loading.
+                if (clienteSeleccionado != null)
                 Data.ItemSource = new List<CostumerITEM> { new CostumerITEM()
                 {
                     ContactsCustomerKey = clienteSeleccionado.ContactsCustomerKey,
@@ -146,11 +147,15 @@ namespace NORBEMEX.Views.CRM.Contacts
             Data.ItemTapCommand = ((ContactsVM)BindingContext).TapCommand;
 #pragma warning restore CS0612 // El tipo o el miembro están obsoletos
 
-            pheaderdidappear.ContactsCustomerKey = (Data.ItemSource as List<CostumerITEM>).FirstOrDefault().ContactsCustomerKey;
-            pheaderdidappear.NameAbbreviation = (Data.ItemSource as List<CostumerITEM>).FirstOrDefault().NameAbbreviation;
-            pheaderdidappear.Name = (Data.ItemSource as List<CostumerITEM>).FirstOrDefault().Name;
-            pheaderdidappear.JobTitle = (Data.ItemSource as List<CostumerITEM>).FirstOrDefault().JobTitle;
-            pheaderdidappear.CountryFlag = (Data.ItemSource as List<CostumerITEM>).FirstOrDefault().CountryFlag;
+            CostumerITEM primero = (Data.ItemSource as IEnumerable<CostumerITEM>)?.FirstOrDefault();
+            if (primero != null)
+            {
+                pheaderdidappear.ContactsCustomerKey = primero.ContactsCustomerKey;
+                pheaderdidappear.NameAbbreviation = primero.NameAbbreviation;
+                pheaderdidappear.Name = primero.Name;
+                pheaderdidappear.JobTitle = primero.JobTitle;
+                pheaderdidappear.CountryFlag = primero.CountryFlag;
+            }
 
             ((ContactsVM)BindingContext).IsBusy = true;
             // Busy is raised before the fetch so the loading state shows at once. Every branch of
