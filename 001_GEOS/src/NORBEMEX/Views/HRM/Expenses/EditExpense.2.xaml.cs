@@ -15,7 +15,6 @@ using NORBEMEX.ViewModels;
 
 namespace NORBEMEX.Views.HRM.Expenses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditExpense : ContentPage
     {
         // Template used to show one attachment of the expense.
