@@ -52,7 +52,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             // This runs on a thread-pool thread, so the 300 ms wait delays refocusing the amount
             // field without blocking the click handler.
             System.Threading.Thread.Sleep(300);
-            newvalue.Focus();
+            Device.BeginInvokeOnMainThread(() => newvalue.Focus());
         }
 
         private void CloseImageButton_Clicked(object sender, EventArgs e)
