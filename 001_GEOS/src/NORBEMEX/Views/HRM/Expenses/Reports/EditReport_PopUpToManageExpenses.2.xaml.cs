@@ -602,6 +602,11 @@ namespace NORBEMEX.Views.HRM.Expenses.Reports
         /// </summary>
         async void ChangePayMode(object sender, EventArgs e)
         {
+            await ChangePayModeAsync(sender, e);
+        }
+
+        private async Task ChangePayModeAsync(object sender, EventArgs e)
+        {
             try
             {
                 // Level 2 access on Expenses is required. Without it the tap returns silently.
@@ -742,11 +747,11 @@ namespace NORBEMEX.Views.HRM.Expenses.Reports
 
                 Func<PromptResult, Task> func = async (result) =>
                 {
-                    if (result.Ok || check)
+                    if (result.Ok)
                     {
                         // The preset combo is reset before the mode changes.
                         imagesOptions.SelectedItem = AppResources.undefined;
-                        ChangePayMode(sender, null);
+                        await ChangePayModeAsync(sender, null);
 
                         // EditableValuesChanged is set before SaveEvent runs.
                         DetailReport.EditableValuesChanged = true;
@@ -762,7 +767,7 @@ namespace NORBEMEX.Views.HRM.Expenses.Reports
                 {
                     Crashes.TrackError(new Exception("Code went where it shouldn't"));
 
-                    ChangePayMode(sender, null);
+                    await ChangePayModeAsync(sender, null);
                     DetailReport.EditableValuesChanged = true;
                     SaveEvent();
                 }
