@@ -263,9 +263,9 @@ namespace NORBEMEX.Views.HRM.Leaves
                             End_Date.IsVisible = false;
                         }
 
-                        // Only the translated "Having" type switches the form to a time range.
+                        // Only the translated "Have" type switches the form to a time range.
                         // Every other type except birthday and maternity shows the date fields.
-                        if (_vm.LeaveTypeShrotCut == _tr["Having"])
+                        if (_vm.LeaveTypeShrotCut == _tr["Have"])
                         {
                             DateLabel.IsVisible = false;
                             DateFrame.IsVisible = false;
@@ -440,9 +440,9 @@ namespace NORBEMEX.Views.HRM.Leaves
                 TimeDurationFrame.IsVisible = true;
             }
             await Task.Delay(500);
-            // For any type other than "Having", a day-based request stores -1 as its duration,
+            // For any type other than "Have", a day-based request stores -1 as its duration,
             // meaning there are no hours to count.
-            if (_vm.LeaveTypeShrotCut != _tr["Having"])
+            if (_vm.LeaveTypeShrotCut != _tr["Have"])
             {
                 TimeDurationFrame.IsVisible = false;
                 _vm.TimeDurationByHours = -1;
@@ -459,9 +459,9 @@ namespace NORBEMEX.Views.HRM.Leaves
         {
             LabelError.IsVisible = false;
 
-            // Here the duration is computed only when the range is under 60 minutes. For example,
+            // Here the duration is computed for any valid range. For example,
             // 14:00 to 14:45 gives 0.75. Otherwise the previous TimeDurationByHours is kept.
-            if ((TimeEnd.Time != null || TimeEnd.Time != null) && _vm.TimeStart > TimeSpan.Zero && _vm.TimeEnd > _vm.TimeStart && (_vm.TimeEnd.TotalMinutes - _vm.TimeStart.TotalMinutes) < 60)
+            if ((TimeEnd.Time != null || TimeEnd.Time != null) && _vm.TimeStart > TimeSpan.Zero && _vm.TimeEnd > _vm.TimeStart)
             {
                 _vm.TimeDurationByHours = ((float)Math.Truncate((_vm.TimeEnd.TotalMinutes - _vm.TimeStart.TotalMinutes) / 60.0f * 100) / 100);
 
@@ -471,9 +471,9 @@ namespace NORBEMEX.Views.HRM.Leaves
                 TimeDurationFrame.IsVisible = true;
             }
             await Task.Delay(500);
-            // A -1 duration, or a type other than "Having", hides the time inputs and keeps -1.
+            // A -1 duration, or a type other than "Have", hides the time inputs and keeps -1.
             // The save checks below reject that when DurationIsDay is false.
-            if (_vm.LeaveTypeShrotCut != _tr["Having"] || _vm.TimeDurationByHours == -1)
+            if (_vm.LeaveTypeShrotCut != _tr["Have"] || _vm.TimeDurationByHours == -1)
             {
                 TimeFrom.IsVisible = false;
                 TimeTo.IsVisible = false;
@@ -488,9 +488,9 @@ namespace NORBEMEX.Views.HRM.Leaves
         async void onSaveButtenClicked(object sender, EventArgs e)
         {
             // The checks run only for leave types that are not UserSelectable. For the others this
-            // handler neither validates nor saves. LeaveType must be non-null here, or the
-            // property read throws.
-            if (!_vm.LeaveType.UserSelectable)
+            // handler neither validates nor saves. A null LeaveType also runs the checks, so the
+            // missing leave type is reported.
+            if (_vm.LeaveType == null || !_vm.LeaveType.UserSelectable)
             {
 
                 // The checks run in order, and the first one that fails shows an alert and stops
@@ -526,7 +526,7 @@ namespace NORBEMEX.Views.HRM.Leaves
                     await Application.Current.MainPage.DisplayAlert(_tr["Alert"], "Please select one date only", "OK");
                     return;
                 }
-                else if (_vm.IsSingleDay == false && (On_date.Date != default) && (To_Date.Date >= From_Date.Date))
+                else if (_vm.IsSingleDay == false && (On_date.Date != default) && (To_Date.Date < From_Date.Date))
                 {
                     await Application.Current.MainPage.DisplayAlert(_tr["Alert"], "Date is not valid", "OK");
                     return;
