@@ -138,13 +138,14 @@ namespace NORBEMEX.Views.PCM
 
                             // Removing then inserting at 0 puts the changed article first in the
                             // list.
+                            int oldRowIndex = ArticleDataGridView.View.GetRowIndex(currentArticle);
                             _baseViewModel.ArticlesList.Remove(currentArticle);
 
                             _baseViewModel.ArticlesList.Insert(0, currentArticle);
 
-                            // The grid row is moved from the last index to 0, matching the insert
-                            // at the top of the list.
-                            ArticleDataGridView.View.MoveRow(_baseViewModel.ArticlesList.Count - 1, 0);
+                            // The grid row is moved from the article's former index to 0, matching
+                            // the insert at the top of the list.
+                            ArticleDataGridView.View.MoveRow(oldRowIndex, 0);
 
                             // Selecting the article again keeps the selection on the row that was
                             // just moved.
