@@ -39,6 +39,10 @@ namespace GEOS.Views.PCM.Modules.Modules_Drawer_Views
                     await Browser.OpenAsync(link, BrowserLaunchMode.SystemPreferred);
                 }
             }
+            catch (Exception)
+            {
+                // A malformed or unopenable address leaves the view as it was.
+            }
             finally
             {
                 // The 200 ms pause runs even when opening fails or the link is empty, so the
