@@ -1,4 +1,5 @@
 using Rg.Plugins.Popup.Pages;
+using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -25,8 +26,9 @@ namespace GEOS.Views
                 // The three seconds count from construction, not from when the page appears, so a
                 // late push shortens the visible time.
                 await Task.Delay(3000);
-                // This pops whichever popup is topmost, not necessarily this one.
-                await PopupNavigation.Instance.PopAsync(true);
+                // This removes only this popup, and only if it is still open.
+                if (PopupNavigation.Instance.PopupStack.Contains(this))
+                    await PopupNavigation.Instance.RemovePageAsync(this, true);
             });
         }
     }
