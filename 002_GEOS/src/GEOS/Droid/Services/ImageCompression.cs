@@ -30,7 +30,7 @@ namespace GEOS.Droid.Services
 
             // Orientation is read from the file at filePath, not from imageData, so both must be
             // the same photo.
-            var orientedBitmap = FixOrientation(originalBitmap, filePath); // Devido a alguns problemas de rotação, foi necessário adicionar este método.
+            var orientedBitmap = FixOrientation(originalBitmap, filePath) ?? originalBitmap; // Devido a alguns problemas de rotação, foi necessário adicionar este método.
 
             int maxWidth = 1080;
             int maxHeight = 1920;
