@@ -16,6 +16,7 @@ public class SplashScreen : Activity
         // Runs after the main screen is started, so any push payload on the launch intent still
         // reaches the plugin.
         FirebasePushNotificationManager.ProcessIntent(this, Intent, true);
+        Finish();
     }
 
     protected override void OnNewIntent(Intent intent)
