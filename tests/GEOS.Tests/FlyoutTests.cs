@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Plugin.FirebasePushNotification;
 using Xamarin.Essentials;
@@ -41,6 +42,19 @@ namespace GEOS.Tests
             Assert.Equal("es", SecureStorage.GetAsync("SavedISO").Result);
             Assert.Equal("MXN", Preferences.Get("PrefCurrency", ""));
             Assert.Equal(25, Preferences.Get("CounterItemsInPages", 0));
+        }
+
+        // A stored currency that the list no longer holds leaves the choice empty; the other
+        // settings are still saved.
+        [Fact]
+        public void SettingsSaveWhenTheStoredCurrencyIsNoLongerOffered()
+        {
+            using var phone = new PhoneSession();
+            Preferences.Set("PrefCurrency", "GBP");
+            phone.LogIn();
+            Assert.Contains("[alert] Expenses counter by page:", phone.Do("tap Settings", "type Expenses 50", "tap Save"));
+            Assert.Equal(50, Preferences.Get("CounterItemsInPages", 0));
+            Assert.Equal("GBP", Preferences.Get("PrefCurrency", ""));
         }
 
         [Fact]
@@ -116,6 +130,31 @@ namespace GEOS.Tests
             Assert.Equal("[dialer] +52 81 0000 0300", PhoneLog.Opened.Last());
             phone.Do("tap Monterrey", "answer Yes");
             Assert.Equal("[maps] Av. Industrial 400, 64000, Monterrey, Mexico", PhoneLog.Opened.Last());
+        }
+
+        // A failed load leaves the page empty behind the no-connection pop-up, with no unhandled
+        // error (one that would close the app); the next visit loads again.
+        [Fact]
+        public void CompaniesLoadAgainAfterAFailedLoad()
+        {
+            var errors = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                using var phone = new PhoneSession();
+                phone.LogIn();
+                var server = Environment.GetEnvironmentVariable("GEOS_API_URL");
+                Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:9/GEOS/API/");
+                Assert.Contains("== popup PopUpNoConnection", phone.Do("tap Companies"));
+                Environment.SetEnvironmentVariable("GEOS_API_URL", server);
+                Assert.Contains("- GES | Headquarters", phone.Do("tap Ok", "go //FirstPage", "tap Companies"));
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            Assert.DoesNotContain("[phone] unhandled", errors.ToString());
         }
 
         [Fact]
