@@ -147,15 +147,15 @@ namespace GEOS.ViewModels.HRM.Leaves
                         Get2LettersISO();
 
                         List<EnumeratedItem> helper = new List<EnumeratedItem>();
-                        // Only the first enumerated group is read. Every value must have a name
-                        // for TwoLetterISO, because the indexer needs that key to exist.
+                        // Only the first enumerated group is read. A value with no name for
+                        // TwoLetterISO takes its English name, else its first one.
                         foreach (var item in LeaveTypes.Enumerated[0].Values)
                         {
                             helper.Add(new EnumeratedItem
                             {
                                 Id = item.Id,
                                 ImagePath = item.HtmlColor,
-                                Namel18N = item.NameI18N[TwoLetterISO],
+                                Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.ContainsKey("en") ? item.NameI18N["en"] : item.NameI18N.Values.FirstOrDefault(),
                             });
                         }
 
@@ -266,8 +266,8 @@ namespace GEOS.ViewModels.HRM.Leaves
                         Model.FileName = AttachmentsList[0].FileName;
                     }
 
-                    Model.StartDate = DateIn.ToString("yyyy-MM-dd");
-                    Model.EndDate = DateOut.ToString("yyyy-MM-dd");
+                    Model.StartDate = DateIn.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    Model.EndDate = DateOut.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
                     if (IsAllDayEvent)
                     {
