@@ -162,7 +162,7 @@ namespace GEOS.ViewModels.HRM.Leaves
                     {
                         ApproverId = Approver.Id,
                         LeavesIdList = LeavesIdList,
-                        CreationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm"),
+                        CreationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture),
                         CreatorId = UserID
                     };
 
