@@ -1,6 +1,7 @@
 // HRM attendances and leaves (jobs H10-H18): Marc Dubois (mdubois, GFR, permission 120) works on
 // his own records; his approver is Laura Vidal. Seeded dates are days from today.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -327,6 +328,62 @@ namespace GEOS.Tests
             Assert.Contains("[combo] Type: Dinner", screen);
             screen = phone.Do("back", "answer Yes", "pick Repsol", "select Payment card");
             Assert.Contains("[combo] Company card", screen);
+        }
+
+        // Laura's night attendance is on a shift she no longer has: it opens with no shift, asks
+        // for one on save, and is deleted.
+        [Fact]
+        public void AttendanceOnAShiftNoLongerHeld()
+        {
+            using var phone = Open("List attendances", "lvidal", "Laura2026");
+            var screen = phone.Do("pick " + Day(-11));
+            Assert.Contains("[combo] Shift: \n", screen);
+            Assert.DoesNotContain("[loading]", screen);
+            screen = phone.Do("type Out " + Iso(-11), "type Hour 08:00", "type Hour#2 12:00", "tap Save");
+            Assert.Contains("[alert] Alert: There is not a selected shift", screen);
+
+            screen = phone.Do("answer Ok", "tap ic_deleteBasket.png", "answer Yes");
+            Assert.Contains("Attendance successfully eliminated", screen);
+            Assert.DoesNotContain("[loading]", screen);
+            screen = phone.Do("answer Ok");
+            Assert.DoesNotContain(Day(-11), screen);
+        }
+
+        // After Marc, Pedro has no attendance from two days ago: his totals and calendar show none
+        // of Marc's, and the range narrows further without an error.
+        [Fact]
+        public void TeamMemberWithNothingInRange()
+        {
+            using var phone = Open("List attendances", "lvidal", "Laura2026");
+            var screen = phone.Do("select Laura Marc", "type Start date " + Iso(-2), "select Marc Pedro");
+            Assert.Contains("No attendances", screen);
+            Assert.Contains("00:00\n  Expected\n  00:00\n  Recorded\n  00:00\n  Balance", screen);
+            screen = phone.Do("type Start date " + Iso(-1), "tap ic_rotate.png");
+            Assert.DoesNotContain("[alert]", screen);
+            Assert.DoesNotContain(Day(-1) + ":", screen);
+        }
+
+        // A phone on the Thai Buddhist calendar sends the dates in the Gregorian year.
+        [Fact]
+        public void DatesAreSentInTheGregorianYear()
+        {
+            using var phone = Open("List attendances");
+            var culture = CultureInfo.CurrentCulture;
+            string Save()
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                try { return phone.Do("tap Save"); }
+                finally { CultureInfo.CurrentCulture = culture; }
+            }
+
+            phone.Do("tap New", "select Shift Afternoon", "type Hour 14:00", "type Hour#2 22:00", "select Type Office");
+            Assert.Contains("Attendance successfully added", Save());
+            Assert.Single(Attendances(), a => (string)a["CheckInDate"] == Iso(0));
+
+            phone.Do("answer Ok", "back", "tap List leaves", "tap New", "tap Tips", "type In " + Iso(-3), "type Out " + Iso(-3),
+                "select Type Holiday", "select Shift Afternoon");
+            Assert.Contains("Leave successfully added", Save());
+            Assert.Single(Leaves(), l => (string)l["StartDate"] == Iso(-3));
         }
 
         [Fact]
