@@ -352,8 +352,8 @@ namespace GEOS.ViewModels.HRM.Expenses
                 {
                     TwoLetterISO = LocalizationResourceManager.Current.CurrentCulture.TwoLetterISOLanguageName;
                     // Falls back to "en" when the first payment value has no name in the current
-                    // UI language. The same key then indexes NameI18N for every enumerated list,
-                    // so each list needs to hold that key.
+                    // UI language. The same key then indexes NameI18N for every enumerated list;
+                    // a value without that key shows its first name.
                     if (!PaymentWays.Enumerated[0].Values[0].NameI18N.ContainsKey(TwoLetterISO))
                         TwoLetterISO = "en";
 
@@ -635,7 +635,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     PaymentWaysList.Add(new EnumeratedItem()
                     {
                         Id = value.Id,
-                        Namel18N = value.NameI18N[TwoLetterISO],
+                        Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault(),
                         ImagePath = ReturnPaymentMethod(value.Id)
                     });
                 }
@@ -650,7 +650,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                 if (value.Id == 1560)
                 {
                     other.Id = value.Id;
-                    other.Namel18N = value.NameI18N[TwoLetterISO];
+                    other.Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault();
                 }
                 else
                 {
@@ -659,7 +659,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                         ExpenseTypesList.Add(new EnumeratedItem()
                         {
                             Id = value.Id,
-                            Namel18N = value.NameI18N[TwoLetterISO]
+                            Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault()
                         });
                     }
                 }
@@ -709,7 +709,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             {
                 if (value.Id == id)
                 {
-                    status = value.NameI18N[TwoLetterISO];
+                    status = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault();
                     break;
                 }
             }
