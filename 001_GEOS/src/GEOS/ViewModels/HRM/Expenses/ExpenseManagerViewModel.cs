@@ -1036,9 +1036,8 @@ namespace GEOS.ViewModels.HRM.Expenses
                 if (val.Id == id)
                 {
                     // TwoLetterISO was checked against the first expense type only. A status value
-                    // without that language key throws here, and the DisplayExpensesList catch
-                    // reports it.
-                    temp = val.NameI18N[TwoLetterISO];
+                    // without that language key shows its first name.
+                    temp = val.NameI18N.ContainsKey(TwoLetterISO) ? val.NameI18N[TwoLetterISO] : val.NameI18N.Values.FirstOrDefault();
                     break;
                 }
             }
@@ -1054,7 +1053,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             {
                 if (val.Id == Id)
                 {
-                    temp = val.NameI18N[TwoLetterISO];
+                    temp = val.NameI18N.ContainsKey(TwoLetterISO) ? val.NameI18N[TwoLetterISO] : val.NameI18N.Values.FirstOrDefault();
                     break;
                 }
             }
