@@ -836,7 +836,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             {
                 if (value.Id == Id)
                 {
-                    expenseType = value.NameI18N[TwoLetterISO];
+                    expenseType = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault();
                     break;
                 }
             }
