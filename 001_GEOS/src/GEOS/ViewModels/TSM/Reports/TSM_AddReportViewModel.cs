@@ -253,8 +253,8 @@ namespace GEOS.ViewModels.TSM.Reports
                     {
                         Name = "xxx",
                         IdOrder = IdOrder,
-                        StartDate = StartDate?.ToString("yyyy-MM-dd"),
-                        EndDate = EndDate?.ToString("yyyy-MM-dd"),
+                        StartDate = StartDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                        EndDate = EndDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                         Remarks = RemarksText,
                         CreationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
                         CreatorId = UserID,
