@@ -206,7 +206,7 @@ namespace GEOS.ViewModels.TSM.Services
                                 CommentModelToPUT comment_to_PUT = new CommentModelToPUT
                                 {
                                     Comment = CommentText,
-                                    ModificationDate = now.ToString("yyyy-MM-dd HH:mm"),
+                                    ModificationDate = now.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture),
                                     ModifierId = UserId
                                 };
 
@@ -530,6 +530,7 @@ namespace GEOS.ViewModels.TSM.Services
                 {
                     // The ballons are rebuilt from the current selections, and a filter left at
                     // its default gets no ballon.
+                    bool hadFilters = FiltersList.Count > 0;
                     FiltersList.Clear();
 
                     if (SelectedUser != null)
@@ -547,9 +548,9 @@ namespace GEOS.ViewModels.TSM.Services
                         FiltersList.Add(new FilterBallon { Type = "toDate", ValueToDisplay = AppResources.ToDate + ": " + ToDate.ToShortDateString() });
                     }
 
-                    // When no filter is left, the list is not rebuilt here, so it keeps whatever
-                    // it showed before.
-                    if (FiltersList.Count > 0)
+                    // When no filter is set now nor was before, the list is not rebuilt here, so
+                    // it keeps whatever it showed before.
+                    if (FiltersList.Count > 0 || hadFilters)
                     {
                         await DisplayFilteredComments();
                     }
