@@ -2,6 +2,7 @@
 // files, the technical assistance reports and the modules found by their QR code, driven on the
 // phone against the stand-in server (seed/technical-service.json).
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -312,6 +313,85 @@ namespace GEOS.Tests
             phone.Do("tap ic_menuCCM", "pick Parts", "tap New", "type Reference SPR-2002", "tap ic_searchblue", "check SPR-2002", "type SPR-2002 3", "tap Save", "answer Ok");
             Assert.Contains("SPR-2002 | Spring probe 2.5 mm | 5", phone.Do("pick SPR-2002", "type Quantity 5", "tap Save"));
             Assert.Equal(5, (int)ServedJob("OT26-0412-02")["Parts"].AsArray().Single(p => (string)p["Reference"] == "SPR-2002")["Quantity"]);
+        }
+
+        // A module still in production: its open tracking leaves the end of production blank, and a
+        // document of a type the app does not list leaves the others shown.
+        [Fact]
+        public void AModuleInProductionIsShown()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            Assert.DoesNotContain("[alert]", phone.Do("pick TSM", "tap ic_QRCode.png", "scan https://ecos.teltarex.com?plant=GSZ&sn=SN26-00418"));
+            var screen = phone.Do("tap Tracking");
+            Assert.Contains("PO-4500123", screen);
+            Assert.Contains("12/07/2026", screen);
+            Assert.DoesNotContain("01/01/0001", screen);
+            Assert.Contains("Fixture Data Sheet | SN26-00418 data sheet.pdf", phone.Do("tap Documentation"));
+        }
+
+        // A date moved back to the loaded window shows the whole list again, and a country without
+        // jobs leaves no empty state behind the next country's jobs.
+        [Fact]
+        public void ListsComeBackWholeAfterANarrowerOrEmptySearch()
+        {
+            using var phone = new PhoneSession();
+            var loadedStart = DateTime.Today.AddMonths(-6).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
+            var loadedEnd = DateTime.Today.AddMonths(6).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
+            Reports(phone);
+            Assert.Contains("Count: 1", phone.Do("type Start 12/01/2026"));
+            Assert.Contains("Count: 2", phone.Do("type Start " + loadedStart));
+            phone.Do("back", "tap Services", "tap Search");
+            Assert.Contains("Count: 4", phone.Do("type Start 12/12/2026"));
+            Assert.Contains("Count: 7", phone.Do("type Start " + loadedStart));
+            Assert.Contains("Count: 3", phone.Do("type End 12/12/2026"));
+            Assert.Contains("Count: 7", phone.Do("type End " + loadedEnd));
+            Assert.Contains("There are no Jobs", phone.Do("type End 12/20/2026", "tap Spain", "select Country Mexico", "tap Search"));
+            var screen = phone.Do("tap Mexico", "select Country Spain", "tap Search");
+            Assert.Contains("Count: 5", screen);
+            Assert.DoesNotContain("There are no Jobs", screen);
+        }
+
+        // Filters set back to their defaults show the whole list again.
+        [Fact]
+        public void FiltersBackAtTheirDefaultsShowEverything()
+        {
+            using var phone = new PhoneSession();
+            Job(phone, "12/10/2026", "Change logs");
+            Assert.DoesNotContain("Service created", phone.Do("tap ic_adjustBlue.png", "type From 12/05/2026", "tap Apply filter"));
+            Assert.Contains("Service created", phone.Do("tap ic_adjustBlue.png", "type From 01/01/2020", "tap Apply filter"));
+            phone.Do("tap ic_menuCCM", "pick Comments");
+            Assert.DoesNotContain("Probe block", phone.Do("tap ic_adjustBlue.png", "type From 12/09/2026", "tap Apply filter"));
+            Assert.Contains("Probe block", phone.Do("tap ic_adjustBlue.png", "type From 01/01/2020", "tap Apply filter"));
+        }
+
+        [Fact]
+        public void AContactPickedForAReportWithoutOneIsSaved()
+        {
+            using var phone = new PhoneSession();
+            Reports(phone);
+            Assert.Contains("Report successfully edited", phone.Do("pick Draft", "select Contacts Marta", "tap Save"));
+            Assert.Equal(703, (int)ServedReport("TAR26-0008")["Contact"]["Id"]);
+        }
+
+        // A phone whose calendar is not the Gregorian one logs work time on the same day.
+        [Fact]
+        public void WorkTimeIsLoggedOnTheDayUnderAnotherCalendar()
+        {
+            using var phone = new PhoneSession();
+            Job(phone, "12/10/2026", "Work Log");
+            phone.Do("tap New", "type Start 09:00", "type Stop 11:30");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                phone.Do("tap Save", "answer Ok");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + " 11:30:00", (string)ServedJob("OT26-0412-02")["WorkLogs"].AsArray().Last()["EndTime"]);
         }
 
         #region Rules and error paths
