@@ -73,17 +73,17 @@ namespace GEOS.ViewModels.PCM.Modules
                 // names and prices from them together.
                 if (ModulesListResponse != null && ModulesTemplatesResponse != null && ModulesPricesResponse != null)
                 {
-                    // The language is resolved once and reused for every module, so all modules
-                    // must carry the same NameI18N keys as the first one.
+                    // The language is resolved once, from the first module, and reused for every
+                    // module.
                     if (string.IsNullOrEmpty(TwoLetterISO))
                         GetTwoLetterISO();
 
                     foreach (var module in ModulesListResponse.Modules)
                     {
-                        // The indexer throws if a module lacks the chosen language key, which
-                        // would abort the finally block before IsVisible is set.
-                        module.NameTranslated = module.NameI18N[TwoLetterISO];
-                        module.DescriptionTranslated = module.DescriptionI18N[TwoLetterISO];
+                        // A module without the chosen language key uses its first available
+                        // translation.
+                        module.NameTranslated = module.NameI18N.ContainsKey(TwoLetterISO) ? module.NameI18N[TwoLetterISO] : module.NameI18N.Values.FirstOrDefault();
+                        module.DescriptionTranslated = module.DescriptionI18N.ContainsKey(TwoLetterISO) ? module.DescriptionI18N[TwoLetterISO] : module.DescriptionI18N.Values.FirstOrDefault();
 
                         module.TemplateTranslated = ReturnTemplateNameTranslated(module.Template);
 
@@ -184,9 +184,11 @@ namespace GEOS.ViewModels.PCM.Modules
                 await Task.Delay(50);
 
                 // The image source is cleared before serializing so it does not go into the query
-                // string; this also removes it from the module shown in the list.
+                // string; the module shown in the list gets it back right after.
+                var mainImageToDisplay = module.MainImageToDisplay;
                 module.MainImageToDisplay = null;
                 string moduleSerialized = JsonConvert.SerializeObject(module);
+                module.MainImageToDisplay = mainImageToDisplay;
                 // The JSON is passed as a Shell query value, so characters that would break the
                 // route are replaced here and restored by the drawer view model.
                 moduleSerialized = ReplaceSpecialCharactersToSerialize(moduleSerialized);
