@@ -177,8 +177,10 @@ namespace GEOS.ViewModels.PCM.Structures
                 #endregion
 
                 //send main imagesource as nul, doesnt need it in then next page
+                var mainImageToDisplay = structure.MainImageToDisplay;
                 structure.MainImageToDisplay = null;
                 string serializedModule = JsonConvert.SerializeObject(structure);
+                structure.MainImageToDisplay = mainImageToDisplay;
                 // The JSON travels inside the route query string, so its special characters are
                 // replaced before navigation.
                 serializedModule = ReplaceSpecialCharactersToSerialize(serializedModule);
