@@ -198,13 +198,14 @@ namespace GEOS.Views.CCM.Drawer_Views
                     //Gender Properties
                     if (connectorInfo.Connectors[0].Gender != null)
                     {
-                        // If no translation has been loaded, no gender properties are set. Only
+                        // If no translation has been loaded, no gender properties are set; a
+                        // gender without the chosen language key keeps its server name. Only
                         // the first enumerated set is searched, and the id 1 maps to the male icon
                         // while every other id gets the female icon.
                         Value value = GendersTranslated != null && TwoLetterISO != null ? GendersTranslated.Enumerated[0].Values.Where(g => g.Id == connectorInfo.Connectors[0].Gender.Id).FirstOrDefault() : null;
                         if (value != null)
                         {
-                            connectorInfo.Connectors[0].GenderProperties = new EnumeratedItem() { Id = value.Id, Namel18N = value.NameI18N[TwoLetterISO], ImagePath = value.Id == 1 ? "ic_connMale.png" : "ic_connFemale.png" };
+                            connectorInfo.Connectors[0].GenderProperties = new EnumeratedItem() { Id = value.Id, Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : connectorInfo.Connectors[0].Gender.Name, ImagePath = value.Id == 1 ? "ic_connMale.png" : "ic_connFemale.png" };
                         }
                     }
                     else
@@ -217,10 +218,10 @@ namespace GEOS.Views.CCM.Drawer_Views
                     if (connectorInfo.Connectors[0].Color != null)
                     {
                         // The ColorsTranslated lookup carries the same null case as the gender
-                        // lookup. An unmatched id keeps the server name but still goes through the
-                        // icon check below.
+                        // lookup. An unmatched id, or a colour without the chosen language key,
+                        // keeps the server name but still goes through the icon check below.
                         Value value = ColorsTranslated != null && TwoLetterISO != null ? ColorsTranslated.Enumerated[0].Values.Where(c => c.Id == connectorInfo.Connectors[0].Color.Id).FirstOrDefault() : null;
-                        if (value != null)
+                        if (value != null && value.NameI18N.ContainsKey(TwoLetterISO))
                         {
                             connectorInfo.Connectors[0].Color.Name = value.NameI18N[TwoLetterISO];
                             connectorInfo.Connectors[0].Color.Id = value.Id;
