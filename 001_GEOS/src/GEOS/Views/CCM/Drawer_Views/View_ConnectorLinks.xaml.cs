@@ -119,10 +119,11 @@ namespace GEOS.Views.CCM.Drawer_Views
                     if (connectorInfo.Connectors[0].Gender != null)
                     {
                         // Genders and colours come back as one enumeration, so only Enumerated[0]
-                        // is searched. An unknown id leaves GenderProperties unset.
+                        // is searched. An unknown id leaves GenderProperties unset; a gender or
+                        // colour without the chosen language key keeps its server name.
                         Value gender = TwoLetterISO == null ? null : GendersTranslated.Enumerated[0].Values.Where(g => g.Id == connectorInfo.Connectors[0].Gender.Id).FirstOrDefault();
                         if (gender != null)
-                            connectorInfo.Connectors[0].GenderProperties = new EnumeratedItem() { Id = gender.Id, Namel18N = gender.NameI18N[TwoLetterISO], ImagePath = gender.Id == 1 ? "ic_connMale.png" : "ic_connFemale.png" };
+                            connectorInfo.Connectors[0].GenderProperties = new EnumeratedItem() { Id = gender.Id, Namel18N = gender.NameI18N.ContainsKey(TwoLetterISO) ? gender.NameI18N[TwoLetterISO] : connectorInfo.Connectors[0].Gender.Name, ImagePath = gender.Id == 1 ? "ic_connMale.png" : "ic_connFemale.png" };
                     }
                     else
                         connectorInfo.Connectors[0].GenderProperties = new EnumeratedItem() { Id = 0, Namel18N = "", ImagePath="" };
@@ -130,7 +131,7 @@ namespace GEOS.Views.CCM.Drawer_Views
                     if (connectorInfo.Connectors[0].Color != null)
                     {
                         Value color = TwoLetterISO == null ? null : ColorsTranslated.Enumerated[0].Values.Where(c => c.Id == connectorInfo.Connectors[0].Color.Id).FirstOrDefault();
-                        if (color != null)
+                        if (color != null && color.NameI18N.ContainsKey(TwoLetterISO))
                         {
                             connectorInfo.Connectors[0].Color.Name = color.NameI18N[TwoLetterISO];
                             connectorInfo.Connectors[0].Color.Id = color.Id;
