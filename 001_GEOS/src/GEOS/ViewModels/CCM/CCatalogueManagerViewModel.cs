@@ -521,9 +521,9 @@ namespace GEOS.ViewModels.CCM
                 {
                     TwoLetterISO = LocalizationResourceManager.Current.CurrentCulture.TwoLetterISOLanguageName;
                     // The language is checked only against the first family. If that name lacks
-                    // the UI language, English is used everywhere. Every later NameI18N lookup
-                    // assumes this key exists and will throw if it does not. An empty family list
-                    // throws here.
+                    // the UI language, English is used everywhere. A family or subfamily without
+                    // this key shows another of its names; every other NameI18N lookup assumes the
+                    // key exists and will throw if it does not. An empty family list throws here.
                     if (!FamiliesTraslated.Families[0].NameI18N.ContainsKey(TwoLetterISO))
                     {
                         TwoLetterISO = "en";
@@ -557,7 +557,7 @@ namespace GEOS.ViewModels.CCM
                     FamiliesUnsorted.Add(new EnumeratedItem
                     {
                         Id = familyTranslated.Id,
-                        Namel18N = familyTranslated.NameI18N[TwoLetterISO],
+                        Namel18N = familyTranslated.NameI18N.ContainsKey(TwoLetterISO) ? familyTranslated.NameI18N[TwoLetterISO] : familyTranslated.NameI18N.Values.FirstOrDefault(),
                     });
                 }
                 FamiliesList = new ObservableCollection<EnumeratedItem>(FamiliesUnsorted.OrderBy(f => f.Namel18N));
@@ -671,7 +671,7 @@ namespace GEOS.ViewModels.CCM
                             SubfamiliesUnsorted.Add(new EnumeratedItem
                             {
                                 Id = subfamily.Id,
-                                Namel18N = subfamily.NameI18N[TwoLetterISO]
+                                Namel18N = subfamily.NameI18N.ContainsKey(TwoLetterISO) ? subfamily.NameI18N[TwoLetterISO] : subfamily.Name
                             });
                         }
                         SubFamiliesList = new ObservableCollection<EnumeratedItem>(SubfamiliesUnsorted.OrderBy(f => f.Namel18N));
@@ -785,14 +785,16 @@ namespace GEOS.ViewModels.CCM
                         {
                             if (family.Id == connector.Family.Id)
                             {
-                                connector.Family.Name = family.NameI18N[TwoLetterISO];
+                                if (family.NameI18N.ContainsKey(TwoLetterISO))
+                                    connector.Family.Name = family.NameI18N[TwoLetterISO];
                                 if (connector.SubFamily != null && family.Subfamilies != null)
                                 {
                                     foreach (Subfamily subfamily in family.Subfamilies)
                                     {
                                         if (subfamily.Id == connector.SubFamily.Id)
                                         {
-                                            connector.SubFamily.Name = subfamily.NameI18N[TwoLetterISO];
+                                            if (subfamily.NameI18N.ContainsKey(TwoLetterISO))
+                                                connector.SubFamily.Name = subfamily.NameI18N[TwoLetterISO];
                                             break;
                                         }
                                     }
