@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace GEOS.Tests
@@ -32,6 +33,20 @@ namespace GEOS.Tests
             Assert.Contains("Plant | EAMX", screen);
             Assert.Contains("99€", screen);
             Assert.Contains("110€", screen);
+        }
+
+        // A saved plant that is no longer among the catalogue's plants is not chosen; the user
+        // picks another.
+        [Fact]
+        public void ASavedPlantNoLongerInTheCatalogueLeavesThePlantToChoose()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            Preferences.Set("PreferedPlant_PCM", "EAFR");
+            var screen = phone.Do("pick PCM");
+            Assert.Contains("[combo] \n", screen);
+            Assert.DoesNotContain("[loading]", screen);
+            Assert.Contains("[combo] EAMX", phone.Do("select Plant EAMX"));
         }
 
         [Fact]
@@ -142,6 +157,38 @@ namespace GEOS.Tests
             screen = phone.Do("go //FirstPage", "pick TSM", "tap ic_QRCode.png", "scan https://ecos.teltarex.com?plant=GSZ&sn=SN26-00417",
                 "tap Clip test table - Electrical test", "tap PCM", "tap Ok");
             Assert.Contains("== ModulesDrawerManager: MOD-CL-02", screen);
+        }
+
+        // Items without names in the chosen language show another of their names.
+        [Fact]
+        public void ItemsWithoutFrenchNamesAreListedInFrench()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            phone.Do("tap Settings", "select Language French", "tap Save", "answer Ok", "go //FirstPage", "pick PCM");
+            var screen = phone.Do("tap Components Catalogue");
+            Assert.Contains("- Clamp spring | DET-CS | -", screen);
+            Assert.Contains("- Goupille de guidage | DET-GP | -", screen);
+            Assert.Contains("- Clip 2 voies | Module clip pour boîtiers 2 voies | 850€", phone.Do("back", "tap Module catalogue"));
+            screen = phone.Do("back", "tap Structures Catalogue");
+            Assert.Contains("- Bench frame C3 | Compact frame for 6 modules | -", screen);
+            Assert.Contains("- Châssis de banc A1 | Châssis aluminium pour 12 modules | 4,300€", screen);
+        }
+
+        // A component or module whose data the drawer cannot read (a link ending in a slash)
+        // goes back to its catalogue.
+        [Fact]
+        public void AComponentOrModuleThatCannotBeReadGoesBackToTheCatalogue()
+        {
+            using var phone = OpenPcm();
+            Assert.Contains("[alert] Error:", phone.Do("tap Components Catalogue", "pick Guide pin"));
+            var screen = phone.Do("answer Ok");
+            Assert.Contains("== ComponentsCataloguePage", screen);
+            Assert.DoesNotContain("[loading]", screen);
+
+            screen = phone.Do("back", "tap Module catalogue", "pick Clip 6 ways");
+            Assert.Contains("== ModulesCataloguePage", screen);
+            Assert.DoesNotContain("[loading]", screen);
         }
     }
 }

@@ -120,5 +120,23 @@ namespace GEOS.Tests
             Assert.Contains("== DrawerManager: CON-12F-BK", screen);
             Assert.Contains("Cavities: 12", screen);
         }
+
+        // A family without French names keeps the name the search gives, in the list, in the
+        // partner and in the links.
+        [Fact]
+        public void ConnectorsOfAFamilyWithoutFrenchNamesOpenInFrench()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            phone.Do("tap Settings", "select Language French", "tap Save", "answer Ok", "go //FirstPage", "pick SCM", "tap Catalogue");
+            Assert.Contains("CN-4001 | Seals | 2 | Noir | Femelle", phone.Do("type Reference CN-400", "tap ic_searchblue"));
+
+            var screen = phone.Do("pick CN-4001", "tap CN-4002");
+            Assert.Contains("== DrawerManager: CN-4002", screen);
+            Assert.Contains("Family: Seals", screen);
+            screen = phone.Do("tap ic_menuCCM", "pick Links", "pick CN-4001");
+            Assert.Contains("== DrawerManager: CN-4001", screen);
+            Assert.Contains("Family: Seals", screen);
+        }
     }
 }
