@@ -86,6 +86,22 @@ namespace GEOS.Tests
             Assert.Contains("Autovia Valladolid", screen);
             Assert.Contains("Autovia Zaragoza", screen);
             Assert.DoesNotContain("Motrix", screen);
+
+            // Filters belong to the region they were set in: back there, it is whole again.
+            screen = phone.Do("tap NAFTA", "tap All");
+            Assert.Contains("Motrix", screen);
+            Assert.Contains("Count: 3", screen);
+        }
+
+        // A contact with no group or region is listed, and so are those after it.
+        [Fact]
+        public void ContactsWithoutGroupOrRegionAreListed()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            var screen = phone.Do("pick CRM", "tap Contacts");
+            Assert.Contains("Inés Prado", screen);
+            Assert.Contains("Youssef Amrani", screen);
         }
 
         [Fact]
@@ -95,7 +111,8 @@ namespace GEOS.Tests
             phone.LogIn();
             var screen = phone.Do("pick CRM", "tap Manufacturers");
             Assert.Contains("== CarOEMManager", screen);
-            var names = new[] { "Autovia", "Brenner Motors", "Volkar" }.Select(n => screen.IndexOf(n)).ToList();
+            // Kestrel Cars has no logo.
+            var names = new[] { "Autovia", "Brenner Motors", "Kestrel Cars", "Volkar" }.Select(n => screen.IndexOf(n)).ToList();
             Assert.DoesNotContain(-1, names);
             Assert.Equal(names.OrderBy(i => i), names);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Text.Json.Nodes;
@@ -107,6 +108,50 @@ namespace GEOS.Tests
             Assert.DoesNotContain("Signed", screen);
             Assert.DoesNotContain("Rejected", screen);
             Assert.DoesNotContain("PO25-ETHQ", screen);
+        }
+
+        // Signing with no connection says so and closes the signature pop-up.
+        [Fact]
+        public void SigningWithoutConnectionClosesTheSignaturePopUp()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            phone.Do("pick SRM", "tap Open Orders", "tap Approved", "pick PO25-EAES-0102", "tap ic_plus_white", "answer Sign", "sign");
+            var server = Environment.GetEnvironmentVariable("GEOS_API_URL");
+            Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:1/GEOS/API/");
+            try
+            {
+                Assert.Contains("[alert] Error: Error signing", phone.Do("tap Save"));
+                var screen = phone.Do("answer Ok");
+                Assert.Contains("Error, bad connection.", screen);
+                Assert.DoesNotContain("PopUpToSign", screen);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GEOS_API_URL", server);
+            }
+        }
+
+        // On a phone with the Thai calendar, comment dates show in that calendar (2025 is 2568)
+        // and reach the server in the Gregorian one.
+        [Fact]
+        public void CommentDatesOnAPhoneWithAnotherCalendar()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                using var phone = new PhoneSession();
+                phone.LogIn();
+                var screen = phone.Do("pick SRM", "tap Open Orders", "pick PO25-EAES-0101", "tap Comments");
+                Assert.Contains("2568", screen);
+                Assert.Contains("Please quote again", phone.Do("type Write Please quote again", "tap ic_sendBlue.png"));
+                Assert.StartsWith(DateTime.Now.Year + "-", (string)Order("EAES", "PO25-EAES-0101")["UserComments"][1]["CreationTime"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace GEOS.Tests
@@ -56,6 +58,65 @@ namespace GEOS.Tests
             screen = phone.Do("pick BX25-0002");
             Assert.Contains("== BoxDrawerManager: Box BX25-0002", screen);
             Assert.Contains("Net /Weight: 82.5 Kg", screen);
+        }
+
+        // A warehouse without boxes says so; a filter emptied and applied shows every box again,
+        // and a box without size stays under a length filter.
+        [Fact]
+        public void BoxFiltersAndAWarehouseWithoutBoxes()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            var screen = phone.Do("pick WMS", "select EWHQ EWPT", "tap Boxes in progress");
+            Assert.Contains("No boxes available", screen);
+            Assert.DoesNotContain("[alert]", screen);
+
+            screen = phone.Do("back", "select EWPT EWRO", "tap Boxes in progress", "tap ic_filterWhite", "type Min 10", "tap Apply filter");
+            Assert.Contains("Count: 0", screen);
+            screen = phone.Do("tap ic_filterWhite", "type Min ", "tap Apply filter");
+            Assert.Contains("BX25-0102", screen);
+            Assert.Contains("Count: 2", screen);
+
+            screen = phone.Do("tap ic_filterWhite", "type Min#2 50", "tap Apply filter");
+            Assert.DoesNotContain("[alert]", screen);
+            Assert.Contains("BX25-0101", screen);
+        }
+
+        // A link with no description in the user's language is listed without one.
+        [Fact]
+        public void ArticleLinksAndAnArticleThatCannotBeLoaded()
+        {
+            using var phone = new PhoneSession();
+            phone.LogIn();
+            var screen = phone.Do("pick WMS", "tap Articles", "type Reference TRM-0640-CR", "tap ic_searchblue", "pick TRM-0640-CR", "tap ic_menuCCM", "tap Links");
+            Assert.Contains("HSG-2W-SL | Fits sealed housing 2 ways", screen);
+            Assert.Contains("HSG-4W-SL", screen);
+
+            // With no connection, the article page says so and goes back to the list once.
+            var server = Environment.GetEnvironmentVariable("GEOS_API_URL");
+            Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:1/GEOS/API/");
+            try
+            {
+                screen = phone.Do("back", "pick TRM-0640-CR");
+                Assert.Contains("== WMS_ArticlesCatalogue", screen);
+                Assert.Contains("Error, bad connection.", screen);
+                Assert.DoesNotContain("[alert]", screen);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GEOS_API_URL", server);
+            }
+        }
+
+        // A kept warehouse that is no longer listed leaves the choice to the user.
+        [Fact]
+        public void KeptWarehouseNoLongerListedIsNotChosen()
+        {
+            using var phone = new PhoneSession();
+            Preferences.Set("PreferedWarehouse_WMS", "EWBE");
+            phone.LogIn();
+            Assert.DoesNotContain("[loading]", phone.Do("pick WMS"));
+            Assert.Contains("[alert] Select warehouses", phone.Do("tap Boxes in progress"));
         }
 
         // The photo goes to the server, which hands it back with the box.
