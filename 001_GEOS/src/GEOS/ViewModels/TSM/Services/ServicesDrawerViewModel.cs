@@ -624,6 +624,8 @@ namespace GEOS.ViewModels.TSM.Services
                         case 4:
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                if (Service.Item.Attachments == null) Service.Item.Attachments = new List<Models.Attachment>();
+
                                 ContentView = new View_Job_Attachments(Service.Item.Attachments, Service.WorkOrder.Year, Service.WorkOrder.Code, Code, Plant, Service.WorkOrder.Id);
                             });
                             break;
