@@ -112,10 +112,10 @@ namespace GEOS.ViewModels.PCM.Structures
                     {
                         if (art.Template.Id == 24)
                         {
-                            // The indexer throws when a module lacks the chosen language key; only
-                            // the first module was checked.
-                            art.NameTranslated = art.NameI18N[TwoLetterISO];
-                            art.DescriptionTranslated = art.DescriptionI18N[TwoLetterISO];
+                            // A module without the chosen language key uses its first available
+                            // translation; only the first module was checked.
+                            art.NameTranslated = art.NameI18N.ContainsKey(TwoLetterISO) ? art.NameI18N[TwoLetterISO] : art.NameI18N.Values.FirstOrDefault();
+                            art.DescriptionTranslated = art.DescriptionI18N.ContainsKey(TwoLetterISO) ? art.DescriptionI18N[TwoLetterISO] : art.DescriptionI18N.Values.FirstOrDefault();
                             art.TemplateTranslated = AppResources.Structures.ToUpper();
 
                             art.MainImageToDisplay = LoadMainImage(art.Images);
@@ -177,8 +177,10 @@ namespace GEOS.ViewModels.PCM.Structures
                 #endregion
 
                 //send main imagesource as nul, doesnt need it in then next page
+                var mainImageToDisplay = structure.MainImageToDisplay;
                 structure.MainImageToDisplay = null;
                 string serializedModule = JsonConvert.SerializeObject(structure);
+                structure.MainImageToDisplay = mainImageToDisplay;
                 // The JSON travels inside the route query string, so its special characters are
                 // replaced before navigation.
                 serializedModule = ReplaceSpecialCharactersToSerialize(serializedModule);
@@ -211,8 +213,8 @@ namespace GEOS.ViewModels.PCM.Structures
         {
             TwoLetterISO = LocalizationResourceManager.Current.CurrentCulture.TwoLetterISOLanguageName;
 
-            // This reads Modules[0], so an empty module list throws here.
-            if (!StructuresListResponse.Modules[0].NameI18N.ContainsKey(TwoLetterISO))
+            // This reads Modules[0] only when the module list is not empty.
+            if (StructuresListResponse.Modules.Any() && !StructuresListResponse.Modules[0].NameI18N.ContainsKey(TwoLetterISO))
             {
                 TwoLetterISO = "en";
             }

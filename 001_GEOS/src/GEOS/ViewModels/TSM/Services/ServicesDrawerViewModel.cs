@@ -217,9 +217,9 @@ namespace GEOS.ViewModels.TSM.Services
                 TransitionsFromStatus = new List<Transition>(WorkflowsResponse.Workflows[0].Transitions.Where(t => t.StatusStart.Id == FindServiceResponse.Services[0].Status.Id));
             }
 
-            // If the job's status has no outgoing transitions, the list is empty and indexing [0]
-            // throws.
-            if (TransitionsFromStatus != null)
+            // If the job's status has no outgoing transitions, the list is empty and no status
+            // item is built from it.
+            if (TransitionsFromStatus != null && TransitionsFromStatus.Count > 0)
             {
                 StatusInfo = new EnumeratedItem()
                 {
@@ -624,6 +624,8 @@ namespace GEOS.ViewModels.TSM.Services
                         case 4:
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                if (Service.Item.Attachments == null) Service.Item.Attachments = new List<Models.Attachment>();
+
                                 ContentView = new View_Job_Attachments(Service.Item.Attachments, Service.WorkOrder.Year, Service.WorkOrder.Code, Code, Plant, Service.WorkOrder.Id);
                             });
                             break;
