@@ -10,7 +10,7 @@ namespace GEOS.Views.SRM
 {
     public partial class PurchaseOrdersManager : ContentPage
     {
-        private sealed partial class fq
+        private sealed partial class OrderListTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -183,7 +183,7 @@ namespace GEOS.Views.SRM
 
                 var ordersView = new CollectionView();
                 ordersView.SetBinding(ItemsView.ItemsSourceProperty, "OrdersToDisplay");
-                var orderTemplateLoader = new ft { root = root };
+                var orderTemplateLoader = new OrderRowTemplate { root = root };
                 var orderTemplate = new DataTemplate(orderTemplateLoader.LoadDataTemplate);
                 orderTemplateLoader.parentValues = WithParents(orderTemplate, ordersView, content);
                 ordersView.ItemTemplate = orderTemplate;

@@ -6,9 +6,9 @@ namespace GEOS.Views.SRM {
 
     public partial class PurchaseOrdersManager : global::Xamarin.Forms.ContentPage {
 
-        private sealed partial class fq {
+        private sealed partial class OrderListTemplate {
 
-            internal sealed partial class ft {
+            internal sealed partial class OrderRowTemplate {
 
                 internal object[] parentValues;
                 internal PurchaseOrdersManager root;

@@ -2,7 +2,7 @@ namespace GEOS.Views.SRM {
     /// <summary> Page which lists all Purchase Orders</summary>
     public partial class PurchaseOrdersManager : Xamarin.Forms.ContentPage {
 
-        private sealed partial class fp {
+        private sealed partial class StatusHeaderTemplate {
 
             internal object[] parentValues;
 
@@ -60,7 +60,7 @@ namespace GEOS.Views.SRM {
             }
         }
 
-        private sealed partial class fq {
+        private sealed partial class OrderListTemplate {
             internal object[] parentValues;
             internal PurchaseOrdersManager root;
         }

@@ -21,8 +21,8 @@ namespace GEOS.Views.SRM
             drawer.DrawerWidth = Application.Current.MainPage.Width - 100;
             // The tabs are built by the template loaders of the other pieces: one tile per status
             // group, and the group's orders with the warehouse choice and the filter chips.
-            tabView.ItemHeaderTemplate = new DataTemplate(new fp { parentValues = new object[] { tabView, drawer, this } }.LoadDataTemplate);
-            tabView.ItemTemplate = new DataTemplate(new fq { root = this, parentValues = new object[] { tabView, drawer, this } }.LoadDataTemplate);
+            tabView.ItemHeaderTemplate = new DataTemplate(new StatusHeaderTemplate { parentValues = new object[] { tabView, drawer, this } }.LoadDataTemplate);
+            tabView.ItemTemplate = new DataTemplate(new OrderListTemplate { root = this, parentValues = new object[] { tabView, drawer, this } }.LoadDataTemplate);
         }
         protected override void OnAppearing()
         {

@@ -11,7 +11,7 @@ namespace GEOS.Views.HRM.Expenses
 {
 	public partial class AddExpense : ContentPage
 	{
-		private sealed partial class iz
+		private sealed partial class VendorSuggestionTemplate
 		{
 			internal object[] parentValues;
 
@@ -30,7 +30,7 @@ namespace GEOS.Views.HRM.Expenses
 			}
 		}
 
-		private sealed class ja
+		private sealed class EnumeratedNameTemplate
 		{
 			internal object[] parentValues;
 
@@ -54,7 +54,7 @@ namespace GEOS.Views.HRM.Expenses
 			}
 		}
 
-		private sealed partial class jb
+		private sealed partial class TemplateScope
 		{
 			internal object[] parentValues;
 

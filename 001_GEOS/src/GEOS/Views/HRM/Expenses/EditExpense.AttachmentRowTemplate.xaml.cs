@@ -12,7 +12,7 @@ namespace GEOS.Views.HRM.Expenses
 {
     public partial class EditExpense : ContentPage
     {
-        private sealed partial class jm
+        private sealed partial class AttachmentRowTemplate
         {
             /// <summary>
             /// Builds one attachment row for a list whose items are AttachmentITEM objects, so

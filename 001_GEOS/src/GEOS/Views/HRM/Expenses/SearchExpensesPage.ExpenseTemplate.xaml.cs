@@ -5,7 +5,7 @@ namespace GEOS.Views.HRM.Expenses
 {
     public partial class SearchExpensesPage : ContentPage
     {
-        private sealed partial class kr
+        private sealed partial class ExpenseItemTemplate
         {
             internal object[] parentValues;
 

@@ -186,7 +186,7 @@ namespace GEOS.Views.TSM.Reports
             // Reports list
             var reportsList = new CollectionView
             {
-                ItemTemplate = new DataTemplate(new en { parentValues = new object[] { this } }.LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new ReportItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate)
             };
             reportsList.SetBinding(ItemsView.ItemsSourceProperty, "ReportsToDisplay");
 

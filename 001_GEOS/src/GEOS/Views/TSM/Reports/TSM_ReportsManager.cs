@@ -8,7 +8,7 @@ namespace GEOS.Views.TSM.Reports {
     
     public partial class TSM_ReportsManager : ContentPage {
         
-        private sealed partial class en {
+        private sealed partial class ReportItemTemplate {
             internal object[] parentValues;
 
             /// <summary>

@@ -134,7 +134,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             Grid.SetColumn(currencyComboBox, 0);
             currencyComboBox.SetBinding(EditBase.LabelTextProperty, Translate("Currency"));
             currencyComboBox.SetBinding(ComboBoxEdit.SelectedItemProperty, "CurrSelected");
-            var currencyTemplateLoader = new lj { root = this };
+            var currencyTemplateLoader = new CurrencyItemTemplate { root = this };
             var currencyTemplate = new DataTemplate(currencyTemplateLoader.LoadDataTemplate);
             currencyTemplateLoader.parentValues = new object[] { currencyTemplate, currencyComboBox, currencyGrid, reportsLayout, contentLayout, rootLayout, this };
             currencyComboBox.ItemTemplate = currencyTemplate;
@@ -216,7 +216,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             var reportsScrollView = new ScrollView();
             var reportsList = new StackLayout();
             reportsList.SetBinding(BindableLayout.ItemsSourceProperty, "ReportsToDisplay");
-            var reportTemplateLoader = new lk { root = this };
+            var reportTemplateLoader = new ReportItemTemplate { root = this };
             var reportTemplate = new DataTemplate(reportTemplateLoader.LoadDataTemplate);
             reportTemplateLoader.parentValues = new object[] { reportTemplate, reportsList, reportsScrollView, reportsLayout, contentLayout, rootLayout, this };
             BindableLayout.SetItemTemplate(reportsList, reportTemplate);

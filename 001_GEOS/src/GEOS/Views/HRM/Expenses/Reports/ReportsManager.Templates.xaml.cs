@@ -6,7 +6,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
 {
     public partial class ReportsManager : ContentPage
     {
-        private sealed partial class lj
+        private sealed partial class CurrencyItemTemplate
         {
             internal object[] parentValues;
             internal ReportsManager root;
@@ -81,7 +81,7 @@ namespace GEOS.Views.HRM.Expenses.Reports
             }
         }
 
-        private sealed partial class lk
+        private sealed partial class ReportItemTemplate
         {
             internal object[] parentValues;
             internal ReportsManager root;

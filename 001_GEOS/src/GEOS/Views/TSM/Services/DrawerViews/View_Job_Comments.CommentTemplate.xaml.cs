@@ -6,7 +6,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews {
     
     
     public partial class View_Job_Comments : global::Xamarin.Forms.ContentView, System.ComponentModel.INotifyPropertyChanged {
-        private sealed partial class dj {
+        private sealed partial class CommentItemTemplate {
             internal object[] parentValues;
 
             /// <summary>
@@ -126,7 +126,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews {
                 avatarColorNamespaces.Add("dxn", "http://schemas.devexpress.com/xamarin/2014/forms/navigation");
                 avatarColorNamespaces.Add("viewmodel", "clr-namespace:GEOS.ViewModels.TSM.Services");
                 avatarColorNamespaces.Add("ios", "clr-namespace:Xamarin.Forms.PlatformConfiguration.iOSSpecific;assembly=Xamarin.Forms.Core");
-                avatarColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(avatarColorNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.dj)).Assembly));
+                avatarColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(avatarColorNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.CommentItemTemplate)).Assembly));
                 // The position given here is only used to report errors against the view file.
                 avatarColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(111, 68)));
                 var avatarColor = ((global::Xamarin.Forms.Xaml.IMarkupExtension) avatarColorResource).ProvideValue(avatarColorProvider);
@@ -175,7 +175,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews {
                 fontSizeNamespaces.Add("dxn", "http://schemas.devexpress.com/xamarin/2014/forms/navigation");
                 fontSizeNamespaces.Add("viewmodel", "clr-namespace:GEOS.ViewModels.TSM.Services");
                 fontSizeNamespaces.Add("ios", "clr-namespace:Xamarin.Forms.PlatformConfiguration.iOSSpecific;assembly=Xamarin.Forms.Core");
-                fontSizeProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(fontSizeNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.dj)).Assembly));
+                fontSizeProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(fontSizeNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.CommentItemTemplate)).Assembly));
                 fontSizeProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(117, 89)));
                 var fontSize = ((global::Xamarin.Forms.Xaml.IMarkupExtension) creatorNameFontResource).ProvideValue(fontSizeProvider);
                 // The font size is read once when the row is built. A later change to the
@@ -200,7 +200,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews {
                 textColorNamespaces.Add("dxn", "http://schemas.devexpress.com/xamarin/2014/forms/navigation");
                 textColorNamespaces.Add("viewmodel", "clr-namespace:GEOS.ViewModels.TSM.Services");
                 textColorNamespaces.Add("ios", "clr-namespace:Xamarin.Forms.PlatformConfiguration.iOSSpecific;assembly=Xamarin.Forms.Core");
-                textColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(textColorNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.dj)).Assembly));
+                textColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(textColorNamespaces, global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(View_Job_Comments.CommentItemTemplate)).Assembly));
                 textColorProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(117, 127)));
                 var textColor = ((global::Xamarin.Forms.Xaml.IMarkupExtension) creatorNameColorResource).ProvideValue(textColorProvider);
                 // The name uses the same "Primary" colour as the avatar backdrop.

@@ -104,7 +104,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
                 Content = filtersFlex
             };
 
-            var commentsCollection = new CollectionView { ItemTemplate = new DataTemplate(new dj { parentValues = new object[] { this } }.LoadDataTemplate) };
+            var commentsCollection = new CollectionView { ItemTemplate = new DataTemplate(new CommentItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate) };
             commentsCollection.SetBinding(ItemsView.ItemsSourceProperty, "CommentsToDisplay");
 
             var commentsLayout = new StackLayout { Padding = new Thickness(10, 10, 10, 0) };
