@@ -830,12 +830,12 @@ namespace GEOS.ViewModels.HRM.Expenses
                                 #region Get first and last dates of the expenses selected
                                 // GetMaxOrMinDate returns the latest date for 1 and the earliest
                                 // for any other value, so 0 here gives the earliest and 1 gives
-                                // the latest. The popup's parameter order takes the minimum first.
-                                DateTime MaxDate = GetMaxOrMinDate(0, selectedExpenses);
-                                DateTime MinDate = GetMaxOrMinDate(1, selectedExpenses);
+                                // the latest. The popup takes the latest date first.
+                                DateTime MinDate = GetMaxOrMinDate(0, selectedExpenses);
+                                DateTime MaxDate = GetMaxOrMinDate(1, selectedExpenses);
                                 #endregion
 
-                                var popupPage = new PopUpExportExpensesToReport(reports, expensesSelected, MinDate, MaxDate);
+                                var popupPage = new PopUpExportExpensesToReport(reports, expensesSelected, MaxDate, MinDate);
                                 await PopupNavigation.Instance.PushAsync(popupPage, true);
                                 UserDialogs.Instance.HideLoading();
                             }
