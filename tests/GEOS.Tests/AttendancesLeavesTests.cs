@@ -1,4 +1,4 @@
-// HRM attendances and leaves (jobs H10-H18): Marc Dubois (mdubois, GFR, permission 120) works on
+// HRM attendances and leaves: Marc Dubois (mdubois, GFR, permission 120) works on
 // his own records; his approver is Laura Vidal. Seeded dates are days from today.
 using System;
 using System.Globalization;
