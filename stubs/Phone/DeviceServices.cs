@@ -1,4 +1,4 @@
-// Stand-in for the Android phone: the services that the Android head (002_GEOS Droid/Services)
+// Stand-in for the Android phone: the services that the Android head (src/GEOS/Droid/Services)
 // registers for the app's DependencyService interfaces, done on this machine.
 using System;
 using System.IO;
