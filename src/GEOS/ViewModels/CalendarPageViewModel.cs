@@ -181,7 +181,7 @@ namespace GEOS.ViewModels
         public void MonthView_Tap(object sender, SchedulerGestureEventArgs e)
         {
             // The tap is ignored when GetBusyStatus returns 0.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             Device.BeginInvokeOnMainThread(async () =>
             {

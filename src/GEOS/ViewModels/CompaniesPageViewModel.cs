@@ -193,7 +193,7 @@ namespace GEOS.ViewModels
 		public void PerformMakePhoneCall(string number)
 		{
 			// While the busy status is 0, taps are ignored.
-			if (GetBusyStatus() == 0)
+			if (GetBusyStatus() == BusyStatus.Busy)
 				return;
 			UserDialogs.Instance.Confirm(new ConfirmConfig()
 			{
@@ -227,7 +227,7 @@ namespace GEOS.ViewModels
 		public void PerformOpenLocation(CompaniesItem company)
 		{
 			// While the busy status is 0, taps are ignored.
-			if (GetBusyStatus() == 0)
+			if (GetBusyStatus() == BusyStatus.Busy)
 				return;
 			
 			UserDialogs.Instance.Confirm(new ConfirmConfig()

@@ -231,7 +231,7 @@ namespace GEOS.ViewModels
         public void PerformContactTapped(string contact)
         {
             // While the busy status is 0, taps are ignored.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig()
@@ -280,7 +280,7 @@ namespace GEOS.ViewModels
         private async Task PerformCopySkype()
         {
             // While the busy status is 0, copying is skipped; this matches the other tap handlers.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await Clipboard.SetTextAsync(Skype);
@@ -297,7 +297,7 @@ namespace GEOS.ViewModels
 
         private async Task PerformCopyNumber()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Copies the displayed number, which may carry the "+" restored in EmployeeJson.
@@ -315,7 +315,7 @@ namespace GEOS.ViewModels
 
         private async Task PerformCopyEmail()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await Clipboard.SetTextAsync(Email);

@@ -215,7 +215,7 @@ namespace GEOS.ViewModels
         {
             // Returns without showing the loading dialog, so the HideLoading at the end is not
             // needed on this path.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -40,7 +40,7 @@ namespace GEOS.ViewModels.APM
         private async void PerformGoActionPlansList()
         {
             // Check busyflag to prevent overload
-            if (this.GetBusyStatus() == 0)
+            if (this.GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

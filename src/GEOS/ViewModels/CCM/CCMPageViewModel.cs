@@ -41,7 +41,7 @@ namespace GEOS.ViewModels.CCM
         private async void PerformGoCatalogue()
         {
             // Check busyflag to prevent overload
-            if (this.GetBusyStatus() == 0)
+            if (this.GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -10,6 +10,7 @@ using GEOS.Models.CCM;
 using GEOS.Resources;
 using GEOS.Services;
 using GEOS.Views;
+using GEOS.ViewModels.Common;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
@@ -698,7 +699,7 @@ namespace GEOS.ViewModels.CCM
         {
             // A busy status of 0 makes this command do nothing. The same guard is used on every
             // user-triggered action to stop re-entry.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // A search needs either a typed reference or at least one applied filter balloon.
@@ -750,7 +751,7 @@ namespace GEOS.ViewModels.CCM
 
         private async void PerformConnectorClicked(Connector connector)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
@@ -894,7 +895,7 @@ namespace GEOS.ViewModels.CCM
 
         private async void PerformScannerButtonClick()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);

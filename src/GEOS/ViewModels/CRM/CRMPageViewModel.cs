@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using GEOS.Resources;
+using GEOS.ViewModels.Common;
 using Xamarin.Forms;
 
 namespace GEOS.ViewModels.CRM
@@ -61,7 +62,7 @@ namespace GEOS.ViewModels.CRM
         {
             // Each navigation command returns early when the busy status is zero, so taps during
             // another action do nothing.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             // The route names must match routes registered with Shell; an unknown route throws
             // when navigating.
@@ -83,7 +84,7 @@ namespace GEOS.ViewModels.CRM
         /// </summary>        
         private async void PerformGoSites()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             await Xamarin.Forms.Shell.Current.GoToAsync("SitesManager");
         }
@@ -103,7 +104,7 @@ namespace GEOS.ViewModels.CRM
         /// </summary>        
         private async void PerformGoCarOEMList()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await Shell.Current.GoToAsync("CarOEMManager");

@@ -112,7 +112,7 @@ namespace GEOS.ViewModels.HRM
         {
             // A busy status of 0 blocks navigation. The same guard is repeated in every Go
             // command.
-            if (GetBusyStatus() == 0) {
+            if (GetBusyStatus() == BusyStatus.Busy) {
                 return;
             }
             await Shell.Current.GoToAsync("ReportsManager");
@@ -120,7 +120,7 @@ namespace GEOS.ViewModels.HRM
 
         private async void PerformGoExpenseManager()
         {
-            if (GetBusyStatus() == 0) {
+            if (GetBusyStatus() == BusyStatus.Busy) {
                 return;
             }
             await Shell.Current.GoToAsync("ExpenseManager");
@@ -128,7 +128,7 @@ namespace GEOS.ViewModels.HRM
 
         private async void PerformGoAttendancesManager()
         {
-            if (GetBusyStatus() == 0) {
+            if (GetBusyStatus() == BusyStatus.Busy) {
                 return;
             }
             await Shell.Current.GoToAsync("AttendancesManager");
@@ -136,7 +136,7 @@ namespace GEOS.ViewModels.HRM
 
         private async void PerformGoLeavesManager()
         {
-            if(GetBusyStatus() == 0) {
+            if(GetBusyStatus() == BusyStatus.Busy) {
                 return;
             }
             await Shell.Current.GoToAsync("LeavesManager");
@@ -144,7 +144,7 @@ namespace GEOS.ViewModels.HRM
 
         private async void PerformGoLeavesSummary()
         {
-            if(GetBusyStatus() == 0) {
+            if(GetBusyStatus() == BusyStatus.Busy) {
                 return;
             }
             await Shell.Current.GoToAsync("LeavesSummaryPage");

@@ -129,7 +129,7 @@ namespace GEOS.ViewModels.PCM
         async void PerformGo_Products_Articles()
         {
             #region also lock the button
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             #endregion
             {
                 #region Loading
@@ -146,7 +146,7 @@ namespace GEOS.ViewModels.PCM
         async void PerformGo_Modules()
         {
             #region also lock the button
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             #endregion
             {
                 #region Loading
@@ -161,7 +161,7 @@ namespace GEOS.ViewModels.PCM
         async void PerformGo_Structures()
         {
             #region also lock the button
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             #endregion
             {
                 #region Loading
@@ -176,7 +176,7 @@ namespace GEOS.ViewModels.PCM
         async void PerformGo_Components()
         {
             #region also lock the button
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             #endregion
             {
                 #region Loading

@@ -366,7 +366,7 @@ namespace GEOS.ViewModels.SRM
 
         private async void PerformShowHideConversion()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(Resources.AppResources.Loading);
                 await Task.Delay(100);
@@ -394,7 +394,7 @@ namespace GEOS.ViewModels.SRM
 
         async void PerformOpenPDF()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 await LoadAndOpenPDF();
             }
@@ -451,7 +451,7 @@ namespace GEOS.ViewModels.SRM
 
         private void PerformPlusClick()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 ActionSheetConfig config = new ActionSheetConfig();
                 config.SetTitle(Resources.AppResources.Action + ":");
@@ -487,7 +487,7 @@ namespace GEOS.ViewModels.SRM
 
         private async Task PerformTransition(Models.Transition transition)
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(Resources.AppResources.Loading);
                 await Task.Delay(100);
@@ -629,7 +629,7 @@ namespace GEOS.ViewModels.SRM
 
         private async void PerformSendButtonFromRemarksPop()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 // An empty remark blocks the request and raises the error flag; typing into
                 // RemarksDecline clears it again.
@@ -648,7 +648,7 @@ namespace GEOS.ViewModels.SRM
 
         private async void PerformRowTapped(ItemInfoToDisplay item)
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(Resources.AppResources.Loading);
 

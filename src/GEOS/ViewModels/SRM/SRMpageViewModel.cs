@@ -61,7 +61,7 @@ namespace GEOS.ViewModels.SRM
             #region also lock the button
             // GetBusyStatus gates the navigation, so a repeated tap while busy does not push the
             // route a second time.
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             #endregion
             {
                 await Shell.Current.GoToAsync("PurchaseOrdersManager");
@@ -71,7 +71,7 @@ namespace GEOS.ViewModels.SRM
         async void PerformGoContacts()
         {
             #region also lock the button
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             #endregion
             {
                 await Shell.Current.GoToAsync("ContactsManager");

@@ -113,7 +113,7 @@ namespace GEOS.ViewModels.TSM
         {
             // A busy status of 0 blocks navigation, so repeated taps during a transition do not
             // push pages twice.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -130,7 +130,7 @@ namespace GEOS.ViewModels.TSM
 
         private async void PerformGoReportManager()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -145,7 +145,7 @@ namespace GEOS.ViewModels.TSM
 
         private async void PerformQRCode_Clicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -198,7 +198,7 @@ namespace GEOS.ViewModels.TSM
 
         private async void PerformGoContacts()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -212,7 +212,7 @@ namespace GEOS.ViewModels.TSM
 
         private async void PerformGoSites()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -58,7 +58,7 @@ namespace GEOS.Views.SRM
         private async void Button_Clicked(object sender, EventArgs e)
         {
             // Any call is ignored unless GetBusyStatus returns 1.
-            if (baseViewModel.GetBusyStatus() == 0)
+            if (baseViewModel.GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Signing);

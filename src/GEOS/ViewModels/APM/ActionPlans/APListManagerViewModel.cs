@@ -40,7 +40,7 @@ namespace GEOS.ViewModels.APM.ActionPlans
         private void PerformOptionsClicked()
         {
             // Check busyflag to prevent overload
-            if (this.GetBusyStatus() == 0)
+            if (this.GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -65,7 +65,7 @@ namespace GEOS.ViewModels.APM.ActionPlans
         private async void PerformTaskClicked()
         {
             // Check busyflag to prevent overload
-            if (this.GetBusyStatus() == 0)
+            if (this.GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

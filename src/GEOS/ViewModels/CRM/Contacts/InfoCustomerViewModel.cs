@@ -220,7 +220,7 @@ namespace GEOS.ViewModels.CRM.Contacts
         {
             // A 0 means another tap started within the last two seconds, so the tap is ignored.
             // Any other result starts a new two-second busy window.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -258,7 +258,7 @@ namespace GEOS.ViewModels.CRM.Contacts
         {
             // The same two-second guard as the call action, so repeated taps do not copy or toast
             // more than once.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -282,7 +282,7 @@ namespace GEOS.ViewModels.CRM.Contacts
 
         private async void PerformCopyEmail()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -127,7 +127,7 @@ namespace GEOS.ViewModels.CRM.Sites
         /// </summary>
         private void PerformPhoneClicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Without a phone number the tap does nothing.
@@ -167,7 +167,7 @@ namespace GEOS.ViewModels.CRM.Sites
         /// </summary>
         private async void PerformEmailClicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Copies the address without checking it; the button is expected to be shown only when
@@ -191,7 +191,7 @@ namespace GEOS.ViewModels.CRM.Sites
         /// </summary>
         private async void PerformLocationClicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Address and postal code are both required to open the map; otherwise the user is
@@ -244,7 +244,7 @@ namespace GEOS.ViewModels.CRM.Sites
         /// </summary>
         private void PerformWebsiteClicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Without a website the tap does nothing.

@@ -335,7 +335,7 @@ namespace GEOS.ViewModels.CRM.Sites
 
         private async void PerformSiteTapped(CustomerClass site)
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
                 await Task.Delay(50);
@@ -350,7 +350,7 @@ namespace GEOS.ViewModels.CRM.Sites
 
         private async Task AdjustList()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
                 await Task.Delay(50);

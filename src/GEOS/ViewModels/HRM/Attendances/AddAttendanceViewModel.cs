@@ -176,7 +176,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         {
 
             // A zero busy status ends the call before any validation or sending.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
 
@@ -344,7 +344,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         public async Task SendMultiAttendaces()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Sending);
@@ -468,7 +468,7 @@ namespace GEOS.ViewModels.HRM.Attendances
 
         public async void CheckLocationService()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             // The GPS switch is checked first. Geolocation would otherwise fail with
             // FeatureNotEnabledException.
@@ -671,7 +671,7 @@ namespace GEOS.ViewModels.HRM.Attendances
 
         private void PerformOpenMap()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             // The map can only open after a successful GetLocation, since the toggle clears these
             // fields otherwise.

@@ -673,7 +673,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         async Task DisplayAttendancesList()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             try
             {
@@ -852,7 +852,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         async void PerformNewAttendance()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
@@ -866,7 +866,7 @@ namespace GEOS.ViewModels.HRM.Attendances
 
         async void PerformAttendanceTapped(AttendanceToDisplay attendance)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             try
@@ -918,7 +918,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         async void PerformSearchButtonClicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (AttendanceToDisplay != null && AttendanceToDisplay.Count > 0)
@@ -943,7 +943,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         public async void PerformSendAttendances()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (LongPressActive)
@@ -1004,7 +1004,7 @@ namespace GEOS.ViewModels.HRM.Attendances
 
         public void Calendar_view_Tap(object sender, SchedulerGestureEventArgs e)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             var appointment = e.AppointmentInfo;
@@ -1163,7 +1163,7 @@ namespace GEOS.ViewModels.HRM.Attendances
 
         void CancelLongPress()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             foreach (var item in AttendanceToDisplay)

@@ -250,7 +250,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
 
         private async void PerformSaveButton() {
             // When GetBusyStatus returns 0, the save is ignored.
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (ErrorDates) { await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.FixDatesRange, AppResources.Ok); return; }
             // The attendance's shift may no longer be among the user's shifts, so none is selected.
@@ -329,7 +329,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
         }
 
         private void PerformDeleteButton() {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             UserDialogs.Instance.Confirm(new ConfirmConfig() {
                 Message = AppResources.DeleteAttendance,
                 OkText = AppResources.Yes,

@@ -754,7 +754,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         {
             // Taps are ignored while GetBusyStatus reports 0, the same guard every command here
             // uses.
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             // Only manually registered entries open for editing. Taps on other entries do nothing.
             if (attendance.IsRegisteredManually == true)
@@ -882,7 +882,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         {
             if (HeadIconName.Equals("ic_cleanFilter.png"))
             {
-                if (GetBusyStatus() == 0) return;
+                if (GetBusyStatus() == BusyStatus.Busy) return;
                 // This also assigns the loading text to Title, since the assignment's value is
                 // what ShowLoading receives.
                 UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
@@ -936,7 +936,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         private async void PerformApply_Status()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             // This path always shows a loading dialog, which ApplyFilters hides in its finally
             // block.
             if (ListStatus.Any(s => s.IsChecked))
@@ -1000,7 +1000,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         private async void PerformAppy_Types()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             if (ListTypes.Any(t => t.IsChecked))
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
@@ -1058,7 +1058,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         private async void PerformApply_Hours()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
             await Task.Delay(300);
 
@@ -1078,7 +1078,7 @@ namespace GEOS.ViewModels.HRM.Attendances
 
         private async void PerformApply_Dates()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             // Dates apply only when From is not after To. Otherwise the popup stays open with the
             // error showing.
             if (!DisplayErrorDates)
@@ -1107,26 +1107,26 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         private void PerformSearchStatus()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             Pop_Status = true;
         }
 
         private void PerformSearchType()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             Pop_Types = true;
         }
 
         private void PerformSearchHours()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             Pop_Hours = true;
         }
 
 
         private void PerformSearchDate()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             Pop_Date = true;
         }
 

@@ -142,7 +142,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         private async void PerformSendReportButton()
         {
             // A zero busy status means another action is in progress, so the tap is ignored.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (await CheckRequierements())

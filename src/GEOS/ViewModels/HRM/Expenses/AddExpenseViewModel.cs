@@ -212,7 +212,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         {
             // GetBusyStatus returning 0 means another action is running. Every command handler
             // starts with this guard to avoid double taps.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Sending);
@@ -814,7 +814,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformBackButtonPressed()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (HaveDataUnSaved())
@@ -856,7 +856,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         void PerformChosenTip()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (TipSelected != null)
@@ -1280,7 +1280,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public void AskAutomaticLocalization()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig
@@ -1467,7 +1467,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         void PerformOpenMap()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (!string.IsNullOrEmpty(Adress) && CountrySelected != null)
@@ -1899,7 +1899,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         
         void PerformAddAttendee()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             
             UserDialogs.Instance.ActionSheet(new ActionSheetConfig()
@@ -1914,7 +1914,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public void PerformRemoveAttendee(AttendeePersonInfo person)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             
             // The tapped item itself is removed, or else the first with the same ID and type.
@@ -1947,7 +1947,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         private void PerformOCR_Clicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // For everyone else the OCR button does nothing.
@@ -2226,7 +2226,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         private void PerformOpenPDF(AttachmentITEM attach)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig
@@ -2275,7 +2275,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         private async void PerformPickFile()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             var customFileType =
@@ -2326,7 +2326,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformGetAttach()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             
             bool error = false;
@@ -2415,7 +2415,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformTakePicture()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await TakePhotoAsync();
@@ -2500,7 +2500,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformPickImage()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await PickImageAsync();
@@ -2545,7 +2545,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         
         public async void PerformEditImage()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (EditIsVisible)
@@ -2607,7 +2607,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         
         private async void PerformAddAttachments()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // The picker state is reset before each new attachment. StringOfPathFile is kept and
@@ -2622,7 +2622,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public void PerformRemoveAttachment(AttachmentITEM attach)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Matched by file path, which the subscription keeps unique.

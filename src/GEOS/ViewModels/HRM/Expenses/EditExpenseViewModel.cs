@@ -202,7 +202,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private void PerformDuplicateExpense()
         {
-            if(GetBusyStatus() == 0)
+            if(GetBusyStatus() == BusyStatus.Busy)
                 return; 
             
 
@@ -243,7 +243,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private async void PerformConversionCommand()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (ConversionIsVisible == true)
@@ -792,7 +792,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private async void PerformSaveButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Editing is allowed only when the expense has no linked report or the report is in
@@ -1359,7 +1359,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         public async void PerformBackButtonPressed()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (CheckIfHaveUpdates())
@@ -1394,7 +1394,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private async void PerformChosenTip()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (TipSelected!= null)
@@ -1560,7 +1560,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public void AskAutomaticLocalization()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig
@@ -1796,7 +1796,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private void PerformOpenMap()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (!string.IsNullOrEmpty(Adress) && CountrySelected!= null)
@@ -1850,7 +1850,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private async void PerformDeleteButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (ExpenseSelected.Expenses[0].LinkedReport == null)
@@ -1906,7 +1906,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         private void PerformAddAttendee()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ActionSheet(new ActionSheetConfig()
@@ -2164,7 +2164,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         public void PerformRemoveAttendee(AttendeePersonInfo person)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig 
@@ -2220,7 +2220,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         private void PerformOpenPDF(AttachmentITEM attach)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig
@@ -2269,7 +2269,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private async void PerformPickFile()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             PickOptions options = new PickOptions
@@ -2321,7 +2321,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         public async void PerformGetAttach()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             bool error = false;
@@ -2380,7 +2380,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private async void PerformAddAttachments()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             StringOfPathName = null;
@@ -2536,7 +2536,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         public async void PerformEditImage()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (EditIsVisible)
@@ -2587,7 +2587,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         public async void PerformPopUpToWatchAttach(AttachmentITEM attach)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (attach != null)
@@ -2620,7 +2620,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         public void PerformRemoveAttachment(AttachmentITEM attach)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (attach.FilePath == null)
@@ -2716,7 +2716,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformTakePicture()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await TakePhotoAsync();
@@ -2747,7 +2747,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformPickImage()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await PickImageAsync();

@@ -348,7 +348,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         async public void DisplayExpensesList()
         {
             // Leaves without rendering when GetBusyStatus reports 0.
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             // During a full load, the caller has already shown the loading dialog, so only a
             // picker change opens its own.
@@ -603,7 +603,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         #region DELETE, SEARCH OR NEW EXPENSE
         async void PerformHeadButtonAction()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (VisibleHaveExpenses)
             {
@@ -777,7 +777,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformSendToReport()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             try
             {
@@ -991,7 +991,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         #region ACTIONS
         private async void PerformGoEditExpense(ExpenseListITEM expenseSelected)
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (expenseSelected == null)
                 return;
@@ -1449,7 +1449,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         }
         private async void PerformNewExpense()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             await Shell.Current.GoToAsync("AddExpense");
         }
@@ -1517,7 +1517,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         {
             // Skipped when GetBusyStatus reports 0. Otherwise every selection is cleared before
             // multi-select is left.
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             foreach (ExpenseListITEM item in ExpensesToDisplay)
             {

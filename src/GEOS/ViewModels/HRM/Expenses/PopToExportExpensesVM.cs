@@ -64,7 +64,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
         public async void PerformSendExpensesToReport()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (!BtnSendEnable)

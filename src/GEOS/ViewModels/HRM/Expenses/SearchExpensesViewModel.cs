@@ -211,7 +211,7 @@ namespace GEOS.ViewModels.HRM.Expenses
         /// </summary>
         private async void PerformGoToExpense(int idExpense)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);

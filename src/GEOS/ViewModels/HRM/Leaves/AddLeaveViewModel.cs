@@ -173,7 +173,7 @@ namespace GEOS.ViewModels.HRM.Leaves
         async void PerformSaveButton()
         {
             // Save returns early when GetBusyStatus() is 0.
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             // The checks run in order and stop at the first problem: type, then date range, then
             // shift. Only the first failing check shows its error.
             if (LeaveTypeSelected == null){ Error_NoType = true; return;}
@@ -240,7 +240,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         async void PerformAddAttachment()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             // At most one file can be attached, and only the first one is ever sent.
             if(AttachmentsList.Count == 0)
             {
@@ -288,7 +288,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         public void PerformRemoveAttachment()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             // The item is captured before the confirmation dialog, so the removal targets exactly
             // the file named in the message.
             var attToRemove = AttachmentsList[0];

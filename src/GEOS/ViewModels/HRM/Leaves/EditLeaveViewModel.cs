@@ -5,6 +5,7 @@ using GEOS.Models.HRM.Leaves;
 using GEOS.Services;
 using GEOS.Views;
 using GEOS.Views.HRM.Leaves;
+using GEOS.ViewModels.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -222,7 +223,7 @@ namespace GEOS.ViewModels.HRM.Leaves
         private async void PerformSaveButton()
         {
             // When GetBusyStatus yields 0, the command does nothing.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // An approved leave can't be edited, whatever the other fields hold.
@@ -359,7 +360,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private void PerformDeleteButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // Deletion only starts after the user confirms. Confirm returns right away and the
@@ -414,7 +415,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         private async void PerformAddAttachment()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // A leave holds at most one attachment, so picking is refused while one is present.
@@ -462,7 +463,7 @@ namespace GEOS.ViewModels.HRM.Leaves
 
         public void PerformRemoveAttachment()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             // The list must not be empty. The first item is always the one removed, because at

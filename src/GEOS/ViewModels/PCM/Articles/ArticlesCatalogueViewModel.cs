@@ -5,6 +5,7 @@ using GEOS.Resources;
 using GEOS.Services;
 using GEOS.Views;
 using GEOS.Views.WMS.Articles;
+using GEOS.ViewModels.Common;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
@@ -311,7 +312,7 @@ namespace GEOS.ViewModels.PCM.Articles
         /// </summary>
         async void PerformArticleClicked(Article article)
         {
-            if (this.GetBusyStatus() != 0)
+            if (this.GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
 
@@ -332,7 +333,7 @@ namespace GEOS.ViewModels.PCM.Articles
         async void PerformSearchButton()
         {
 
-            if (this.GetBusyStatus() != 0)
+            if (this.GetBusyStatus() != BusyStatus.Busy)
             {
                 if (string.IsNullOrEmpty(Reference))
                 {
@@ -379,7 +380,7 @@ namespace GEOS.ViewModels.PCM.Articles
         /// </summary>
         async void PerformScannerButtonClick()
         {
-            if (this.GetBusyStatus() != 0)
+            if (this.GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
 

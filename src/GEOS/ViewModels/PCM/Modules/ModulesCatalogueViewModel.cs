@@ -178,7 +178,7 @@ namespace GEOS.ViewModels.PCM.Modules
 
         private async void PerformModuleClicked(ModuleClass module)
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(Resources.AppResources.Loading);
                 await Task.Delay(50);

@@ -168,7 +168,7 @@ namespace GEOS.ViewModels.PCM.Structures
         async void PerformStructureClicked(ModuleClass structure)
         {
             #region also lock the button
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             #endregion
             {
                 #region Loading

@@ -4,6 +4,7 @@ using GEOS.Models.TSM.Reports;
 using GEOS.Resources;
 using GEOS.Services;
 using GEOS.Views;
+using GEOS.ViewModels.Common;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
@@ -231,7 +232,7 @@ namespace GEOS.ViewModels.TSM.Reports
         /// </summary>
         private async void PerformSaveButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (await CheckRequierements())
@@ -307,7 +308,7 @@ namespace GEOS.ViewModels.TSM.Reports
         {
             // This uses the same busy gate as saving, so removal is ignored while another action
             // is running.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig

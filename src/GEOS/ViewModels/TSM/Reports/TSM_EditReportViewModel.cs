@@ -493,7 +493,7 @@ namespace GEOS.ViewModels.TSM.Reports
         {
             // GetBusyStatus returning 0 means another action is in progress; every command in this
             // class bails out on it.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -573,7 +573,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformSendReport()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -635,7 +635,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private async void PerformOpenPDF()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -687,7 +687,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformPlusBtnAction()
         {
-            if (GetBusyStatus() == 0 || !IsVisible)
+            if (GetBusyStatus() == BusyStatus.Busy || !IsVisible)
             {
                 return;
             }
@@ -718,7 +718,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private async Task ChangeTARStatus(Transition transition)
         {
-            if (GetBusyStatus() == 0 || !IsVisible)
+            if (GetBusyStatus() == BusyStatus.Busy || !IsVisible)
             {
                 return;
             }
@@ -748,7 +748,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private async void PerformValidateFunction()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -20,6 +20,7 @@ using GEOS.Models.TSM;
 using GEOS.Models.TSM.Orders;
 using Newtonsoft.Json;
 using GEOS.Views.TSM.Reports;
+using GEOS.ViewModels.Common;
 using Xamarin.Forms.Xaml;
 
 namespace GEOS.ViewModels.TSM.Reports
@@ -307,7 +308,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         async void PerformSearchCountry()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (SelectedCountry == null)
@@ -499,7 +500,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformCancelButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             IsExpanded = false;
@@ -507,7 +508,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         async void PerformReportClicked(int id)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
@@ -524,7 +525,7 @@ namespace GEOS.ViewModels.TSM.Reports
         }
         async void PerformNewReportButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", "Tiene sentido darle a un nuevo informe desde aqui? Pues, es q no tenemos los servicios selecionados, tendremos q pasar todos q estan en draft? ", "Ok");

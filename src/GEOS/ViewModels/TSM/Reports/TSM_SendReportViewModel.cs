@@ -442,7 +442,7 @@ namespace GEOS.ViewModels.TSM.Reports
         /// </summary>
         private async void PerformSendReportButton()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 bool Success = true;
                 if (await ValidationBeforeSend())
@@ -591,7 +591,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformShowContacts()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ActionSheet(new ActionSheetConfig()
                    .SetTitle(AppResources.ChooseType)
@@ -680,7 +680,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformCustomerTapped(CostumerITEM contact)
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.Confirm(new ConfirmConfig()
                 {
@@ -717,7 +717,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformRemoveContact(AttendeePersonInfo contact)
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.Confirm(new ConfirmConfig()
                 {
@@ -738,7 +738,7 @@ namespace GEOS.ViewModels.TSM.Reports
 
         private void PerformClosePopContacts()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 _ = PopupNavigation.Instance.PopAsync(true);
             }

@@ -105,7 +105,7 @@ namespace GEOS.ViewModels.TSM.Services
         {
             // Every command handler returns at once when GetBusyStatus() returns 0, which keeps a
             // repeated tap from starting a second run.
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             if (PartsToDisplays.Count == 0) return;
 
             // There are three outcomes: send the valid parts, warn when nothing is selected, or
@@ -267,7 +267,7 @@ namespace GEOS.ViewModels.TSM.Services
         /// </summary>
         private async void PerformSearchButton()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (String.IsNullOrEmpty(ReferenceToSearch))
             {
@@ -375,7 +375,7 @@ namespace GEOS.ViewModels.TSM.Services
         /// </summary>
         private async void PerformScannerButtonClick()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
             await Task.Delay(100);

@@ -181,7 +181,7 @@ namespace GEOS.ViewModels.TSM.Services
         /// </summary>
         private async void PerformSaveButton()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (!ErrorHours)
             {

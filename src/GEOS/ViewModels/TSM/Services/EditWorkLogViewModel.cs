@@ -199,7 +199,7 @@ namespace GEOS.ViewModels.TSM.Services
         /// </summary>
         private void PerformDeleteButton()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             UserDialogs.Instance.Confirm(new ConfirmConfig
             {

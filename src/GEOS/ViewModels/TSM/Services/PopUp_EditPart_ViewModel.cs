@@ -116,7 +116,7 @@ namespace GEOS.ViewModels.TSM.Services
         {
             // A return value of 0 from GetBusyStatus means a tap is already being handled, so
             // repeated taps are ignored.
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             // An unchanged quantity skips the request and just closes the popup.
             if (Quantity != SelectedPart.Quantity)
@@ -179,7 +179,7 @@ namespace GEOS.ViewModels.TSM.Services
         /// </summary>
         async void PerformDeleteButton()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             bool DeleteResponse = false;
 

@@ -311,7 +311,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         async Task PerformTransition(Transition transition)
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
             await Task.Delay(100);
 
@@ -667,7 +667,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         public async void PerformBackButtonPressed()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
 
             // Writes the new status to Preferences only if it changed, then goes back.
             if (StatusChanged)
@@ -684,7 +684,7 @@ namespace GEOS.ViewModels.TSM.Services
         {
             // Transitions are offered only after the job has loaded, since TransitionsFromStatus
             // is null before then.
-            if (GetBusyStatus() == 0 || !IsVisible) return;
+            if (GetBusyStatus() == BusyStatus.Busy || !IsVisible) return;
 
             ActionSheetConfig popup = new ActionSheetConfig();
             popup.SetTitle(AppResources.Action + ":");
@@ -748,7 +748,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         void PerformFilterButtonTapped()
         {
-            if (GetBusyStatus() == 0 || !IsVisible) return;
+            if (GetBusyStatus() == BusyStatus.Busy || !IsVisible) return;
 
             if (FiltersIconVisible)
             {

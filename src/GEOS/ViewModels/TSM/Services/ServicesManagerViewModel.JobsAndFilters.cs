@@ -245,7 +245,7 @@ namespace GEOS.ViewModels.TSM.Services
         {
             // Both here and in the other handlers, a busy status of 0 makes the handler ignore the
             // request.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -619,7 +619,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private void PerformCancelButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -633,7 +633,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformServiceTapped(JobsInfoToDisplay jobTapped)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -650,7 +650,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async Task DisplayFilteredJobs()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1043,7 +1043,7 @@ namespace GEOS.ViewModels.TSM.Services
         }
         private void CancelLongPress()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1065,7 +1065,7 @@ namespace GEOS.ViewModels.TSM.Services
         }
         private void SelectAllServicesInDoneStatus()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1087,7 +1087,7 @@ namespace GEOS.ViewModels.TSM.Services
         /// </summary>
         private async void PerformSendServicesToNewReport()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

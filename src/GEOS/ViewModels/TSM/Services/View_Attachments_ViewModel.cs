@@ -135,7 +135,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async Task PostAttachment(AttachmentITEM att)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -194,7 +194,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformButtonNewClicked()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -221,7 +221,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformAttachmentClicked(AttachmentITEM attachment)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -254,7 +254,7 @@ namespace GEOS.ViewModels.TSM.Services
         
         private void PerformRemoveAttachment(AttachmentITEM attachment)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -279,7 +279,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async Task RemoveAttachmentFromService(AttachmentITEM attachment)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -334,7 +334,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async Task LoadAndOpenPDF(AttachmentITEM document)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -249,7 +249,7 @@ namespace GEOS.ViewModels.TSM.Services
         {
             // A status of 0 means a load is still in progress, so the tap is ignored. The same
             // guard is used in PerformRemoveAllFilters but not in PerformRemoveFromFilter.
-            if (GetBusyStatus() == 0) { return; } // si aún está cargando no permitir hacer click.
+            if (GetBusyStatus() == BusyStatus.Busy) { return; } // si aún está cargando no permitir hacer click.
 
             //Mostrar comentarios filtrados, solo si no hay error en las fechas. 
             if (!HasErrorDates)
@@ -326,7 +326,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformRemoveAllFilters()
         {
-            if (GetBusyStatus() == 0) { return; } // si aún está cargando no permitir hacer click. 
+            if (GetBusyStatus() == BusyStatus.Busy) { return; } // si aún está cargando no permitir hacer click. 
 
             // Restaurar valores a negativo, algunos podrían cambiarse. 
             if (SelectedUser != null || FromDate != MinDate || ToDate != MaxDate)

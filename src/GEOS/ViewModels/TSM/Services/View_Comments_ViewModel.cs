@@ -176,7 +176,7 @@ namespace GEOS.ViewModels.TSM.Services
         {
             // Each action runs only when GetBusyStatus returns a non-zero value, so a press made
             // while that check returns zero does nothing.
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 // Trimmed text is written back, so a comment made only of spaces is dropped and
                 // the box is left empty.
@@ -355,7 +355,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async System.Threading.Tasks.Task PerformRemoveComment(int Id)
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Deleting);
                 await System.Threading.Tasks.Task.Delay(100);
@@ -502,7 +502,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformRemoveAllFilters()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 // Resetting does nothing when every filter is already at its default; the list is
                 // rebuilt only if ballons were shown.
@@ -523,7 +523,7 @@ namespace GEOS.ViewModels.TSM.Services
 
         private async void PerformApplyFilter()
         {
-            if (GetBusyStatus() != 0)
+            if (GetBusyStatus() != BusyStatus.Busy)
             {
                 // Filters are not applied while the from date is after the to date.
                 if (HasErrorDates == false)

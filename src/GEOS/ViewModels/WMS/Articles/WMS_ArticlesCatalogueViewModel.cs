@@ -216,7 +216,7 @@ namespace GEOS.ViewModels.WMS.Articles
         private async void PerformArticleClicked(WMS_Article article)
         {
             // GetBusyStatus returning 0 is treated as busy, so repeated taps are dropped.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -242,7 +242,7 @@ namespace GEOS.ViewModels.WMS.Articles
         private async void PerformSearchButton()
         {
             //Verify if Busy
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -376,7 +376,7 @@ namespace GEOS.ViewModels.WMS.Articles
         private async void PerformScannerButtonClick()
         {
             //Verify if Busy
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

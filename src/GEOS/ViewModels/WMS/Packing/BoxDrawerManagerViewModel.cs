@@ -8,6 +8,7 @@ using GEOS.Views;
 using GEOS.Views.Common;
 using GEOS.Views.HRM.Expenses;
 using GEOS.Views.WMS.Packing.DrawerViews;
+using GEOS.ViewModels.Common;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
@@ -435,7 +436,7 @@ namespace GEOS.ViewModels.WMS.Packing
         {
             // Returns without doing anything when GetBusyStatus reports 0. The same guard is used
             // before uploading and before opening an attachment.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -454,7 +455,7 @@ namespace GEOS.ViewModels.WMS.Packing
 
         async Task PostNewPhoto(AttachmentITEM photo)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -511,7 +512,7 @@ namespace GEOS.ViewModels.WMS.Packing
 
         private async void PerformAttachmentClicked(AttachmentITEM attachment)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

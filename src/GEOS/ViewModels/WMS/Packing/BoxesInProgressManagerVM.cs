@@ -198,7 +198,7 @@ namespace GEOS.ViewModels.WMS.Packing
         /// looked up by Id in the fetched response rather than in the display copies.
         /// </summary>
         private async void PerformBoxTapped(int id) {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
@@ -214,7 +214,7 @@ namespace GEOS.ViewModels.WMS.Packing
 
         private async Task DisplayFilteredBoxes() {
             // A group without a box list (no boxes fetched) keeps its "no boxes" text.
-            if (GetBusyStatus() == 0 || GroupedBoxesByStatus[SelectedIndex].Boxes == null)
+            if (GetBusyStatus() == BusyStatus.Busy || GroupedBoxesByStatus[SelectedIndex].Boxes == null)
                 return;
             
             try {

@@ -4,6 +4,7 @@ using GEOS.Resources;
 using GEOS.Services;
 using GEOS.Views;
 using GEOS.Views.HRM.Expenses.Reports;
+using GEOS.ViewModels.Common;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
@@ -187,7 +188,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         {
             // A status of 0 from GetBusyStatus means another action is in progress, so the tap is
             // ignored.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (checkRequierements())
@@ -484,7 +485,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         public async void PerformBackButtonPressed()
         {
 
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (HaveDataUnSaved())
@@ -527,7 +528,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         }
         private async void PerformShowPopExpenses()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             if (!DisplayErrorDates)

@@ -1011,7 +1011,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async void PerformSaveButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1149,7 +1149,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         void PerformDeleteButton()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1571,7 +1571,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         }
         void PerformSendReport()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1684,7 +1684,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async void PerformConversionCommand()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -1826,7 +1826,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async void PerformShowPopExpenses()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -2140,7 +2140,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         public async void PerformClosePopExpenses()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -2497,7 +2497,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async void PerformOpenPopMealBudget()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -2607,7 +2607,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async void PerformOpenPopExpensesByCategory()
         {
-            if (GetBusyStatus() == 0) return;
+            if (GetBusyStatus() == BusyStatus.Busy) return;
             try
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Loading);
@@ -2772,7 +2772,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         public void PerformPlusPressed()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -2783,7 +2783,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         }
         public void PerformMinusPressed()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }
@@ -2794,7 +2794,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         }
         void PerformOkPlusMinusBtn()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -625,7 +625,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         /// </summary>
         async void DisplayReportsList()
         {
-            if (GetBusyStatus() == 0) { return; }
+            if (GetBusyStatus() == BusyStatus.Busy) { return; }
             // The loading dialog is only shown here when no caller has shown it.
             if (!IsLoading)
             {
@@ -683,7 +683,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         public async void PerformReportTapped(ReportModel report)
         {
-            if (GetBusyStatus() == 0) { return; }
+            if (GetBusyStatus() == BusyStatus.Busy) { return; }
             // In multi-selection mode a tap only toggles selection, which is handled by the
             // binding, and does not open the report.
             if (!LongPressActive)
@@ -709,7 +709,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async void PerformNewReport()
         {
-            if (GetBusyStatus() == 0) { return; }
+            if (GetBusyStatus() == BusyStatus.Busy) { return; }
 
             UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
             try
@@ -823,7 +823,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
 
         async void PerformHeadButtonAction()
         {
-            if (GetBusyStatus() == 0) { return; }
+            if (GetBusyStatus() == BusyStatus.Busy) { return; }
 
             if (LongPressActive)
             {
@@ -1096,7 +1096,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         /// </summary>
         void CancelLongPress()
         {
-            if (GetBusyStatus() == 0) { return; }
+            if (GetBusyStatus() == BusyStatus.Busy) { return; }
             UnselectReports();
             Vibration.Vibrate(250);
             LongPressActive = false;

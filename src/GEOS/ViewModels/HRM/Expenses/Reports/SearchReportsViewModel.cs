@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using Diacritics.Extensions;
 using GEOS.Models;
 using GEOS.Resources;
+using GEOS.ViewModels.Common;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using System;
@@ -431,7 +432,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         {
             // A 0 from GetBusyStatus blocks the action, so repeated taps don't open several popups
             // or start more work.
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             Pop_Status = true;
@@ -442,7 +443,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         /// </summary>
         private void PerformSearchAmount()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             Pop_Amount = true;
@@ -453,7 +454,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         /// </summary>
         private void PerformSearchPlant()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             Pop_Plant = true;
@@ -464,7 +465,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         /// </summary>
         private void PerformSearchDate()
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             Pop_Date = true;
@@ -650,7 +651,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         /// <param name="report">Report selected</param>
         public async void PerformGoToReport(ReportModel report)
         {
-            if (GetBusyStatus() == 0)
+            if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             try
@@ -764,7 +765,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                     return;
                 }
 
-                if (GetBusyStatus() == 0)
+                if (GetBusyStatus() == BusyStatus.Busy)
                     return;
                 UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
                 await Task.Delay(150);
@@ -860,7 +861,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         {
             try
             {
-                if (GetBusyStatus() == 0)
+                if (GetBusyStatus() == BusyStatus.Busy)
                     return;
                 UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
                 await Task.Delay(300);
@@ -927,7 +928,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         {
             try
             {
-                if (GetBusyStatus() == 0)
+                if (GetBusyStatus() == BusyStatus.Busy)
                     return;
                 // An inverted range (min above max) is not applied; the popup stays open so the
                 // user can correct it.
@@ -972,7 +973,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         {
             try 
             {
-                if (GetBusyStatus() == 0)
+                if (GetBusyStatus() == BusyStatus.Busy)
                     return;
                 UserDialogs.Instance.ShowLoading(Title = AppResources.Loading);
                 await Task.Delay(300);
@@ -1037,7 +1038,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
         {
             try
             {
-                if (GetBusyStatus() == 0)
+                if (GetBusyStatus() == BusyStatus.Busy)
                     return;
                 // A start date after the end date is not applied and the popup stays open.
                 if (DisplayErrorDates)

@@ -11,6 +11,7 @@ using Rg.Plugins.Popup.Services;
 using Font = Xamarin.Forms.Font;
 using Microsoft.AppCenter.Crashes;
 using Acr.UserDialogs;
+using GEOS.ViewModels.Common;
 
 namespace GEOS.Views.TSM.Services.DrawerViews
 {
@@ -232,7 +233,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
         {
             // Navigation and the edit popup open only while BaseViewModel reports Free. Taps while
             // busy are ignored.
-            if (BaseViewModel.GetBusyStatus() != 0)
+            if (BaseViewModel.GetBusyStatus() != BusyStatus.Busy)
             {
                 // Plant and PartNumber are inserted without escaping, so a value containing & or =
                 // would split the query.
@@ -249,7 +250,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
 
         private async void PerformPartClicked(Models.TSM.Orders.Parts_FindService part)
         {
-            if (BaseViewModel.GetBusyStatus() != 0)
+            if (BaseViewModel.GetBusyStatus() != BusyStatus.Busy)
             {
                 var partSelectedPopUp = new GEOS.Views.TSM.Services.PopUp_EditPart(part, Plant);
 

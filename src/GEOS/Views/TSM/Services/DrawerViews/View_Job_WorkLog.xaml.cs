@@ -256,7 +256,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
         {
             // Taps are handled only when GetBusyStatus returns non-zero; otherwise the tap is dropped
             // with no feedback.
-            if (BaseViewModel.GetBusyStatus() == 0) { return; }
+            if (BaseViewModel.GetBusyStatus() == BusyStatus.Busy) { return; }
 
             // Only entries created by the signed-in user open for editing; taps on other people's
             // entries do nothing.
@@ -279,7 +279,7 @@ namespace GEOS.Views.TSM.Services.DrawerViews
         
         private async void ButtonNew_Clicked(object sender, EventArgs e)
         {
-            if (BaseViewModel.GetBusyStatus() == 0) { return; }
+            if (BaseViewModel.GetBusyStatus() == BusyStatus.Busy) { return; }
 
             await Shell.Current.GoToAsync($"AddWorkLogPage?Plant={Plant}&Code={Code}");
         }

@@ -62,7 +62,7 @@ namespace GEOS.Views.WMS.Articles.DrawerViews
         {
             BaseViewModel baseViewModel = new BaseViewModel();
             // A busy status of 0 ends here silently, with no navigation.
-            if (baseViewModel.GetBusyStatus() == 0)
+            if (baseViewModel.GetBusyStatus() == BusyStatus.Busy)
             {
                 return;
             }

@@ -166,7 +166,7 @@ namespace GEOS.Views.WMS.Articles.DrawerViews
                 BaseViewModel = new BaseViewModel();
             // Navigation goes ahead only when GetBusyStatus returns 1; otherwise the tap is
             // ignored.
-            if (BaseViewModel.GetBusyStatus() == 0)
+            if (BaseViewModel.GetBusyStatus() == BusyStatus.Busy)
                 return;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
