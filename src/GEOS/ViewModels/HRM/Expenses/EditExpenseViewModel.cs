@@ -340,8 +340,8 @@ namespace GEOS.ViewModels.HRM.Expenses
                 ExpenseSelected = tmp;
 
                 Currencys = await api.GetAllCurrencys();
-                PaymentWays = await api.GetEnumerated(84);
-                ExpenseTypes = await api.GetEnumerated(85);
+                PaymentWays = await api.GetEnumerated((int)EnumeratedID.ExpensePaymentMethods);
+                ExpenseTypes = await api.GetEnumerated((int)EnumeratedID.ExpenseTypes);
                 Countries = await api.GetAllCountries();
                 ExpenseStatus = await api.GetEnumerated(86);
 
@@ -457,7 +457,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                                 case "Employee":
                                     CurrentAttendeesList.Add(new AttendeePersonInfo {
                                         PersonId = attendee.Person.Id,
-                                        TypeId = 316,
+                                        TypeId = (int)AttendeeType.Employee,
                                         Name = attendee.Person.FirstName + " "+ attendee.Person.LastName,
                                         ImageSource = new UriImageSource
                                         {
@@ -473,7 +473,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                                     CurrentAttendeesList.Add(new AttendeePersonInfo
                                     {
                                         PersonId = attendee.Person != null ? attendee.Person.Id : 0,
-                                        TypeId = 318,
+                                        TypeId = (int)AttendeeType.Customer,
                                         Name = attendee.Person != null
                                                 ? (!string.IsNullOrEmpty(attendee.Person.FirstName) ? attendee.Person.FirstName : string.Empty) + " " +
                                                   (!string.IsNullOrEmpty(attendee.Person.LastName) ? attendee.Person.LastName : string.Empty) + " (" + AppResources.Customer + ")"
@@ -498,7 +498,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                                     CurrentAttendeesList.Add(new AttendeePersonInfo
                                     {
                                         PersonId = attendee.Person != null ? attendee.Person.Id: 0,
-                                        TypeId = 1913,
+                                        TypeId = (int)AttendeeType.Unknown,
                                         Name = AppResources.Other + " ("+AppResources.Unknown+")",
                                         ImageSource = "ic_userDefault.png",
                                         BackgroundColor = Color.DarkGray
@@ -647,7 +647,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             foreach (Value value in ExpenseTypes.Enumerated[0].Values)
             {
                 // Type 1560 is held back and added last, whatever its InUse flag.
-                if (value.Id == 1560)
+                if (value.Id == (int)ExpenseTypeID.InvitationToLunch)
                 {
                     other.Id = value.Id;
                     other.Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault();
@@ -823,7 +823,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
                         // An unknown attendee requires non-empty Remarks, which is where the user
                         // describes them.
-                        if (CurrentAttendeesList.Any(a => a.TypeId == 1913) && string.IsNullOrEmpty(Remarks))
+                        if (CurrentAttendeesList.Any(a => a.TypeId == (int)AttendeeType.Unknown) && string.IsNullOrEmpty(Remarks))
                         {
                             await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.FillUnknownAttendeeInfo, AppResources.Ok);
                             return;
@@ -959,10 +959,10 @@ namespace GEOS.ViewModels.HRM.Expenses
                                 else
                                 {
                                     //unknown attendees check
-                                    if (CurrentAttendeesList.Any(a => a.TypeId == 1913) 
+                                    if (CurrentAttendeesList.Any(a => a.TypeId == (int)AttendeeType.Unknown) 
                                         || ExpenseSelected.Expenses[0].Attendees.Any(a => a.Type.Equals("Unknown")))
                                     {
-                                        int totalUnknownList = CurrentAttendeesList.Where(a => a.TypeId == 1913).Count();
+                                        int totalUnknownList = CurrentAttendeesList.Where(a => a.TypeId == (int)AttendeeType.Unknown).Count();
                                         int totalOldUnknownList = 0;
                                         if (ExpenseSelected.Expenses[0].Attendees != null)
                                         {
@@ -979,7 +979,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                                                     {
                                                         // Unknown attendees are posted with a null person id
                                                         // and type 1913.
-                                                        if (await api.PostAttendee(1913, null, DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), ExpenseID, UserID) == null)
+                                                        if (await api.PostAttendee((int)AttendeeType.Unknown, null, DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), ExpenseID, UserID) == null)
                                                         {
                                                             success = false;
                                                             break;
@@ -1034,7 +1034,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                                     foreach (AttendeePersonInfo currAttendee in CurrentAttendeesList)
                                     {
                                         /// anyone from the current list is not "Unknown"
-                                        if (currAttendee.TypeId != 1913)
+                                        if (currAttendee.TypeId != (int)AttendeeType.Unknown)
                                         {
                                             /// true if person does not exist in db
                                             bool addCurrAttendee = true;
@@ -1272,7 +1272,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             int startEmployeeCount = 0;
             int startCostumerCount = 0;
             /// load list if is null
-            if (CurrentAttendeesList.Any(x => x.TypeId == 316))
+            if (CurrentAttendeesList.Any(x => x.TypeId == (int)AttendeeType.Employee))
             {
                 if (Employees_RecentList == null)
                 {
@@ -1283,7 +1283,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     startEmployeeCount = Employees_RecentList.Count;
                 }
             }
-            if (CurrentAttendeesList.Any(x => x.TypeId == 318))
+            if (CurrentAttendeesList.Any(x => x.TypeId == (int)AttendeeType.Customer))
             {
                 if (Customers_RecentList == null)
                 {
@@ -1297,7 +1297,7 @@ namespace GEOS.ViewModels.HRM.Expenses
 
             foreach (AttendeePersonInfo attendee in CurrentAttendeesList)
             {
-                if (attendee.TypeId == 316)
+                if (attendee.TypeId == (int)AttendeeType.Employee)
                 {
                     if (EmployeesList != null)
                     {
@@ -1311,7 +1311,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                         }
                     }
                 }
-                else if (attendee.TypeId == 318)
+                else if (attendee.TypeId == (int)AttendeeType.Customer)
                 {
                     if (CostumersList != null)
                     {
@@ -2147,7 +2147,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             CurrentAttendeesList.Add(new AttendeePersonInfo
             {
                 PersonId = null,
-                TypeId = 1913,
+                TypeId = (int)AttendeeType.Unknown,
                 Name = AppResources.Other + " ("+AppResources.Unknown+")",
                 ImageSource = "ic_userDefault.png",
                 BackgroundColor = Color.DarkGray

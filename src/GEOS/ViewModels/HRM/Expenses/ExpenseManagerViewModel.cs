@@ -245,7 +245,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             {
                 ExpenseColors = await api.GetEnumerated(88); //88: EXPENSE_CATEGORIES
                 ExpenseStatus = await api.GetEnumerated(86); //86: EXPENSE_STATUSES
-                ExpenseTypes = await api.GetEnumerated(85);  //85: EXPENSE_TYPES
+                ExpenseTypes = await api.GetEnumerated((int)EnumeratedID.ExpenseTypes);  //85: EXPENSE_TYPES
                 Currencys = await api.GetAllCurrencys();
             }
             catch (Exception e)

@@ -11,6 +11,7 @@ using Diacritics.Extensions;
 using GEOS.Models;
 using GEOS.Resources;
 using GEOS.Services;
+using GEOS.ViewModels.HRM.Expenses;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
@@ -138,7 +139,7 @@ namespace GEOS.Views.HRM.Expenses
             {
                 // 318 is the attendee type this popup writes for customers, so only attendees of
                 // that type are removed from the choices.
-                if (person.TypeId == 318)
+                if (person.TypeId == (int)AttendeeType.Customer)
                 {
                     var Contact = SourceItems.Where(x => x.ID == person.PersonId).FirstOrDefault();
                     if (Contact != null)
@@ -167,7 +168,7 @@ namespace GEOS.Views.HRM.Expenses
                             new AttendeePersonInfo
                             {
                                 PersonId = customer.ID,
-                                TypeId = 318,
+                                TypeId = (int)AttendeeType.Customer,
                                 Name = customer.Name + " (" + AppResources.Customer + ")",
                                 NameAbbreviation = customer.NameAbbreviation,
                                 ImageSource = "ic_userDefault.png",

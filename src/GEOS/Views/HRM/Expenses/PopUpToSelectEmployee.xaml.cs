@@ -10,6 +10,7 @@ using Diacritics.Extensions;
 using GEOS.Models;
 using GEOS.Resources;
 using GEOS.Services;
+using GEOS.ViewModels.HRM.Expenses;
 using GEOS.Views.HRM;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
@@ -211,7 +212,7 @@ namespace GEOS.Views.HRM.Expenses
             {
                 // TypeId 316 marks an employee attendee, the same value SendEmployee writes.
                 // Attendees of any other type are left in the list.
-                if (person.TypeId == 316)
+                if (person.TypeId == (int)AttendeeType.Employee)
                 {
                     EmployeeITEM existingEmployee = SourceItems.Where(x => x.ID == person.PersonId).FirstOrDefault();
 
@@ -295,7 +296,7 @@ namespace GEOS.Views.HRM.Expenses
                         CurrentExistList.Add(new AttendeePersonInfo
                         {
                             PersonId = employee.ID,
-                            TypeId = 316,
+                            TypeId = (int)AttendeeType.Employee,
                             Name = employee.Name,
                             NameAbbreviation = employee.NameAbbreviation,
                             ImageSource = employee.PhotoSource,

@@ -325,7 +325,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
                 // The numbers passed to GetEnumerated pick server-side lists. ExpenseColors feeds
                 // both the category image and the category colour lookups.
                 ExpenseColors = await api.GetEnumerated(88);
-                ExpenseTypes = await api.GetEnumerated(85);
+                ExpenseTypes = await api.GetEnumerated((int)EnumeratedID.ExpenseTypes);
                 ReasonTypesResponse = await api.GetEnumerated(104);
                 CompanyResponse = await api.CompaniesInfo();
             }

@@ -1296,7 +1296,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             try
             {
                 ExpenseCategories = await api.GetEnumerated(88); //88 IT Catalogs enumerated id of Expense categories
-                ExpenseTypes = await api.GetEnumerated(85); //85 IT Catalogs enumerated id of ExpenseTypes
+                ExpenseTypes = await api.GetEnumerated((int)EnumeratedID.ExpenseTypes); //85 IT Catalogs enumerated id of ExpenseTypes
                 ReasonTypesResponse = await api.GetEnumerated(104); // 104 IT Catalogs enumerated id of Expense reasons list
                 CompanyResponse = await api.CompaniesInfo();
                 MealBudgetsResponse = await api.GetMealBudget();
