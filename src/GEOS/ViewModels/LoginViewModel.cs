@@ -321,8 +321,7 @@ namespace GEOS.ViewModels
         /// </summary>
         public string Base64Encode(string text)
         {
-            var bytesSent = Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
-            return bytesSent;
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
         #endregion

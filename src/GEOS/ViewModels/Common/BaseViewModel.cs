@@ -85,8 +85,7 @@ namespace GEOS.ViewModels.Common
             // "-00:10" and 1:05 gives "01:05".
             int hours = Math.Abs((int)timeSpan.TotalHours);
             int minutes = Math.Abs(timeSpan.Minutes);
-            string ts = (timeSpan < TimeSpan.Zero ? "-" : "") + string.Format("{0:00}:{1:D2}", hours, minutes);
-            return ts;
+            return (timeSpan < TimeSpan.Zero ? "-" : "") + string.Format("{0:00}:{1:D2}", hours, minutes);
         }
 
         /// <summary>
@@ -280,8 +279,7 @@ namespace GEOS.ViewModels.Common
         {
             // "#" becomes "%23", and the other characters become placeholder tokens, so they
             // survive in a navigation query string.
-            string aux = text.Replace("#", "%23").Replace("&", "Special(amp;)").Replace("?", "Special(0x3F)").Replace("=", "Special(:equal;)").Replace("+", "Special(/plus;)");
-            return aux;
+            return text.Replace("#", "%23").Replace("&", "Special(amp;)").Replace("?", "Special(0x3F)").Replace("=", "Special(:equal;)").Replace("+", "Special(/plus;)");
         }
 
         public int UserID

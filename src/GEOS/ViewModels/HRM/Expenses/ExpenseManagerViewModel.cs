@@ -943,8 +943,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             {
                 // Only reports with one of these two status ids and in the selected currency are
                 // offered as targets for the selected expenses.
-                List<ReportModel> reports = AllReports.ExpenseReports.Where(r => (r.Status.Id == 21 || r.Status.Id == 39) && r.Currency.Id == CurrSelected.Id).ToList();
-                return reports;
+                return AllReports.ExpenseReports.Where(r => (r.Status.Id == 21 || r.Status.Id == 39) && r.Currency.Id == CurrSelected.Id).ToList();
             }
 
             return null;
