@@ -558,7 +558,7 @@ namespace GEOS.ViewModels.CCM
                     FamiliesUnsorted.Add(new EnumeratedItem
                     {
                         Id = familyTranslated.Id,
-                        Namel18N = familyTranslated.NameI18N.ContainsKey(TwoLetterISO) ? familyTranslated.NameI18N[TwoLetterISO] : familyTranslated.NameI18N.Values.FirstOrDefault(),
+                        Namel18N = NameInLanguage(familyTranslated.NameI18N),
                     });
                 }
                 FamiliesList = new ObservableCollection<EnumeratedItem>(FamiliesUnsorted.OrderBy(f => f.Namel18N));

@@ -89,6 +89,13 @@ namespace GEOS.ViewModels.Common
         }
 
         /// <summary>
+        /// The name in the TwoLetterISO language, or the first name held when that language has
+        /// none.
+        /// </summary>
+        protected string NameInLanguage(Dictionary<string, string> names) =>
+            names.ContainsKey(TwoLetterISO) ? names[TwoLetterISO] : names.Values.FirstOrDefault();
+
+        /// <summary>
         /// Always returns a Username entry. Storage or parse errors leave it as an empty string
         /// after the alert is shown.
         /// </summary>

@@ -724,7 +724,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     PaymentWaysList.Add(new EnumeratedItem()
                     {
                         Id = item.Id,
-                        Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.Values.FirstOrDefault(),
+                        Namel18N = NameInLanguage(item.NameI18N),
                         ImagePath = ReturnPaymentMethod(item.Id)
                     });
                 }
@@ -742,14 +742,14 @@ namespace GEOS.ViewModels.HRM.Expenses
                 if(item.Id == (int)ExpenseTypeID.InvitationToLunch) //save 'invitation to lunch' to order it in the end 
                 {
                     TypeToOrderLast.Id = item.Id;
-                    TypeToOrderLast.Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.Values.FirstOrDefault();
+                    TypeToOrderLast.Namel18N = NameInLanguage(item.NameI18N);
                 }
                 else if (item.InUse)
                 {
                     ExpenseTypesList.Add(new EnumeratedItem()
                     {
                         Id = item.Id,
-                        Namel18N = item.NameI18N.ContainsKey(TwoLetterISO) ? item.NameI18N[TwoLetterISO] : item.NameI18N.Values.FirstOrDefault()
+                        Namel18N = NameInLanguage(item.NameI18N)
                     });
                 }
             }

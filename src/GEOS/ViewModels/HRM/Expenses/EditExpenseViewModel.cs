@@ -635,7 +635,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                     PaymentWaysList.Add(new EnumeratedItem()
                     {
                         Id = value.Id,
-                        Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault(),
+                        Namel18N = NameInLanguage(value.NameI18N),
                         ImagePath = ReturnPaymentMethod(value.Id)
                     });
                 }
@@ -650,7 +650,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                 if (value.Id == (int)ExpenseTypeID.InvitationToLunch)
                 {
                     other.Id = value.Id;
-                    other.Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault();
+                    other.Namel18N = NameInLanguage(value.NameI18N);
                 }
                 else
                 {
@@ -659,7 +659,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                         ExpenseTypesList.Add(new EnumeratedItem()
                         {
                             Id = value.Id,
-                            Namel18N = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault()
+                            Namel18N = NameInLanguage(value.NameI18N)
                         });
                     }
                 }
@@ -709,7 +709,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             {
                 if (value.Id == id)
                 {
-                    status = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault();
+                    status = NameInLanguage(value.NameI18N);
                     break;
                 }
             }

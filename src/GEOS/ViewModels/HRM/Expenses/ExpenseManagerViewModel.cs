@@ -1036,7 +1036,7 @@ namespace GEOS.ViewModels.HRM.Expenses
                 {
                     // TwoLetterISO was checked against the first expense type only. A status value
                     // without that language key shows its first name.
-                    temp = val.NameI18N.ContainsKey(TwoLetterISO) ? val.NameI18N[TwoLetterISO] : val.NameI18N.Values.FirstOrDefault();
+                    temp = NameInLanguage(val.NameI18N);
                     break;
                 }
             }
@@ -1052,7 +1052,7 @@ namespace GEOS.ViewModels.HRM.Expenses
             {
                 if (val.Id == Id)
                 {
-                    temp = val.NameI18N.ContainsKey(TwoLetterISO) ? val.NameI18N[TwoLetterISO] : val.NameI18N.Values.FirstOrDefault();
+                    temp = NameInLanguage(val.NameI18N);
                     break;
                 }
             }

@@ -82,8 +82,8 @@ namespace GEOS.ViewModels.PCM.Modules
                     {
                         // A module without the chosen language key uses its first available
                         // translation.
-                        module.NameTranslated = module.NameI18N.ContainsKey(TwoLetterISO) ? module.NameI18N[TwoLetterISO] : module.NameI18N.Values.FirstOrDefault();
-                        module.DescriptionTranslated = module.DescriptionI18N.ContainsKey(TwoLetterISO) ? module.DescriptionI18N[TwoLetterISO] : module.DescriptionI18N.Values.FirstOrDefault();
+                        module.NameTranslated = NameInLanguage(module.NameI18N);
+                        module.DescriptionTranslated = NameInLanguage(module.DescriptionI18N);
 
                         module.TemplateTranslated = ReturnTemplateNameTranslated(module.Template);
 

@@ -114,8 +114,8 @@ namespace GEOS.ViewModels.PCM.Structures
                         {
                             // A module without the chosen language key uses its first available
                             // translation; only the first module was checked.
-                            art.NameTranslated = art.NameI18N.ContainsKey(TwoLetterISO) ? art.NameI18N[TwoLetterISO] : art.NameI18N.Values.FirstOrDefault();
-                            art.DescriptionTranslated = art.DescriptionI18N.ContainsKey(TwoLetterISO) ? art.DescriptionI18N[TwoLetterISO] : art.DescriptionI18N.Values.FirstOrDefault();
+                            art.NameTranslated = NameInLanguage(art.NameI18N);
+                            art.DescriptionTranslated = NameInLanguage(art.DescriptionI18N);
                             art.TemplateTranslated = AppResources.Structures.ToUpper();
 
                             art.MainImageToDisplay = LoadMainImage(art.Images);

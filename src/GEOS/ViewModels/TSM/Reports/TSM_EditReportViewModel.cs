@@ -381,7 +381,7 @@ namespace GEOS.ViewModels.TSM.Reports
                     {
                         ServicesList.Add(new EnumeratedItem()
                         {
-                            Namel18N = item.Article.DescriptionI18N.ContainsKey(TwoLetterISO) ? item.Article.DescriptionI18N[TwoLetterISO] : item.Article.DescriptionI18N.Values.FirstOrDefault(),
+                            Namel18N = NameInLanguage(item.Article.DescriptionI18N),
                             UtilData = item.Article.Reference,
                             ImageURL = new UriImageSource()
                             {
@@ -424,7 +424,7 @@ namespace GEOS.ViewModels.TSM.Reports
                                 new Parts_FindService()
                                 {
                                     Reference = part.Reference,
-                                    DescriptionTranslated = part.DescriptionI18N.ContainsKey(TwoLetterISO) ? part.DescriptionI18N[TwoLetterISO] : part.DescriptionI18N.Values.FirstOrDefault(),
+                                    DescriptionTranslated = NameInLanguage(part.DescriptionI18N),
                                     ImageSource = new UriImageSource()
                                     {
                                         Uri = new Uri("https://api.geos.example/GEOS/Images.aspx?Filepath=/Article%20Visual%20Aids/" + HttpUtility.UrlEncode(part.Reference + "/" + part.Reference + ".jpg")),

@@ -349,7 +349,7 @@ namespace GEOS.ViewModels.TSM.Services
                         {
                             ID = article.Id,
                             Reference = article.Reference,
-                            Description = article.NameI18N.ContainsKey(TwoLetterISO) ? article.NameI18N[TwoLetterISO] : article.NameI18N.Values.FirstOrDefault(),
+                            Description = NameInLanguage(article.NameI18N),
                             ImageSource = LoadMainImage(article.Images, article.Reference),
                             IsSelected = false
                         });

@@ -837,7 +837,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             {
                 if (value.Id == Id)
                 {
-                    expenseType = value.NameI18N.ContainsKey(TwoLetterISO) ? value.NameI18N[TwoLetterISO] : value.NameI18N.Values.FirstOrDefault();
+                    expenseType = NameInLanguage(value.NameI18N);
                     break;
                 }
             }

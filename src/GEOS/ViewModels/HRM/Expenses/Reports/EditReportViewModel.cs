@@ -2854,7 +2854,7 @@ namespace GEOS.ViewModels.HRM.Expenses.Reports
             {
                 if (type.Id == Id)
                 {
-                    name = type.NameI18N.ContainsKey(TwoLetterISO) ? type.NameI18N[TwoLetterISO] : type.NameI18N.Values.FirstOrDefault();
+                    name = NameInLanguage(type.NameI18N);
                     break;
                 }
             }
