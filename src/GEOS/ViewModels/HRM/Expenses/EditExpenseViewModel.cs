@@ -1203,33 +1203,27 @@ namespace GEOS.ViewModels.HRM.Expenses
                             /// REALLY EDIT BUTTON
                             if (CheckIfHaveUpdates())
                             {
-                                // checkLocation is false whenever location validation showed an
-                                // error. The save then stops before attendees, attachments or
-                                // expense fields are sent.
-                                if (checkLocation)
-                                {
-                                    EditedExpense.Date = DateSelected.ToString("yyyy-MM-dd");
-                                    EditedExpense.TypeId = ExpenseTypeSelected.Id;
-                                    // The summary was checked as non-empty above, so Trim here
-                                    // cannot be called on null.
-                                    EditedExpense.Summary = SummaryTXT.Trim();
-                                    EditedExpense.Amount = Amount;
-                                    EditedExpense.Tip = Tip;
-                                    EditedExpense.CurrencyId = CurrSelected.Id;
-                                    // The chosen currency is remembered as the default for later
-                                    // expenses.
-                                    Preferences.Set("CurrSelected_Expenses", CurrSelected.Id);
-                                    EditedExpense.PaymentMethodId = PaymentSelected.Id;
-                                    EditedExpense.Remarks = Remarks;
-                                    EditedExpense.ModificationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
-                                    EditedExpense.ModifierId = UserID;
-                                    // The time is sent with the invariant culture so the server
-                                    // always gets "HH:mm:ss".
-                                    EditedExpense.Time = HourSelected.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
+                                EditedExpense.Date = DateSelected.ToString("yyyy-MM-dd");
+                                EditedExpense.TypeId = ExpenseTypeSelected.Id;
+                                // The summary was checked as non-empty above, so Trim here
+                                // cannot be called on null.
+                                EditedExpense.Summary = SummaryTXT.Trim();
+                                EditedExpense.Amount = Amount;
+                                EditedExpense.Tip = Tip;
+                                EditedExpense.CurrencyId = CurrSelected.Id;
+                                // The chosen currency is remembered as the default for later
+                                // expenses.
+                                Preferences.Set("CurrSelected_Expenses", CurrSelected.Id);
+                                EditedExpense.PaymentMethodId = PaymentSelected.Id;
+                                EditedExpense.Remarks = Remarks;
+                                EditedExpense.ModificationDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+                                EditedExpense.ModifierId = UserID;
+                                // The time is sent with the invariant culture so the server
+                                // always gets "HH:mm:ss".
+                                EditedExpense.Time = HourSelected.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
 
-                                    if (await api.EditExpense(EditedExpense, ExpenseID) == null)
-                                        success = false;
-                                }
+                                if (await api.EditExpense(EditedExpense, ExpenseID) == null)
+                                    success = false;
                             }
                         }
                         catch (Exception ex)
