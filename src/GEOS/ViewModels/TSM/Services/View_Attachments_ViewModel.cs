@@ -81,8 +81,8 @@ namespace GEOS.ViewModels.TSM.Services
             }
             else
             {
-                // With a null or empty list nothing is loaded. Attachments stays null in that
-                // case, and a later upload creates it.
+                // With a null or empty list nothing is loaded. The drawer hands an empty list
+                // rather than null, so a later upload adds to the job's own list.
                 Visible_HaveAttachments = false;
             }
         }
@@ -176,10 +176,6 @@ namespace GEOS.ViewModels.TSM.Services
                     AttachmentList.Add(Attachment);
                     // The model list is updated as well, so a later delete can find this entry by
                     // its name.
-                    if (Attachments == null)
-                    {
-                        Attachments = new List<Models.Attachment>();
-                    }
                     Attachments.Add(new Models.Attachment() { FileName = att.FileName });
                     if (Visible_HaveAttachments == false)
                     {
