@@ -180,7 +180,7 @@ namespace GEOS.ViewModels
         }
         public void MonthView_Tap(object sender, SchedulerGestureEventArgs e)
         {
-            // The tap is ignored when GetBusyStatus returns 0.
+            // The tap is ignored when GetBusyStatus returns Busy.
             if (GetBusyStatus() == BusyStatus.Busy)
                 return;
             Device.BeginInvokeOnMainThread(async () =>

@@ -192,7 +192,7 @@ namespace GEOS.ViewModels
 		public Command MakePhoneCall { get; }
 		public void PerformMakePhoneCall(string number)
 		{
-			// While the busy status is 0, taps are ignored.
+			// While the status is Busy, taps are ignored.
 			if (GetBusyStatus() == BusyStatus.Busy)
 				return;
 			UserDialogs.Instance.Confirm(new ConfirmConfig()
@@ -226,7 +226,7 @@ namespace GEOS.ViewModels
 		public Command OpenLocation { get; }
 		public void PerformOpenLocation(CompaniesItem company)
 		{
-			// While the busy status is 0, taps are ignored.
+			// While the status is Busy, taps are ignored.
 			if (GetBusyStatus() == BusyStatus.Busy)
 				return;
 			

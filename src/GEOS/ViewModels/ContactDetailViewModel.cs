@@ -230,7 +230,7 @@ namespace GEOS.ViewModels
 
         public void PerformContactTapped(string contact)
         {
-            // While the busy status is 0, taps are ignored.
+            // While the status is Busy, taps are ignored.
             if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 
@@ -279,7 +279,7 @@ namespace GEOS.ViewModels
 
         private async Task PerformCopySkype()
         {
-            // While the busy status is 0, copying is skipped; this matches the other tap handlers.
+            // While the status is Busy, copying is skipped; this matches the other tap handlers.
             if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 

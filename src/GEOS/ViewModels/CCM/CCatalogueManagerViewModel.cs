@@ -697,7 +697,7 @@ namespace GEOS.ViewModels.CCM
 
         private async void PerformSearchButton()
         {
-            // A busy status of 0 makes this command do nothing. The same guard is used on every
+            // A Busy status makes this command do nothing. The same guard is used on every
             // user-triggered action to stop re-entry.
             if (GetBusyStatus() == BusyStatus.Busy)
                 return;

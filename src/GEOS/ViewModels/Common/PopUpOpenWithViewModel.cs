@@ -75,7 +75,7 @@ namespace GEOS.ViewModels.Common
 
 		private async void PerformOpenButtonPressed()
 		{
-			// A busy status of 0 ignores the press.
+			// A Busy status ignores the press.
 			if (GetBusyStatus() == BusyStatus.Busy) { return; }
 			if (Items == null || Items.Count <= 0) { return; }//Verify if the list of items is null or it's count is 0 to end the method
 

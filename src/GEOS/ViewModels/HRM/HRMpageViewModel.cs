@@ -110,7 +110,7 @@ namespace GEOS.ViewModels.HRM
 
         private async void PerformGoReportManager()
         {
-            // A busy status of 0 blocks navigation. The same guard is repeated in every Go
+            // A Busy status blocks navigation. The same guard is repeated in every Go
             // command.
             if (GetBusyStatus() == BusyStatus.Busy) {
                 return;

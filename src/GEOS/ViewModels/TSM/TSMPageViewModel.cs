@@ -111,7 +111,7 @@ namespace GEOS.ViewModels.TSM
 
         private async void PerformGoServicesManager()
         {
-            // A busy status of 0 blocks navigation, so repeated taps during a transition do not
+            // A Busy status blocks navigation, so repeated taps during a transition do not
             // push pages twice.
             if (GetBusyStatus() == BusyStatus.Busy)
             {

@@ -175,7 +175,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         private async void PerformSaveButton()
         {
 
-            // A zero busy status ends the call before any validation or sending.
+            // A Busy status ends the call before any validation or sending.
             if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 

@@ -249,7 +249,7 @@ namespace GEOS.ViewModels.HRM.Attendances {
         }
 
         private async void PerformSaveButton() {
-            // When GetBusyStatus returns 0, the save is ignored.
+            // When GetBusyStatus returns Busy, the save is ignored.
             if (GetBusyStatus() == BusyStatus.Busy) return;
 
             if (ErrorDates) { await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.FixDatesRange, AppResources.Ok); return; }

@@ -141,7 +141,7 @@ namespace GEOS.ViewModels.HRM.Attendances
         /// </summary>
         private async void PerformSendReportButton()
         {
-            // A zero busy status means another action is in progress, so the tap is ignored.
+            // A Busy status means another action is in progress, so the tap is ignored.
             if (GetBusyStatus() == BusyStatus.Busy)
                 return;
 

@@ -243,7 +243,7 @@ namespace GEOS.ViewModels.TSM.Services
         /// </summary>
         private async void PerformSearchCountry()
         {
-            // Both here and in the other handlers, a busy status of 0 makes the handler ignore the
+            // Both here and in the other handlers, a Busy status makes the handler ignore the
             // request.
             if (GetBusyStatus() == BusyStatus.Busy)
             {

@@ -61,7 +61,7 @@ namespace GEOS.Views.WMS.Articles.DrawerViews
         async Task OpenComponent(string reference)
         {
             BaseViewModel baseViewModel = new BaseViewModel();
-            // A busy status of 0 ends here silently, with no navigation.
+            // A Busy status ends here silently, with no navigation.
             if (baseViewModel.GetBusyStatus() == BusyStatus.Busy)
             {
                 return;

@@ -51,7 +51,7 @@ namespace GEOS.Views.WMS.Articles.DrawerViews
         {
             BaseViewModel bvm = new BaseViewModel();
             int busyness = bvm.GetBusyStatus();
-            // A busy status of 0 skips navigation entirely.
+            // A Busy status skips navigation entirely.
             if(busyness == 0) { return; }
 
             // The reference goes into a query string, so special characters are replaced first.
