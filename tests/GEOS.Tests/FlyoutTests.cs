@@ -144,10 +144,7 @@ namespace GEOS.Tests
             {
                 using var phone = new PhoneSession();
                 phone.LogIn();
-                var server = Environment.GetEnvironmentVariable("GEOS_API_URL");
-                Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:9/GEOS/API/");
-                Assert.Contains("== popup PopUpNoConnection", phone.Do("tap Companies"));
-                Environment.SetEnvironmentVariable("GEOS_API_URL", server);
+                Assert.Contains("== popup PopUpNoConnection", phone.Offline("tap Companies"));
                 Assert.Contains("- GES | Headquarters", phone.Do("tap Ok", "go //FirstPage", "tap Companies"));
             }
             finally

@@ -40,6 +40,21 @@ namespace GEOS.Tests
 
         public string Screen => Driver.Screen.Render();
 
+        // Runs the commands with the app pointed at a port where no server listens, then points it
+        // back at this session's server; gives the screen after the last one.
+        public string Offline(params string[] commands)
+        {
+            Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:9/GEOS/API/");
+            try
+            {
+                return Do(commands);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GEOS_API_URL", GeosServer.Server.ApiUrl(server));
+            }
+        }
+
         // Logs in from the log-in page and waits for the first page.
         public string LogIn(string user = "lvidal", string password = "Laura2026") =>
             Do("type Username " + user, "type Password " + password, "tap Login");

@@ -117,19 +117,10 @@ namespace GEOS.Tests
             using var phone = new PhoneSession();
             phone.LogIn();
             phone.Do("pick SRM", "tap Open Orders", "tap Approved", "pick PO25-EAES-0102", "tap ic_plus_white", "answer Sign", "sign");
-            var server = Environment.GetEnvironmentVariable("GEOS_API_URL");
-            Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:1/GEOS/API/");
-            try
-            {
-                Assert.Contains("[alert] Error: Error signing", phone.Do("tap Save"));
-                var screen = phone.Do("answer Ok");
-                Assert.Contains("Error, bad connection.", screen);
-                Assert.DoesNotContain("PopUpToSign", screen);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("GEOS_API_URL", server);
-            }
+            Assert.Contains("[alert] Error: Error signing", phone.Offline("tap Save"));
+            var screen = phone.Offline("answer Ok");
+            Assert.Contains("Error, bad connection.", screen);
+            Assert.DoesNotContain("PopUpToSign", screen);
         }
 
         // On a phone with the Thai calendar, comment dates show in that calendar (2025 is 2568)

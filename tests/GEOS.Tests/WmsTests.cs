@@ -93,19 +93,10 @@ namespace GEOS.Tests
             Assert.Contains("HSG-4W-SL", screen);
 
             // With no connection, the article page says so and goes back to the list once.
-            var server = Environment.GetEnvironmentVariable("GEOS_API_URL");
-            Environment.SetEnvironmentVariable("GEOS_API_URL", "http://127.0.0.1:1/GEOS/API/");
-            try
-            {
-                screen = phone.Do("back", "pick TRM-0640-CR");
-                Assert.Contains("== WMS_ArticlesCatalogue", screen);
-                Assert.Contains("Error, bad connection.", screen);
-                Assert.DoesNotContain("[alert]", screen);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("GEOS_API_URL", server);
-            }
+            screen = phone.Offline("back", "pick TRM-0640-CR");
+            Assert.Contains("== WMS_ArticlesCatalogue", screen);
+            Assert.Contains("Error, bad connection.", screen);
+            Assert.DoesNotContain("[alert]", screen);
         }
 
         // A kept warehouse that is no longer listed leaves the choice to the user.
