@@ -92,6 +92,12 @@ namespace GEOS.Tests
             Assert.Contains("HSG-2W-SL | Fits sealed housing 2 ways", screen);
             Assert.Contains("HSG-4W-SL", screen);
 
+            // A second tap before the first one's page opens does not open the link again.
+            phone.Driver.Tap("HSG-2W-SL");
+            phone.Driver.Tap("HSG-2W-SL");
+            phone.Driver.Settle();
+            Assert.Contains("== WMS_ArticlesDrawerPage: TRM-0640-CR", phone.Do("back"));
+
             // With no connection, the article page says so and goes back to the list once.
             screen = phone.Offline("back", "pick TRM-0640-CR");
             Assert.Contains("== WMS_ArticlesCatalogue", screen);

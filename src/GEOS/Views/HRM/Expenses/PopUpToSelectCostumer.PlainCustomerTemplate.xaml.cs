@@ -18,8 +18,9 @@ namespace GEOS.Views.HRM.Expenses
         {
             var itemTap = new TapGestureRecognizer();
             // Binding to "." makes the tapped row's own CostumerITEM the command parameter, so
-            // whatever handles the tap receives the customer itself.
+            // the popup's CustomerTapped receives the customer itself.
             itemTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            itemTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("CustomerTapped", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(PopUpToSelectCostumer))));
 
             var container = new StackLayout
             {
@@ -46,6 +47,7 @@ namespace GEOS.Views.HRM.Expenses
             // CostumerITEM as its parameter.
             var detailsTap = new TapGestureRecognizer();
             detailsTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            detailsTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("CustomerTapped", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(PopUpToSelectCostumer))));
 
             var detailsLayout = new StackLayout
             {

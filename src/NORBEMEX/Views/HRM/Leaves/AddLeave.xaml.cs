@@ -35,7 +35,7 @@ namespace NORBEMEX.Views.HRM.Leaves
 
         /// <summary>
         /// Height in pixels kept for the category reason area. continueFun lowers it by 40 on each
-        /// call and nothing here raises it again, so later loops may run fewer times or not at all.
+        /// call that hides the reason area and nothing here raises it again, so later loops may run fewer times or not at all.
         /// </summary>
         double categorySpace = 80;
 
@@ -559,12 +559,14 @@ namespace NORBEMEX.Views.HRM.Leaves
 
         }
         /// <summary>
-        /// The i and show arguments are not read. Each call waits half a second, then takes 40 from
-        /// both the reason box height and categorySpace.
+        /// The i argument is not read. A call that hides the reason area waits half a second, then
+        /// takes 40 from both the reason box height and categorySpace; one that shows it keeps them.
         /// </summary>
         async void continueFun(int i, bool show)
         {
             await Task.Delay(500);
+            if (show)
+                return;
             CategoryReasonBox.HeightRequest -= 40;
             categorySpace -= 40;
         }

@@ -30,11 +30,11 @@ namespace GEOS.Views.WMS.Articles.DrawerViews
             {
                 try
                 {
+                    clicked = true;
                     Acr.UserDialogs.UserDialogs.Instance.ShowLoading(AppResources.Loading);
                     // Awaiting the delay yields to the UI loop before the navigation work starts,
                     // giving the loading indicator a chance to appear.
                     await Task.Delay(50);
-                    clicked = true;
                     await OpenComponent(reference);
                 }
                 finally
