@@ -35,7 +35,8 @@ namespace NORBEMEX.Views.HRM.Leaves
 
         /// <summary>
         /// Height in pixels kept for the category reason area. continueFun lowers it by 40 on each
-        /// call that hides the reason area and nothing here raises it again, so later loops may run fewer times or not at all.
+        /// call that hides the reason area and nothing here raises it again, so later loops may run
+        /// fewer times or not at all.
         /// </summary>
         double categorySpace = 80;
 
@@ -564,9 +565,9 @@ namespace NORBEMEX.Views.HRM.Leaves
         /// </summary>
         async void continueFun(int i, bool show)
         {
-            await Task.Delay(500);
             if (show)
                 return;
+            await Task.Delay(500);
             CategoryReasonBox.HeightRequest -= 40;
             categorySpace -= 40;
         }
